@@ -1,0 +1,18 @@
+namespace Clunky
+{
+    public class PolygonFace : Polygon
+    {
+        public float depth;
+        public byte group;
+        public Color color = Color.Purple;
+
+        public PolygonFace() { }
+        public PolygonFace(PolygonFace other)
+            : base(other)
+        {
+            // The copy carries color and depth but leaves group at its default of zero.
+            color = other.color;
+            depth = other.depth;
+        }
+    }
+}

@@ -1,0 +1,53 @@
+using System.IO;
+
+using Clunky;
+using Clunky.Locomotion;
+
+namespace TheGame {
+	public class JudeTemplate : Clunky.NonPlayerDudeTemplate {
+		public static DirectionalAnim[] standSet = new DirectionalAnim[] {
+			new DirectionalAnim(Path.Combine("jude", "standBLAnim"), AnimDirection.BL, false, false),
+			new DirectionalAnim(Path.Combine("jude", "standFAnim"), AnimDirection.F, false, false),
+		};
+
+		public static DirectionalAnim[] sitSet = new DirectionalAnim[] {
+			new DirectionalAnim(Path.Combine("jude", "sitFAnim"), AnimDirection.F, false, false),
+		};
+
+		public static DirectionalAnim seesawSit = 
+			new DirectionalAnim(Path.Combine("jude", "seesawSitLAnim"), AnimDirection.L, false, false);
+
+		public override void AcquireAssets() {
+			base.AcquireAssets();
+			if (SpawnTemplate.IsLoadingMap("playground")) {
+				// The L-facing seesaw pose pairs with Neil's R pose on the playground.
+				Acquire(ref seesawSit);
+			}
+		}
+
+		public override void ReleaseAssets() {
+			Release(ref seesawSit);
+
+			base.ReleaseAssets();
+		}
+
+		/// <summary>
+		/// Uses Neil's two windows plus one of Jude's own that ends at DaveWokeUp.
+		/// </summary>
+		public override bool ShouldSpawn =>
+			Clunky.SpawnTemplate.IsLoadingMap("cemetery") ||
+			(Bravelix.progress >= Bravelix.Progress.NeilPlaysRainbowConnection && Bravelix.progress < Bravelix.Progress.NeilPlaysDumpsters) ||
+			(Bravelix.progress >= Bravelix.Progress.NeilPessimistic && Bravelix.progress < Bravelix.Progress.DaveFarted5) ||
+			(Bravelix.progress >= Bravelix.Progress.JudeAppears && Bravelix.progress < Bravelix.Progress.DaveWokeUp);
+
+		public JudeTemplate() : base("Jude", sitSet, standSet, null) {}
+		public override void SetupForSpawn(Clunky.Dude dude) {
+			base.SetupForSpawn(dude);
+
+			dude.isAnimDirectional = false;
+			// Spawns invisible, to be faded in elsewhere.
+			dude.CutToFadeValue(0f);
+			dude.color = Color.Blue;
+		}
+	}
+}

@@ -1,0 +1,122 @@
+using System.Linq;
+using Clunky;
+
+namespace TheGame
+{
+    public static class Winkali
+    {
+        /// <summary>
+        /// Members are ordered by story sequence; AdvanceStory compares them numerically, so a new
+        /// step must be inserted at its place in the story.
+        /// </summary>
+        public enum StoryProgress
+        {
+            None=0,
+            Introduced,
+            MetOnija,
+            FinishedOnijaFight1,
+            FellOutOfPalace,
+            MetAgridge,
+            FinishedMagicTutorial,
+            FinishedPostMagicTutorial,
+            MetIpo,
+            FinishedGlugFight1,
+            GotElixir,
+            MetSintravos,
+            FinishedTavrosFight,
+            PassedSintravosTest,
+            GotDefeatJangLaQuest,
+            GotJangLaRiddle,
+            DefeatedJangLa,
+            GotFindTheifQuest,
+            DefeatedZay,
+            GotFindPossessedQuest,
+            GotHelpWyYueenQuest,
+            DefeatedWyYueen,
+            GotFindTraitorQuest,
+            GotDefeatTratorQuest,
+            DefeatedTraitors,
+            FinishedPostTraitorScene,
+            GotAugerEgg,
+            ChoseToReturn,
+            FinishedGlugFight2,
+            FinishedPostGlugFight2Scene,
+            FoundPrincessInForest,
+            FinishedPrincessGuardFight1,
+            HeardPrincessSong,
+            HeardAgridgeCallToBravelix,
+            RevealedKing,
+            GotSpear,
+            SintravosBlockedReturn,
+            AbsorbedSpear,
+            DefeatedBowJooin,
+            FinishedPostDefeatBowJooinScene,
+            DefeatedSintravos,
+            FinishedPostDefeatSintravosScene,
+            FoundDeadPrincess,
+            FinishedPrincessGuardFight2,
+            IpoAndAgridgeDisappeared,
+            OpenedPalaceDoor,
+            DefeatedManyGuards,
+            HeardGong,
+            DefeatedOnija,
+            FacedJudge,
+        }
+
+        public static StoryProgress progress = StoryProgress.None;
+
+        public static string currentMap = null;
+
+        public static Vector2 spawnPosition = Vector2.Zero;
+        public static Vector2 spawnFacing = Vector2.Zero;
+        public static string spawnLayer = null;
+        public static bool hasSpawnPosition = false;
+
+        public static FightGameState.ScenarioCode pendingWinScenario = FightGameState.ScenarioCode.None;
+
+        public static void AdvanceStory(StoryProgress p)
+        {
+            // Progress only moves forward; an earlier or equal step is ignored and does not mark
+            // the state as modified.
+            if (p > progress)
+            {
+                progress = p;
+                Bravelix.stateModifiedSinceSave = true;
+            }
+        }
+
+        public static void StoreState(Player player)
+        {
+            // Nothing is stored when the player has no map layer, and any earlier spawn data is
+            // kept.
+            if (player.MapLayer != null)
+            {
+                hasSpawnPosition = true;
+                spawnPosition = player.Position.GetXy();
+                spawnFacing = player.FaceDirection;
+                spawnLayer = player.MapLayer.name;
+            }
+        }
+
+        public static void RestoreState(Player player)
+        {
+            // Restores only when the stored layer still exists in the loaded current map;
+            // otherwise the player keeps its current placement. Height Z is kept from the player.
+            if (hasSpawnPosition && Map.theMap != null && Map.IsLoaded(currentMap))
+            {
+                MapLayer l = Map.theMap.layers.FirstOrDefault(ml => ml.name == spawnLayer);
+                if (l != null)
+                {
+                    player.Position = Vector3.FromXyAndZ(spawnPosition, player.Position.Z);
+                    player.FaceDirection = spawnFacing;
+                    player.MapLayer = l;
+                }
+            }
+        }
+
+        public static void ClearStoredState()
+        {
+            hasSpawnPosition = false;
+        }
+    }
+}
