@@ -22,6 +22,6 @@ namespace Clunky {
             ABouncy bouncy,
             Vector2 stepDisplacement,
             ABouncening outputDetails,
-            List<APassingThrough> passThroughList);
+            List<APassingThrough> passThroughList = null);
     }
 }

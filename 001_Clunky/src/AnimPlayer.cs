@@ -5,6 +5,12 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace Clunky
 {
+	public enum LoopMode
+	{
+		Loop,
+		NoLoop
+	}
+
 	/// <summary>
 	/// Plays one animation at a time, with at most one queued to follow; time is kept in seconds
 	/// and the frame index is derived from it.

@@ -287,7 +287,7 @@ namespace Clunky
 				{
 					foreach (string modelName in modelsToRecompute)
 					{
-						Model model = ModelDepot.theDepot.Acquire(modelName);
+						Model model = ModelDepot.AcquireModel(modelName);
 						if (model != null)
 						{
 							model.RecomputeBounds();

@@ -8,6 +8,17 @@ using System.Linq;
 
 namespace Clunky 
 {
+	public enum ComicAudioOperation
+	{
+		PlayOnce,
+		PlayLoop,
+		Stop,
+		Adjust,
+		PlayMusic,
+		FadeOutMusic,
+		StopMusicImmediately
+	}
+
 	public class ComicClip
 	{
 		public class Keyframe

@@ -40,7 +40,7 @@ namespace Clunky
 			string contentPath = FileSystem.GetContentFilePath(GetContentName());
 			foreach (string fileExtension in fileExtensions)
 			{
-				FileSystem.GatherFileLocations(fileExtension, contentPath, FileFindMode.Recurse, fileLocationList);
+				FileSystem.GatherFileLocations(fileExtension, contentPath, FileFindMode.Recursive, fileLocationList);
 			}
 			foreach (Content c in unsavedContent)
 			{

@@ -7,6 +7,12 @@ using System.Text.RegularExpressions;
 
 namespace Clunky
 {
+    public enum FileFindMode
+    {
+        Recursive,
+        CurrentFolderAndImmediateChildFolders
+    }
+
     /// <summary>
     /// The game reads content from the Content folder next to the program. Saves also go there, and
     /// CommitSaveContent then copies them into the content project folder named in

@@ -3,6 +3,9 @@ using System.Linq;
 
 namespace Clunky
 {
+  public delegate string GetStringDelegate();
+  public delegate bool GetBoolDelegate();
+
   // ------------------------------------------- gui elements
 
   public class GUIElement : Tree<GUIElement>

@@ -10,7 +10,7 @@ namespace Clunky {
       public delegate int GetDiffDelegate<T>(T a,T b);
       public delegate bool IsMatchDelegate<T>(T a);
 
-      public static T FindMin<T>(IEnumerable<T> list,GetValueDelegate<T> valueDelegate) {
+      public static T FindMin<T>(this IEnumerable<T> list,GetValueDelegate<T> valueDelegate) {
          T r=default(T);
          float at=float.PositiveInfinity;
          foreach(T item in list) {
@@ -24,7 +24,7 @@ namespace Clunky {
          }
          return r;
       }
-      public static T FindMax<T>(IEnumerable<T> list,GetValueDelegate<T> valueDelegate) {
+      public static T FindMax<T>(this IEnumerable<T> list,GetValueDelegate<T> valueDelegate) {
          T r=default(T);
          float at=float.NegativeInfinity;
          foreach(T item in list) {
@@ -38,7 +38,7 @@ namespace Clunky {
          }
          return r;
       }
-      public static T FindMin<T>(IEnumerable<T> list,GetDiffDelegate<T> diffDelegate) {
+      public static T FindMin<T>(this IEnumerable<T> list,GetDiffDelegate<T> diffDelegate) {
          // The list may be enumerated several times, once for Count, once for First and once for
          // the loop, so it should be a stable collection.
          if(list.Count()==0) return default(T);
@@ -52,7 +52,7 @@ namespace Clunky {
          }
          return r;
       }
-      public static T FindMax<T>(IEnumerable<T> list,GetDiffDelegate<T> diffDelegate) {
+      public static T FindMax<T>(this IEnumerable<T> list,GetDiffDelegate<T> diffDelegate) {
          if(list.Count()==0) return default(T);
          T r=list.First();
          foreach(T item in list) {
@@ -63,7 +63,7 @@ namespace Clunky {
          return r;
       }
 
-      public static int FirstIndexOf<T>(IEnumerable<T> list,T value) {
+      public static int FirstIndexOf<T>(this IEnumerable<T> list,T value) {
          int at=0;
          foreach(T item in list) {
             if(EqualityComparer<T>.Default.Equals(item, value)) return at;
@@ -72,7 +72,7 @@ namespace Clunky {
          return -1;
       }
 
-      public static int FirstIndexOf<T>(IEnumerable<T> list,IsMatchDelegate<T> isMatchDelegate) {
+      public static int FirstIndexOf<T>(this IEnumerable<T> list,IsMatchDelegate<T> isMatchDelegate) {
          int at=0;
          foreach(T item in list) {
             if(isMatchDelegate(item)) return at;
@@ -80,7 +80,7 @@ namespace Clunky {
          }
          return -1;
       }
-      public static int LastIndexOf<T>(IEnumerable<T> list,T value) {
+      public static int LastIndexOf<T>(this IEnumerable<T> list,T value) {
          // ElementAt inside the loop costs O(n) per step on non-indexed sequences, making the scan
          // O(n²); it returns -1 when nothing matches.
          for(int i=list.Count()-1;i>=0;i--) {
@@ -88,7 +88,7 @@ namespace Clunky {
          }
          return -1;
       }
-      public static int LastIndexOf<T>(IEnumerable<T> list,IsMatchDelegate<T> isMatchDelegate) {
+      public static int LastIndexOf<T>(this IEnumerable<T> list,IsMatchDelegate<T> isMatchDelegate) {
          for(int i=list.Count()-1;i>=0;i--) {
             if(isMatchDelegate(list.ElementAt(i))) return i;
          }

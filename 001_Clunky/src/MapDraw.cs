@@ -119,7 +119,7 @@ namespace Clunky {
 
                         // Horizontal parts sort on their far Y face, vertical parts on their top Z
                         // face.
-                        if (piece.depthPlane == Model.DepthPlane.Horizontal) {
+                        if (piece.depthPlane == Model.DepthPlane.Front) {
                             planeNormal = Vector3.UnitY;
                             planeDist = bounds.corner1.Y;
                         } else { // piece.depthPlane == Model.DepthPlane.Vertical

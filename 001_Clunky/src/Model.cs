@@ -275,7 +275,7 @@ namespace Clunky
             public Model myMama;
             public Model.Placement info = Model.Placement.Invalid;
 
-            public BabyPlacement(Model model, IntVector3 aLocation, Model mamaModel)
+            public BabyPlacement(Model model, IntVector3 aLocation, Model mamaModel = null)
             {
                 // Adoption runs only after info is set, so the parent's recompute flag covers the
                 // full placement.

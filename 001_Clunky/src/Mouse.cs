@@ -1,3 +1,4 @@
+using Microsoft.Xna.Framework.Input;
 using System.Collections.Generic;
 using System.Linq;
 namespace Clunky

@@ -108,7 +108,7 @@ namespace Clunky
                 TheGraphics.XnaDeviceManager.GraphicsDevice.DepthStencilState = mode.depthStencilState;
             }
 
-	        if (mode.projectionMode == RenderMode3.ProjectionMode.World)
+	        if (mode.projectionMode == RenderMode3.ProjectionMode.Camera)
 	        {
 		        mode.effect.Projection = ActiveCameraProjectionMatrix;
 		        mode.effect.View = ActiveCameraViewMatrix;

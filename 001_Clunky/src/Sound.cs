@@ -1,4 +1,5 @@
 using System;
+using Microsoft.Xna.Framework.Audio;
 using System.Collections.Generic;
 using System.IO;
 

@@ -4,6 +4,13 @@ using Microsoft.Xna.Framework;
 
 namespace Clunky
 {
+    public enum FloatToIntConversion
+    {
+        Floor,
+        Round,
+        Ceil
+    }
+
     public static class TheMath
     {
         // DEGREE/RADIAN CONVERSION
@@ -150,13 +157,13 @@ namespace Clunky
                 return Vector2.UnitX * newLength;
         }
 
-        public static int Limit(int x, int min, int max)
+        public static int Limit(this int x, int min, int max)
         {
             // If min > max, the result is max.
             return Math.Min(Math.Max(min, x), max);
         }
 
-        public static float Limit(float x, float min, float max)
+        public static float Limit(this float x, float min, float max)
         {
             return Math.Min(Math.Max(min, x), max);
         }

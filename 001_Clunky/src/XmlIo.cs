@@ -13,7 +13,7 @@ namespace Clunky
     /// checks nesting, and the first error latches, making every later call fail until the next
     /// Open.
     /// </summary>
-    public class XmlLoady : IEnumerable
+    public class XmlLoady : IEnumerable<XmlLoady.TagBlock>
     {
         /// <summary>
         /// One element being read. readPastBegin goes true once the reader has moved inside the
@@ -91,9 +91,14 @@ namespace Clunky
             }
         }
 
-        public IEnumerator GetEnumerator()
+        public IEnumerator<TagBlock> GetEnumerator()
         {
             return new TagBlockEnumerator(this);
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
         }
 
         /// <summary>

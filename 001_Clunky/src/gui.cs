@@ -121,7 +121,7 @@ namespace Clunky {
          batch.DrawTexture2D(blankTexture,rect,new FloatRectangle(0,0,1,1),color,depth);
       }
       // "outlineSize" applies outward from the original outside edges of the rectangle
-      public static void DrawRectOutline(SpriteBatch batch,FloatRectangle rect,float outlineSize,Color color,float depth) {
+      public static void DrawRectOutline(SpriteBatch batch,FloatRectangle rect,float outlineSize,Color color,float depth=0) {
          FloatRectangle source=new FloatRectangle(0,0,1,1);  // Used for sourceRectangle when drawing texture
          // Each strip is 0.5 pixels thicker than outlineSize so neighbouring strips overlap and
          // leave no gap from rounding.

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using Clunky;
-using Clunky.Locomotion;
+using static Clunky.Locomotion;
 
 namespace TheGame
 {

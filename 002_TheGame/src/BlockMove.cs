@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Clunky;
-using FightMagic;
+using static TheGame.FightMagic;
 
 namespace TheGame {
 	public class BlockMove : FightMove {

@@ -6,36 +6,23 @@ using System.IO;
 using System.Diagnostics.CodeAnalysis;
 
 using Color = Clunky.Color;
-using Tools = Clunky.Tools;
-using Vertex = Clunky.Vertex;
 using RenderTarget2D = Clunky.RenderTarget2D;
 using Image = Clunky.Image;
-using Graph = Clunky.Graph;
 using Animation = Clunky.Animation;
 using Texture2D = Clunky.Texture2D;
 using Sound = Clunky.Sound;
-using Matrix = Clunky.Matrix;
-using TileSheet = Clunky.TileSheet;
 using SpriteFont = Clunky.SpriteFont;
 using SpriteBatch = Clunky.SpriteBatch;
-using TextAlignment = Clunky.TextAlignment;
-using GraphicsDevice = Clunky.GraphicsDevice;
-using GameTime = Clunky.GameTime;
 using Map = Clunky.Map;
 using Script = Clunky.Script;
-using TimedCall = Clunky.TimedCall;
 using Song = Clunky.Song;
-using Loader = Clunky.Loader;
 using ImageDepot = Clunky.ImageDepot;
 using Game = Clunky.Game;
 using GUI = Clunky.GUI;
 using AI = Clunky.AI;
 
-using Key = Clunky.Key;
 using Keyboard = Clunky.Keyboard;
 using Mouse = Clunky.Mouse;
-using Mouse2 = Clunky.Mouse2;
-using MouseButtonAction = Clunky.MouseButtonAction;
 
 using TheMath = Clunky.TheMath;
 using TheGraphics = Clunky.TheGraphics;
@@ -46,18 +33,13 @@ using IntRectangle = Clunky.IntRectangle;
 
 using Vector2 = Clunky.Vector2;
 using Vector3 = Clunky.Vector3;
-using Vector4 = Clunky.Vector4;
 using FloatRectangle = Clunky.FloatRectangle;
 
 using IGameState = Clunky.IGameState;
 using AnimDepot = Clunky.AnimDepot;
 using Background = Clunky.Background;
-using MapData = Clunky.MapData;
 using Thing = Clunky.Thing;
 using Dude = Clunky.Dude;
-
-using UserData = Clunky.UserData;
-using Summary = Clunky.Summary;
 
 namespace TheGame
 {

@@ -1,6 +1,6 @@
 using System;
 using Clunky;
-using Clunky.Model;
+using static Clunky.Model;
 
 namespace TheGame {
 	/// <summary>

@@ -1,7 +1,6 @@
 using System.IO;
 using Clunky;
-using Clunky.Linguistics;
-using Clunky.Locomotion;
+using static Clunky.Locomotion;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

@@ -3,7 +3,7 @@ using System.IO;
 using Microsoft.Xna.Framework.Audio;
 
 using Clunky;
-using Clunky.Locomotion;
+using static Clunky.Locomotion;
 
 
 namespace TheGame {

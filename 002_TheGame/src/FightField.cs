@@ -6,7 +6,6 @@ using Clunky;
 using Microsoft.Xna.Framework.Graphics;
 
 using TheGame;
-using Clunky.Menu;
 
 namespace TheGame
 {

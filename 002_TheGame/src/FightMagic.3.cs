@@ -7,25 +7,6 @@ namespace TheGame
 {
 	public static partial class FightMagic
 	{
-		#region Animations
-
-		public static Animation chariotLayer0FLAnim = null;
-		public static Animation chariotLayer1FLAnim = null;
-
-		public static Animation fireballAnim = null;
-		public static Animation fireballStart = null;
-		public static Animation fireballEnd = null;
-
-		public static Animation shockwaveAnim = null;
-
-		public static Animation whirlpoolAnim = null;
-
-		public static Animation scorchAnim = null;
-
-		public static Animation heatRayAnim = null;
-
-		#endregion Animations
-
 		#region Magic effect definitions
 
 		public static List<SpecialMove> allSpecials = new List<SpecialMove>();

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Clunky;
-using Fighty;
+using static TheGame.Fighty;
 
 namespace TheGame
 {

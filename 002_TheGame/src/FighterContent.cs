@@ -2,9 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using FighterAI;
-using Fighty;
+using static TheGame.FighterAI;
+using static TheGame.Fighty;
 using Clunky;
+using Profile = TheGame.Fighty.Profile;
 
 namespace TheGame {
 	public static class FighterContent {

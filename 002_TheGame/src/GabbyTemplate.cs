@@ -1,6 +1,6 @@
 using System.IO;
 using Clunky;
-using Clunky.Locomotion;
+using static Clunky.Locomotion;
 
 namespace TheGame
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Clunky;
-using Clunky.Locomotion;
+using static Clunky.Locomotion;
 
 namespace TheGame {
 	public class JangLaTemplate : NonPlayerDudeTemplate {

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Clunky;
-using Clunky.Locomotion;
+using static Clunky.Locomotion;
 
 namespace TheGame
 {

@@ -1,11 +1,9 @@
 using System;
 using System.IO;
 using Clunky;
-using Clunky.Locomotion;
+using static Clunky.Locomotion;
 
 using Color = Clunky.Color;
-using Rectangle = Clunky.Rectangle;
-using BlendState = Clunky.BlendState;
 using SpriteBatch = Clunky.SpriteBatch;
 
 namespace TheGame

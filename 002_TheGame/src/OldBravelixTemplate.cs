@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 
 using Clunky;
-using Clunky.Menus;
 
 namespace TheGame
 {

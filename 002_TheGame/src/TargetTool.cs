@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Clunky;
-using FightMagic;
+using static TheGame.FightMagic;
 namespace TheGame {
 	public class TargetTool : FightyUI.PickerTool {
 		public bool clearMoveOnCancel;

@@ -6,10 +6,8 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using System.Collections;
 using Clunky;
-using AMath = Clunky.AMath;
 
 namespace TheGame {
 	public static partial class TheHouseLevel {

@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 
 using Clunky;
-using Clunky.Menus;
 
 namespace TheGame
 {

@@ -846,7 +846,7 @@ namespace TheGame {
             }
             yield break;
         }
-        public static IEnumerable<int> BandVisitScene() {
+        public static IEnumerable<int> BandVisitGameScene() {
             Player bravelix = Player.ThePlayer;
             SetupReturnFromGameScene();
             // This line is also queued before the reveal wait, and it is still open when the

@@ -6,9 +6,7 @@ namespace TheGame
 {
     public static partial class TheJumbomart
     {
-        static bool beenToldAboutSeeds;
-
-        public static IEnumerable<int> MarcyGiveSeed1Convo(Player bravelix, Dude marcy)
+        public static IEnumerable<int> MarcyGiveLavenderSeedConvo(Player bravelix, Dude marcy)
         {
             // Lavender is the last seed this talk offers. Once it is in the garden, the talk ends
             // before any scene is set up, so no CleanupScene is owed.
@@ -75,8 +73,6 @@ namespace TheGame
             
             Script.CleanupScene();
         }
-
-        static bool finishedMarcyConvo3;
 
         public static IEnumerable<int> MarcyTalk3(Player bravelix, Dude marcy)
         {

@@ -6,11 +6,9 @@ using Clunky;
 
 namespace TheGame
 {
-	public static class TheJumbomart
+	public static partial class TheJumbomart
 	{
-		public static bool finishedDeanConvo3;
-
-		static public IEnumerable<int> DeanConvo3(Player bravelix, Dude dean)
+		static public IEnumerable<int> DeanNeighborsConvo(Player bravelix, Dude dean)
 		{
 			if(!finishedDeanConvo3)
 			{
@@ -74,8 +72,6 @@ CHUNKS OF MY OWN BRAIN!",
 				Script.CleanupScene();
 			}
 		}
-
-		static public bool triedTrinasSamples = false; // hax
 
 		static public IEnumerable<int> TrinaSampleConvo(Player bravelix, Dude trina)
 		{

@@ -78,7 +78,7 @@ namespace TheGame
         /// Wayne's reply depends on story progress: before ShowedUpAsJanitor, exactly at it, or
         /// past it.
         /// </summary>
-        public static IEnumerable<int> WayneConvo1(Player bravelix, Dude wayne)
+        public static IEnumerable<int> WayneJanitorConvo(Player bravelix, Dude wayne)
         {
             if (Bravelix.progress < Bravelix.StoryProgress.ShowedUpAsJanitor)
             {
@@ -122,7 +122,7 @@ namespace TheGame
 
         /// <summary>
         /// The long intro plays only the first time; after that the short greeting plays. Both
-        /// paths then chain into MarcyGiveSeed1Convo.
+        /// paths then chain into MarcyGiveGourdConvo.
         /// </summary>
         public static IEnumerable<int> MarcyConvo1(Player bravelix, Dude marcy)
         {
@@ -147,14 +147,14 @@ namespace TheGame
                 foreach (var _ in Script.SayWait((Dude)bravelix, "Hey.")) { yield return _; }
             }
 
-            // The scene is cleaned up here, and MarcyGiveSeed1Convo then sets up a new scene of
+            // The scene is cleaned up here, and MarcyGiveGourdConvo then sets up a new scene of
             // its own.
             Script.CleanupScene();
 
-            Script.StartScript(MarcyGiveSeed1Convo(bravelix, marcy));
+            Script.StartScript(MarcyGiveGourdConvo(bravelix, marcy));
         }
 
-        public static IEnumerable<int> MarcyGiveSeed1Convo(Player bravelix, Dude marcy)
+        public static IEnumerable<int> MarcyGiveGourdConvo(Player bravelix, Dude marcy)
         {
             string[] choices = new string[2] { "Yeah.", "Not yet." };
             int chosenIndex = -1;

@@ -144,7 +144,7 @@ public static partial class TheJumbomart {
     }
 
 
-    static IEnumerable<int> TauntWayneScene()
+    public static IEnumerable<int> TauntWayneScene()
     {
         Player player = Player.ThePlayer;
         Dude wayne = AI.Get("Wayne");

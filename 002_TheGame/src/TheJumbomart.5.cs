@@ -301,16 +301,16 @@ namespace TheGame
 
       // The break-room scene is chained as a new script after cleanup, so it starts from a
       // torn-down scene and calls SetupScene itself.
-      Script.StartScript(TrickDianeCompleteScene());
+      Script.StartScript(TrickDianeBreakroomScene());
     }
     #endregion
 
-    #region TrickDianeCompleteScene
+    #region TrickDianeBreakroomScene
     /// <summary>
     /// Plays straight after TrickDianeScene1. The three coworkers are framed with the player and
     /// then sent back to their spawn points.
     /// </summary>
-    public static IEnumerable<int> TrickDianeCompleteScene()
+    public static IEnumerable<int> TrickDianeBreakroomScene()
     {
       Player player = Player.ThePlayer;
 

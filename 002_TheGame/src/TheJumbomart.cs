@@ -16,7 +16,7 @@ namespace TheGame
 		private static int womensRoomResponseIndex = 0;
 
 		/// <summary>
-		/// Read by TauntWayneScene, where a value of 1 selects the threat line.
+		/// Read by TauntWayneWandaScene, where a value of 1 selects the threat line.
 		/// </summary>
 		public static int wayneConvo1Result = 0;
 		private static bool hadMarycIntroConvo1 = false;
@@ -541,7 +541,7 @@ namespace TheGame
 			Script.CleanupScene();
 		}
 
-		public static IEnumerable<int> TauntWayneScene()
+		public static IEnumerable<int> TauntWayneWandaScene()
 		{
 			Player bravelix = Player.ThePlayer;
 			Dude wanda = AI.Get("Wanda");

@@ -209,10 +209,10 @@ namespace TheGame
 
       // The next scene is started as a new script only after CleanupScene, so it opens with its
       // own SetupScene instead of inheriting this scene's state.
-      Clunky.Script.StartScript(PostAbsorbSpearScene());
+      Clunky.Script.StartScript(PostAbsorbSpearFightScene());
     }
 
-    private static System.Collections.Generic.IEnumerable<int> PostAbsorbSpearScene()
+    private static System.Collections.Generic.IEnumerable<int> PostAbsorbSpearFightScene()
     {
       Clunky.Player wink = Clunky.Player.ThePlayer;
       Clunky.Dude bow = Clunky.AI.Get("Bow-Jooin");

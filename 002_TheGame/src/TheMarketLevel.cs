@@ -52,7 +52,7 @@ namespace TheGame
 
 			// Clickable things
 			Clunky.ClickableThingDefinition bowJooinThrone = Clunky.ClickableThing.Define("Bow-Jooin", "BowJooinThrone", BowJooinThroneScript);
-			// Normalized spawn point of the throne; MarketIntroScene sets the same x and y again
+			// Normalized spawn point of the throne; MarketArrivalScene sets the same x and y again
 			// with the Center layer's depth.
 			bowJooinThrone.normalizedSpawnPoint = new Vector2(-1f, 0.5f);
 
@@ -175,12 +175,12 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			}
 			else
 			{
-				Script.StartScene(MarketIntroScene);
+				Script.StartScene(MarketArrivalScene);
 			}
             yield break;
         }
 
-		public static IEnumerable<int> MarketIntroScene()
+		public static IEnumerable<int> MarketArrivalScene()
         {
 			Player wink = Player.ThePlayer;
             Dude bowJooin = AI.Get("Bow-Jooin");

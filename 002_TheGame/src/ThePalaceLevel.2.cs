@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Clunky;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
-using TheGame.Canvases;
 
 namespace TheGame {
   public static partial class ThePalaceLevel {

@@ -16,7 +16,7 @@ namespace TheGame {
   /// Scripted scenes run as coroutines. Each "yield return 0" hands control back for one frame, and
   /// the caller resumes the method on the next frame.
   /// </summary>
-  public static class ThePalaceLevel {
+  public static partial class ThePalaceLevel {
     public static IEnumerable<int> PalaceOpens() {
       Player player = Player.ThePlayer;
       Dude theKing = AI.Get("The King");

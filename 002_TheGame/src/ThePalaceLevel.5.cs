@@ -3,7 +3,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Storage;
 using Clunky;
 
 namespace TheGame
@@ -15,7 +14,7 @@ namespace TheGame
         /// one frame, and every loop holds the scene until the dialog or transition it waits on has
         /// finished.
         /// </summary>
-        public static IEnumerable<int> PreMagicFight1Scene()
+        public static IEnumerable<int> MeetAgridgeTalkScene()
         {
             Player player = Player.ThePlayer;
             Dude agridge = AI.Get("Agridge");

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO.Compression;
 
 using Clunky;
-using Clunky.Menu;
 
 namespace TheGame {
 public static partial class ThePalaceLevel {

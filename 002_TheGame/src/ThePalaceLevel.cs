@@ -9,7 +9,6 @@ namespace TheGame
 {
     public static partial class ThePalaceLevel
     {
-        static int insultIndex = 0;
         static bool lloydExplainsHimself = false;
 
         public static void Init()

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Clunky;
-using Clunky.Locomotion;
+using static Clunky.Locomotion;
 using System.IO;
 using Microsoft.Xna.Framework.Graphics;
 

@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 
 using Clunky;
-using Clunky.Locomotion;
+using static Clunky.Locomotion;
 
 namespace TheGame
 {
