@@ -6,6 +6,9 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using Clunky;
+using Color = Clunky.Color;
+using Vector2 = Clunky.Vector2;
+using SpriteFont = Clunky.SpriteFont;
 
 namespace TheGame
 {

@@ -9,6 +9,10 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
+using Vector2 = Clunky.Vector2;
+using Vector3 = Clunky.Vector3;
+using Game = Clunky.Game;
+using SoundEffectInstance = Clunky.SoundEffectInstance;
 
 namespace TheGame
 {

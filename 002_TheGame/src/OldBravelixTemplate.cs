@@ -5,6 +5,7 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 
 using Clunky;
+using Color = Clunky.Color;
 
 namespace TheGame
 {

@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Clunky;
+using Vector2 = Clunky.Vector2;
 
 namespace TheGame
 {
