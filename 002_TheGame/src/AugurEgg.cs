@@ -141,14 +141,14 @@ namespace TheGame
 				case "DEAN":
 					// Progress gated names still count as a solution when too early; they show a
 					// hint text instead.
-					if (Bravelix.progress >= Bravelix.Progress.METGABBY_SEEN_YOUR_TOOL)
+					if (Bravelix.progress >= Bravelix.StoryProgress.METGABBY_SEEN_YOUR_TOOL)
 						solutionResult = "Tooben-tee smothers his fear in false accusations.";
 					else
 						solutionResult = "I can only reveal what you already know,\nbut you have more to learn about Tooben-tee.";
 					break;
 
 				case "DIANE":
-					if (Bravelix.progress >= Bravelix.Progress.MET_TOOBEN)
+					if (Bravelix.progress >= Bravelix.StoryProgress.MET_TOOBEN)
 						solutionResult = "Suckling souls weigh down the weary Wy-Yueen like an illness.";
 					else
 						solutionResult = "I can only reveal what you already know,\nbut you have more to learn about Wy-Yueen.";
@@ -175,7 +175,7 @@ namespace TheGame
 					break;
 				
 				case "MARCY":
-					if (Bravelix.progress >= Bravelix.Progress.METGABBY_SEEN_YOUR_TOOL)
+					if (Bravelix.progress >= Bravelix.StoryProgress.METGABBY_SEEN_YOUR_TOOL)
 						solutionResult = "Renja plots to overthrow Bow-Jooin.\nShe trusts not tyrants.";
 					else
 						solutionResult = "I can only reveal what you already know,\nbut you have more to learn about Renja.";
@@ -190,18 +190,18 @@ namespace TheGame
 					break;
 				
 				case "RYAN":
-					if (Bravelix.progress >= Bravelix.Progress.GAVE_KING_HIS_HAT) {
+					if (Bravelix.progress >= Bravelix.StoryProgress.GAVE_KING_HIS_HAT) {
 						solutionResult = "The King has retreated to Netherwater, unable to endure any longer.";
 					// Inner if has no braces: only the script start depends on Winkali's progress;
 					// both lines run only after giving the King his hat.
-					if (Winkali.progress < Winkali.Progress.FINAL_BATTLE)
+					if (Winkali.progress < Winkali.StoryProgress.FINAL_BATTLE)
 						solutionScript = ThePalaceLevel.EggRevealedKingScene ();
 					} else
 						solutionResult = "I can only reveal what you already know,\nbut you have more to learn about your King.";
 					break;
 				
 				case "TRINA":
-					if (Bravelix.progress >= Bravelix.Progress.METGABBY_SEEN_YOUR_TOOL)
+					if (Bravelix.progress >= Bravelix.StoryProgress.METGABBY_SEEN_YOUR_TOOL)
 						solutionResult = "Shinshow's warmth is an illusion.\nThough she is young, she is cold-blooded and cunning.";
 					else
 						solutionResult = "I can only reveal what you already know,\nbut you have more to learn about Shinshow.";
@@ -212,7 +212,7 @@ namespace TheGame
 					break;
 				
 				case "WAYNE":
-					if (Bravelix.progress >= Bravelix.Progress.REPORTED_THEFT)
+					if (Bravelix.progress >= Bravelix.StoryProgress.REPORTED_THEFT)
 						solutionResult = "Zay chose to steal because it made no difference to him.\nHe would fear incrimination either way.";
 					else
 						solutionResult = "I can only reveal what you already know,\nbut you have more to learn about Zay.";

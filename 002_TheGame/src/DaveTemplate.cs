@@ -26,7 +26,7 @@ namespace TheGame {
 		/// </summary>
 		public override bool ShouldSpawn => 
 			Clunky.SpawnTemplate.IsLoadingMap("cemetery") || 
-			Bravelix.progress < Bravelix.Progress.DaveWokeUp;
+			Bravelix.progress < Bravelix.StoryProgress.DaveWokeUp;
 
 		public class Talk : Talky {
 			public override void OnInteract(Player player) {
@@ -46,7 +46,7 @@ namespace TheGame {
 				AcquireDirectionalAnimSet(reposeSet);
 			} else if (SpawnTemplate.IsLoadingMap("house")) {
 				AcquireDirectionalAnimSet(reposeSet);
-				if (Bravelix.progress >= Bravelix.Progress.DaveFarted4 && Bravelix.progress < Bravelix.Progress.DaveFarted5) {
+				if (Bravelix.progress >= Bravelix.StoryProgress.DaveFarted4 && Bravelix.progress < Bravelix.StoryProgress.DaveFarted5) {
 					// The fart sound is loaded only in the house during the DaveFarted4 stage.
 					Acquire(ref fartSound, "fart1");
 				}

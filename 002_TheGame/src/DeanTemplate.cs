@@ -13,13 +13,13 @@ namespace TheGame {
 				dude.EndInteract();
 				// Picks the conversation by the first progress threshold not yet reached. Past
 				// DeanCatchThreeConvo, it always plays DeanConvo4.
-				if (Bravelix.progress < Bravelix.Progress.DeanCatchOneConvo) {
+				if (Bravelix.progress < Bravelix.StoryProgress.DeanCatchOneConvo) {
 					Clunky.Script.StartScript(TheJumbomart.DeanConvo1(player, dude));
 				}
-				else if (Bravelix.progress < Bravelix.Progress.DeanCatchTwoConvo) {
+				else if (Bravelix.progress < Bravelix.StoryProgress.DeanCatchTwoConvo) {
 					Clunky.Script.StartScript(TheJumbomart.DeanConvo2(player, dude));
 				}
-				else if (Bravelix.progress < Bravelix.Progress.DeanCatchThreeConvo) {
+				else if (Bravelix.progress < Bravelix.StoryProgress.DeanCatchThreeConvo) {
 					Clunky.Script.StartScript(TheJumbomart.DeanConvo3(player, dude));
 				}
 				else {

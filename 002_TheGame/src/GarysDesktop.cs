@@ -37,9 +37,9 @@ namespace TheGame {
 			Player.interacties.Add( this );
 			// Until the instructions have been read, the screen shows a progress bar. It is empty
 			// only while Bravelix's screen is still off.
-			if( Winkali.progress < Winkali.Progress.ReadInstructions ) {
+			if( Winkali.progress < Winkali.StoryProgress.ReadInstructions ) {
 				mode = Mode.ProgressBar;
-				progressBarRatio = Bravelix.progress == Bravelix.Progress.ScreenOff ? 0 : 1;
+				progressBarRatio = Bravelix.progress == Bravelix.StoryProgress.ScreenOff ? 0 : 1;
 			}
 		}
 
@@ -159,7 +159,7 @@ namespace TheGame {
 					while( Dialog.IsFrameSceneComplete() == false ) { yield return 0; }
 					// First play enters the menu with a white zoom. Later plays go straight to the
 					// current map with a black zoom.
-					if( Winkali.progress < Winkali.Progress.ReadInstructions ) {
+					if( Winkali.progress < Winkali.StoryProgress.ReadInstructions ) {
 						ScreenTransition.DoEnterGameTransition();
 						CurrentMode = Mode.ZoomInWhite;
 						while( ScreenTransition.IsNotFullyObscured ) {

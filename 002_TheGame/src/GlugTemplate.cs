@@ -11,7 +11,7 @@ namespace TheGame
 		{
 			get
 			{
-				return SpawnTemplate.IsLoadingMap("cemetery") || Winkali.progress < PalaceProgress.Glug_Chase_Scene_Solved || (Winkali.progress >= PalaceProgress.Aural_Saved_At_Palace && Winkali.progress < PalaceProgress.Glug2_In_Lounge);
+				return SpawnTemplate.IsLoadingMap("cemetery") || Winkali.progress < Winkali.StoryProgress.Glug_Chase_Scene_Solved || (Winkali.progress >= Winkali.StoryProgress.Aural_Saved_At_Palace && Winkali.progress < Winkali.StoryProgress.Glug2_In_Lounge);
 			}
 		}
 
@@ -30,7 +30,7 @@ namespace TheGame
 		{
 			base.AcquireAssets();
 
-			if (Winkali.progress < PalaceProgress.Glug_Has_Gated)
+			if (Winkali.progress < Winkali.StoryProgress.Glug_Has_Gated)
 			{
 				AcquireDirectionalAnimSet(loungeAnims);
 			}
@@ -71,7 +71,7 @@ namespace TheGame
 			{
 				dude.EndInteract();
 
-				if (Winkali.progress < PalaceProgress.Glug_Has_Gated)
+				if (Winkali.progress < Winkali.StoryProgress.Glug_Has_Gated)
 				{
 					switch (dude.name)
 					{

@@ -49,11 +49,11 @@ namespace TheGame
                         // conversation. Other names, and progress at or past wheresBeat, start
                         // nothing.
                         case "banquet":
-                            if (Winkali.progress < Winkali.Progress.wheresBeat && dude.name == "Hermitis")
+                            if (Winkali.progress < Winkali.StoryProgress.wheresBeat && dude.name == "Hermitis")
                             {
                                 Script.StartScript(ThePalaceLevel.HermitisBanquetConvo1(player, dude));
                             }
-                            else if (Winkali.progress < Winkali.Progress.wheresBeat && dude.name == "Athimos")
+                            else if (Winkali.progress < Winkali.StoryProgress.wheresBeat && dude.name == "Athimos")
                             {
                                 Script.StartScript(ThePalaceLevel.HermitisBanquetConvo2(player, dude));
                             }
@@ -62,15 +62,15 @@ namespace TheGame
                             // The checks run from lowest to highest progress, so each one only
                             // covers the stage up to its own threshold. Reordering them would make
                             // the earlier conversations unreachable.
-                            if (Winkali.progress < Winkali.Progress.wizCities)
+                            if (Winkali.progress < Winkali.StoryProgress.wizCities)
                             {
                                 Script.StartScript(TheNetherwater.HermitisNetherConvo1(player, dude));
                             }
-                            else if (Winkali.progress < Winkali.Progress.armoyaFermas)
+                            else if (Winkali.progress < Winkali.StoryProgress.armoyaFermas)
                             {
                                 Script.StartScript(TheNetherwater.HermitisNetherConvo2(player, dude));
                             }
-                            else if (Winkali.progress < Winkali.Progress.recoverTreasure)
+                            else if (Winkali.progress < Winkali.StoryProgress.recoverTreasure)
                             {
                                 Script.StartScript(TheNetherwater.HermitisNetherConvo3(player, dude));
                             }

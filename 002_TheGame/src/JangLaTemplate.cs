@@ -17,7 +17,7 @@ namespace TheGame {
 		/// </summary>
 		public override bool ShouldSpawn {
 			get {
-				return SpawnTemplate.IsLoadingMap("cemetery") || Winkali.progress < Winkali.Progress.acceptedJangChallenge;
+				return SpawnTemplate.IsLoadingMap("cemetery") || Winkali.progress < Winkali.StoryProgress.acceptedJangChallenge;
 			}
 		}
 
@@ -38,7 +38,7 @@ namespace TheGame {
 				dude.EndInteract();
 				// The challenge scene plays only from hadFirstMeeting up to, but not including,
 				// acceptedJangChallenge. At other times the talk script ends right away.
-				if (Winkali.progress >= Winkali.Progress.hadFirstMeeting && Winkali.progress < Winkali.Progress.acceptedJangChallenge) {
+				if (Winkali.progress >= Winkali.StoryProgress.hadFirstMeeting && Winkali.progress < Winkali.StoryProgress.acceptedJangChallenge) {
 					Script.StartScript(TheMarketLevel.ChallengeJangLaScene());
 				} else {
 					Script.StartScript(TalkScript(player));

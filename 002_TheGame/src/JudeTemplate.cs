@@ -36,9 +36,9 @@ namespace TheGame {
 		/// </summary>
 		public override bool ShouldSpawn =>
 			Clunky.SpawnTemplate.IsLoadingMap("cemetery") ||
-			(Bravelix.progress >= Bravelix.Progress.NeilPlaysRainbowConnection && Bravelix.progress < Bravelix.Progress.NeilPlaysDumpsters) ||
-			(Bravelix.progress >= Bravelix.Progress.NeilPessimistic && Bravelix.progress < Bravelix.Progress.DaveFarted5) ||
-			(Bravelix.progress >= Bravelix.Progress.JudeAppears && Bravelix.progress < Bravelix.Progress.DaveWokeUp);
+			(Bravelix.progress >= Bravelix.StoryProgress.NeilPlaysRainbowConnection && Bravelix.progress < Bravelix.StoryProgress.NeilPlaysDumpsters) ||
+			(Bravelix.progress >= Bravelix.StoryProgress.NeilPessimistic && Bravelix.progress < Bravelix.StoryProgress.DaveFarted5) ||
+			(Bravelix.progress >= Bravelix.StoryProgress.JudeAppears && Bravelix.progress < Bravelix.StoryProgress.DaveWokeUp);
 
 		public JudeTemplate() : base("Jude", sitSet, standSet, null) {}
 		public override void SetupForSpawn(Clunky.Dude dude) {

@@ -31,11 +31,11 @@ namespace TheGame {
 				dude.EndInteract();
 				// Picks the conversation from story progress. Each branch applies only below the
 				// next threshold, so the order of these checks matters.
-				if( Winkali.progress < Winkali.Progress.KamalHugDialog ) {
+				if( Winkali.progress < Winkali.StoryProgress.KamalHugDialog ) {
 					Script.StartScript( ThePalaceLevel.KamalBanquetConvo( player, dude ) );
-				} else if( Winkali.progress < Winkali.Progress.ReadTurnScreen ) {
+				} else if( Winkali.progress < Winkali.StoryProgress.ReadTurnScreen ) {
 					Script.StartScript( ThePalaceLevel.KamalForestConvo1( player, dude ) );
-				} else if( Winkali.progress < Winkali.Progress.OpenBrownDoorIntro ) {
+				} else if( Winkali.progress < Winkali.StoryProgress.OpenBrownDoorIntro ) {
 					Script.StartScript( ThePalaceLevel.KamalForestConvo2( player, dude ) );
 				} else {
 					Script.StartScript( ThePalaceLevel.KamalForestConvo3( player, dude ) );

@@ -18,7 +18,7 @@ namespace TheGame
         /// Spawns on any map while the story is before defeatedKing, and always when the cemetery
         /// map is loading.
         /// </summary>
-        public override bool ShouldSpawn { get => SpawnTemplate.IsLoadingMap("cemetery") || Bravelix.progress < Bravelix.Progress.defeatedKing; }
+        public override bool ShouldSpawn { get => SpawnTemplate.IsLoadingMap("cemetery") || Bravelix.progress < Bravelix.StoryProgress.defeatedKing; }
 
         public static DirectionalAnim standF = new DirectionalAnim(Path.Combine("megan", "standFAnim"), AnimDirection.Down, false, false);
         public static DirectionalAnim sitF = new DirectionalAnim(Path.Combine("megan", "sitFAnim"), AnimDirection.Down, false, false);
@@ -34,24 +34,24 @@ namespace TheGame
             {
                 Acquire(ref standF);
             }
-            else if (Bravelix.progress >= Bravelix.Progress.hugMegan && Bravelix.progress < Bravelix.Progress.morningWithMegan)
+            else if (Bravelix.progress >= Bravelix.StoryProgress.hugMegan && Bravelix.progress < Bravelix.StoryProgress.morningWithMegan)
             {
                 Acquire(ref sitR);
             }
-            else if (Bravelix.progress >= Bravelix.Progress.callCaptain && Bravelix.progress < Bravelix.Progress.deMeganConvo)
+            else if (Bravelix.progress >= Bravelix.StoryProgress.callCaptain && Bravelix.progress < Bravelix.StoryProgress.deMeganConvo)
             {
                 Acquire(ref standF);
             }
-            else if (Bravelix.progress >= Bravelix.Progress.deMeganConvo && Bravelix.progress < Bravelix.Progress.leaveDeMegan)
+            else if (Bravelix.progress >= Bravelix.StoryProgress.deMeganConvo && Bravelix.progress < Bravelix.StoryProgress.leaveDeMegan)
             {
                 Acquire(ref standF);
                 Acquire(ref sitF);
             }
-            else if (Bravelix.progress >= Bravelix.Progress.deHermitisFriendship && Bravelix.progress < Bravelix.Progress.leaveHermitis)
+            else if (Bravelix.progress >= Bravelix.StoryProgress.deHermitisFriendship && Bravelix.progress < Bravelix.StoryProgress.leaveHermitis)
             {
                 Acquire(ref sitF);
             }
-            else if (Bravelix.progress >= Bravelix.Progress.defeatedRex && Bravelix.progress < Bravelix.Progress.defeatedKing)
+            else if (Bravelix.progress >= Bravelix.StoryProgress.defeatedRex && Bravelix.progress < Bravelix.StoryProgress.defeatedKing)
             {
                 Acquire(ref standF);
                 Acquire(ref sitF);

@@ -26,8 +26,8 @@ namespace TheGame {
 		/// </summary>
 		public override bool ShouldSpawn => 
 			Clunky.SpawnTemplate.IsLoadingMap("cemetery") ||
-			(Bravelix.progress >= Bravelix.Progress.NeilPlaysRainbowConnection && Bravelix.progress < Bravelix.Progress.NeilPlaysDumpsters) ||
-			(Bravelix.progress >= Bravelix.Progress.NeilPessimistic && Bravelix.progress < Bravelix.Progress.DaveFarted5);
+			(Bravelix.progress >= Bravelix.StoryProgress.NeilPlaysRainbowConnection && Bravelix.progress < Bravelix.StoryProgress.NeilPlaysDumpsters) ||
+			(Bravelix.progress >= Bravelix.StoryProgress.NeilPessimistic && Bravelix.progress < Bravelix.StoryProgress.DaveFarted5);
 
 		public override void AcquireAssets() {
 			base.AcquireAssets();
@@ -35,7 +35,7 @@ namespace TheGame {
 				// The seesaw pose is loaded only for the playground.
 				Acquire(ref seesawSit);
 			} else if (SpawnTemplate.IsLoadingMap("house") &&
-					Bravelix.progress >= Bravelix.Progress.NeilPlaysRainbowConnection && Bravelix.progress < Bravelix.Progress.NeilPlaysDumpsters) {
+					Bravelix.progress >= Bravelix.StoryProgress.NeilPlaysRainbowConnection && Bravelix.progress < Bravelix.StoryProgress.NeilPlaysDumpsters) {
 				
 				// The riff is tied to the same progress window as the first spawn range.
 				Acquire(ref neilRiff, "neilRiff");

@@ -17,7 +17,7 @@ namespace TheGame {
 		/// </summary>
 		public override bool ShouldSpawn {
 			get {
-				return SpawnTemplate.IsLoadingMap("cemetery") || (Bravelix.progress >= Bravelix.Progress.foundJang && Bravelix.progress < Bravelix.Progress.ghostShow);
+				return SpawnTemplate.IsLoadingMap("cemetery") || (Bravelix.progress >= Bravelix.StoryProgress.foundJang && Bravelix.progress < Bravelix.StoryProgress.ghostShow);
 			}
 		}
 

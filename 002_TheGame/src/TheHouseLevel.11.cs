@@ -14,7 +14,7 @@ namespace TheGame
         private static IEnumerable<int> MegansVisitScene()
         {
             Clunky.Player guyInScene = Clunky.Player.ThePlayer;
-            Clunky.AI girlInScene = Clunky.AI.Get("Megan");
+            Clunky.Dude girlInScene = Clunky.AI.Get("Megan");
 
             Clunky.Script.SetupScene();
             GarysChair chair = GarysChair.TheChair;

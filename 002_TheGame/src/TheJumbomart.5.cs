@@ -20,7 +20,7 @@ namespace TheGame
     public static IEnumerable<int> TrickDianeStartScene()
     {
       Player player = Player.ThePlayer;
-      AI wanda = AI.Get("Wanda");
+      Dude wanda = AI.Get("Wanda");
 
       Script.SetupScene();
 
@@ -107,7 +107,7 @@ namespace TheGame
     public static IEnumerable<int> TrickDianeScene1()
     {
       Player player = Player.ThePlayer;
-      AI diane = AI.Get("Diane");
+      Dude diane = AI.Get("Diane");
 
       Script.SetupScene();
 
@@ -314,9 +314,9 @@ namespace TheGame
     {
       Player player = Player.ThePlayer;
 
-      AI marcy = AI.Get("Marcy");
-      AI dean = AI.Get("Dean");
-      AI trina = AI.Get("Trina");
+      Dude marcy = AI.Get("Marcy");
+      Dude dean = AI.Get("Dean");
+      Dude trina = AI.Get("Trina");
 
       Script.SetupScene();
 

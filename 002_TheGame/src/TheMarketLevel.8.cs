@@ -13,7 +13,7 @@ namespace TheGame
 		public override bool ShouldSpawn {
 			get {
 				// Both merchants share this rule; they vanish once the quiz is done.
-				return Winkali.progress < Winkali.Progress.DID_QUIZ;
+				return Winkali.progress < Winkali.StoryProgress.DID_QUIZ;
 			}
 		}
 
@@ -66,7 +66,7 @@ namespace TheGame
 		public override bool ShouldSpawn {
 			get {
 				// Present only between the box rejection and EENA_BOOMED.
-				return Winkali.progress >= Winkali.Progress.BOX_REJECTED && Winkali.progress < Winkali.Progress.EENA_BOOMED;
+				return Winkali.progress >= Winkali.StoryProgress.BOX_REJECTED && Winkali.progress < Winkali.StoryProgress.EENA_BOOMED;
 			}
 		}
 
@@ -101,7 +101,7 @@ namespace TheGame
 		public override bool ShouldSpawn {
 			get {
 				// Always spawns while the cemetery map loads, whatever the progress.
-				return SpawnTemplate.IsLoadingMap ("cemetery") || (Bravelix.progress >= Bravelix.Progress.HEARD_ABOUT_AVI && Bravelix.progress < Bravelix.Progress.AVI_SPAWNED);
+				return SpawnTemplate.IsLoadingMap ("cemetery") || (Bravelix.progress >= Bravelix.StoryProgress.HEARD_ABOUT_AVI && Bravelix.progress < Bravelix.StoryProgress.AVI_SPAWNED);
 			}
 		}
 

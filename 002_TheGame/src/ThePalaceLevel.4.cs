@@ -339,27 +339,27 @@ namespace TheGame {
     /// These scenes yield once, so they last one frame and then end without changing anything.
     /// </summary>
     public static IEnumerable<int> RescuePrincess() {
-      var nextStep = Winkali.storyProgress + 1;
+      var nextStep = Winkali.progress + 1;
       yield return 0;
     }
     public static IEnumerable<int> BoardShip() {
-      var nextStep = Winkali.storyProgress + 1;
+      var nextStep = Winkali.progress + 1;
       yield return 0;
     }
     public static IEnumerable<int> BattleOfTheDunes() {
-      var nextStep = Winkali.storyProgress + 1;
+      var nextStep = Winkali.progress + 1;
       yield return 0;
     }
     public static IEnumerable<int> KingsForge() {
-      var nextStep = Winkali.storyProgress + 1;
+      var nextStep = Winkali.progress + 1;
       yield return 0;
     }
     public static IEnumerable<int> ToTheMosque() {
-      var nextStep = Winkali.storyProgress + 1;
+      var nextStep = Winkali.progress + 1;
       yield return 0;
     }
     public static IEnumerable<int> FinalBattle() {
-      var nextStep = Winkali.storyProgress + 1;
+      var nextStep = Winkali.progress + 1;
       yield return 0;
     }
   }

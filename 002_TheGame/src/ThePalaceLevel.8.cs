@@ -67,7 +67,7 @@ public static partial class ThePalaceLevel {
 		
 		// Both conditions must hold to skip the fallback. If the egg was solved but the spirit's
 		// hint has not been reached yet, the companions still fade out and the pockets are shown.
-		if(!(TheMarketLevel.solvedEgg && Bravelix.progress >= BravelixMissionProgress.PrincessDied_SpiritSuggests_01))
+		if(!(TheMarketLevel.solvedEgg && Bravelix.progress >= Bravelix.StoryProgress.PrincessDied_SpiritSuggests_01))
 		{
 			Dialog.SayAndContinue(player, "I do not know.");
 			while(Dialog.IsWaitingForContinue)
@@ -135,7 +135,7 @@ public static partial class ThePalaceLevel {
 		
 		// The fight branch cleans up and starts the battle with yield break, so the doorbell path
 		// below never runs after a fight.
-		if(Bravelix.progress >= BravelixMissionProgress.PrincessDied_DullahanCalls_04) {
+		if(Bravelix.progress >= Bravelix.StoryProgress.PrincessDied_DullahanCalls_04) {
 			ScreenTransition.DoBattleTransition();
 			while(ScreenTransition.IsNotFullyObscured)
 				yield return 0;

@@ -40,13 +40,13 @@ namespace TheGame
 			base.AcquireAssets();
 			// The dead animation is needed only from the princess dance stage onward, so earlier
 			// stages skip loading it.
-			if ( Winkali.progress >= Winkali.Progress.princessDance )
+			if ( Winkali.progress >= Winkali.StoryProgress.princessDance )
 				Acquire( ref deadAnim );
-			if ( Winkali.progress < Winkali.Progress.firstPalaceClue )
+			if ( Winkali.progress < Winkali.StoryProgress.firstPalaceClue )
 				Acquire( ref surpriseSound, "surprise1" );
 			// The look-into sample and song are loaded together only inside the window from the
 			// first true mist up to the end of the first true encounter.
-			if ( Winkali.progress >= Winkali.Progress.firstTrueMist && Winkali.progress < Winkali.Progress.firstTrueEncounterDone )
+			if ( Winkali.progress >= Winkali.StoryProgress.firstTrueMist && Winkali.progress < Winkali.StoryProgress.firstTrueEncounterDone )
 			{
 				Acquire( ref lookIntoSample, "lookIntoSample1" );
 				Acquire( ref princessSong, Path.Combine( "..", "Music", "alts", "princessLookIntoYourHeart" ) );
@@ -70,7 +70,7 @@ namespace TheGame
 			{
 				// The cemetery map always gets the princess; elsewhere she is absent from
 				// approachKing through princessDance inclusive.
-				return ( SpawnTemplate.IsLoadingMap("cemetery") || Winkali.progress < Winkali.Progress.approachKing || Winkali.progress > Winkali.Progress.princessDance );
+				return ( SpawnTemplate.IsLoadingMap("cemetery") || Winkali.progress < Winkali.StoryProgress.approachKing || Winkali.progress > Winkali.StoryProgress.princessDance );
 			}
 		}
 
@@ -102,7 +102,7 @@ namespace TheGame
 				// Captured into a local so every step after a yield uses the dude this script
 				// started with.
 				Dude dude = this.dude;
-				if ( Winkali.progress < Winkali.Progress.firstPalaceClue )
+				if ( Winkali.progress < Winkali.StoryProgress.firstPalaceClue )
 				{
 					int chosenIndex;
 
@@ -166,7 +166,7 @@ namespace TheGame
 			// The cast animation is always loaded, but the disappear sound only before the first
 			// palace clue.
 			Acquire( ref sitCastF );
-			if ( Winkali.progress < Winkali.Progress.firstPalaceClue )
+			if ( Winkali.progress < Winkali.StoryProgress.firstPalaceClue )
 				Acquire( ref disappearSound, "kingMagic1" );
 		}
 
@@ -196,7 +196,7 @@ namespace TheGame
 			{
 				dude.EndInteract();
 				// After the first lost clue, talking to the king starts no script.
-				if ( Winkali.progress < Winkali.Progress.firstLostClue )
+				if ( Winkali.progress < Winkali.StoryProgress.firstLostClue )
 					Script.StartScript( ThePalaceLevel.KingBanquetConvo(player, dude) );
 			}
 		}
@@ -219,10 +219,10 @@ namespace TheGame
 				// each with an exclusive upper bound.
 				return
 					SpawnTemplate.IsLoadingMap( "cemetery" ) ||
-					( Bravelix.progress >= Bravelix.Progress.approachThePrincess &&
-					Bravelix.progress < Bravelix.Progress.knowEverything ) ||
-					( Bravelix.progress >= Bravelix.Progress.watchedBravelixFall &&
-					Bravelix.progress < Bravelix.Progress.enteredCrashSite );
+					( Bravelix.progress >= Bravelix.StoryProgress.approachThePrincess &&
+					Bravelix.progress < Bravelix.StoryProgress.knowEverything ) ||
+					( Bravelix.progress >= Bravelix.StoryProgress.watchedBravelixFall &&
+					Bravelix.progress < Bravelix.StoryProgress.enteredCrashSite );
 			}
 		}
 
