@@ -92,6 +92,7 @@ namespace Clunky
 		public override void TryInteract(Player player)
 		{
 			base.TryInteract(player);
+			TriggerRegion.TheLastTriggered = triggerRegion;
 			clickableThingDef.triggerEvent.fireDelegate(triggerRegion, player);
 		}
 

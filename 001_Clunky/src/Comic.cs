@@ -291,7 +291,7 @@ namespace Clunky
 
 	public class ComicAudioTrack
 	{
-		public ComicAudioTrack (string location, ComicAudioKeyframe[] k = null)
+		public ComicAudioTrack (string location, params ComicAudioKeyframe[] k)
 		{
 			soundEffectLocation = location;
 			keyframes = k;
@@ -498,7 +498,7 @@ namespace Clunky
 		/// <summary>
 		/// trackStates is indexed in parallel with tracks, so aTracks must be non-null.
 		/// </summary>
-		public SoundEffectSequence (float aDuration, ComicAudioTrack[] aTracks)
+		public SoundEffectSequence (float aDuration, params ComicAudioTrack[] aTracks)
 		{
 			tracks = aTracks;
 			trackStates = new ComicPlayer.ClipPlayState[aTracks.Length];

@@ -206,6 +206,7 @@ namespace Clunky
                 {
                     if (tr.triggerEvent.fireDelegate != null)
                     {
+                        TriggerRegion.TheLastTriggered = tr;
                         tr.triggerEvent.fireDelegate(tr, this);
                     }
                 }

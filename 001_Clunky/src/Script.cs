@@ -225,10 +225,31 @@ namespace Clunky
 			isSkipping = false;
 		}
 
-		public static IEnumerable<int> SayWait( Dude speaker, string msg, SoundEffectContent sound = null )
+		/// <summary>
+		/// An avatar, if given, is called once per frame while the line waits, with the count of
+		/// frames waited so far.
+		/// </summary>
+		public static IEnumerable<int> SayWait( Dude speaker, string msg, SoundEffectContent sound = null, System.Action<int> avatar = null )
 		{
 			Dialog.SayAndContinue( speaker, msg, sound );
-			while( Dialog.IsWaitingForContinue ) yield return 0;
+			for( int frame = 0; Dialog.IsWaitingForContinue; frame++ )
+			{
+				if( avatar != null ) avatar( frame );
+				yield return 0;
+			}
+		}
+
+		/// <summary>
+		/// Says the line with choices under it and waits for a pick, which goes to onChoice; with
+		/// waitForContinue it then also waits for the dialog continue.
+		/// </summary>
+		public static IEnumerable<int> SayWait( Dude speaker, string msg, Dialog.OnChoiceDelegate onChoice, SoundEffectContent sound, bool waitForContinue, string[] choices )
+		{
+			bool isChosen = false;
+			Dialog.Say( speaker, msg, sound );
+			Dialog.OfferChoices( choices, ( int i ) => { isChosen = true; onChoice( i ); } );
+			while( !isChosen ) yield return 0;
+			while( waitForContinue && Dialog.IsWaitingForContinue ) yield return 0;
 		}
 
 		#region choosin'
@@ -239,7 +260,7 @@ namespace Clunky
 		/// Waits for a pick and then for the dialog continue. chooseIndex holds the picked index
 		/// afterwards, with -1 meaning none picked yet.
 		/// </summary>
-		public static IEnumerable<int> SayChoose( Dude speaker, string prompt, string[] choices )
+		public static IEnumerable<int> SayChoose( Dude speaker, string prompt, params string[] choices )
 		{
 			chooseIndex = -1;
 			Dialog.Say( speaker, prompt, null );
@@ -248,7 +269,7 @@ namespace Clunky
 			while( Dialog.IsWaitingForContinue ) yield return 0;
 		}
 
-		public static IEnumerable<int> Choose( string[] choices )
+		public static IEnumerable<int> Choose( params string[] choices )
 		{
 			chooseIndex = -1;
 			Dialog.OfferChoices( choices, ( int i ) => { chooseIndex = i; } );

@@ -8,7 +8,9 @@ namespace Clunky
     {
         Floor,
         Round,
-        Ceil
+        Ceil,
+        Truncate,
+        AlwaysGreater
     }
 
     public static class TheMath
@@ -55,7 +57,7 @@ namespace Clunky
 
         // FLOAT TO INT
 
-        public static int FloatToInt(float f, FloatToIntConversion mode)
+        public static int FloatToInt(this float f, FloatToIntConversion mode = FloatToIntConversion.Floor)
         {
             switch (mode)
             {
@@ -63,6 +65,11 @@ namespace Clunky
                     return (int)Math.Round(f);
                 case FloatToIntConversion.Ceil:
                     return (int)Math.Ceiling(f);
+                case FloatToIntConversion.Truncate:
+                    return (int)Math.Truncate(f);
+                case FloatToIntConversion.AlwaysGreater:
+                    // Rounds away from zero, so any nonzero value keeps at least magnitude 1.
+                    return (int)(f < 0 ? Math.Floor(f) : Math.Ceiling(f));
                 case FloatToIntConversion.Floor:
                 default:
                     return (int)Math.Floor(f);
@@ -79,7 +86,7 @@ namespace Clunky
             return new Color(vec.X, vec.Y, vec.Z);
         }
 
-        public static Color ColorLerp(Color a, Color b, float t)
+        public static Color ColorLerp(this Color a, Color b, float t)
         {
             // Each channel is mixed and then divided by 255, because the float Color constructor
             // expects values from 0 to 1. A t outside 0 to 1 extrapolates, and the constructor
@@ -116,7 +123,7 @@ namespace Clunky
         /// The zero-angle early return skips the trigonometry and returns the input exactly. A zero
         /// vector stays at zero because its length r is 0.
         /// </summary>
-        public static Vector2 Vector2Rotate(Vector2 v, float radians)
+        public static Vector2 Vector2Rotate(this Vector2 v, float radians)
         {
             if (radians == 0f)
                 return v;

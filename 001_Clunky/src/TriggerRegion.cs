@@ -38,6 +38,11 @@ namespace Clunky
 		public Polygon gon;
 		public TriggerEvent triggerEvent;
 		public bool activateOnPlayerTouch = true;
+
+		/// <summary>
+		/// The region whose event fired most recently, by touch or by click.
+		/// </summary>
+		public static TriggerRegion TheLastTriggered = null;
 		
 		private bool isCachedBoundsDirty = true;
 		private FloatRectangle cachedBounds;

@@ -8,12 +8,16 @@ namespace TheGame
 	public class AgridgeTemplate : NonPlayerDudeTemplate
 	{
 		/// <summary>
-		/// Loads only the assets the current story stage needs; ReleaseAssets frees all three
+		/// Loads only the assets the current story stage needs; ReleaseAssets frees all of them
 		/// unconditionally, whichever were acquired.
 		/// </summary>
 		public override void AcquireAssets()
 		{
 			base.AcquireAssets();
+			// The palace scenes use these at any stage, so they are loaded with the template.
+			base.Acquire(ref wideanim);
+			base.Acquire(ref omSound, "om1");
+			base.Acquire(ref joinPartySound, "joinParty1");
 			if (Winkali.progress < Winkali.StoryProgress.MetLitzStrong)
 			{
 				base.AcquireDirectionalAnimSet(sitAnims);
@@ -36,6 +40,9 @@ namespace TheGame
 			base.Release(ref surpriseSound);
 			base.Release(ref momStandF);
 			base.ReleaseDirectionalAnimSet(sitAnims);
+			base.Release(ref joinPartySound);
+			base.Release(ref omSound);
+			base.Release(ref wideanim);
 			// Own assets are released before the base ones, the reverse of AcquireAssets.
 			base.ReleaseAssets();
 		}
@@ -67,22 +74,22 @@ namespace TheGame
 			{
 				"agridge",
 				"standFAnim"
-			}), AnimDirection.DownRight, false, false),
+			}), AnimDirection.Front, false, false),
 			new DirectionalAnim(Path.Combine(new string[]
 			{
 				"agridge",
 				"standRAnim"
-			}), AnimDirection.UpRight, true, false),
+			}), AnimDirection.Left, true, false),
 			new DirectionalAnim(Path.Combine(new string[]
 			{
 				"agridge",
 				"standRAnim"
-			}), AnimDirection.Down, false, false),
+			}), AnimDirection.Right, false, false),
 			new DirectionalAnim(Path.Combine(new string[]
 			{
 				"agridge",
 				"standBAnim"
-			}), AnimDirection.DownLeft, false, false)
+			}), AnimDirection.Back, false, false)
 		};
 
 		public static DirectionalAnim[] sitAnims = new DirectionalAnim[]
@@ -91,12 +98,12 @@ namespace TheGame
 			{
 				"agridge",
 				"sitLAnim"
-			}), AnimDirection.UpRight, false, false),
+			}), AnimDirection.Left, false, false),
 			new DirectionalAnim(Path.Combine(new string[]
 			{
 				"agridge",
 				"sitLAnim"
-			}), AnimDirection.Down, true, false)
+			}), AnimDirection.Right, true, false)
 		};
 
 		/// <summary>
@@ -106,9 +113,19 @@ namespace TheGame
 		{
 			"lily",
 			"standFAnim"
-		}), AnimDirection.DownRight, false, false);
+		}), AnimDirection.Front, false, false);
 
 		public static SoundEffectContent surpriseSound = null;
+
+		public static DirectionalAnim wideanim = new DirectionalAnim(Path.Combine(new string[]
+		{
+			"agridge",
+			"wideAnim"
+		}), AnimDirection.Front, false, false);
+
+		public static SoundEffectContent omSound = null;
+
+		public static SoundEffectContent joinPartySound = null;
 
 		public class Talk : Talky
 		{

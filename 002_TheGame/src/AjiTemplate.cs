@@ -37,7 +37,7 @@ namespace TheGame
 
         public static DirectionalAnim[] standAnims = new DirectionalAnim[]
             {
-                new DirectionalAnim(Path.Combine(new string[]{"Wiggloni","Image","characters","aji","ready"}),AnimDirection.D,false,false)
+                new DirectionalAnim(Path.Combine(new string[]{"Wiggloni","Image","characters","aji","ready"}),AnimDirection.Front,false,false)
             };
 
         #endregion

@@ -13,7 +13,7 @@ namespace TheGame
     {
         public static DirectionalAnim[] standAnims = new DirectionalAnim[]
         {
-            new DirectionalAnim(Path.Combine("Wiggloni", "Image", "characters", "aroon", "ready"), AnimDirection.SW),
+            new DirectionalAnim(Path.Combine("Wiggloni", "Image", "characters", "aroon", "ready"), AnimDirection.FrontLeft),
         };
 
         public AroonTemplate() :
@@ -25,8 +25,8 @@ namespace TheGame
         public override bool ShouldSpawn
         {
             // Casting to int compares the enum stages by their numeric order. This works only if
-            // the Progress values rise in story order.
-            get { return (int)Progress.MET_MAC <= (int)Winkali.progress && (int)Winkali.progress < (int)Progress.GOT_TOOLS; }
+            // the StoryProgress values rise in story order.
+            get { return (int)Winkali.StoryProgress.MET_MAC <= (int)Winkali.progress && (int)Winkali.progress < (int)Winkali.StoryProgress.GOT_TOOLS; }
         }
 
         public override void SetupForSpawn(Dude dude)

@@ -17,7 +17,7 @@ namespace TheGame {
 			/// </summary>
 			public override string Description { get { return "Block (-0 SP)\n\nBlocking a strike reduces SP instead of HP.\nBlocked strikes can only stagger if SP depletes."; } }
 			public override void OnChoose() {
-				Fighty.GiveOrder( new BlockMove(), shiftHeld: false );
+				Fighty.GiveOrder( new BlockMove(), isEntireOrder: false );
 				// Opens the target picker with clearOnCancel set, so backing out also removes the
 				// block order that was just given.
 				FightyUI.theTargetTool.Start( true );
@@ -30,10 +30,10 @@ namespace TheGame {
 					return "Cannot Block while being held.";
 				}
 				// Fighters on team 0 and the one named Sintravos may block from any pose. All
-				// others can block only from Standing, Blocking or Parrying.
+				// others can block only from Ready, Blocking or Parrying.
 				if( f.team != 0 && f.name != "Sintravos" ) {
 					switch( f.state.pose ) {
-						case Fighter.Pose.Standing:
+						case Fighter.Pose.Ready:
 						case Fighter.Pose.Blocking:
 						case Fighter.Pose.Parrying:
 							break;

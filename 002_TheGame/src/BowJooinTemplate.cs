@@ -15,9 +15,9 @@ namespace TheGame
         {
             get 
             {
-                // Like Diane, the cemetery map keeps Bow-Jooin spawning after the BowJooinCaught
+                // Like Diane, the cemetery map keeps Bow-Jooin spawning after the DefeatedBowJooin
                 // stage.
-                return SpawnTemplate.IsLoadingMap("cemetery") || Winkali.progress < Winkali.StoryProgress.BowJooinCaught;
+                return SpawnTemplate.IsLoadingMap("cemetery") || Winkali.progress < Winkali.StoryProgress.DefeatedBowJooin;
             }
         }
 
@@ -69,7 +69,7 @@ namespace TheGame
 
         public static DirectionalAnim[] standAnims = new DirectionalAnim[]
             {
-                new DirectionalAnim(Path.Combine(new string[]{"Wiggloni","Image","characters","bowjooin","ready"}),AnimDirection.D,false,false)
+                new DirectionalAnim(Path.Combine(new string[]{"Wiggloni","Image","characters","bowjooin","ready"}),AnimDirection.Front,false,false)
             };
 
         #endregion

@@ -671,7 +671,7 @@ namespace TheGame
             // panel ends.
             treefall[3].audioTracks.Add(new ComicAudioTrack("onijaHold1",
                 new ComicAudioKeyframe { timeSeconds = 0f },
-                new ComicAudioKeyframe { timeSeconds = 1.9f, volume = 0.5f, op = ComicAudioOperation.FadeInVolume }
+                new ComicAudioKeyframe { timeSeconds = 1.9f, volume = 0.5f, op = ComicAudioOperation.Adjust }
                 ));
 
             FloatRectangle winkali = ovhaSkullBase; winkali.Offset(mid * 0.66f - ovhaSkullBase.Width / 2, firstShowBottom - ovhaSkullBase.Height);
@@ -681,7 +681,7 @@ namespace TheGame
             // by 0.49 s and then stops, just before the 0.5 s panel ends.
             treefall[4].audioTracks.Add(new ComicAudioTrack("onijaHold1",
                 new ComicAudioKeyframe { timeSeconds = 0f, volume = 0.5f },
-                new ComicAudioKeyframe { timeSeconds = 0.49f, volume = 0f, op = ComicAudioOperation.FadeInVolume },
+                new ComicAudioKeyframe { timeSeconds = 0.49f, volume = 0f, op = ComicAudioOperation.Adjust },
                 new ComicAudioKeyframe { timeSeconds = 0.49f, op = ComicAudioOperation.Stop }
                 ));
 
@@ -711,11 +711,11 @@ namespace TheGame
                 System.IO.Path.Combine("fight", "throw1"),
                 new ComicAudioKeyframe { timeSeconds = 0f }
                 ));
-            // This track has no sound name. Its StopSong keyframe silences the music when this
-            // panel starts.
+            // This track has no sound name. Its StopMusicImmediately keyframe silences the music when
+            // this panel starts.
             treefall[7].audioTracks.Add(new ComicAudioTrack(
                 null,//Stop music track
-                new ComicAudioKeyframe { op = ComicAudioOperation.StopSong, timeSeconds = 0f }
+                new ComicAudioKeyframe { op = ComicAudioOperation.StopMusicImmediately, timeSeconds = 0f }
                 ));
             
             // The song set on this panel starts once the previous music has been stopped.
@@ -799,7 +799,7 @@ namespace TheGame
             treefall[9].audioTracks.Add(new ComicAudioTrack(
                 "wind1",
                 new ComicAudioKeyframe { timeSeconds = 0f, op = ComicAudioOperation.PlayLoop, volume = 0f },
-                new ComicAudioKeyframe { timeSeconds = 0.25f, op = ComicAudioOperation.FadeInVolume, volume = 0.5f },
+                new ComicAudioKeyframe { timeSeconds = 0.25f, op = ComicAudioOperation.Adjust, volume = 0.5f },
                 new ComicAudioKeyframe { timeSeconds = 0.95f, op = ComicAudioOperation.Stop }
                 ));
             treefall[9].audioTracks.Add(new ComicAudioTrack(
@@ -1076,7 +1076,7 @@ namespace TheGame
             divePanel.audioTracks.Add(new ComicAudioTrack(
                 "ambientNether1",
                 new ComicAudioKeyframe { timeSeconds = 0.5f, volume = 0, op = ComicAudioOperation.PlayLoop },
-                new ComicAudioKeyframe { timeSeconds = 3.9f, volume = 1, op = ComicAudioOperation.FadeInVolume }//Fade in
+                new ComicAudioKeyframe { timeSeconds = 3.9f, volume = 1, op = ComicAudioOperation.Adjust }//Fade in
                 ));
         }
 
@@ -2053,7 +2053,7 @@ namespace TheGame
             absorbPanels[clipIndex].audioTracks.Add(new ComicAudioTrack(
                 "onijaHold1",
                 new ComicAudioKeyframe{ timeSeconds = waitFromPlayStart, volume = 0, pitch = -1f, op = ComicAudioOperation.PlayLoop },//Fade in
-                new ComicAudioKeyframe{ timeSeconds = breakDoorEnd, volume = 1, pitch = 1f, op = ComicAudioOperation.FadeInVolume },
+                new ComicAudioKeyframe{ timeSeconds = breakDoorEnd, volume = 1, pitch = 1f, op = ComicAudioOperation.Adjust },
                 new ComicAudioKeyframe{ timeSeconds = breakDoorEnd, op = ComicAudioOperation.Stop }
                 ));
 
@@ -2250,7 +2250,7 @@ namespace TheGame
                         new ComicAudioTrack(
                             "onijaHold1",
                             new ComicAudioKeyframe { timeSeconds = 0f },
-                            new ComicAudioKeyframe { timeSeconds = 3f, volume = 0f, op = ComicAudioOperation.FadeInVolume }
+                            new ComicAudioKeyframe { timeSeconds = 3f, volume = 0f, op = ComicAudioOperation.Adjust }
                         )
                     );
                     absorbPanels[clipIndex].audioTracks.Add(

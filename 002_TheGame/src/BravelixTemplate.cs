@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using Clunky;
 using static Clunky.Locomotion;
@@ -14,17 +15,17 @@ public class BravelixTemplate : SinglePlayerTemplate
 	/// </summary>
 	public static DirectionalAnim[] standAnims = new DirectionalAnim[]{
 		new DirectionalAnim(Path.Combine("bravelix", "standRAnim"), AnimDirection.Right),
-			new DirectionalAnim(Path.Combine("bravelix", "standFAnim"), AnimDirection.Forward), 
+			new DirectionalAnim(Path.Combine("bravelix", "standFAnim"), AnimDirection.Front), 
 			new DirectionalAnim(Path.Combine("bravelix", "standLAnim"), AnimDirection.Left), 
 			new DirectionalAnim(Path.Combine("bravelix", "standBAnim"), AnimDirection.Back)};
 
 	/// <summary>
-	/// Entries are Forward, Back, Right, Left. The constructor sets footstep keyframes by index, so
+	/// Entries are Front, Back, Right, Left. The constructor sets footstep keyframes by index, so
 	/// reordering this array moves the sounds onto the wrong animations.
 	/// </summary>
 	public static DirectionalAnim[] walkAnims = new DirectionalAnim[]{
 		new DirectionalAnim(Path.Combine("Velbedor", "Image", "characters", "bravelix", "walkF"),
-							AnimDirection.Forward), 
+							AnimDirection.Front), 
 			new DirectionalAnim(Path.Combine("Velbedor", "Image", "characters", "bravelix", "walkB"),
 							AnimDirection.Back), 
 			new DirectionalAnim(Path.Combine("Velbedor", "Image", "characters", "bravelix", "walkR"),
@@ -33,24 +34,24 @@ public class BravelixTemplate : SinglePlayerTemplate
 							AnimDirection.Left, true)};
 
 	/// <summary>
-	/// There is no Back sit animation; only Forward, Right and Left (Left reuses sitRAnim) are
+	/// There is no Back sit animation; only Front, Right and Left (Left reuses sitRAnim) are
 	/// given.
 	/// </summary>
 	public static DirectionalAnim[] sitAnims = new DirectionalAnim[]{
-		new DirectionalAnim(Path.Combine("bravelix", "sitFAnim"), AnimDirection.Forward), 
+		new DirectionalAnim(Path.Combine("bravelix", "sitFAnim"), AnimDirection.Front), 
 			new DirectionalAnim(Path.Combine("bravelix", "sitRAnim"), AnimDirection.Right), 
 			new DirectionalAnim(Path.Combine("bravelix", "sitRAnim"), AnimDirection.Left, true)};
 
 	public static DirectionalAnim answerPhoneL = new DirectionalAnim(Path.Combine("bravelix", "phoneLAnim"), AnimDirection.Left);
 
 	public static DirectionalAnim sleepAnim = new DirectionalAnim(Path.Combine("bravelix", "sleepAnim"),
-		AnimDirection.Forward);
+		AnimDirection.Front);
 
 	public static DirectionalAnim youngStandBAnim = new DirectionalAnim(Path.Combine("bravelix", "youngStandBAnim"),
 		AnimDirection.Back);
 
 	public static DirectionalAnim hugMeganAnim = new DirectionalAnim(Path.Combine("bravelix", "hugMeganAnim"),
-		AnimDirection.Forward);
+		AnimDirection.Front);
 
 	public static SoundEffectContent frontDoorSound = null;
 
@@ -73,6 +74,20 @@ public class BravelixTemplate : SinglePlayerTemplate
 	public static SoundEffectContent munchSound = null;
 
 	public static SoundEffectContent engineSound = null;
+
+	public static SoundEffectContent gotItemSound = null;
+
+	public static SoundEffectContent foundItemSound = null;
+
+	/// <summary>
+	/// Song name of the music that goes with the battle a house scene has just started.
+	/// </summary>
+	public static string backgroundMusic = null;
+
+	/// <summary>
+	/// The Engadget tutorial script queued for the next time the house scene sets one up.
+	/// </summary>
+	public static IEnumerable<int> engadgeTutorial = null;
 
 	/// <summary>
 	/// Shared volume for every footstep keyframe set in the constructor.
@@ -164,9 +179,9 @@ public class BravelixTemplate : SinglePlayerTemplate
 				Bravelix.progress == Bravelix.StoryProgress.EighthNightOver)
 				Acquire(ref sleepAnim);
 
-			if((Bravelix.progress >= Bravelix.StoryProgress.CalledDaveDay3 &&
-				Bravelix.progress < Bravelix.StoryProgress.DaveOutFrontDay4) ||
-				(Bravelix.progress >= Bravelix.StoryProgress.DaveMeganTalk &&
+			if((Bravelix.progress >= Bravelix.StoryProgress.CalledDaveDay4 &&
+				Bravelix.progress < Bravelix.StoryProgress.AtJumbomart1) ||
+				(Bravelix.progress >= Bravelix.StoryProgress.HadDaveMeganTalk &&
 				Bravelix.progress < Bravelix.StoryProgress.DaveOutFrontDay8))
 				Acquire(ref hugMeganAnim);
 		}
@@ -175,6 +190,8 @@ public class BravelixTemplate : SinglePlayerTemplate
 			Acquire(ref jumboEntranceSound, "jumboDoors1");
 			Acquire(ref jumboBackdoorSound, "jumboBackDoor1");
 			Acquire(ref munchSound, "munch1");
+			Acquire(ref gotItemSound, "gotItem1");
+			Acquire(ref foundItemSound, "foundItem1");
 		}
 		else if(SpawnTemplate.IsLoadingMap("daveCar"))
 		{
@@ -209,6 +226,8 @@ public class BravelixTemplate : SinglePlayerTemplate
 		Release(ref youngStandBAnim);
 		Release(ref sleepAnim);
 		Release(ref answerPhoneL);
+		Release(ref foundItemSound);
+		Release(ref gotItemSound);
 		Release(ref engineSound);
 		Release(ref munchSound);
 		Release(ref jumboBackdoorSound);

@@ -13,20 +13,20 @@ namespace TheGame
 		public static Locomotion.DirectionalAnim[] layer0PartialSet = new Locomotion.DirectionalAnim[]
 		{
 			new Locomotion.DirectionalAnim(
-				Path.Combine("chariot", "layer0FLAnim"), Locomotion.AnimDirection.FL,
+				Path.Combine("chariot", "layer0FLAnim"), Locomotion.AnimDirection.FrontLeft,
 			false, false),
 			new Locomotion.DirectionalAnim(
-				Path.Combine("chariot", "layer0FLAnim"), Locomotion.AnimDirection.FR,
+				Path.Combine("chariot", "layer0FLAnim"), Locomotion.AnimDirection.FrontRight,
 			true, false)
 		};
 
 		public static Locomotion.DirectionalAnim[] layer1PartialSet = new Locomotion.DirectionalAnim[]
 		{
 			new Locomotion.DirectionalAnim(
-				Path.Combine("chariot", "layer1FLAnim"), Locomotion.AnimDirection.FL,
+				Path.Combine("chariot", "layer1FLAnim"), Locomotion.AnimDirection.FrontLeft,
 			false, false),
 			new Locomotion.DirectionalAnim(
-				Path.Combine("chariot", "layer1FLAnim"), Locomotion.AnimDirection.FR,
+				Path.Combine("chariot", "layer1FLAnim"), Locomotion.AnimDirection.FrontRight,
 			true, false)
 		};
 

@@ -288,7 +288,7 @@ namespace TheGame
 
 						// Flowers that were not acquired or are dead always load with zero health,
 						// whatever was saved.
-						if (flower.status == GardenFlower.Status.NotAcquired || flower.status == GardenFlower.Status.Dead)
+						if (flower.status == GardenFlower.Status.Unaquired || flower.status == GardenFlower.Status.Dead)
 						{
 							flower.health = 0;
 						}
@@ -340,8 +340,8 @@ namespace TheGame
 			List<FlowerSaveInfo> infos = new List<FlowerSaveInfo>();
 			foreach (GardenFlower flower in TheGarden.allFlowers)
 			{
-                // Relies on the enum order: only statuses after NotAcquired are written out.
-                if (flower.status > GardenFlower.Status.NotAcquired)
+                // Relies on the enum order: only statuses after Unaquired are written out.
+                if (flower.status > GardenFlower.Status.Unaquired)
 				{
 					FlowerSaveInfo info = new FlowerSaveInfo();
 					info.species = flower.species;

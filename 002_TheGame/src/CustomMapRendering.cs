@@ -164,7 +164,7 @@ namespace TheGame {
 					float time = (t / cycleLength + (float)random.NextDouble());
 					// Keeps only the fractional part, so time runs from 0 to 1 over each 6-second
 					// cycle.
-					time = time - TheMath.FloatToInt(time, FloatToIntConversion.FLOOR);
+					time = time - TheMath.FloatToInt(time, FloatToIntConversion.Floor);
 
 					// Layer 0 stays fully visible and does not grow. The other layers fade in and
 					// out as sin(0..π) across their cycle.
@@ -178,7 +178,7 @@ namespace TheGame {
 					float scale2 = i == 0 ? 1f : 0.75f + time*time*0.5f;
 
 					// Clamped so that time near 1 cannot index one frame past the end.
-					int f = TheMath.Limit(TheMath.FloatToInt(time * part.defaultWiggle.FrameCount, FloatToIntConversion.FLOOR), 0, part.defaultWiggle.FrameCount-1);
+					int f = TheMath.Limit(TheMath.FloatToInt(time * part.defaultWiggle.FrameCount, FloatToIntConversion.Floor), 0, part.defaultWiggle.FrameCount-1);
 					// fade2 is the progress within the current frame. The two draws below
 					// crossfade frame f into f+1 by this amount.
 					float fade2 = (time - f*frameSize) / frameSize;
@@ -205,7 +205,7 @@ namespace TheGame {
 				// Negative time scrolls the sky one way, with one full texture loop every 600
 				// seconds.
 				float frac = (float)(-Game.CurrentTime/loopTime);
-				frac -= TheMath.FloatToInt(frac, FloatToIntConversion.FLOOR);
+				frac -= TheMath.FloatToInt(frac, FloatToIntConversion.Floor);
 				frac = TheMath.Limit(frac, 0, 1);
 				float texX = frac * texBounds.Width;
 
@@ -261,12 +261,12 @@ namespace TheGame {
 
 				float frac = scrollSpeedPixelsPerSecond / texBounds.Height;
 				frac = (float)(-pavementScrollTime*frac);
-				frac -= TheMath.FloatToInt(frac, FloatToIntConversion.FLOOR);
+				frac -= TheMath.FloatToInt(frac, FloatToIntConversion.Floor);
 				frac = TheMath.Limit(frac, 0, 1);
 
 				// The offset snaps to 30 steps per loop, so the road moves in discrete jumps
 				// instead of smoothly.
-				frac = ((float)TheMath.FloatToInt(frac*30f, FloatToIntConversion.FLOOR))/30f;
+				frac = ((float)TheMath.FloatToInt(frac*30f, FloatToIntConversion.Floor))/30f;
 
 				float texY = frac * texBounds.Height;
 
@@ -306,7 +306,7 @@ namespace TheGame {
 				Vector2 offset = new Vector2((float)(4d*shakeLevel*Math.Cos(pavementScrollTime*700d)), (float)(2d*shakeLevel*Math.Sin(pavementScrollTime*300d)));
 				// Drawn with no shadow whatever shadowMode is passed in, so the shadow does not
 				// shake.
-				part.defaultWiggle.DrawFrameInWorld(frameIndex, screenOrigin + offset, scale, Color.White, fade, planeNormal, planeDist, flipX, flipY, true, IsoRender.ShadowMode.None);
+				part.defaultWiggle.DrawFrameInWorld(frameIndex, screenOrigin + offset, scale, Color.White, fade, planeNormal, planeDist, flipX, flipY, true, IsoRender.ShadowMode.FullyLit);
 			}
 		}
 

@@ -22,7 +22,7 @@ namespace TheGame
 
         public static DirectionalAnim[] standSet = new DirectionalAnim[]
         {
-            new DirectionalAnim(Path.Combine("ryan", "standBAnim"), AnimDirection.Down, false, false)
+            new DirectionalAnim(Path.Combine("ryan", "standBAnim"), AnimDirection.Front, false, false)
         };
 
         public override void SetupForSpawn(Dude dude)

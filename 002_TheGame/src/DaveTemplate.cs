@@ -10,12 +10,12 @@ namespace TheGame {
 	public class DaveTemplate : Clunky.NonPlayerDudeTemplate {
 
 		public static DirectionalAnim[] reposeSet = {
-			new DirectionalAnim(Path.Combine("dave", "reposeRAnim"), AnimDirection.R, false, false),
-			new DirectionalAnim(Path.Combine("dave", "reposeRAnim"), AnimDirection.L, true, false),
+			new DirectionalAnim(Path.Combine("dave", "reposeRAnim"), AnimDirection.Right, false, false),
+			new DirectionalAnim(Path.Combine("dave", "reposeRAnim"), AnimDirection.Left, true, false),
 		};
 
 		public static DirectionalAnim[] sitSet = {
-			new DirectionalAnim(Path.Combine("dave", "sitFAnim"), AnimDirection.F, false, false),
+			new DirectionalAnim(Path.Combine("dave", "sitFAnim"), AnimDirection.Front, false, false),
 		};
 
 		public static SoundEffectContent fartSound = null;

@@ -6,7 +6,7 @@ using static Clunky.Locomotion;
 namespace TheGame {
 	public class DeanTemplate : Clunky.NonPlayerDudeTemplate {
 
-		public static DirectionalAnim sitF = new DirectionalAnim(Path.Combine("dean", "sitFAnim"), AnimDirection.F, false, false);
+		public static DirectionalAnim sitF = new DirectionalAnim(Path.Combine("dean", "sitFAnim"), AnimDirection.Front, false, false);
 
 		public class Talk : Talky {
 			public override void OnInteract(Player player) {

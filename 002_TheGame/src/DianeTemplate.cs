@@ -35,7 +35,7 @@ namespace TheGame
 
         public static DirectionalAnim[] standSet = new DirectionalAnim[]
             {
-                new DirectionalAnim(Path.Combine("diane","mopFLAnim"),AnimDirection.DL,false,false)
+                new DirectionalAnim(Path.Combine("diane","mopFLAnim"),AnimDirection.FrontLeft,false,false)
             };
 
         #endregion

@@ -227,14 +227,14 @@ namespace TheGame
 					// Release speed of 10 units per second or more flings the wheel; e.g. speed 14
 					// rounds to a spin of 1.
 					float slideSign = dragSlideSpeed * 0.1f;
-					int slide = TheMath.FloatToInt (slideSign, FloatToIntConversion.ROUND);
+					int slide = TheMath.FloatToInt (slideSign, FloatToIntConversion.Round);
 
 					if (slide != 0) {
 						gs.Spin (slide);
 					} else {
 						// A slow release snaps to the nearer slot: offset beyond half moves one
 						// glyph, otherwise it eases back.
-						gs.velocity = TheMath.FloatToInt (gs.offset, FloatToIntConversion.ROUND);
+						gs.velocity = TheMath.FloatToInt (gs.offset, FloatToIntConversion.Round);
 					}
 
 					dragSlideAmount = 0;

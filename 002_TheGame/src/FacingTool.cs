@@ -76,7 +76,7 @@ namespace TheGame
 			IntVector2 position = holdAtTimerEnd ? Fighty.GetTurnTransition().finalStates.FirstOrDefault((Fighter.TurnState s) => s.fighter == Fighty.selectedFighter).position : Fighty.selectedFighter.state.position;
 			position = Hexy.SnapToHexCenter(position);
 
-			IntVector2 destination = FightyUI.GetMouseHex().GetXy();
+			IntVector2 destination = FightyUI.GetMouseHex(0).GetXy();
 
 			bool isMouseOverGrid = FightyUI.theUI.IsMouseOver && !FightyUI.theUI.IsMouseOverDescendant;
 

@@ -117,9 +117,9 @@ namespace TheGame
                 {
                     // A diff of 0 is tagged as a loss, which matches IsGood being false for 0.
                     if (diff <= 0)
-                        return meter == Fighter.StateMeter.HP ? EffectTag.HpDown : EffectTag.SpDown;
+                        return meter == Fighter.StateMeter.Hp ? EffectTag.HpDown : EffectTag.SpDown;
                     else
-                        return meter == Fighter.StateMeter.HP ? EffectTag.HpUp : EffectTag.SpUp;
+                        return meter == Fighter.StateMeter.Hp ? EffectTag.HpUp : EffectTag.SpUp;
 
                 }
             }
@@ -270,9 +270,9 @@ namespace TheGame
                 get
                 {
                     if (diff <= 0)
-                        return meter == Fighter.StateMeter.HP ? EffectTag.HpDown : EffectTag.SpDown;
+                        return meter == Fighter.StateMeter.Hp ? EffectTag.HpDown : EffectTag.SpDown;
                     else
-                        return meter == Fighter.StateMeter.HP ? EffectTag.HpUp : EffectTag.SpUp;
+                        return meter == Fighter.StateMeter.Hp ? EffectTag.HpUp : EffectTag.SpUp;
 
                 }
             }
@@ -541,9 +541,9 @@ namespace TheGame
                 get
                 {
                     if (diff <= 0)
-                        return meter == Fighter.StateMeter.HP ? EffectTag.HpDown : EffectTag.SpDown;
+                        return meter == Fighter.StateMeter.Hp ? EffectTag.HpDown : EffectTag.SpDown;
                     else
-                        return meter == Fighter.StateMeter.HP ? EffectTag.HpUp : EffectTag.SpUp;
+                        return meter == Fighter.StateMeter.Hp ? EffectTag.HpUp : EffectTag.SpUp;
 
                 }
             }

@@ -246,7 +246,7 @@ namespace TheGame
             /// <summary>
             /// Every meter other than HP, including stamina, is tagged SpUp or SpDown.
             /// </summary>
-            public override EffectTag Tag { get { if (meter == Fighter.StateMeter.HP) { if (diff > 0) return EffectTag.HpUp; else return EffectTag.HpDown; } else { if (diff > 0) return EffectTag.SpUp; else return EffectTag.SpDown; } } }
+            public override EffectTag Tag { get { if (meter == Fighter.StateMeter.Hp) { if (diff > 0) return EffectTag.HpUp; else return EffectTag.HpDown; } else { if (diff > 0) return EffectTag.SpUp; else return EffectTag.SpDown; } } }
 
 
             public override void OnAttacking(EffectInstance inst, FightMove.AttackEffect atk, Fighter.TurnState sourceState, Fighter.TurnState targetState, Fighty.TurnTransition turnTransition)
@@ -299,7 +299,7 @@ namespace TheGame
             /// The Tag follows the sign of diff on the target, not whether the effect is good for
             /// the holder.
             /// </summary>
-            public override EffectTag Tag { get { if (meter == Fighter.StateMeter.HP) { if (diff > 0) return EffectTag.HpUp; else return EffectTag.HpDown; } else { if (diff > 0) return EffectTag.SpUp; else return EffectTag.SpDown; } } }
+            public override EffectTag Tag { get { if (meter == Fighter.StateMeter.Hp) { if (diff > 0) return EffectTag.HpUp; else return EffectTag.HpDown; } else { if (diff > 0) return EffectTag.SpUp; else return EffectTag.SpDown; } } }
 
 
             public override void OnAttacking(EffectInstance inst, FightMove.AttackEffect atk, Fighter.TurnState sourceState, Fighter.TurnState targetState, Fighty.TurnTransition turnTransition)
@@ -346,7 +346,7 @@ namespace TheGame
             {
                 get
                 {
-                    if (meter == Fighter.StateMeter.HP)
+                    if (meter == Fighter.StateMeter.Hp)
                     {
                         if (diff > 0) return EffectTag.HpUp; else return EffectTag.HpDown;
                     }
@@ -410,7 +410,7 @@ namespace TheGame
             {
                 get
                 {
-                    if (meter == Fighter.StateMeter.HP)
+                    if (meter == Fighter.StateMeter.Hp)
                     {
                         if (diff > 0) return EffectTag.HpUp; else return EffectTag.HpDown;
                     }
@@ -471,7 +471,7 @@ namespace TheGame
             {
                 get
                 {
-                    if (meter == Fighter.StateMeter.HP)
+                    if (meter == Fighter.StateMeter.Hp)
                     {
                         if (diff > 0) return EffectTag.HpUp; else return EffectTag.HpDown;
                     }
@@ -533,7 +533,7 @@ namespace TheGame
             {
                 get
                 {
-                    if (meter == Fighter.StateMeter.HP)
+                    if (meter == Fighter.StateMeter.Hp)
                     {
                         if (diff > 0) return EffectTag.HpUp; else return EffectTag.HpDown;
                     }

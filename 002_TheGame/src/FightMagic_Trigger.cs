@@ -32,7 +32,7 @@ namespace TheGame {
 			public override bool IsGood { get { return diff < 0; } }
 			public override EffectTag Tag {
 				get {
-					if (meter == Fighter.StateMeter.Health) {
+					if (meter == Fighter.StateMeter.Hp) {
 						if (diff > 0) return EffectTag.HpUp;
 						else return EffectTag.HpDown;
 					}

@@ -80,6 +80,16 @@ public class Fighter
     Stamina,
     
   }
+  
+  // Sprite layers of a grapple, back to front. The holder's and the held fighter's layers are
+  // drawn interleaved; FighterContent.numGrappleLayers gives the number of layers.
+  public enum GrabLayer
+  {
+    Bottom,
+    Under,
+    Over,
+    Top,
+  }
 
   public class TurnState
   {

@@ -1243,7 +1243,7 @@ namespace TheGame
                         break;
 
                     // stop if there's an environment
-                    if (Fighty.theField.hexMap[c.X, c.Y] != FightField.HexTile.Empty)
+                    if (Fighty.theField.hexMap[c.X, c.Y] != FightField.HexTile.Open)
                         break;
 
                     byte alignStatus = validHexMap[c.X, c.Y];
@@ -1435,7 +1435,7 @@ namespace TheGame
             // on the field as well as around walls and fighters.
             foreach (FightMagic.Trigger trigger in FightMagic.triggers)
             {
-                trigger.PaintArea(checkMap);
+                trigger.PaintArea(checkMap, 0);
             }
 
             var firstKnownNode = new PathFindNode(startPos, null, 0, estimatorDelegate(startPos));

@@ -729,7 +729,7 @@ namespace TheGame
         public static bool IsValidTargetOf(Fighter potentialTarget, Fighter targeter, Fighter.TargetMode targetMode)
         {
             if (targeter == null) return false; else if (potentialTarget == null) return false;
-            if (targetMode == Fighter.TargetMode.Manual) return false;
+            if (targetMode == Fighter.TargetMode.ManualFacing) return false;
 
             if (potentialTarget.state.pose == Fighter.Pose.KOed) return false;
             if (potentialTarget.state.isOffBoard) return false;
@@ -947,7 +947,7 @@ namespace TheGame
 					{
                         // maintain the current move and advance
                         f.state.moveTurnIndex++;
-                        if (previousMove.Step(f, tt) != FightMove.StepResult.KeepMove)
+                        if (previousMove.Step(f, tt) != FightMove.StepResult.InProgress)
                         {
                             // we're done
                             f.state.move = null;
@@ -990,7 +990,7 @@ namespace TheGame
             }
             if (!isMatchOver && !foundStandingEnemy) // if nobody on the enemy team is left standing
             {
-                if (currentScenario.winMotivation > 0) Bravelix.AddMotivation(currentScenario.winMotivation);
+                if (currentScenario.winMotivation > 0) Bravelix.AddMotivation(currentScenario.winMotivation, null);
 
                 TheGame.FightGameState.SaveOnFightWin(currentScenario);
 

@@ -344,8 +344,8 @@ public static class FightyDraw
 
 			// Icons are laid out on an ellipse starting at -30 degrees and stepping 40 degrees per
 			// icon; the vertical radius is half the horizontal one.
-			float at						= -TheMath.Pi * (1.0f / 6.0f);
-			float dat						=  TheMath.Pi * (2.0f / 9.0f);
+			float at						= -(float)Math.PI * (1.0f / 6.0f);
+			float dat						=  (float)Math.PI * (2.0f / 9.0f);
 
 			float zoomOutDistance			= 0.4f * Camera.TileXAxisScreen.X * Hexy.hexWidthTiles * 0.5f * Camera.Zoom;
 
@@ -445,7 +445,7 @@ public static class FightyDraw
 
 		if(!hasMouseOverObject && FightGameState.Instance.IsTopState && !FightyUI.theUI.IsMouseOverDescendant)
 		{
-			IntVector2 mouseHex		= FightyUI.GetMouseHex().GetXy();
+			IntVector2 mouseHex		= FightyUI.GetMouseHex(0).GetXy();
 
 			Fighter.TurnState[] states;
 			// Picks the states matching what is shown: the start positions before the midpoint of
@@ -1374,14 +1374,14 @@ public static class FightyDraw
 			float		rad0		= (float) Math.Atan2(facing0.Y, facing0.X);
 			float		rad1		= (float) Math.Atan2(facing1.Y, facing1.X);
 			// The angle difference is wrapped into -pi..pi so the turn takes the short way round.
-			if((rad1 - rad0) > TheMath.Pi)
-				rad1					-= TheMath.Pi * 2;
-			else if((rad1 - rad0) < -TheMath.Pi)
-				rad1					+= TheMath.Pi * 2;
+			if((rad1 - rad0) > (float)Math.PI)
+				rad1					-= (float)Math.PI * 2;
+			else if((rad1 - rad0) < -(float)Math.PI)
+				rad1					+= (float)Math.PI * 2;
 
 			float	fidget				= TheMath.Limit((t - faceT0) / (faceT1 - faceT0), 0, 1);
 			// Cosine easing gives the turn a slow start and a slow end.
-			fidget						= 0.5f - 0.5f * (float) Math.Cos(fidget * TheMath.Pi);
+			fidget						= 0.5f - 0.5f * (float) Math.Cos(fidget * (float)Math.PI);
 			float	rad					= TheMath.Lerp(rad0, rad1, fidget);
 
 			ghost.facing				= new Vector2((float) Math.Cos(rad), (float) Math.Sin(rad));

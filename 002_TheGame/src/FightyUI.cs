@@ -407,7 +407,7 @@ public static class FightyUI
 		endButt = CreateCommandButton ("Continue Game", OnClickEndFight, null, endTurnIcon);
 
 		pageSelector = new GUIList ();
-		pageSelector.align = GUIList.LayoutAlign.TopLeft;
+		pageSelector.align = GUIList.LayoutAlign.LeftToRight;
 		pageSelector.getToolTip = delegate {
 			return "View additional options.";
 		};
@@ -671,7 +671,7 @@ public static class FightyUI
 
 		selectionSwitcher.LocalBounds = new FloatRectangle (.94f, 0, .07f, .06f);
 		selectionSwitcher.localLayer = .5f;
-		selectionSwitcher.align = GUIList.LayoutAlign.TopLeft;
+		selectionSwitcher.align = GUIList.LayoutAlign.LeftToRight;
 
 		float labelTop = .05f;
 		float frameTop = .1f;
@@ -694,14 +694,14 @@ public static class FightyUI
 
 		float cmdHeight = (float)commandIconScreenSize / (float)TheGraphics.ViewportBounds.Height;
 		float cmdListMargin = .05f;
-		cmdList.align = GUIList.LayoutAlign.TopCenter;
+		cmdList.align = GUIList.LayoutAlign.TopToBottom;
 		// cmdList is a child of the braid, so its height is divided by the braid's local height.
 		// The result is one icon row.
 		cmdList.LocalBounds = new FloatRectangle (cmdListMargin, cmdListTop, 1 - 2 * cmdListMargin, cmdHeight / braidImage.LocalBounds.Height);
 		cmdList.fitInside = false;
 		cmdList.localLayer = .5f;
 
-		enemyList.align = GUIList.LayoutAlign.TopRight;
+		enemyList.align = GUIList.LayoutAlign.RightToLeft;
 		enemyList.fitInside = false;
 
 		float iconWidth = .05f * (1 - 2 * marginRatioX);
@@ -714,7 +714,7 @@ public static class FightyUI
 		enemyList.LocalBounds = new FloatRectangle (1 - iconWidth - marginRatioX, marginRatioY, iconWidth, iconHeight);
 		enemyList.localLayer = .51f;
 
-		partyList.align = GUIList.LayoutAlign.TopLeft;
+		partyList.align = GUIList.LayoutAlign.LeftToRight;
 		partyList.fitInside = false;
 		// The party row is placed one icon in from the left margin. RefreshPartyList later
 		// re-centres it under the braid.
@@ -2928,7 +2928,7 @@ public static class FightyUI
 				int numSpecials = specials.Count;
 				int specialsPerPage = 7;
 				// Ceiling: 7 specials gives 1 page, 8 gives 2.
-				int numPages = TheMath.FloatToInt ((float)numSpecials / (float)specialsPerPage, FloatToIntConversion.Ceiling);
+				int numPages = TheMath.FloatToInt ((float)numSpecials / (float)specialsPerPage, FloatToIntConversion.Ceil);
 
 				magicPageIndex = prevMagicPageIndex;
 

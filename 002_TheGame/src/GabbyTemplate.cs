@@ -34,7 +34,7 @@ namespace TheGame
 			{
 				"gabby",
 				"standBLAnim"
-			}), AnimDirection.DownLeft, false, false)
+			}), AnimDirection.FrontLeft, false, false)
 		};
 	}
 }

@@ -401,14 +401,14 @@ namespace TheGame
             float squareSize = (float)FightyUI.commandIconScreenSize / (float)TheGraphics.ViewportBounds.Height;
             
             float cmdListY = 0.075f;
-            cmdList.align = GUIList.LayoutAlign.Bottom;
+            cmdList.align = GUIList.LayoutAlign.TopToBottom;
             // The list starts at frameBottom and is one icon tall; the x inset of 0.075 on each
             // side gives a width of 1 - 0.15 = 0.85.
             cmdList.LocalBounds = new FloatRectangle(cmdListY, frameBottom, 1 - cmdListY * 2, squareSize / braidImage.LocalBounds.Height);
             cmdList.fitInside = false;
             cmdList.localLayer = 0.5f;
 
-            inventoryList.align = GUIList.LayoutAlign.Left;
+            inventoryList.align = GUIList.LayoutAlign.RightToLeft;
             inventoryList.LocalBounds = new FloatRectangle(0.97f, 0.95f, 0.03f, 0.05f);
             inventoryList.fitInside = false;
 
@@ -497,7 +497,7 @@ namespace TheGame
                         // to this screen.
                         if (GardenGameState.Instance.IsTopState && Game.HasFocus)
                         {
-                            IntVector3 hexCenter = FightyUI.GetMouseHex();
+                            IntVector3 hexCenter = FightyUI.GetMouseHex(0);
                             // Turns the hovered hex into the row and column indices of the
                             // occupied map, using the same bounds so they index layout directly.
                             IntVector2 coords = Hexy.GetHexMapCoords(hexCenter.GetXy(), bounds); // using consistent column and rows as bounds, but also row-column coords as position
@@ -755,8 +755,8 @@ namespace TheGame
                         else
                         {
                             // Health is shown only once the flower has grown past the Seed status;
-                            // this relies on the enum order of GardenFlowerStatus.
-                            if(TheGarden.selectedFlower.status > GardenFlowerStatus.Seed)
+                            // this relies on the enum order of GardenFlower.Status.
+                            if(TheGarden.selectedFlower.status > GardenFlower.Status.Seed)
                             {
                                 healthLabel.text = "Health: " + TheGarden.selectedFlower.HealthText;
                                 cmdList.Adopt(healthLabel);
@@ -785,7 +785,7 @@ namespace TheGame
                 case CommandPage.Info:
                     if(TheGarden.selectedFlower != null && !TheGarden.selectedFlower.IsWeed)
                     {
-                        if(TheGarden.selectedFlower.status > GardenFlowerStatus.Seed)
+                        if(TheGarden.selectedFlower.status > GardenFlower.Status.Seed)
                         {
                             healthLabel.text = "Health: " + TheGarden.selectedFlower.HealthText;
                             cmdList.Adopt(healthLabel);
@@ -1066,7 +1066,7 @@ namespace TheGame
             inventoryList.Adopt(waterCanButt);
             foreach(GardenFlower flower in TheGarden.allFlowers)
             {
-                if(flower.status != GardenFlowerStatus.Unseen && !flower.isBuried)
+                if(flower.status != GardenFlower.Status.Unaquired && !flower.isBuried)
                 {
                     flower.inventoryButtonIcon.image = flower.CurrentImage;
                     inventoryList.Adopt(flower.inventoryButton);
@@ -1218,7 +1218,7 @@ namespace TheGame
                 // Plants only on an empty hex; clicking an existing flower selects it instead.
                 if(TheGarden.CanPlant(TheGarden.selectedFlower) && TheGarden.mouseOverFlower == null)
                 {
-                    IntVector2 hexCoords = FightyUI.GetMouseHex().GetXy();
+                    IntVector2 hexCoords = FightyUI.GetMouseHex(0).GetXy();
                     bool isValid = TheGarden.PlantFlower(TheGarden.selectedFlower, hexCoords);
                     if(isValid)
                     {

@@ -13,12 +13,12 @@ namespace TheGame
 	{
 		public static Locomotion.DirectionalAnim[] emptyChairSet = new Locomotion.DirectionalAnim[]
 		{
-			new Locomotion.DirectionalAnim(Path.Combine("chair", "chairFAnim"), Locomotion.AnimDirection.S),
-			new Locomotion.DirectionalAnim(Path.Combine("chair", "chairBAnim"), Locomotion.AnimDirection.N),
+			new Locomotion.DirectionalAnim(Path.Combine("chair", "chairFAnim"), Locomotion.AnimDirection.Front),
+			new Locomotion.DirectionalAnim(Path.Combine("chair", "chairBAnim"), Locomotion.AnimDirection.Back),
 		};
 		public static Locomotion.DirectionalAnim[] bravelixSitSet = new Locomotion.DirectionalAnim[]
 		{
-			new Locomotion.DirectionalAnim(Path.Combine("bravelix", "computerSitBAnim"), Locomotion.AnimDirection.N),
+			new Locomotion.DirectionalAnim(Path.Combine("bravelix", "computerSitBAnim"), Locomotion.AnimDirection.Back),
 		};
 
 		public override void AcquireAssets()
@@ -81,7 +81,7 @@ namespace TheGame
 			base.OnSpawn(spawnPoint);
 			Player.interacties.Add(this);
 			// A new chair starts empty and facing north.
-			this.PlayAnimation(Locomotion.GetDirectionalAnim(GarysChairTemplate.emptyChairSet, Locomotion.AnimDirection.N).anim, LoopMode.Once);
+			this.PlayAnimation(Locomotion.GetDirectionalAnim(GarysChairTemplate.emptyChairSet, Locomotion.AnimDirection.Back).anim, LoopMode.NoLoop);
 		}
 
 		public override void OnDespawn()
@@ -146,10 +146,10 @@ namespace TheGame
 			player.CutToFadeValue(1f);
 			player.SetInteractingWith(this);
 			Script.LockPlayerMovement();
-			this.PlayAnimation(Locomotion.GetDirectionalAnim(GarysChairTemplate.emptyChairSet, Locomotion.AnimDirection.S).anim, LoopMode.PingPongLoop);
+			this.PlayAnimation(Locomotion.GetDirectionalAnim(GarysChairTemplate.emptyChairSet, Locomotion.AnimDirection.Front).anim, LoopMode.Loop);
 			// Facing front, the hero is drawn by their own sitting animation. A draw plane just in
 			// front of the chair's keeps the hero above it.
-			player.PlayAnimation(Locomotion.GetDirectionalAnim(BravelixTemplate.sitAnims, Locomotion.AnimDirection.S).anim, LoopMode.PingPongLoop);
+			player.PlayAnimation(Locomotion.GetDirectionalAnim(BravelixTemplate.sitAnims, Locomotion.AnimDirection.Front).anim, LoopMode.Loop);
 			player.MapLayer = MapLayer;
 			player.Position = Position;
 			player.FaceDirection = new Vector2(0f, 1f);
@@ -170,7 +170,7 @@ namespace TheGame
 			player.CutToFadeValue(0f);
 			player.SetInteractingWith(this);
 			Script.LockPlayerMovement();
-			this.PlayAnimation(Locomotion.GetDirectionalAnim(GarysChairTemplate.bravelixSitSet, Locomotion.AnimDirection.N).anim, LoopMode.PingPongLoop);
+			this.PlayAnimation(Locomotion.GetDirectionalAnim(GarysChairTemplate.bravelixSitSet, Locomotion.AnimDirection.Back).anim, LoopMode.Loop);
 			player.MapLayer = MapLayer;
 			player.Position = Position;
 			player.FaceDirection = new Vector2(0f, 1f);
@@ -185,7 +185,7 @@ namespace TheGame
 				// The stand sound only plays if someone was actually seated.
 				Sound.Play(GarysChairTemplate.standSound);
 			}
-			this.PlayAnimation(Locomotion.GetDirectionalAnim(GarysChairTemplate.emptyChairSet, Locomotion.AnimDirection.N).anim, LoopMode.Once);
+			this.PlayAnimation(Locomotion.GetDirectionalAnim(GarysChairTemplate.emptyChairSet, Locomotion.AnimDirection.Back).anim, LoopMode.NoLoop);
 			Script.UnlockPlayerMovement();
 			Player player = Player.ThePlayer;
 			if (player != null)

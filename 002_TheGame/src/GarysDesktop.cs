@@ -88,7 +88,7 @@ namespace TheGame {
 		private void DrawRect( FloatRectangle rect, ref float yValue, Color color ) {
 			IsoRender.DrawSprite( GUI.blankTexture,
 				rect, GUI.blankTexture.Bounds, color,
-				Vector3.UnitY, yValue, IsoRender.ShadowMode.Box );
+				Vector3.UnitY, yValue, IsoRender.ShadowMode.FullyLit );
 			// Each drawn layer sits slightly further along Y so later rectangles draw over earlier
 			// ones.
 			yValue += 0.005f;
@@ -141,7 +141,7 @@ namespace TheGame {
 				// allow to play legend of the spear
 				List<Thing> talkers = new List<Thing>();
 				talkers.Add( player );
-				Dialog.FrameScene( talkers, altAngle: false );
+				Dialog.FrameScene( talkers );
 				int chosenIndex = -1;
 				Dialog.OfferUnspokenChoices( new string[] { "Play Legend of The Spear", "Nevermind" }, (int i)=>{ chosenIndex = i; } );
 				// Waits until the choice callback sets an index.

@@ -18,7 +18,7 @@ namespace TheGame
 			pocketIcons = new List<PocketIcon>();
 
 			guiList = new GUIList();
-			guiList.align = GUIList.LayoutAlign.Down;
+			guiList.align = GUIList.LayoutAlign.RightToLeft;
 			guiList.LocalBounds = new FloatRectangle(0.9f, 0.9f, 0.05f, 0.05f);
 			guiList.fitInside = false;
 			guiList.firstIsContainer = false;
@@ -54,7 +54,7 @@ namespace TheGame
 
 			statusList = new GUIList();
 			statusList.LocalBounds = new FloatRectangle(0.1f, 0.35f, 0.8f, 0.12f);
-			statusList.align = GUIList.LayoutAlign.Right;
+			statusList.align = GUIList.LayoutAlign.TopToBottom;
 			statusList.firstIsContainer = false;
 			statusList.fitInside = false;
 			statusPanel.Adopt(statusList);
@@ -142,8 +142,8 @@ namespace TheGame
 			songKeyIcon.SetLoadedInPocket(Bravelix.progress >= Bravelix.StoryProgress.GotSongKey && Winkali.progress < Winkali.StoryProgress.JumboRealLifeIntro);
 			// The egg is only carried outside real-life maps. The null check matters before any
 			// map is loaded.
-			augurEggIcon.SetLoadedInPocket(Map.theMap != null && !Bravelix.IsMapRealLife(Map.theMap.fileLocation) && Winkali.progress >= Winkali.StoryProgress.MetImberDragon);
-			kingToyIcon.SetLoadedInPocket(Bravelix.progress >= Bravelix.StoryProgress.GotKingToy && Winkali.progress < Winkali.StoryProgress.GotKingIngredient);
+			augurEggIcon.SetLoadedInPocket(Map.theMap != null && !Bravelix.IsMapRealLife(Map.theMap.fileLocation) && Winkali.progress >= Winkali.StoryProgress.GotAugerEgg);
+			kingToyIcon.SetLoadedInPocket(Bravelix.progress >= Bravelix.StoryProgress.FoundKingToy && Winkali.progress < Winkali.StoryProgress.RevealedKing);
 			RefreshMouseBlocker();
 			// The egg's assets also stay loaded on the market2 map, even when the icon is not in
 			// the pocket.

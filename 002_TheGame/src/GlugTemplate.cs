@@ -17,13 +17,13 @@ namespace TheGame
 
 		public static Locomotion.DirectionalAnim[] standAnims = new Locomotion.DirectionalAnim[]
 		{
-			new Locomotion.DirectionalAnim(Path.Combine("Wiggloni", "Image", "characters", "glug", "ready"), Locomotion.AnimDirection.E),
+			new Locomotion.DirectionalAnim(Path.Combine("Wiggloni", "Image", "characters", "glug", "ready"), Locomotion.AnimDirection.Right),
 		};
 
 		public static Locomotion.DirectionalAnim[] loungeAnims = new Locomotion.DirectionalAnim[]
 		{
-			new Locomotion.DirectionalAnim(Path.Combine("glug","loungeRAnim"), Locomotion.AnimDirection.NE),
-			new Locomotion.DirectionalAnim(Path.Combine("glug","loungeRAnim"), Locomotion.AnimDirection.SW, true),
+			new Locomotion.DirectionalAnim(Path.Combine("glug","loungeRAnim"), Locomotion.AnimDirection.BackRight),
+			new Locomotion.DirectionalAnim(Path.Combine("glug","loungeRAnim"), Locomotion.AnimDirection.FrontLeft, true),
 		};
 
 		public override void AcquireAssets()

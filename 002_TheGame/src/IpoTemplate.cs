@@ -8,33 +8,49 @@ public class IpoTemplate : Clunky.NonPlayerDudeTemplate {
     public static Clunky.Locomotion.DirectionalAnim[] standAnims = {
 	new Clunky.Locomotion.DirectionalAnim(
 	    System.IO.Path.Combine("ipo", "standFAnim"),
-	    Clunky.Locomotion.AnimDirection.S, false, false),
+	    Clunky.Locomotion.AnimDirection.Front, false, false),
 	new Clunky.Locomotion.DirectionalAnim(
 	    System.IO.Path.Combine("ipo", "standLAnim"),
-	    Clunky.Locomotion.AnimDirection.SW, false, false),
+	    Clunky.Locomotion.AnimDirection.FrontLeft, false, false),
 	new Clunky.Locomotion.DirectionalAnim(
 	    System.IO.Path.Combine("ipo", "standLAnim"),
-	    Clunky.Locomotion.AnimDirection.SE, true, false),
+	    Clunky.Locomotion.AnimDirection.FrontRight, true, false),
 	new Clunky.Locomotion.DirectionalAnim(
 	    System.IO.Path.Combine("ipo", "standBAnim"),
-	    Clunky.Locomotion.AnimDirection.N, false, false)
+	    Clunky.Locomotion.AnimDirection.Back, false, false)
     };
     public static Clunky.Locomotion.DirectionalAnim shroudF
 	= new Clunky.Locomotion.DirectionalAnim(
 	    System.IO.Path.Combine("ipo", "shroudStandFAnim"),
-	    Clunky.Locomotion.AnimDirection.S, false, false);
+	    Clunky.Locomotion.AnimDirection.Front, false, false);
     public static Clunky.Locomotion.DirectionalAnim shroudDisperse
 	= new Clunky.Locomotion.DirectionalAnim(
 	    System.IO.Path.Combine("ipo", "shroudDisperseAnim"),
-	    Clunky.Locomotion.AnimDirection.S, false, false);
+	    Clunky.Locomotion.AnimDirection.Front, false, false);
     public static Clunky.Locomotion.DirectionalAnim meganStandF
 	= new Clunky.Locomotion.DirectionalAnim(
 	    System.IO.Path.Combine("megan", "standFAnim"),
-	    Clunky.Locomotion.AnimDirection.S, false, false);
+	    Clunky.Locomotion.AnimDirection.Front, false, false);
+    public static Clunky.Locomotion.DirectionalAnim meganGoStraightAnim
+	= new Clunky.Locomotion.DirectionalAnim(
+	    System.IO.Path.Combine("ipo", "meganGoStraightAnim"),
+	    Clunky.Locomotion.AnimDirection.Front, false, false);
+    public static Clunky.Locomotion.DirectionalAnim meganGoBack
+	= new Clunky.Locomotion.DirectionalAnim(
+	    System.IO.Path.Combine("ipo", "meganGoBackAnim"),
+	    Clunky.Locomotion.AnimDirection.Front, false, false);
+    public static Clunky.Locomotion.DirectionalAnim singAnim
+	= new Clunky.Locomotion.DirectionalAnim(
+	    System.IO.Path.Combine("ipo", "singAnim"),
+	    Clunky.Locomotion.AnimDirection.Front, false, false);
     public static Clunky.SoundEffectContent revealSound = null;
 
     public override void AcquireAssets() {
 	base.AcquireAssets();
+	// The palace scenes play these at any stage, so they are loaded with the template.
+	base.Acquire(ref IpoTemplate.meganGoStraightAnim);
+	base.Acquire(ref IpoTemplate.meganGoBack);
+	base.Acquire(ref IpoTemplate.singAnim);
 	if(Winkali.progress < Winkali.StoryProgress.IpoToBedroom) {
 	    base.Acquire(ref IpoTemplate.shroudF);
 
@@ -46,7 +62,7 @@ public class IpoTemplate : Clunky.NonPlayerDudeTemplate {
 	    }
 	}
 	// Exact match, so this anim is loaded only during that single story step.
-	if(Winkali.progress == Winkali.StoryProgress.FinishedPrincessGuardFight) {
+	if(Winkali.progress == Winkali.StoryProgress.FinishedPrincessGuardFight1) {
 	    base.Acquire(ref IpoTemplate.meganStandF);
 	}
     }
@@ -58,6 +74,9 @@ public class IpoTemplate : Clunky.NonPlayerDudeTemplate {
 	base.Release(ref IpoTemplate.revealSound);
 	base.Release(ref IpoTemplate.shroudDisperse);
 	base.Release(ref IpoTemplate.shroudF);
+	base.Release(ref IpoTemplate.singAnim);
+	base.Release(ref IpoTemplate.meganGoBack);
+	base.Release(ref IpoTemplate.meganGoStraightAnim);
 	// Base assets are released last, mirroring AcquireAssets, which takes the base assets first.
 	base.ReleaseAssets();
     }

@@ -8,7 +8,7 @@ namespace TheGame {
 	public class JangLaTemplate : NonPlayerDudeTemplate {
 
 		public static DirectionalAnim[] standAnims = new DirectionalAnim[] {
-			new DirectionalAnim(Path.Combine("Velbedor", "Image", "characters", "jangla", "ready"), AnimDirection.U, false, false)
+			new DirectionalAnim(Path.Combine("Velbedor", "Image", "characters", "jangla", "ready"), AnimDirection.Back, false, false)
 		};
 
 		/// <summary>

@@ -6,16 +6,16 @@ using static Clunky.Locomotion;
 namespace TheGame {
 	public class JudeTemplate : Clunky.NonPlayerDudeTemplate {
 		public static DirectionalAnim[] standSet = new DirectionalAnim[] {
-			new DirectionalAnim(Path.Combine("jude", "standBLAnim"), AnimDirection.BL, false, false),
-			new DirectionalAnim(Path.Combine("jude", "standFAnim"), AnimDirection.F, false, false),
+			new DirectionalAnim(Path.Combine("jude", "standBLAnim"), AnimDirection.BackLeft, false, false),
+			new DirectionalAnim(Path.Combine("jude", "standFAnim"), AnimDirection.Front, false, false),
 		};
 
 		public static DirectionalAnim[] sitSet = new DirectionalAnim[] {
-			new DirectionalAnim(Path.Combine("jude", "sitFAnim"), AnimDirection.F, false, false),
+			new DirectionalAnim(Path.Combine("jude", "sitFAnim"), AnimDirection.Front, false, false),
 		};
 
 		public static DirectionalAnim seesawSit = 
-			new DirectionalAnim(Path.Combine("jude", "seesawSitLAnim"), AnimDirection.L, false, false);
+			new DirectionalAnim(Path.Combine("jude", "seesawSitLAnim"), AnimDirection.Left, false, false);
 
 		public override void AcquireAssets() {
 			base.AcquireAssets();

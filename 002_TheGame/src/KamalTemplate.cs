@@ -5,8 +5,8 @@ using System.IO;
 namespace TheGame {
 	public class KamalTemplate : NonPlayerDudeTemplate {
 		public static Locomotion.DirectionalAnim[] sitAnimSet = new Locomotion.DirectionalAnim[]{
-			new Locomotion.DirectionalAnim(Path.Combine("kamal", "sitRAnim"), Locomotion.AnimDirection.BackR, true, false ),
-			new Locomotion.DirectionalAnim(Path.Combine("kamal", "sitRAnim"), Locomotion.AnimDirection.BackL, false, false ),
+			new Locomotion.DirectionalAnim(Path.Combine("kamal", "sitRAnim"), Locomotion.AnimDirection.BackRight, true, false ),
+			new Locomotion.DirectionalAnim(Path.Combine("kamal", "sitRAnim"), Locomotion.AnimDirection.BackLeft, false, false ),
 		};
 
 		public KamalTemplate() : base(

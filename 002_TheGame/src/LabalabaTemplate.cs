@@ -39,12 +39,12 @@ namespace TheGame
 			{
 				"labalaba",
 				"sitRAnim"
-			}), AnimDirection.UpRight, true, false),
+			}), AnimDirection.Left, true, false),
 			new DirectionalAnim(Path.Combine(new string[]
 			{
 				"labalaba",
 				"sitRAnim"
-			}), AnimDirection.Down, false, false)
+			}), AnimDirection.Right, false, false)
 		};
 
 		public class Talk : Talky

@@ -30,7 +30,7 @@ namespace TheGame
 				return;
 			}
 
-			var theXY = FightyUI.GetMouseHex().GetXy();
+			var theXY = FightyUI.GetMouseHex(0).GetXy();
 			if (Hexy.IsWithinSteps(theXY, Fighty.selectedFighter.state.position, 3))
 			{
 				if (!Fighty.theField.DetectEnvironment(theXY))
@@ -56,7 +56,7 @@ namespace TheGame
 				IntVector2 theXY;
 				Color theColor;
 
-				IntVector3 xyz = FightyUI.GetMouseHex();
+				IntVector3 xyz = FightyUI.GetMouseHex(0);
 				theXY = xyz.GetXy();
 				theColor = new Color(0.66f, 0.66f, 0f);
 

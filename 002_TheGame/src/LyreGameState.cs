@@ -3,6 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.IO;
 using Clunky;
+using SoundState = Microsoft.Xna.Framework.Audio.SoundState;
 
 namespace TheGame
 {
@@ -19,7 +20,7 @@ namespace TheGame
 
 		public LyreGameState()
 		{
-			noteList.align = Clunky.GUIList.LayoutAlign.CENTER;
+			noteList.align = Clunky.GUIList.LayoutAlign.LeftToRight;
 			noteList.fitInside = true;
 			noteList.firstIsContainer = false;
 
@@ -93,7 +94,7 @@ namespace TheGame
 			// plays the harp scene only within the given story range.
 			inst.RegisterSequenceHandler(new int[] { 4, 2, 0, 3 }, delegate
 			{
-				if (Winkali.progress >= Winkali.StoryProgress.WyYueenTasksDone && Winkali.progress < Winkali.StoryProgress.HintAbtLyreSongName)
+				if (Winkali.progress >= Winkali.StoryProgress.DefeatedWyYueen && Winkali.progress < Winkali.StoryProgress.HintAbtLyreSongName)
 				{
 					Script.StartScript(ThePalaceLevel.PlayHarpScene());
 				}

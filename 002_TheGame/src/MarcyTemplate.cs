@@ -7,9 +7,9 @@ namespace TheGame
 	{
 		public static Locomotion.DirectionalAnim[] sitAnimSet = new Locomotion.DirectionalAnim[]
 		{
-			new Locomotion.DirectionalAnim(Path.Combine("marcy", "sitFAnim"), Locomotion.AnimDirection.S),
+			new Locomotion.DirectionalAnim(Path.Combine("marcy", "sitFAnim"), Locomotion.AnimDirection.Front),
 		};
-		public static Locomotion.DirectionalAnim sitL = new Locomotion.DirectionalAnim(Path.Combine("marcy", "sitLAnim"), Locomotion.AnimDirection.E);
+		public static Locomotion.DirectionalAnim sitL = new Locomotion.DirectionalAnim(Path.Combine("marcy", "sitLAnim"), Locomotion.AnimDirection.Right);
 
 		public override void AcquireAssets()
 		{
@@ -47,7 +47,7 @@ namespace TheGame
 				dude.EndInteract();
 				// The checks are ordered by story stage, so the first threshold not yet reached
 				// picks the conversation. Every stage leads to some talk.
-				if (Bravelix.progress < Bravelix.StoryProgress.MetWayne)
+				if (Bravelix.progress < Bravelix.StoryProgress.GotWayneTask)
 				{
 					Script.StartScript(TheJumbomart.MarcyConvo1(player, dude));
 				}

@@ -20,8 +20,8 @@ namespace TheGame
         /// </summary>
         public override bool ShouldSpawn { get => SpawnTemplate.IsLoadingMap("cemetery") || Bravelix.progress < Bravelix.StoryProgress.defeatedKing; }
 
-        public static DirectionalAnim standF = new DirectionalAnim(Path.Combine("megan", "standFAnim"), AnimDirection.Down, false, false);
-        public static DirectionalAnim sitF = new DirectionalAnim(Path.Combine("megan", "sitFAnim"), AnimDirection.Down, false, false);
+        public static DirectionalAnim standF = new DirectionalAnim(Path.Combine("megan", "standFAnim"), AnimDirection.Front, false, false);
+        public static DirectionalAnim sitF = new DirectionalAnim(Path.Combine("megan", "sitFAnim"), AnimDirection.Front, false, false);
         public static DirectionalAnim sitR = new DirectionalAnim(Path.Combine("megan", "sitRAnim"), AnimDirection.Right, false, false);
         public override void AcquireAssets()
         {

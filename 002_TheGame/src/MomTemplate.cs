@@ -12,19 +12,19 @@ namespace TheGame
         /// </summary>
         public static bool isMomAsleep = false;
         /// <summary>
-        /// Index order does not matter to callers, which look up entries by direction: U is the
-        /// breakfast-table pose and D is the couch pose.
+        /// Index order does not matter to callers, which look up entries by direction: Back is the
+        /// breakfast-table pose and Front is the couch pose.
         /// </summary>
         public static Locomotion.DirectionalAnim[] sitAnims = new Locomotion.DirectionalAnim[2]
         {
-           new Locomotion.DirectionalAnim(Path.Combine("lily","sitFAnim"), Locomotion.AnimDirection.U, false, false),
-           new Locomotion.DirectionalAnim(Path.Combine("lily","sitRAnim"), Locomotion.AnimDirection.D, false, false)
+           new Locomotion.DirectionalAnim(Path.Combine("lily","sitFAnim"), Locomotion.AnimDirection.Back, false, false),
+           new Locomotion.DirectionalAnim(Path.Combine("lily","sitRAnim"), Locomotion.AnimDirection.Front, false, false)
         };
         /// <summary>
         /// Not part of the base template's animation set, so this template acquires and releases it
         /// itself in AcquireAssets and ReleaseAssets.
         /// </summary>
-        public static Locomotion.DirectionalAnim sleepAnim = new Locomotion.DirectionalAnim(Path.Combine("lily", "sleepAnim"), Locomotion.AnimDirection.L, false, false);
+        public static Locomotion.DirectionalAnim sleepAnim = new Locomotion.DirectionalAnim(Path.Combine("lily", "sleepAnim"), Locomotion.AnimDirection.Left, false, false);
 
         /// <summary>
         /// -1 means the first-day talk has not reached an ending yet. 0 means Bravelix gave in after
@@ -99,14 +99,14 @@ namespace TheGame
                 {
                     // The exact start of day 2 and day 3 plays a scene from the house level
                     // instead of a Mom conversation.
-                    Script.StartScript(TheHouseLevel.HaveBreakfastScene(player, dude));
+                    Script.StartScript(TheHouseLevel.IsaacIntro(player, dude));
                     return;
                 }
                 if (Bravelix.progress < Bravelix.StoryProgress.ThirdDayStarted)
                 {
                     // Between the start of day 2 and watching Isaac, talking to her does nothing
                     // at all.
-                    if (Bravelix.progress >= Bravelix.StoryProgress.SecondDayWatchedIsaac)
+                    if (Bravelix.progress >= Bravelix.StoryProgress.MetIsaac)
                     {
                         Script.StartScript(MomDay2Convo(player, dude));
                     }
@@ -168,7 +168,7 @@ namespace TheGame
                 }
 
                 // Day 6
-                if (Bravelix.progress < Bravelix.StoryProgress.NinthDayStarted)
+                if (Bravelix.progress < Bravelix.StoryProgress.NinethDayStarted)
                 {
                     Script.StartScript(MomDay6PreWorkConvo(player, dude));
                     return;
@@ -185,7 +185,7 @@ namespace TheGame
                 }
 
                 // Day 7
-                if (Bravelix.progress < Bravelix.StoryProgress.ElevethDayStarted)
+                if (Bravelix.progress < Bravelix.StoryProgress.EleventhDayStarted)
                 {
                     Script.StartScript(MomDay7PreWorkConvo(player, dude));
                     return;
@@ -207,7 +207,7 @@ namespace TheGame
                         // Mom's line.
                         if (Bravelix.progress < Bravelix.StoryProgress.FifteenDayStarted)
                         {
-                            Script.StartScript(TheHouseLevel.GardeningScene2());
+                            Script.StartScript(TheHouseLevel.DoGardening2Scene());
                             return;
                         }
                         Script.StartScript(MomDay8PreGameConvo(player, dude));
@@ -316,13 +316,13 @@ namespace TheGame
             if (bravelixDay != null && Bravelix.progress < bravelixDay.readyToPlay)
             {
                 mom.TeleportToRefPoint(Map.GetRefPoint("Floor1", "TableSeat1"));
-                mom.PlayAnimation(Locomotion.GetDirectionalAnim(sitAnims, Locomotion.AnimDirection.U).anim, LoopMode.Loop);
+                mom.PlayAnimation(Locomotion.GetDirectionalAnim(sitAnims, Locomotion.AnimDirection.Back).anim, LoopMode.Loop);
                 return;
             }
 
             // Afternoon, sit in living room and relax
             mom.TeleportToRefPoint(Map.GetRefPoint("Floor1", "Couch1"));
-            mom.PlayAnimation(Locomotion.GetDirectionalAnim(sitAnims, Locomotion.AnimDirection.D).anim, LoopMode.Loop);
+            mom.PlayAnimation(Locomotion.GetDirectionalAnim(sitAnims, Locomotion.AnimDirection.Front).anim, LoopMode.Loop);
             // Keeps her drawn in front of the couch sprite while she sits on it.
             mom.SetCustomDrawPlaneInFrontOf("Floor1", "couch");
         }

@@ -7,16 +7,16 @@ namespace TheGame {
 	public class NeilTemplate : Clunky.NonPlayerDudeTemplate {
 
 		public static DirectionalAnim[] standSet = new DirectionalAnim[] {
-			new DirectionalAnim(Path.Combine("neil", "standGuitarBRAnim"), AnimDirection.R, false, false),
-			new DirectionalAnim(Path.Combine("neil", "standFAnim"), AnimDirection.F, false, false),
+			new DirectionalAnim(Path.Combine("neil", "standGuitarBRAnim"), AnimDirection.Right, false, false),
+			new DirectionalAnim(Path.Combine("neil", "standFAnim"), AnimDirection.Front, false, false),
 		};
 
 		public static DirectionalAnim[] sitSet = new DirectionalAnim[] {
-			new DirectionalAnim(Path.Combine("neil", "sitGuitarFAnim"), AnimDirection.F, false, false),
+			new DirectionalAnim(Path.Combine("neil", "sitGuitarFAnim"), AnimDirection.Front, false, false),
 		};
 
 		public static DirectionalAnim seesawSit = 
-			new DirectionalAnim(Path.Combine("neil", "seesawSitRAnim"), AnimDirection.R, false, false);
+			new DirectionalAnim(Path.Combine("neil", "seesawSitRAnim"), AnimDirection.Right, false, false);
 
 		public static Clunky.SoundEffectContent neilRiff = null;
 

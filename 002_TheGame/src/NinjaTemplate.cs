@@ -33,7 +33,7 @@ namespace TheGame
 				"characters",
 				"ninja",
 				"ready"
-			}), AnimDirection.DownRight, false, false)
+			}), AnimDirection.FrontRight, false, false)
 		};
 
 		public class Talk : Talky

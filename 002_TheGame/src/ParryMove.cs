@@ -71,7 +71,7 @@ namespace TheGame
 				{
 					return WaitingOnMoveMessage("Parry", f.state.move, f.state);
 				}
-				else if (f.team != 0 && f.state.pose != Fighter.Pose.Neutral && f.state.pose != Fighter.Pose.Blocking && f.state.pose != Fighter.Pose.Parrying)
+				else if (f.team != 0 && f.state.pose != Fighter.Pose.Ready && f.state.pose != Fighter.Pose.Blocking && f.state.pose != Fighter.Pose.Parrying)
 				{
 					return "This fighter cannot Parry from this stance.";
 				}

@@ -340,11 +340,11 @@ namespace TheGame
 			// load the loading widget
 			if (Bravelix.IsMapRealLife(mapName))
 			{
-				AsyncLoad.loadWidgetAnimName = Locomotion.GetDirectionalAnim(BravelixTemplate.walkAnims, Locomotion.AnimDirection.South_East).animFileLocation;
+				AsyncLoad.loadWidgetAnimName = Locomotion.GetDirectionalAnim(BravelixTemplate.walkAnims, Locomotion.AnimDirection.FrontRight).animFileLocation;
 			}
 			else
 			{
-				AsyncLoad.loadWidgetAnimName = Locomotion.GetDirectionalAnim(WinkaliTemplate.jogAnims, Locomotion.AnimDirection.South_East).animFileLocation;
+				AsyncLoad.loadWidgetAnimName = Locomotion.GetDirectionalAnim(WinkaliTemplate.jogAnims, Locomotion.AnimDirection.FrontRight).animFileLocation;
 			}
 			
 			AsyncLoad.RequestMap(mapName);

@@ -8,7 +8,7 @@ namespace TheGame {
 	public class SeriousMan2Template : NonPlayerDudeTemplate {
 
 		public static DirectionalAnim[] standSet = new DirectionalAnim[] {
-			new DirectionalAnim(Path.Combine("serious", "man2StandFAnim"), AnimDirection.U, false, false)
+			new DirectionalAnim(Path.Combine("serious", "man2StandFAnim"), AnimDirection.Back, false, false)
 		};
 
 		/// <summary>

@@ -9,7 +9,7 @@ namespace TheGame
 	{
 		public static DirectionalAnim[] standAnims = new DirectionalAnim[]
 		{
-			new DirectionalAnim(Path.Combine(new string[] { "Wiggloni", "Image", "characters", "wyyueen", "ready" }), AnimDirection.STATIC, false, false),
+			new DirectionalAnim(Path.Combine(new string[] { "Wiggloni", "Image", "characters", "wyyueen", "ready" }), AnimDirection.Front, false, false),
 		};
 
 		public override bool ShouldSpawn
@@ -59,11 +59,11 @@ namespace TheGame
 	public class TrinaTemplate : NonPlayerDudeTemplate
 	{
 		public static DirectionalAnim[] standAnimSet = new DirectionalAnim[] {
-			new DirectionalAnim(Path.Combine("trina", "standRAnim"), AnimDirection.RIGHT_AND_FLIP, true, false),
-			new DirectionalAnim(Path.Combine("trina", "standRAnim"), AnimDirection.LEFT, false, false) };
+			new DirectionalAnim(Path.Combine("trina", "standRAnim"), AnimDirection.Right, true, false),
+			new DirectionalAnim(Path.Combine("trina", "standRAnim"), AnimDirection.Left, false, false) };
 		public static DirectionalAnim[] sitAnimSet = new DirectionalAnim[] {
-			new DirectionalAnim(Path.Combine("trina", "sitRAnim"), AnimDirection.RIGHT_AND_FLIP, true, false),
-			new DirectionalAnim(Path.Combine("trina", "sitRAnim"), AnimDirection.LEFT, false, false) };
+			new DirectionalAnim(Path.Combine("trina", "sitRAnim"), AnimDirection.Right, true, false),
+			new DirectionalAnim(Path.Combine("trina", "sitRAnim"), AnimDirection.Left, false, false) };
 
 		public TrinaTemplate()
 			: base("Trina", sitAnimSet, standAnimSet, null)
@@ -110,7 +110,7 @@ namespace TheGame
 	{
 		public static DirectionalAnim[] standAnims = new DirectionalAnim[]
 		{
-			new DirectionalAnim(Path.Combine(new string[] { "Wiggloni", "Image", "characters", "tavros", "ready" }), AnimDirection.STATIC, false, false),
+			new DirectionalAnim(Path.Combine(new string[] { "Wiggloni", "Image", "characters", "tavros", "ready" }), AnimDirection.Front, false, false),
 		};
 
 		public override bool ShouldSpawn
@@ -166,8 +166,8 @@ namespace TheGame
 		/// direction.
 		/// </summary>
 		public static DirectionalAnim[] sitAnimSet = new DirectionalAnim[] {
-			new DirectionalAnim(Path.Combine("lloyd", "sitLAnim"), AnimDirection.RIGHT_AND_FLIP, false, false),
-			new DirectionalAnim(Path.Combine("lloyd", "sitLAnim"), AnimDirection.LEFT, true, false) };
+			new DirectionalAnim(Path.Combine("lloyd", "sitLAnim"), AnimDirection.Right, false, false),
+			new DirectionalAnim(Path.Combine("lloyd", "sitLAnim"), AnimDirection.Left, true, false) };
 
 		public LloydTemplate()
 			: base("Lloyd", sitAnimSet, null, null)

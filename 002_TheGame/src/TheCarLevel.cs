@@ -11,6 +11,7 @@ using Int = System.Int32;
 
 using Color = Microsoft.Xna.Framework.Color;
 using Keys = Microsoft.Xna.Framework.Input.Keys;
+using SoundState = Microsoft.Xna.Framework.Audio.SoundState;
 
 namespace TheGame
 {
@@ -550,7 +551,7 @@ namespace TheGame
 
 			Vector2 clickedPoint = new Vector2( screenBounds.Right, screenBounds.corner0.Y.Lerp( screenBounds.corner1.Y, 0.66f ) );
 
-			Vector3 pt0 = Camera.PixelToWorld( clickedPoint );
+			Vector3 pt0 = Camera.PixelToWorld( clickedPoint, 0f );
 
 			Single angRad = CustomMapRendering.GetSeesawAngleRadians();
 
@@ -620,8 +621,8 @@ namespace TheGame
 			jude.CutToFadeValue( 1f );
 			neil.CutToFadeValue( 1f );
 
-			neil.PlayAnimation( NeilTemplate.seesawSit.anim, LoopMode.Repeat );
-			jude.PlayAnimation( JudeTemplate.seesawSit.anim, LoopMode.Repeat );
+			neil.PlayAnimation( NeilTemplate.seesawSit.anim, LoopMode.Loop );
+			jude.PlayAnimation( JudeTemplate.seesawSit.anim, LoopMode.Loop );
 
 			// Frame jude and neil
 			Script.FrameScene( jude, neil, true );

@@ -146,10 +146,10 @@ namespace TheGame
 			}
 
 			// A repeat give is refused only when the flower already has this status or a later
-			// one, below TinySpark. Statuses at or past TinySpark are overwritten, so a flower in
+			// one, below Dead. Statuses at or past Dead are overwritten, so a flower in
 			// one of those states can be given again and restarts unplanted with full health and
 			// no water.
-			if (flower.status >= status && flower.status < GardenFlower.Status.TinySpark)
+			if (flower.status >= status && flower.status < GardenFlower.Status.Dead)
             {
 				return false;
 			}
@@ -167,11 +167,11 @@ namespace TheGame
 		{
 			foreach (GardenFlower flower in allFlowers)
 			{
-				// Flowers that are unacquired, or whose status is past TinySpark, are reset to
-				// Seed. Flowers anywhere from Seed through TinySpark keep their status and
+				// Flowers that are unacquired, or whose status is past Dead, are reset to
+				// Seed. Flowers anywhere from Seed through Dead keep their status and
 				// position, so planted flowers are not dug up.
 				if (flower.status < GardenFlower.Status.Seed ||
-					flower.status > GardenFlower.Status.TinySpark)
+					flower.status > GardenFlower.Status.Dead)
 				{
 					flower.status = GardenFlower.Status.Seed;
 					flower.isBuried = false;
@@ -227,7 +227,7 @@ namespace TheGame
 			// Returns true even when nothing changes, so callers cannot tell an already planted
 			// flower apart from a newly sprouted one.
 			if (flower.status >= GardenFlower.Status.Sprout &&
-				flower.status <= GardenFlower.Status.TinySpark)
+				flower.status <= GardenFlower.Status.Dead)
 			{
 				// Flower was already planted, can't plant it
 				return true;
@@ -540,7 +540,7 @@ namespace TheGame
 				float depthInc = 0.001f * (flower.position.X / Hexy.hexWidthTiles);
 
 				IsoRender.DrawSprite(img.texture, destBounds, bounds, Color.White, Vector3.UnitY,
-					worldPos.Y + 0.5f + depthInc, IsoRender.ShadowMode.None);
+					worldPos.Y + 0.5f + depthInc, IsoRender.ShadowMode.FullyLit);
 			}
 		}
 
@@ -1131,10 +1131,10 @@ namespace TheGame
 				flower.water = flower.MaxWater;
 			}
 
-			// Only living stages, from Sprout up to but not including TinySpark, shake. A flower
+			// Only living stages, from Sprout up to but not including Dead, shake. A flower
 			// that is already shaking is not restarted.
 			if (!flower.IsShaking && flower.status >= GardenFlower.Status.Sprout && 
-                flower.status < GardenFlower.Status.TinySpark)
+                flower.status < GardenFlower.Status.Dead)
 		    {
 				// 50/50 chance the flower shakes non/clockwise
 				Random rand = new Random();

@@ -28,7 +28,7 @@ namespace TheGame
                 // reveals the scene.
                 player.TeleportToRefPoint(Map.GetRefPoint("Basement", "InBedPoint"));
                 Isaac.TeleportToRefPoint(Map.GetRefPoint("Basement", "OutsideWindowPoint"));
-                player.PlayAnimation(BravelixTemplate.sleepAnim.anim, LoopMode.OneShotReset);
+                player.PlayAnimation(BravelixTemplate.sleepAnim.anim, LoopMode.NoLoop);
                 Clunky.Script.FrameScene(player, true);
 
                 // Starts the fade-in from the previous scene; the loop after it keeps the dialog

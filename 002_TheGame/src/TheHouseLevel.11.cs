@@ -36,7 +36,7 @@ namespace TheGame
             GarysPhone.texterName = "Megan";
             GarysPhoneState.OpenPhone();
             while (!GarysPhoneState.inst.IsOnStack) yield return 0;
-            GarysPhone.AddMessage("Mind if I stop by in a few minutes?");
+            GarysPhone.AddMessage("Mind if I stop by in a few minutes?", false);
             while (!GarysPhone.IsFinishedOpening) yield return 0;
 
             // -1 is the "no choice yet" sentinel; the callback overwrites it, and the wait loops
@@ -60,12 +60,12 @@ namespace TheGame
             if (indexOfSelectedReply == 2)
             {
                 --outcome;
-                GarysPhone.AddMessage("Don't get too excited.");
+                GarysPhone.AddMessage("Don't get too excited.", false);
             }
             else
             {
                 if (indexOfSelectedReply == 0) ++outcome;
-                GarysPhone.AddMessage("Okay, see you in a bit.");
+                GarysPhone.AddMessage("Okay, see you in a bit.", false);
             }
             while (Clunky.Script.Wait(1.5f)) yield return 0;
 
@@ -468,7 +468,7 @@ namespace TheGame
             // The scene is cleaned up before the next script starts, so the following scene begins
             // from a reset state.
             Clunky.Script.CleanupScene();
-            Clunky.Script.StartScript(DaveNightOutScene1());
+            Clunky.Script.StartScript(DaveDialog());
         }
     }
 }

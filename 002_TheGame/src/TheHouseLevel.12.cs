@@ -18,7 +18,7 @@ namespace TheGame
             Script.SetupScene();
             Script.FrameScene(pl, false);
 
-            yield return Script.Wait(0.5f);
+            while (Script.Wait(0.5f)) yield return 0;
 
             dave.FadeIn(0.5f);
             Sound.PlaySequence(TheGaryverse.enterStepsSequence);
@@ -130,7 +130,7 @@ namespace TheGame
 
             Script.SetupScene();
             pl.TeleportToRefPoint(Map.GetRefPoint(null, "GardenPoint1"));
-            pl.PlayAnimation(BravelixTemplate.youngStandBAnim.anim);
+            pl.PlayAnimation(BravelixTemplate.youngStandBAnim.anim, LoopMode.Loop);
             dad.CutToFadeValue(1.0f);
 
             Script.FrameScene(pl, dad, true);
@@ -141,24 +141,24 @@ namespace TheGame
 
             Sound.PlayNextMusic(false, 0.0f);
 
-            yield return Script.Wait(11.0f);
+            while (Script.Wait(11.0f)) yield return 0;
 
             Dialog.Say(dad,
                 "You might find you're not as nice as your mother says\n"+
                 "But you're worth much more than you care to act");
 
-            yield return Script.Wait(9.0f);
+            while (Script.Wait(9.0f)) yield return 0;
 
             Dialog.Say(dad,
                 "You might find a reason\n"+
                 "You might find yourself");
 
-            yield return Script.Wait(5.0f);
+            while (Script.Wait(5.0f)) yield return 0;
 
             Dialog.Say(dad,
                 "doo da doo da doo da...");
 
-            yield return Script.Wait(3.0f);
+            while (Script.Wait(3.0f)) yield return 0;
 
             Dialog.SayAndContinue(pl, "Dad?" );
 
@@ -173,7 +173,7 @@ namespace TheGame
 
             Dialog.SayByName("Bravelix", "It's my toy... from my Taco King kid's meal.", Color.Magenta);
 
-            yield return Script.Wait(0.5f);
+            while (Script.Wait(0.5f)) yield return 0;
             Image img = ImageDepot.AcquireImage(Path.Combine("Image", "house", "kingToy"));
             if (img != null)
                 ShowPocketItemState.Show(img);
@@ -185,7 +185,7 @@ namespace TheGame
             if (img != null)
                 ImageDepot.ReleaseImage(ref img);
 
-            yield return Script.Wait(0.5f);
+            while (Script.Wait(0.5f)) yield return 0;
 
             Dialog.SayAndContinue(dad,
                 "Oh I see... it's the King.\nYou understand what it means to put him in our time capsule?");

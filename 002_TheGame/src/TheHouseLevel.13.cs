@@ -24,7 +24,7 @@ namespace TheGame
             while (Dialog.IsWaitingForContinue)
                 yield return 1;
 
-            bravelix.PlayAnimation(BravelixTemplate.answerPhoneL.anim, LoopMode.PlayToEnd);
+            bravelix.PlayAnimation(BravelixTemplate.answerPhoneL.anim, LoopMode.NoLoop);
             Dialog.SayAndContinue(bravelix, "Hello?");
             while (Dialog.IsWaitingForContinue)
                 yield return 1;

@@ -141,7 +141,7 @@ namespace TheGame {
 			// The choice callback writes into chosenIndex through this closure. -1 means "no
 			// choice yet", so chosenIndex must be set back to -1 before every OfferChoices call,
 			// or the wait loop that follows would pass at once using the previous answer.
-			Action<int> setChosenIndex = delegate(int i) {
+			Dialog.OnChoiceDelegate setChosenIndex = delegate(int i) {
 				chosenIndex = i;
 			};
 			Dialog.OfferChoices(new [] {"He needs compassion from you.",
@@ -366,7 +366,7 @@ namespace TheGame {
 			Dialog.Say(player, "Oh...");
 
 			var chosenIndex = -1;
-			Action<int> setChosenIndex = delegate(int i) {
+			Dialog.OnChoiceDelegate setChosenIndex = delegate(int i) {
 				chosenIndex = i;
 			};
 			// All four options lead to the same lines that follow, so the chosen index is read

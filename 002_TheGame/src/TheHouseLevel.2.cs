@@ -61,7 +61,7 @@ namespace TheGame
 
                 // Gating with no time holds the comic at its start, so the first line of dialog
                 // plays over a still panel.
-                ComicPlayer.SetGate();
+                ComicPlayer.SetGate(0);
                 ComicPanel[] panels = { BravelixMenus.treasurePanel };
                 // The completion callback pops the comic state itself; the loop below waits for
                 // that pop by polling IsOnStack.
@@ -123,7 +123,7 @@ namespace TheGame
             // returns at once without yielding.
             foreach (string text in texts)
             {
-                Dialog.SayByNameAndContinue(name, text);
+                Dialog.SayByNameAndContinue(name, text, Color.Gray);
                 while (Dialog.IsWaitingForContinue)
                     yield return 0;
             }
@@ -227,7 +227,7 @@ namespace TheGame
             // Bravelix is placed in bed and frozen on the last sleep frame before the fade, so the
             // morning opens with him already lying down.
             bravelix.TeleportToRefPoint(Map.GetRefPoint("Basement", "InBedPoint"));
-            bravelix.PlayAnimation(BravelixTemplate.sleepAnim.anim, LoopMode.FreezeEnd);
+            bravelix.PlayAnimation(BravelixTemplate.sleepAnim.anim, LoopMode.NoLoop);
             Script.FrameScene(bravelix, true);
 
             // Fade out, snap back to normal positions, advance the story, transition back

@@ -74,7 +74,7 @@ namespace TheGame
                         Script.StartScript(BedtimeScene1());
                     break;
                 case Bravelix.StoryProgress.FinishedGardening1:
-                    Script.StartScript(PostGardeningScene1()); break;
+                    Script.StartScript(DateScript()); break;
                 case Bravelix.StoryProgress.FinishedDateText:
                     if (Bravelix.ShouldDoBedtimeScript())
                         Script.StartScript(BedtimeScene2());
@@ -94,19 +94,19 @@ namespace TheGame
                     Script.StartScript(Day5StartScene()); break;
                 case Bravelix.StoryProgress.FinishedWayneTask:
                     if (Bravelix.ShouldDoBedtimeScript())
-                        Script.StartScript(BedtimeScene5());
+                        Script.StartScript(ReturnToHouseEvening());
                     break;
                 case Bravelix.StoryProgress.SixthDayStarted:
                     Script.StartScript(Day6StartScene()); break;
                 case Bravelix.StoryProgress.FinishedDianeTask:
                     if (Bravelix.ShouldDoBedtimeScript())
-                        Script.StartScript(BedtimeScene6());
+                        Script.StartScript(ReturnToHouseMorning());
                     break;
                 case Bravelix.StoryProgress.SeventhDayStarted:
                     Script.StartScript(Day7StartScene()); break;
                 case Bravelix.StoryProgress.FinishedUnionTask:
                     if (Bravelix.ShouldDoBedtimeScript())
-                        Script.StartScript(BedtimeScene7());
+                        Script.StartScript(GoToBedLater());
                     break;
                 case Bravelix.StoryProgress.EighthDayStarted:
                     Script.StartScript(Day8StartScene()); break;
@@ -114,7 +114,7 @@ namespace TheGame
                 case Bravelix.StoryProgress.FinishedGardening2:
                     // Both gardening states share the breakup scene, gated on Winkali's progress.
                     if (Winkali.progress >= Winkali.StoryProgress.NeedsGardeningScene)
-                        Script.StartScript(MeganBreakupScene());
+                        Script.StartScript(MegansVisitScene());
                     break;
                 case Bravelix.StoryProgress.EighthNightOver:
                     if (Winkali.progress < Winkali.StoryProgress.GotDumpedText2)
@@ -128,23 +128,23 @@ namespace TheGame
                     Script.StartScript(WakeFromNapScene()); break;
                 case Bravelix.StoryProgress.FoundKingToy:
                     if (Bravelix.ShouldDoBedtimeScript())
-                        Script.StartScript(BedtimeScene9());
+                        Script.StartScript(EnterBedroom());
                     break;
                 case Bravelix.StoryProgress.TenthDayStarted:
                     Script.StartScript(Day10StartScene()); break;
                 case Bravelix.StoryProgress.DidFinalDaveDrive:
                     if (Bravelix.ShouldDoBedtimeScript())
-                        Script.StartScript(BedtimeScene10());
+                        Script.StartScript(EnterBathroom());
                     break;
                 case Bravelix.StoryProgress.EleventhDayStarted:
-                    Script.StartScript(Day11JumbomartCallScene()); break;
+                    Script.StartScript(Story_GarysPhone()); break;
                 case Bravelix.StoryProgress.CalledByJumbomart:
                     if (Winkali.progress >= Winkali.StoryProgress.BravelixCallingToFindOut)
                     {
                         // Any answer other than 1 leads to the bad ending.
                         if (Bravelix.daveAnswer1 != 1)
                         {
-                            Script.StartScript(DaveBadEndingScene1());
+                            Script.StartScript(Story_DaveBleeding());
                         }
                         else
                         {
@@ -152,19 +152,19 @@ namespace TheGame
                             // house later lands on the DidFinalDaveScene case and starts the same
                             // ending.
                             Bravelix.AdvanceStory(Bravelix.StoryProgress.DidFinalDaveScene);
-                            Script.StartScript(MeganEndingScene());
+                            Script.StartScript(SupportMeganScript());
                         }
                     }
                     break;
                 case Bravelix.StoryProgress.DidFinalDaveScene:
-                    Script.StartScript(MeganEndingScene()); break;
+                    Script.StartScript(SupportMeganScript()); break;
                 case Bravelix.StoryProgress.DidFinalMeganScene:
                     if (Winkali.progress >= Winkali.StoryProgress.MetWithDonnie)
                         Script.StartScript(GongSoundScene());
                     break;
                 case Bravelix.StoryProgress.AviVisited:
                     if (Winkali.progress >= Winkali.StoryProgress.WakingFromHosiptalNap)
-                        Script.StartScript(MomMissingScene1());
+                        Script.StartScript(Script_MomWentMissing());
                     break;
             }
 
@@ -238,9 +238,9 @@ namespace TheGame
             switch (Bravelix.progress)
             {
                 case Bravelix.StoryProgress.MetIsaac:
-                    Script.StartScript(GardeningScene1()); break;
+                    Script.StartScript(GardenScript()); break;
                 case Bravelix.StoryProgress.BegunNap:
-                    Script.StartScript(DreamOfDadScene()); break;
+                    Script.StartScript(DreamDialog()); break;
                 case Bravelix.StoryProgress.WokeFromNap:
                     Script.StartScript(FindKingToyScene1()); break;
             }

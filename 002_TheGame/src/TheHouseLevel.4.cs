@@ -17,8 +17,8 @@ namespace TheGame
             Dude david = AI.Get("Dave");
             Script.SetupScene();
             mom.TeleportToRefPoint(Map.GetSpawnPoint(null, "Mom")); // teleport mom to spawn location specified inside game data
-            mom.PlayAnimation(Locomotion.GetDirectionalAnim(MomTemplate.sitAnims, Locomotion.AnimDirection.down).anim);
-            megan.PlayAnimation(MeganTemplate.sitR.anim);
+            mom.PlayAnimation(Locomotion.GetDirectionalAnim(MomTemplate.sitAnims, Locomotion.AnimDirection.Front).anim, LoopMode.Loop);
+            megan.PlayAnimation(MeganTemplate.sitR.anim, LoopMode.Loop);
             megan.TeleportToRefPoint(Map.GetRefPoint("Basement", "SitOnBed1"));
             megan.SetCustomDrawPlaneInFrontOf("Basement", "bravelixBedModel");
             var chair = GarysChair.TheChair;
@@ -188,7 +188,7 @@ You know I won't be around forever.");
             // while Megan and David are unloaded.
             mom.TeleportToRefPoint(Map.GetRefPoint("Floor1", "Couch1"));
             mom.CutToFadeValue(1);
-            mom.PlayAnimation(Locomotion.GetDirectionalAnim(MomTemplate.sitAnims, Locomotion.AnimDirection.up).anim);
+            mom.PlayAnimation(Locomotion.GetDirectionalAnim(MomTemplate.sitAnims, Locomotion.AnimDirection.Back).anim, LoopMode.Loop);
             mom.SetCustomDrawPlaneInFrontOf("Floor1", "couch");
             megan.ClearCustomDrawPlane();
             // Passed by ref, so the local references may be changed by the unload; neither one is

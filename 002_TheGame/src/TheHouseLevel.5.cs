@@ -103,13 +103,13 @@ namespace TheGame
 					while (chosenIndex == -1) yield return 0;
 					Dialog.Clear();
 					
-					// Between MetGabbyDay3Night and MetMomDay4 sleeping leads into Isaac's night
+					// Between FinishedUnionTask and WentToSleepBeforeIsaacNightVisit sleeping leads into Isaac's night
 					// visit instead of ending the day.
 					if (chosenIndex == 0)
 					{
 						// day 3 intro
-						if ((int)Bravelix.progress >= (int)Bravelix.StoryProgress.MetGabbyDay3Night &&
-							(int)Bravelix.progress < (int)Bravelix.StoryProgress.MetMomDay4)
+						if ((int)Bravelix.progress >= (int)Bravelix.StoryProgress.FinishedUnionTask &&
+							(int)Bravelix.progress < (int)Bravelix.StoryProgress.WentToSleepBeforeIsaacNightVisit)
 						{
 							ScreenTransition.DoStandardScriptTransition();
 							while (ScreenTransition.IsNotFullyObscured)
@@ -124,7 +124,7 @@ namespace TheGame
 							Bravelix.AdvanceStory(Bravelix.StoryProgress.WentToSleepBeforeIsaacNightVisit);
 							// Started after cleanup so the night visit sets up its own scene on a
 							// clear screen.
-							Script.StartScript(IsaacNightVisit());
+							Script.StartScript(IsaacWaitScript());
 						}
 						else
 						{
@@ -170,7 +170,7 @@ namespace TheGame
 			}
 		}
 
-		static IEnumerable<int> IsaacIntro(Player bravelix, Dude mom)
+		public static IEnumerable<int> IsaacIntro(Player bravelix, Dude mom)
 		{
 			Script.SetupScene();
 			Script.FrameScene(bravelix, mom, false);

@@ -200,7 +200,7 @@ namespace TheGame
 			// have left.
 			megan.TeleportToRefPoint( Map.GetRefPoint("Basement", "NeilPoint") );
 			player.TeleportToRefPoint( Map.GetRefPoint("Basement", "JudePoint") );
-			megan.PlayAnimation(MeganTemplate.sitF.anim, LoopMode.LOOP);
+			megan.PlayAnimation(MeganTemplate.sitF.anim, LoopMode.Loop);
 			megan.FadeIn(0.5f);
 			player.FadeIn(0.5f);
 

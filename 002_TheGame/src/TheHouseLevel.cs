@@ -18,7 +18,7 @@ namespace TheGame {
             Map.eventDictionary.AddEvent(new TriggerEvent("ApproachMomAtCemetery", Script.GetTriggerHandler(ApproachMomAtCemeteryScript)));
 
             {
-                ClickableThingDefinition d = ClickableThing.Define("Go to bed", "GarysBed", GarysBedScript);
+                ClickableThingDefinition d = ClickableThing.Define("Go to bed", "GarysBed", (trigger, player) => StartOfDay(trigger));
                 d.normalizedSpawnPoint.X = 0.9f;
                 d.normalizedSpawnPoint.Y = 0.9f;
             }
@@ -119,7 +119,7 @@ namespace TheGame {
                 while (ScreenTransition.IsInTransition) {
                     yield return 0;
                 }
-                Script.StartScript(IsaacEndingScene());
+                Script.StartScript(Script_WakeUp());
             }
             else {
                 Script.CleanupScene();
@@ -261,8 +261,8 @@ namespace TheGame {
             // While the screen is dark the desk is switched to its mid-game look and Bravelix is
             // turned to face it, so the reveal shows him already seated at the garden screen.
             GarysDesktop.CutToMode(GarysDesktop.Mode.MidGame);
-            bravelix.EnsureStandFacing(-Vector2.UnitY);
-            bravelix.FaceTowards(new Vector2(0, 160));
+            bravelix.Stand(); bravelix.FaceDirection = -Vector2.UnitY;
+            bravelix.FacePosition(Vector3.FromXyAndZ(new Vector2(0, 160), 0));
             Script.FrameScene(bravelix, true);
             // Stops the camera and clears its velocity so the framed shot holds still instead of
             // drifting during the reveal.
@@ -325,7 +325,7 @@ namespace TheGame {
             yield return 0;
             // The point of interest is only set from this story stage onward; earlier on, the
             // telescope is free viewing that ends when the player leaves.
-            if (Bravelix.progress >= Bravelix.StoryProgress.FoundMomInTelescopeInShower) {
+            if (Bravelix.progress >= Bravelix.StoryProgress.MomWentMissing) {
                 TheTelescope.SetPointOfInterest(new Vector2(409, 866));
                 // Ends either when the player finds the point or when they close the telescope, so
                 // it cannot wait forever; the check below tells the two apart.
@@ -388,7 +388,7 @@ namespace TheGame {
             while (ScreenTransition.IsInTransition) {
                 yield return 0;
             }
-            Sound.PlayMusic(TheGaryverse.casualTrackOne);
+            Sound.LoadNextMusic(TheGaryverse.casualTrackOne); Sound.PlayNextMusic();
             // A pending interaction location means the player arrived here through a door, not by
             // waking up; the daily garden tick and morning scenes run only on a fresh start.
             if (bravelix.pendingInteractionLocation != null) {
@@ -418,7 +418,7 @@ namespace TheGame {
                 if (Bravelix.progress == Bravelix.StoryProgress.None) {
                     Script.StartScript(BravelixIntro());
                 }
-                else if (Bravelix.progress == Bravelix.StoryProgress.DidBravelixIntro) {
+                else if (Bravelix.progress == Bravelix.StoryProgress.Introduced) {
                     Script.StartScript(IsaacIntro());
                     yield return 0;
                 }
@@ -430,7 +430,7 @@ namespace TheGame {
             yield return 0;
             // Stays alive until the started scene finishes, so this start trigger cannot fire
             // again while a morning scene runs.
-            while (Script.IsRunning) {
+            while (Script.activeRoutineIter != null) {
                 yield return 0;
             }
             yield break;
@@ -460,10 +460,10 @@ namespace TheGame {
             // Relies on StoryProgress being ordered, so every stage at or after
             // DaveSoundtrackStart plays Dave's track in the yard.
             if (Bravelix.progress >= Bravelix.StoryProgress.DaveSoundtrackStart) {
-                Sound.PlayMusic(TheGaryverse.daveTrackOne);
+                Sound.LoadNextMusic(TheGaryverse.daveTrackOne); Sound.PlayNextMusic();
             }
             else {
-                Sound.PlayMusic(TheGaryverse.casualTrackOne);
+                Sound.LoadNextMusic(TheGaryverse.casualTrackOne); Sound.PlayNextMusic();
             }
             ScreenTransition.SignalGo();
             while (ScreenTransition.IsInTransition) {
@@ -481,14 +481,14 @@ namespace TheGame {
             Player bravelix = playerObject as Player;
             trigger.triggerEvent.isEnabled = true;
             Script.SetupScene();
-            Music song;
+            string song;
             if (Bravelix.progress >= Bravelix.StoryProgress.EnoughBand) {
                 song = TheGaryverse.tuesdayTrackTwo;
             }
             else {
                 song = TheGaryverse.tuesdayTrackOne;
             }
-            Sound.PlayMusic(song);
+            Sound.LoadNextMusic(song); Sound.PlayNextMusic();
             ScreenTransition.SignalGo();
             while (ScreenTransition.IsInTransition) {
                 yield return 0;
@@ -551,7 +551,7 @@ namespace TheGame {
             Player bravelix = Player.ThePlayer;
             // The story advances before anything else, so if the scene is cut off, the next house
             // start goes on to Isaac's intro rather than repeating this one.
-            Bravelix.AdvanceStory(Bravelix.StoryProgress.DidBravelixIntro);
+            Bravelix.AdvanceStory(Bravelix.StoryProgress.Introduced);
             BravelixTemplate.LoadToHouseAtFrontDoor();
             // Cleans up and then sets the scene up again so framing starts fresh after the reload
             // at the front door.
@@ -628,7 +628,7 @@ namespace TheGame {
                     kali.CutToPose(Kali.Attack);
                     // sign gives -1, 0 or +1, so Bravelix turns toward Kali horizontally; if both are
                     // exactly level he faces neither way.
-                    bravelix.ruddyFaceDirection.X = sign(kali.PositionCentral.X - bravelix.PositionCentral.X);
+                    bravelix.ruddyFaceDirection.X = Math.Sign(kali.PositionCentral.X - bravelix.PositionCentral.X);
                     Script.FrameScene(kali);
                     ScreenTransition.DoStandardScriptTransition();
                     while (ScreenTransition.IsNotFullyObscured) {
@@ -637,7 +637,7 @@ namespace TheGame {
                     // Cleans up under the dark screen and ends the open interaction before the
                     // party is set up, so no prompt stays alive through the battle.
                     Script.CleanupScene();
-                    ClickableThing interactThing = bravelix.interactingWith;
+                    ClickableThing interactThing = bravelix.CurrentInteracty as ClickableThing;
                     if (interactThing != null) {
                         interactThing.EndInteract();
                     }
@@ -782,7 +782,7 @@ namespace TheGame {
         public static IEnumerable<int> MomIsBrokeScene() {
             Player bravelix = Player.ThePlayer;
             Mom mom = TheMomLevel.GetTheMom();
-            if (Bravelix.progress == Bravelix.StoryProgress.MomIsBroke) {
+            if (Bravelix.progress == Bravelix.StoryProgress.LearnedAboutMomsMoney) {
                 SetupReturnFromGameScene();
                 // The line is queued before the wait, so it shows during the reveal rather than
                 // after.
@@ -874,8 +874,7 @@ namespace TheGame {
             Player bravelix = Player.ThePlayer;
             // Bravelix faces up with every part snapped at once before the scene is staged, so the
             // reveal shows no turning.
-            bravelix.ruddyFaceDirection = new Vector2(0, -1);
-            bravelix.SnapAllToFaceDirection();
+            bravelix.FaceDirection = new Vector2(0, -1);
             SetupReturnFromGameScene();
             Dialog.SayAndContinue(bravelix, "I forgot what I was doing.", null);
             while (ScreenTransition.IsInTransition) {
@@ -884,7 +883,7 @@ namespace TheGame {
             Script.CleanupScene();
             // The story advances before the dialog is dismissed; the extra frame lets that change
             // take effect before the wait.
-            Bravelix.AdvanceStory(Bravelix.StoryProgress.MeganVisit1Done);
+            Bravelix.AdvanceStory(Bravelix.StoryProgress.MeganVisited1);
             yield return 0;
             while (Dialog.IsWaitingForContinue) {
                 yield return 0;
@@ -929,7 +928,7 @@ namespace TheGame {
             while (ScreenTransition.IsInTransition) {
                 yield return 0;
             }
-            Sound.PlayMusic(TheGaryverse.daveTrackOne);
+            Sound.LoadNextMusic(TheGaryverse.daveTrackOne); Sound.PlayNextMusic();
             while (Dialog.IsWaitingForContinue) {
                 yield return 0;
             }

@@ -114,10 +114,10 @@ namespace TheGame
                 var pansy = TheGarden.GetFlower(GardenFlower.Species.Pansy);
                 var lavender = TheGarden.GetFlower(GardenFlower.Species.Lavender);
                 // Marcy's seeds count as proven to be flowers only once either pansy or lavender
-                // has reached at least Seedling. Seeds that were planted but haven't sprouted
+                // has reached at least Sprout. Seeds that were planted but haven't sprouted
                 // don't trigger the confrontation.
-                bool seedsFromMarcy = (pansy != null && pansy.status >= GardenFlower.Status.Seedling)
-                    || (lavender != null && lavender.status >= GardenFlower.Status.Seedling);
+                bool seedsFromMarcy = (pansy != null && pansy.status >= GardenFlower.Status.Sprout)
+                    || (lavender != null && lavender.status >= GardenFlower.Status.Sprout);
 
                 if (seedsFromMarcy)
                 {

@@ -265,8 +265,8 @@ namespace TheGame
 
             foreach (var _ in Script.SayWait(marcy, "Go find her in the store.")) { yield return _; }
 
-            // Forward-only: GotBookReading or earlier becomes GotBakeryTask.
-            if ((int)Bravelix.progress <= (int)Bravelix.StoryProgress.GotBookReading)
+            // Forward-only: GotBookReadingTask or earlier becomes GotBakeryTask.
+            if ((int)Bravelix.progress <= (int)Bravelix.StoryProgress.GotBookReadingTask)
             {
                 Sound.Play(BravelixTemplate.gotItemSound);
 

@@ -209,7 +209,7 @@ public static partial class TheJumbomart {
                 ScreenTransition.SignalGo();
                 yield return 0;
 
-                wayne.PlayAnimation(WayneTemplate.punchAnimSet[0].anim, LoopMode.PlayThenPause);
+                wayne.PlayAnimation(WayneTemplate.punchAnimSet[0].anim, LoopMode.NoLoop);
                 // Face Wayne toward the player: flip when the player stands to his left. Reset to
                 // false afterward, so the flip doesn't persist past the punch.
                 wayne.Wiggly.flipX = player.Position.X < wayne.Position.X;
@@ -284,7 +284,7 @@ public static partial class TheJumbomart {
                     yield return 0;
 
                 Sound.Play(WayneTemplate.punchSound, 1f, 0.5f, 0f);
-                wayne.PlayAnimation(WayneTemplate.punchAnimSet[0].anim, LoopMode.PlayThenPause);
+                wayne.PlayAnimation(WayneTemplate.punchAnimSet[0].anim, LoopMode.NoLoop);
                 wayne.Wiggly.flipX = player.Position.X < wayne.Position.X;
                 ScreenTransition.DoFlashTransition();
                 while(ScreenTransition.IsInTransition)

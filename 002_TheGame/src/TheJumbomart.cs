@@ -246,7 +246,7 @@ namespace TheGame
 			}
 			else
 			{
-				TheHouseLevel.GoHomeFromWorkScript(trigger, playerObject);
+				foreach (int result in ClockoutTriggerScript(trigger, playerObject)) { yield return 0; }
 			}
 
 			// Runs after either branch, so the player is never left stuck in the interaction.
@@ -492,8 +492,9 @@ namespace TheGame
 			while (Script.Wait(.5f)) { yield return 0; }
 			// The text is shown as a bubble over the player, labelled with Old Bravelix's name. The
 			// loop waits until the bubble has closed.
-			bravelix.Say(oldBravelix.name + ": '" + fireEmoji + "'", 4.0f);
-			while (bravelix.sayState != Thing.SayState.NotSaying) { yield return 0; }
+			Dialog.PlayerSay(oldBravelix.name + ": '" + fireEmoji + "'");
+			while (Script.Wait(4.0f)) { yield return 0; }
+			Dialog.ClearPlayerSay();
 
 			Script.CleanupScene();
 		}
@@ -550,7 +551,7 @@ namespace TheGame
 			Script.SetupScene();
 
 			WandaSitLeft();
-			bravelix.Say("Bravelix!");
+			Dialog.PlayerSay("Bravelix!");
 			bravelix.TeleportToRefPoint(Map.GetRefPoint("office", "BenchPoint1"));
 			Script.FrameScene(bravelix, wanda, true);
 			ScreenTransition.SignalGo();
@@ -574,8 +575,9 @@ namespace TheGame
 			while (Script.Wait(.5f)) { yield return 0; }
 			// The bubble is shown over the player with Wayne's name in front of the text. It is
 			// shown for 2.5 seconds.
-			bravelix.Say(wayne.name + ": '@!#$ you Bravelix, old man!'", 2.5f);
-			while (bravelix.sayState != Thing.SayState.NotSaying) { yield return 0; }
+			Dialog.PlayerSay(wayne.name + ": '@!#$ you Bravelix, old man!'");
+			while (Script.Wait(2.5f)) { yield return 0; }
+			Dialog.ClearPlayerSay();
 
 			Dialog.SayAndContinue(wanda, "See? See that? Now I need more blood to set him up!");
 			while (Dialog.IsWaitingForContinue) { yield return 0; }
@@ -866,11 +868,11 @@ namespace TheGame
 			Script.SetupScene(
 				new SceneAction[] { Map.GotoLabeledSpot(bravelix, "Flyer", "WayneBustPoint") });
 
-			bravelix.Say(
+			Dialog.SayAndContinue(bravelix,
 				"Looks like Dean wrote this.");
 
 			// Waits for the speech bubble to close before the scene is cleaned up.
-			while (bravelix.sayState != Thing.SayState.NotSaying)
+			while (Dialog.IsWaitingForContinue)
 			{
 				yield return 0;
 			}

@@ -33,10 +33,10 @@ namespace TheGame
 
             int choiceIndex = -1;
 
-            // Only before ClearedMines does the full introduction play; between ClearedMines and
+            // Only before GotDefeatJangLaQuest does the full introduction play; between GotDefeatJangLaQuest and
             // GotJangLaRiddle a short line plays; at GotJangLaRiddle or later finished stays false
             // and the scene only cleans up.
-            if (Winkali.progress < Winkali.StoryProgress.ClearedMines)
+            if (Winkali.progress < Winkali.StoryProgress.GotDefeatJangLaQuest)
             {
                 Dialog.Say(jangla, "You've come to defeat me, right?", null);
 

@@ -7,7 +7,7 @@ namespace TheGame
 	public class GwayMerchantTemplate : Clunky.NonPlayerDudeTemplate
 	{
 		public static Locomotion.DirectionalAnim[] standAnims = new Locomotion.DirectionalAnim[] {
-			new Locomotion.DirectionalAnim (Path.Combine ("Wiggloni", "Image", "characters", "zay", "ready"), Locomotion.AnimDirection.DOWN)
+			new Locomotion.DirectionalAnim (Path.Combine ("Wiggloni", "Image", "characters", "zay", "ready"), Locomotion.AnimDirection.Front)
 		};
 
 		public override bool ShouldSpawn {
@@ -60,7 +60,7 @@ namespace TheGame
 	public class EenaTemplate : Clunky.NonPlayerDudeTemplate
 	{
 		public static Locomotion.DirectionalAnim[] standAnims = new Locomotion.DirectionalAnim[] {
-			new Locomotion.DirectionalAnim (Path.Combine ("Wiggloni", "Image", "characters", "eena", "ready"), Locomotion.AnimDirection.DOWN)
+			new Locomotion.DirectionalAnim (Path.Combine ("Wiggloni", "Image", "characters", "eena", "ready"), Locomotion.AnimDirection.Front)
 		};
 
 		public override bool ShouldSpawn {
@@ -91,11 +91,11 @@ namespace TheGame
 	public class AviTemplate: Clunky.NonPlayerDudeTemplate
 	{
 		public static Locomotion.DirectionalAnim[] standSet = new Locomotion.DirectionalAnim[] {
-			new Locomotion.DirectionalAnim (Path.Combine ("avi", "standBAnim"), Locomotion.AnimDirection.RIGHT)
+			new Locomotion.DirectionalAnim (Path.Combine ("avi", "standBAnim"), Locomotion.AnimDirection.Right)
 		};
 
 		public static Locomotion.DirectionalAnim[] sitSet = new Locomotion.DirectionalAnim[] {
-			new Locomotion.DirectionalAnim (Path.Combine ("avi", "sitFAnim"), Locomotion.AnimDirection.DOWN)
+			new Locomotion.DirectionalAnim (Path.Combine ("avi", "sitFAnim"), Locomotion.AnimDirection.Front)
 		};
 
 		public override bool ShouldSpawn {

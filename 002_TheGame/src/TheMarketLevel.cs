@@ -111,7 +111,7 @@ else if (Winkali.progress == Winkali.StoryProgress.AbsorbedSpear)
 {
 Script.StartScript(PostAbsorbSpearScene());
 }
-else if (Winkali.progress == Winkali.StoryProgress.BowJooinTraitorStole2PotteryPieces)
+else if (Winkali.progress == Winkali.StoryProgress.DefeatedBowJooin)
 {
 Script.StartScript(PostBowJooinFightScene());
 }
@@ -127,19 +127,19 @@ else if (Winkali.progress == Winkali.StoryProgress.ReachedPalaceWithConflictingC
 {
 Script.StartScript(ReturnToPalaceAgainScene());
 }
-else if (Winkali.progress == Winkali.StoryProgress.StartedDefeatJangLa)
+else if (Winkali.progress == Winkali.StoryProgress.GotDefeatJangLaQuest)
 {
 Script.StartScript(BowJooinPreJangLaConvo(wink, bowjooin));
 }
-else if (Winkali.progress == Winkali.StoryProgress.FinishedCaptainJangLaQuest)
+else if (Winkali.progress == Winkali.StoryProgress.DefeatedJangLa)
 {
 Script.StartScript(BowJooinGotoWyYueenConvo(wink, bowjooin));
 }
-else if (Winkali.progress == Winkali.StoryProgress.GotDefeatWyYueenQuest)
+else if (Winkali.progress == Winkali.StoryProgress.GotHelpWyYueenQuest)
 {
 Script.StartScript(BowJooinGotoWyYueenConvo(wink, bowjooin));
 }
-else if (Winkali.progress == Winkali.StoryProgress.FinishedPossessedWyYueenQuest)
+else if (Winkali.progress == Winkali.StoryProgress.DefeatedWyYueen)
 {
 Script.StartScript(BowJooinGotoTraitorsConvo(wink, bowjooin));
 }
@@ -147,7 +147,7 @@ else if (Winkali.progress == Winkali.StoryProgress.GotDefeatTratorQuest)
 {
 Script.StartScript(BowJooinGotoTraitorsConvo(wink, bowjooin));
 }
-else if (Winkali.progress == Winkali.StoryProgress.FinishedTraitorQuest)
+else if (Winkali.progress == Winkali.StoryProgress.DefeatedTraitors)
 {
 Script.StartScript(ReturnToPalaceScene());
 }
@@ -175,7 +175,7 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			}
 			else
 			{
-				Script.StartScene(MarketArrivalScene);
+				Script.StartScript(MarketArrivalScene());
 			}
             yield break;
         }
@@ -203,10 +203,10 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 
 			Script.FrameScene(wink, bowJooin);
 
-			bowJooin.FaceTowards(wink);
+			bowJooin.FacePosition(wink.Position);
 			Dialog.SayAndContinue(bowJooin, Strings.Get("bow_jooin_arrival_greeting"));
 			while(Dialog.IsWaitingForContinue)yield return 0;
-			bowJooin.FaceTowards(wink);
+			bowJooin.FacePosition(wink.Position);
 			// The flag is checked with ContainsKey first so a missing needToGo flag counts as
 			// false rather than throwing.
 			if(Global.flags.ContainsKey("needToGo")  && Global.flags["needToGo"]){
@@ -215,13 +215,13 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			Dialog.SayAndContinue(wink, Strings.Get("bow_jooin_arrival_response1"));
 			}
 			while(Dialog.IsWaitingForContinue)yield return 0;
-			bowJooin.FaceRight();
+			bowJooin.FaceDirection = Vector2.UnitX;
 			Dialog.SayAndContinue(bowJooin, Strings.Get("bow_jooin_arrival_advice1"));
 			while (Dialog.IsWaitingForContinue) yield return 0;
 			Dialog.SayAndContinue(bowJooin, Strings.Get("bow_jooin_arrival_advice2"));
 			while (Dialog.IsWaitingForContinue) yield return 0;
 
-			bowJooin.UndoTurnAway();
+			bowJooin.ReturnToDefaultFacing();
 
 			// The blank egg goes into the pocket before the story advances, so it is already held
 			// when GotDefeatJangLaQuest begins.
@@ -246,7 +246,7 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			// The map is notified of visibility before Show and FixLayer so she is drawn on the
 			// right layer from the first frame.
 			Map.current.NotifyVisibility(bowjooin);
-			((Thing)bowjooin).Show();
+			((Thing)bowjooin).CutToFadeValue(1f);
 			((Thing)bowjooin).FixLayer();
 
 			yield return 200;
@@ -363,7 +363,6 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 	            while (Dialog.IsWaitingForContinue) yield return 0;
 		        // The Goldy template is prepared before the map loads, because the name override
 		        // and the spawn point are read when CupLevel spawns it.
-		        Script.StartScene(delegate
 				{
 			        GoldyTemplate template = (GoldyTemplate) Map.spawnFactory.GetTemplate("Goldy");
 			        // When no Goldy template is registered the map still loads, just without the
@@ -378,7 +377,7 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			        ComicGameState.HandleEnd = (game, data) => PlayGameState.Instance;
 			        ComicGameState.SetContent(ComicGameState.PlayGameContent);
 			        PlayGameState.Instance.LoadMap("CupLevel");
-		        });
+		        }
 			}
 			else
 			{
@@ -405,15 +404,15 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 
 			// The captain is teleported before her line and the player after it, so the two
 			// arrivals are not shown at once.
-			Script.TeleportInActorTo(bowjooin, "JangLaSpot");
+			bowjooin.TeleportToRefPoint(Map.GetRefPoint(null, "JangLaSpot"));
 
 			Dialog.SayAndContinue(bowjooin, "Ha, ha, ha! Well DONE!");
 			while (Dialog.IsWaitingForContinue) yield return 0;
 
-			Script.TeleportInActorTo(Player.ThePlayer, "JangLaSpot");
+			Player.ThePlayer.TeleportToRefPoint(Map.GetRefPoint(null, "JangLaSpot"));
 
 			// Passing true makes the reveal scene also move the player to BowJooinSpot.
-			Script.StartScene(()=>RevealThiefScene(true));
+			Script.StartScript(RevealThiefScene(true));
         }
 
         public static IEnumerable<System.Int32> RevealThiefScene(bool teleportWink)
@@ -423,30 +422,30 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 
 			if (teleportWink)
 			{
-				Script.TeleportInActorTo(wink, "BowJooinSpot");
+				wink.TeleportToRefPoint(Map.GetRefPoint(null, "BowJooinSpot"));
 			}
 
 			// Waits at most 100 frames for the player to reach WinkSpot; the check is squared, so
 			// within 0.1 units means a squared distance under 0.01.
 			for (int i = 0; i < 100; i += 1)
 			{
-				if ((Map.current.GetEntityPosition("WinkSpot") - Player.ThePlayer.position).LengthSquared() < 0.1f * 0.1f) break;
+				if ((Map.GetRefPoint(null, "WinkSpot").position - Player.ThePlayer.Position.GetXy()).LengthSquared() < 0.1f * 0.1f) break;
 				yield return 0;
 			}
 
 			Script.FrameScene(wink, bowjooin);
 
-			Dialog.SayAndContinue(bowjooin, "There you are! You did not seem to be\nthanking me for my help.", Sound.Request("sq_suspicion"));
+			Dialog.SayAndContinue(bowjooin, "There you are! You did not seem to be\nthanking me for my help.", SoundEffectDepot.AcquireSound("sq_suspicion"));
 			while (Dialog.IsWaitingForContinue) yield return 0;
 
-			bowjooin.ForceFaceLeft();
+			bowjooin.FacePosition(bowjooin.Position - Vector3.UnitX);
 			foreach (int x in Script.SayWait(wink, "What are you saying? I helped you defeat Jang-La!")) yield return 0;
 
 			Dialog.SayAndContinue(bowjooin, "Don't try to argue with me! I'm not that stupid.\nI saw someone using a magic whistle to call Jang-La for help.");
 			while (Dialog.IsWaitingForContinue) yield return 0;
-			bowjooin.ForceFaceLeft();
+			bowjooin.FacePosition(bowjooin.Position - Vector3.UnitX);
 			foreach (int x in Script.SayWait(bowjooin, "A magic whistle isn't some ordinary pirate equipment.")) yield return 0;
-			bowjooin.UndoTurnAway();
+			bowjooin.ReturnToDefaultFacing();
 
 			foreach (int x in Script.SayWait(wink, "What? That's crazy!")) yield return 0;
 
@@ -478,11 +477,11 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			foreach (int x in Script.SayWait(bowjooin, "I should be punished for not seeing through it sooner!")) yield return 0;
 
 			// The warp runs as its own scene, started before the reveal scene below.
-			Script.StartScene(()=>Global.WarpWithActor(bowjooin, bowjooin.currentMap.currentRefPointName, "PostThiefCenter"));
+			Script.StartScript(Global.WarpWithActor(bowjooin, bowjooin.currentMap.currentRefPointName, "PostThiefCenter"));
 
 			// False means the player stays where they are; the reveal scene then moves only the
 			// NPCs.
-			Script.StartScene(() =>RevealPosessedScene(false));
+			Script.StartScript(RevealPosessedScene(false));
         }
 
         public static IEnumerable<int> RevealPosessedScene(bool teleportWink)
@@ -495,7 +494,7 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 
             // Wy-Yueen faces left before SetupScene so the scene starts with her already turned
             // toward the group.
-            wyyeeun.FaceLeft();
+            wyyeeun.FaceDirection = -Vector2.UnitX;
             Script.SetupScene();
 
 			RefPoint bowjooinPoint = Map.GetRefPoint("Center", "BowJooinSpot");
@@ -515,7 +514,7 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			// The teleport runs even when the point lookup returned null; the null check above
 			// only guards the fade.
 			bowjooin.TeleportToRefPoint(bowjooinPoint);
-			bowjooin.UndoTurnAway();
+			bowjooin.ReturnToDefaultFacing();
 
 			RefPoint ipoPoint = Map.GetRefPoint("Center", "IpoNearWyYueenPoint");
 			if (ipoPoint != null)
@@ -552,7 +551,7 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 	            // bowjooinPoint is dereferenced here without a null check, so this branch needs
 	            // the BowJooinSpot point to exist on the Center layer.
 	            Script.MoveScene(wink, bowjooinPoint.position + new Vector2(1f, 0));
-	            while (AI.IsMoving(wink))
+	            while (wink.hasDestination)
 	                yield return 0;
 			}
 
@@ -635,14 +634,14 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 
             Script.CleanupScene();
 
-			Script.TeleportInActorTo(bowjooin, "BowJooinSpot");
+			bowjooin.TeleportToRefPoint(Map.GetRefPoint(null, "BowJooinSpot"));
 
 			Dialog.SayAndContinue(bowjooin, "Ha, ha, ha! Well DONE!");
 			while (Dialog.IsWaitingForContinue) yield return 0;
 
-			Script.TeleportInActorTo(Player.ThePlayer, "BowJooinSpot");
+			Player.ThePlayer.TeleportToRefPoint(Map.GetRefPoint(null, "BowJooinSpot"));
 
-			Script.StartScene(() =>RevealTraitorScene(true));
+			Script.StartScript(RevealTraitorScene(true));
         }
 
 
@@ -657,36 +656,36 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 
 			if (teleportWink)
 			{
-				Script.TeleportInActorTo(wink, "BowJooinSpot");
+				wink.TeleportToRefPoint(Map.GetRefPoint(null, "BowJooinSpot"));
 			}
 
 			// Same bounded wait as in RevealThiefScene: at most 100 frames, ending early once the
 			// player is within 0.1 units of WinkSpot.
 			for (int i = 0; i < 100; i += 1)
 			{
-				if ((Map.current.GetEntityPosition("WinkSpot") - Player.ThePlayer.position).LengthSquared() < 0.1f * 0.1f) break;
+				if ((Map.GetRefPoint(null, "WinkSpot").position - Player.ThePlayer.Position.GetXy()).LengthSquared() < 0.1f * 0.1f) break;
 				yield return 0;
 			}
 
 			Script.FrameScene(wink, bowjooin);
 
-			Dialog.SayAndContinue(bowjooin, "Evil spirits are active today.\nHenceforth, all outsiders\nshall be treated as enemies.", Sound.Request("sq_suspicion"));
+			Dialog.SayAndContinue(bowjooin, "Evil spirits are active today.\nHenceforth, all outsiders\nshall be treated as enemies.", SoundEffectDepot.AcquireSound("sq_suspicion"));
 			while (Dialog.IsWaitingForContinue) yield return 0;
 
-			bowjooin.ForceFaceLeft();
+			bowjooin.FacePosition(bowjooin.Position - Vector3.UnitX);
 			foreach (int x in Script.SayWait(wink, "Hey! We have been nothing but friendly\nto your crew!")) yield return 0;
 
 			Dialog.SayAndContinue(bowjooin, "Don't try to argue with me! I'm not that fooled.\nI saw one of your companions scheming.");
 			while (Dialog.IsWaitingForContinue) yield return 0;
-			bowjooin.ForceFaceLeft();
+			bowjooin.FacePosition(bowjooin.Position - Vector3.UnitX);
 			foreach (int x in Script.SayWait(bowjooin, "You were in the library when our traitor struck.")) yield return 0;
-			bowjooin.UndoTurnAway();
+			bowjooin.ReturnToDefaultFacing();
 
 			foreach (int x in Script.SayWait(wink, "We don't have enough hands to split up.\nSeeing us together is no crime!")) yield return 0;
 
 			foreach (int x in Script.SayWait(bowjooin, "Those two who got away must be tracked down\nand brought to justice.")) yield return 0;
 
-			Script.StartScene(ConfrontTraitorsScene);
+			Script.StartScript(ConfrontTraitorsScene());
         }
 
         public static IEnumerable<int> ConfrontTraitorsScene()
@@ -768,9 +767,9 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 
             Dialog.SayAndContinue(ipo, "It was you.");
 			while (Dialog.IsWaitingForContinue) yield return 0;
-			ipo.ForceFaceRight();
+			ipo.FacePosition(ipo.Position + Vector3.UnitX);
             foreach (int x in Script.SayWait(ipo, "The whole squad has been torn apart because a single novice\nsaw a good hiding spot!")) yield return 0;
-			ipo.UndoTurnAway();
+			ipo.ReturnToDefaultFacing();
 
 			Dialog.SayAndContinue(renja, Strings.Get("renja_taunt"));
 			while (Dialog.IsWaitingForContinue) yield return 0;
@@ -822,16 +821,16 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 
             Script.CleanupScene();
 
-			Script.TeleportInActorTo(bowjooin, "BowJooinSpot");
+			bowjooin.TeleportToRefPoint(Map.GetRefPoint(null, "BowJooinSpot"));
 
 			Dialog.SayAndContinue(bowjooin, "Ha, ha, ha! Well DONE!");
 			while (Dialog.IsWaitingForContinue) yield return 0;
 
-			Script.TeleportInActorTo(Player.ThePlayer, "BowJooinSpot");
+			Player.ThePlayer.TeleportToRefPoint(Map.GetRefPoint(null, "BowJooinSpot"));
 
-			// Progress must reach FinishedTraitorQuest before the egg scene runs, since that scene
+			// Progress must reach DefeatedTraitors before the egg scene runs, since that scene
 			// moves progress on to GotAugerEgg.
-			Winkali.AdvanceStory(Winkali.StoryProgress.FinishedTraitorQuest);
+			Winkali.AdvanceStory(Winkali.StoryProgress.DefeatedTraitors);
 			Script.StartScript(GetAugurEggScene());
         }
 
@@ -952,7 +951,7 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 
     		Dude omniscienceVoice = TheSpear.omniscienceVoice;
 			omniscienceVoice.CutToFadeValue(0);
-			omniscienceVoice.Show();
+			omniscienceVoice.CutToFadeValue(1f);
 
 			// The depth offset is built from layer constants scaled by the layer grid size, so the
 			// voice is placed a fixed number of layers in front of the ground regardless of where
@@ -965,15 +964,15 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 
 			Script.FrameScene(wink, bowjooin);
 
-			Dialog.SayAndContinue(omniscienceVoice, "You have brought me the Spear. Thank you.", Sound.Request("sq_approval"));
+			Dialog.SayAndContinue(omniscienceVoice, "You have brought me the Spear. Thank you.", SoundEffectDepot.AcquireSound("sq_approval"));
 			while (Dialog.IsWaitingForContinue) yield return 0;
 
 			Dialog.SayAndContinue(omniscienceVoice, "I am corporeal, despite the message it sent to your memory. Behold.");
 			while (Dialog.IsWaitingForContinue) yield return 0;
 
-			Script.TeleportInActorTo(omniscienceVoice, "OmniscienceAppearsSpot");
+			omniscienceVoice.TeleportToRefPoint(Map.GetRefPoint(null, "OmniscienceAppearsSpot"));
 
-			omniscienceVoice.FaceRight();
+			omniscienceVoice.FaceDirection = Vector2.UnitX;
 			Dialog.SayAndContinue(omniscienceVoice, "U... m...?");
 			while (Dialog.IsWaitingForContinue) yield return 0;
 
@@ -982,10 +981,10 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			bossWink.color = new Clunky.Color(0.8f, 0.8f, 1f);
 			// Forced visible so it shows even where normal visibility rules would hide it.
 			bossWink.ForceVisible = true;
-			bossWink.FadeIn(0.1f, 0f);
+			bossWink.FadeIn(0.1f);
 
 			Script.ToggleThing(Map.GetThing("JangLa"), true);
-			Script.TeleportInActorTo(Map.GetDude("JangLa"), "CaptureWinkSpot");
+			AI.Get("JangLa").TeleportToRefPoint(Map.GetRefPoint(null, "CaptureWinkSpot"));
 
             ScreenTransition.DoVisionTransition();
 			// Two frames are waited so the vision transition has started before IsInTransition is
@@ -997,13 +996,13 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			// The x position is read now, while this map is loaded, and captured by the lambda for
 			// the next scene.
 			Vector3 p = Map.current.GetEntityPosition("JangLaEnterPoint");
-			Script.StartScene(() => PossessPlayerScene(p.X, TalkToBowJooinAgainScene));
+			Script.StartScript(PossessPlayerScene(p.X, TalkToBowJooinAgainScene));
 
 			TheSpear.PlaySong("");
 			// Both Winks are hidden after the next scene is queued, so the possession scene starts
 			// with neither of them drawn.
-			wink.visible = false;
-			bossWink.visible = false;
+			wink.CutToFadeValue(0f);
+			bossWink.CutToFadeValue(0f);
         }
 
 		public static IEnumerable<int> PostAbsorbSpearScene()
@@ -1017,26 +1016,26 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			ScreenTransition.DoVisionTransition();
 			while (ScreenTransition.IsInTransition) yield return 0;
 
-			ipo.ForceFaceLeft();
-			agridge.ForceFaceLeft();
+			ipo.FacePosition(ipo.Position - Vector3.UnitX);
+			agridge.FacePosition(agridge.Position - Vector3.UnitX);
           	Script.FrameScene(wink, bowjooin);
 
     		Dude omniscienceWink = AI.Get("BossWink");
 			omniscienceWink.CutToFadeValue(0);
-			omniscienceWink.Show();
+			omniscienceWink.CutToFadeValue(1f);
 
 			// visible is set as well as Show() so the double is drawn after scenes that cleared
 			// the flag.
-			omniscienceWink.visible = true;
-			omniscienceWink.FaceLeft();
+			omniscienceWink.CutToFadeValue(1f);
+			omniscienceWink.FaceDirection = -Vector2.UnitX;
 			omniscienceWink.TeleportToRefPoint(Map.GetRefPoint("OmniscienceAppearsSpot", "Left"));
 			omniscienceWink.FadeIn(0.1f);
 
-			omniscienceWink.FaceLeft();
+			omniscienceWink.FaceDirection = -Vector2.UnitX;
 			Dialog.SayAndContinue(omniscienceWink, "Gotcha!");
 			while (Dialog.IsWaitingForContinue) yield return 0;
 
-			omniscienceWink.ForceFaceRight();
+			omniscienceWink.FacePosition(omniscienceWink.Position + Vector3.UnitX);
 			Dialog.SayAndContinue(omniscienceWink, "You reached the Kingdom of Miel Arrabal!");
 			while (Dialog.IsWaitingForContinue) yield return 0;
 
@@ -1046,22 +1045,22 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			Dialog.SayAndContinue(wink, Strings.Get("absorb_spear_1"));
 			while (Dialog.IsWaitingForContinue) yield return 0;
 
-			omniscienceWink.ForceFaceLeft();
+			omniscienceWink.FacePosition(omniscienceWink.Position - Vector3.UnitX);
 			Dialog.SayAndContinue(omniscienceWink, Strings.Get("absorb_spear_2"));
 			while (Dialog.IsWaitingForContinue) yield return 0;
 
 			TheSpear.PlaySong("song_trancelope");
-			omniscienceWink.UndoTurnAway();
+			omniscienceWink.ReturnToDefaultFacing();
 			Dialog.SayAndContinue(omniscienceWink, Strings.Get("absorb_spear_3"));
 			while (Dialog.IsWaitingForContinue) yield return 0;
 
-			omniscienceWink.FaceRight();
+			omniscienceWink.FaceDirection = Vector2.UnitX;
 			Dialog.SayAndContinue(omniscienceWink, Strings.Get("absorb_spear_4"));
 			while (Dialog.IsWaitingForContinue) yield return 0;
 
 			Winkali.AdvanceStory(Winkali.StoryProgress.GotAugerEgg);
 
-			Script.StartScene(ReturnFromSpearToMarket);
+			Script.StartScript(ReturnFromSpearToMarket());
 		}
 
         public static IEnumerable<int> PostBowJooinFightScene()
@@ -1077,8 +1076,8 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			foreach (int x in Script.SayWait(bowjooin, Strings.Get("spear_denial_1"))) yield return 0;
 
 			// Both actors move before the vision transition so the cut hides the jump.
-			Script.TeleportInActorTo(wink, new RefPointName("Center", "PostBowJooinPhoenixWink"));
-			Script.TeleportInActorTo(bowjooin, new RefPointName("Center", "PostBowJooinPhoenixBowJooin"));
+			wink.TeleportToRefPoint(Map.GetRefPoint("Center", "PostBowJooinPhoenixWink"));
+			bowjooin.TeleportToRefPoint(Map.GetRefPoint("Center", "PostBowJooinPhoenixBowJooin"));
 
 			ScreenTransition.DoVisionTransition();
 			while (ScreenTransition.IsInTransition) yield return 0;
@@ -1173,10 +1172,10 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
             while (Dialog.questionIsUp) yield return 0;
 
 			Dialog.SayNoContinue("You tell Aven your name is " + Player.ThePlayer.name + ".");
-			aven.FaceTowards(wink);
+			aven.FacePosition(wink.Position);
 			Dialog.SayAndContinue(aven, "Yes, I know that, but it does not feel\nlike your spirit animal is correct.");
 			while (Dialog.IsWaitingForContinue)yield return 0;
-			aven.FaceRight();
+			aven.FaceDirection = Vector2.UnitX;
 			foreach (int x in Script.SayWait(aven, "You deny it now, but she was meant to be with you.")) yield return 0;
 
 			Script.CleanupScene();
@@ -1303,9 +1302,9 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
         {
 			Script.SetupScene(wink, gway);
 
-			// The sales pitch plays until StartedDefeatTraitorsQuest; after that the merchant
+			// The sales pitch plays until GotDefeatTratorQuest; after that the merchant
 			// apologizes once and the flag stops it repeating.
-			if (zayMerch1Apologized || Winkali.progress < Winkali.StoryProgress.StartedDefeatTraitorsQuest)
+			if (zayMerch1Apologized || Winkali.progress < Winkali.StoryProgress.GotDefeatTratorQuest)
 			{
 				foreach (int x in Script.SayWait(gway, "Dragon chum by the barrel! Buy ten get one!")) yield return 0;
 				foreach (int x in Script.SayWait(wink, "No thank you.")) yield return 0;
@@ -1325,7 +1324,7 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
         {
 			Script.SetupScene(wink, gway);
 
-			if (zayMerch2Apologized || Winkali.progress < Winkali.StoryProgress.StartedDefeatTraitorsQuest)
+			if (zayMerch2Apologized || Winkali.progress < Winkali.StoryProgress.GotDefeatTratorQuest)
 			{
 				foreach (int x in Script.SayWait(gway, "Twinkling gems of the highest quality!\nGet them while supplies last!")) yield return 0;
 				foreach (int x in Script.SayWait(wink, "No thank you.")) yield return 0;
@@ -1390,15 +1389,15 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 					yield return 0;
 					while(ShowFlowerState.inst.IsOnStack)yield return 0;
 					
-					// Before StartedDefeatTraitorsQuest Renja hints that another charm will come;
+					// Before GotDefeatTratorQuest Renja hints that another charm will come;
 					// from that stage on the hint is dropped.
-					if (Winkali.progress < Winkali.StoryProgress.StartedDefeatTraitorsQuest)
+					if (Winkali.progress < Winkali.StoryProgress.GotDefeatTratorQuest)
 					{
 						foreach (int x in Script.SayWait(gway, "Return in a while, and I may have another.")) yield return 0;
 					}
 				}
 			}
-			else if (Winkali.progress < Winkali.StoryProgress.StartedDefeatTraitorsQuest)
+			else if (Winkali.progress < Winkali.StoryProgress.GotDefeatTratorQuest)
 			{
 				foreach (int x in Script.SayWait(gway, "Charms take time to attract Great Spirits.\nReturn in a while, and I may have another.")) yield return 0;
 			}

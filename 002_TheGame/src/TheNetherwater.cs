@@ -35,8 +35,8 @@ namespace TheGame
 
 			Script.SetupScene ();
 			// This compares the integer values, which relies on StoryProgress values rising as the
-			// story goes on. Before MovedOn the exit does nothing.
-			if ((int)Winkali.progress < (int)Winkali.StoryProgress.MovedOn) {
+			// story goes on. Before MetSintravos the exit does nothing.
+			if ((int)Winkali.progress < (int)Winkali.StoryProgress.MetSintravos) {
 				Script.CleanupScene ();
 				player.EndInteract ();
 			} else if (Winkali.progress == Winkali.StoryProgress.MetSintravos) {
@@ -47,7 +47,7 @@ namespace TheGame
 				Script.CleanupScene ();
 				player.EndInteract ();
 			} else if (Winkali.progress >= Winkali.StoryProgress.GotSpear &&
-				Winkali.progress < Winkali.StoryProgress.LeftNetherwater) {
+				Winkali.progress < Winkali.StoryProgress.SintravosBlockedReturn) {
 				Script.CleanupScene ();
 				player.EndInteract ();
 				Script.StartScript (FinalSintravosFight ());
@@ -102,16 +102,16 @@ namespace TheGame
 			trigger.triggerEvent.isEnabled = true;
 
 			Script.SetupScene ();
-			if ((int)Winkali.progress < (int)Winkali.StoryProgress.MovedOn) {
+			if ((int)Winkali.progress < (int)Winkali.StoryProgress.MetSintravos) {
 				Script.CleanupScene ();
 				player.EndInteract ();
 			} else {
 				int choiceIndex = -1;
 
-				// Which prompt appears depends on progress. Below ReachedJadeDragon the exit is
+				// Which prompt appears depends on progress. Below GotDefeatJangLaQuest the exit is
 				// unexplained. SintravosBlockedReturn gets its own hint line. Otherwise it returns
 				// to the Jade Dragon.
-				if ((int)Winkali.progress < (int)Winkali.StoryProgress.ReachedJadeDragon) {
+				if ((int)Winkali.progress < (int)Winkali.StoryProgress.GotDefeatJangLaQuest) {
 					Dialog.Say (player, "This appears to be an exit.");
 					Dialog.OfferChoices (new string[] { "Onward.", "Not yet." }, delegate(int i) {
 						choiceIndex = i;
@@ -165,10 +165,10 @@ namespace TheGame
 
 		public static IEnumerable<int> ApproachGlugsTriggerScript(TriggerRegion trigger, object playerObject)
 		{
-			// Half-open range [Return1, DefeatedGlugs2). It matches the glug visibility test in
+			// Half-open range [ChoseToReturn, FinishedGlugFight2). It matches the glug visibility test in
 			// StartScript, so the glugs are visible exactly when this scene can fire.
-			if (Winkali.progress >= Winkali.StoryProgress.Return1 &&
-				Winkali.progress < Winkali.StoryProgress.DefeatedGlugs2) {
+			if (Winkali.progress >= Winkali.StoryProgress.ChoseToReturn &&
+				Winkali.progress < Winkali.StoryProgress.FinishedGlugFight2) {
 				Script.StartScript (GlugScene2 ());
 			}
 			yield break;
@@ -176,9 +176,9 @@ namespace TheGame
 
 		public static IEnumerable<int> ApproachKingTriggerScript(TriggerRegion trigger, object playerObject)
 		{
-			// Range [Return2, GotSpear). It matches where StartScript places Sintravos at
+			// Range [RevealedKing, GotSpear). It matches where StartScript places Sintravos at
 			// SintraWithKingPoint.
-			if (Winkali.progress >= Winkali.StoryProgress.Return2 &&
+			if (Winkali.progress >= Winkali.StoryProgress.RevealedKing &&
 				Winkali.progress < Winkali.StoryProgress.GotSpear) {
 				Script.StartScript (SintravosAndKingScene ());
 			}
@@ -200,7 +200,7 @@ namespace TheGame
 				// Sintravos always starts hidden, and his scenes fade him in. Only his position
 				// depends on progress.
 				sintraTemplate.CutToFadeValue (0f);
-				if (Winkali.progress >= Winkali.StoryProgress.Return2 &&
+				if (Winkali.progress >= Winkali.StoryProgress.RevealedKing &&
 					Winkali.progress < Winkali.StoryProgress.GotSpear) {
 					sintraTemplate.TeleportToRefPoint (Map.GetRefPoint (null, "SintraWithKingPoint"));
 				} else if (Winkali.progress >= Winkali.StoryProgress.GotSpear) {
@@ -210,7 +210,7 @@ namespace TheGame
 
 			Dude template = AI.Get ("Tavros");
 			if (template != null) {
-				if (Winkali.progress >= Winkali.StoryProgress.GotChariot) {
+				if (Winkali.progress >= Winkali.StoryProgress.PassedSintravosTest) {
 					template.CutToFadeValue (0f);
 				}
 				else {
@@ -228,8 +228,8 @@ namespace TheGame
 			// The glugs are set only when both templates exist, so they are always shown or hidden
 			// as a pair.
 			if (glug1Template != null && glug2Template != null) {
-				if (Winkali.progress >= Winkali.StoryProgress.Return1 &&
-					Winkali.progress < Winkali.StoryProgress.DefeatedGlugs2) {
+				if (Winkali.progress >= Winkali.StoryProgress.ChoseToReturn &&
+					Winkali.progress < Winkali.StoryProgress.FinishedGlugFight2) {
 					glug1Template.CutToFadeValue (1f);
 					glug2Template.CutToFadeValue (1f);
 				} else {
@@ -240,7 +240,7 @@ namespace TheGame
 
 			TriggerEvent toMarketTrigger = Map.eventDictionary.GetEvent ("NethwaterToMarket");
 			if (toMarketTrigger != null) {
-				toMarketTrigger.isEnabled = (Winkali.progress >= Winkali.StoryProgress.GotChariot);
+				toMarketTrigger.isEnabled = (Winkali.progress >= Winkali.StoryProgress.PassedSintravosTest);
 			}
 
 			// Fights return by reloading the map, so StartScript is where post-fight scenes
@@ -971,9 +971,9 @@ namespace TheGame
 			// StartScript runs see GotSpear.
 			Winkali.AdvanceStory (Winkali.StoryProgress.GotSpear);
 
-			// Below TipoOpenChant the scene leaves for the "house" map. Otherwise the cast fades
+			// Below NinethNightOver the scene leaves for the "house" map. Otherwise the cast fades
 			// out here and Sintravos is left at the block point.
-			if (Bravelix.progress < Bravelix.StoryProgress.TipoOpenChant)
+			if (Bravelix.progress < Bravelix.StoryProgress.NinethNightOver)
 			{
 				ScreenTransition.DoStandardScriptTransition ();
 				while (ScreenTransition.IsNotFullyObscured) {
@@ -1030,9 +1030,9 @@ namespace TheGame
 			sintravos.FadeIn (0.5f);
 			Script.FrameScene (wink, sintravos, false);
 
-			// Until SpearAbsorbed, Sintravos only blocks the way, and no fight starts. The long
+			// Until AbsorbedSpear, Sintravos only blocks the way, and no fight starts. The long
 			// speech plays once, then SintravosBlockedReturn selects the short version.
-			if (Winkali.progress < Winkali.StoryProgress.SpearAbsorbed) {
+			if (Winkali.progress < Winkali.StoryProgress.AbsorbedSpear) {
 				if (Winkali.progress < Winkali.StoryProgress.SintravosBlockedReturn) {
 					Dialog.SayAndContinue (sintravos, "You want to face the Judge? And what will you say?\nWill you plead for this world to trudge on?");
 					while (Dialog.IsWaitingForContinue) {
@@ -1144,9 +1144,9 @@ namespace TheGame
 			// Progress is advanced before any map change, so the next map load sees the new stage.
 			Winkali.AdvanceStory (Winkali.StoryProgress.FinishedPostDefeatSintravosScene);
 
-			// Below TipoFinishedChant the scene leaves for "house". Otherwise it stays on this
+			// Below TenthNightOver the scene leaves for "house". Otherwise it stays on this
 			// map.
-			if (Bravelix.progress < Bravelix.StoryProgress.TipoFinishedChant) {
+			if (Bravelix.progress < Bravelix.StoryProgress.TenthNightOver) {
 				ScreenTransition.DoStandardScriptTransition ();
 				while (ScreenTransition.IsNotFullyObscured) {
 					yield return 0;

@@ -8,6 +8,8 @@ namespace TheGame
 	{
 		static IEnumerable<int> KamalSays()
 		{
+			Player wink = Player.ThePlayer;
+			Dude kamal = AI.Get( "Kamal" );
 			// The scene needs two Labalabas, which are taken in the order AI.nonPlayerDudes lists
 			// them, so labalabas[0] and labalabas[1] keep their speaking parts for the whole talk.
 			Dude[] labalabas = AI.nonPlayerDudes.Where( d => d.templateID == "Labalaba" ).ToArray();

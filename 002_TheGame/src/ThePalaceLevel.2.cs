@@ -59,6 +59,8 @@ namespace TheGame {
       Script.CleanupScene();
     }
 
+    private static Dialog.OnChoiceDelegate acb;
+
     public static IEnumerable<int> LloydBanquetConvo2(Player wink, Dude d) {
       Script.SetupScene(wink, d);
       foreach (int n in Script.SayWait(d, "So you made it back. Well done.")) yield return 0;
@@ -327,13 +329,13 @@ namespace TheGame {
       igaros.isSitting = false;
       // One frame lets the change to isSitting take effect before facing the player.
       yield return 0;
-      igaros.FaceTowards(wink);
+      igaros.FacePosition(wink.Position);
       foreach (int n in Script.SayWait(igaros, "Wait.")) yield return 0;
       // The speaker glances back toward where it was heading, then turns to the player again for
       // the next line.
-      igaros.FaceTowards(igaros.targetDestination);
+      igaros.FacePosition(Clunky.Vector3.FromXyAndZ(igaros.destination, 0));
       foreach (int n in Script.SayWait(igaros, "I... I know you!")) yield return 0;
-      igaros.FaceTowards(wink);
+      igaros.FacePosition(wink.Position);
       foreach (int n in Script.SayWait(igaros, "How can that be?!?")) yield return 0;
       foreach (int n in Script.SayWait(igaros, "I know you are our chief Onija,\nbut I do not recall you from before...")) yield return 0;
       foreach (int n in Script.SayWait(igaros, "Did I doze off in my meditations?")) yield return 0;
@@ -346,11 +348,11 @@ namespace TheGame {
       foreach (int n in Script.SayWait(gliovese, "Hello.")) yield return 0;
       gliovese.isSitting = false;
       yield return 0;
-      gliovese.FaceTowards(wink);
+      gliovese.FacePosition(wink.Position);
       foreach (int n in Script.SayWait(gliovese, "Wait.")) yield return 0;
-      gliovese.FaceTowards(gliovese.targetDestination);
+      gliovese.FacePosition(Clunky.Vector3.FromXyAndZ(gliovese.destination, 0));
       foreach (int n in Script.SayWait(gliovese, "I... I know you!")) yield return 0;
-      gliovese.FaceTowards(wink);
+      gliovese.FacePosition(wink.Position);
       foreach (int n in Script.SayWait(gliovese, "How can that be?!?")) yield return 0;
       foreach (int n in Script.SayWait(gliovese, "I know you are our chief Onija,\nbut I do not recall you from before...")) yield return 0;
       foreach (int n in Script.SayWait(gliovese, "Did I doze off in my meditations?")) yield return 0;
@@ -364,13 +366,13 @@ namespace TheGame {
     /// </summary>
     public static IEnumerable<int> SetupStoryStateAfterLoad(object playerObject) {
       // Both exits from the banquet are opened only once the second King fight is finished.
-      Map.SetEnableEvent("BanquetToTelescope", Winkali.progress >= Winkali.StoryProgress.FinishedKingFight2);
-      Map.SetEnableEvent("BanquetToPalaceHallsScript", Winkali.progress >= Winkali.StoryProgress.FinishedKingFight2);
+      Map.SetEnableEvent("BanquetToTelescope", Winkali.progress >= Winkali.StoryProgress.OpenedPalaceDoor);
+      Map.SetEnableEvent("BanquetToPalaceHallsScript", Winkali.progress >= Winkali.StoryProgress.OpenedPalaceDoor);
 
       // set up everyone's states
       Dude d = AI.Get("The Princess");
-      if (Winkali.progress >= Winkali.StoryProgress.Start && d != null) {
-        d.TeleportToRefPoint(Map.GetRefPoint(element: "PrincessSeat"));
+      if (Winkali.progress >= Winkali.StoryProgress.None && d != null) {
+        d.TeleportToRefPoint(Map.GetRefPoint(null, "PrincessSeat"));
       }
 
       Dude dudeAgridge = AI.Get("Agridge");
@@ -382,10 +384,10 @@ namespace TheGame {
 
       Dude dudeGreyhair = AI.Get("Ipo");
       if (dudeGreyhair != null) {
-        // Ipo is seated only between Start and the first Princess banquet; after that he keeps his
+        // Ipo is seated only between None and the first Princess banquet; after that he keeps his
         // loaded position.
-        if (Winkali.progress >= Winkali.StoryProgress.Start && Winkali.progress < Winkali.StoryProgress.FinishedPrincessBanquet1) {
-          dudeGreyhair.TeleportToRefPoint(Map.GetRefPoint(element: "IpoSeat"));
+        if (Winkali.progress >= Winkali.StoryProgress.None && Winkali.progress < Winkali.StoryProgress.FinishedOnijaFight1) {
+          dudeGreyhair.TeleportToRefPoint(Map.GetRefPoint(null, "IpoSeat"));
         }
         dudeGreyhair.CutToFadeValue(Winkali.progress < Winkali.StoryProgress.FinishedOnijaFight1 ? 1 : 0);
       }
@@ -396,7 +398,7 @@ namespace TheGame {
       if (dudeKing != null) {
         dudeKing.SetCustomDrawPlaneInFrontOf(null, "throne");
         // The King is shown only until the first Princess banquet is finished.
-        dudeKing.CutToFadeValue(Winkali.progress < Winkali.StoryProgress.FinishedPrincessBanquet1 ? 1f : 0f);
+        dudeKing.CutToFadeValue(Winkali.progress < Winkali.StoryProgress.FinishedOnijaFight1 ? 1f : 0f);
       }
 
       Dude dudeOnija = AI.Get("Onija");
@@ -445,7 +447,7 @@ namespace TheGame {
         // From the second Princess guard fight on, the Princess is posed dead and seated holding
         // the last frame; at any earlier progress she is hidden.
         if (Winkali.progress >= Winkali.StoryProgress.FinishedPrincessGuardFight2) {
-          dudePrincess.PlayAnimation(ThePrincessTemplate.deadAnim.anim, LoopMode.HoldLastFrame);
+          dudePrincess.PlayAnimation(ThePrincessTemplate.deadAnim.anim, LoopMode.NoLoop);
           dudePrincess.isSitting = true;
           isHandled = true;
         }
@@ -455,7 +457,7 @@ namespace TheGame {
       }
 
       // hide llama plant
-      if (Winkali.progress >= Winkali.StoryProgress.FinishedKingFight2) {
+      if (Winkali.progress >= Winkali.StoryProgress.OpenedPalaceDoor) {
         Map.SetPlacementVisible(null, "treeDooRightModel", false);
       }
       // The branches are checked in order and at most one scene starts. The first test only
@@ -463,7 +465,7 @@ namespace TheGame {
       if (Winkali.progress == Winkali.StoryProgress.FinishedOnijaFight1) {
         Script.StartScript(FallFromPalaceScene());
       }
-      else if (Winkali.progress >= Winkali.StoryProgress.FinishedPrincessGuardFight2 && Winkali.progress < Winkali.StoryProgress.FinishedOnijaFight3) {
+      else if (Winkali.progress >= Winkali.StoryProgress.FinishedPrincessGuardFight2 && Winkali.progress < Winkali.StoryProgress.DefeatedOnija) {
         Script.StartScript(ApproachTreeEntryScene());
       }
       else if (Winkali.progress == Winkali.StoryProgress.FinishedPrincessGuardFight2) {

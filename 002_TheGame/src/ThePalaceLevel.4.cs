@@ -136,7 +136,7 @@ namespace TheGame {
         if (drowsyGuard != null) {
           // The guard's fallen pose is picked to match the way he faces. Dropping the shadow and
           // setting a custom draw plane keep him drawn as lying flat.
-          drowsyGuard.PlayAnimation(PalaceGuardTemplate.fallenSet.GetClosestDirectionalAnim(drowsyGuard.FaceDirection).anim);
+          drowsyGuard.PlayAnimation(Locomotion.GetClosestDirectionalAnim(PalaceGuardTemplate.fallenSet, drowsyGuard.FaceDirection).anim, LoopMode.Loop);
           drowsyGuard.hasShadow = false;
           drowsyGuard.SetCustomDrawPlane(.001f);
         }
@@ -221,7 +221,7 @@ namespace TheGame {
       while (Script.Wait(1.5f)) {
         yield return 0;
       }
-      theKing.PlayAnimation(TheKingTemplate.sitCastF.anim);
+      theKing.PlayAnimation(TheKingTemplate.sitCastF.anim, LoopMode.Loop);
 
       // Music is paused during the disappearing sound and resumes only after the King's two-second
       // fade is complete.
@@ -281,7 +281,7 @@ namespace TheGame {
       // The player starts 30 units above the ground, invisible, and fades in while falling.
       player.Bouncy.height += 30;
       player.CutToFadeValue(0f);
-      player.PlayAnimation(WinkaliTemplate.dropFAnim.anim);
+      player.PlayAnimation(WinkaliTemplate.dropFAnim.anim, LoopMode.Loop);
 
       var duration = WinkaliTemplate.fallingSound;
       var instance = Sound.PlayAndKeepInstance(duration, .1f, 0f, 0f, true);
@@ -304,16 +304,16 @@ namespace TheGame {
       // ground height.
       player.Bouncy.height = holdHeight;
       player.isFlying = false;
-      player.PlayAnimation(WinkaliTemplate.landFAnim.anim);
+      player.PlayAnimation(WinkaliTemplate.landFAnim.anim, LoopMode.NoLoop);
       if (instance != null) {
         instance.Stop();
         Sound.StopAndRelease(ref instance);
       }
 
       var soundLocation = WinkaliTemplate.landingSound;
-      var soundbite = Sound.Play(soundLocation);
+      Sound.Play(soundLocation);
       var soundLocation2 = WinkaliTemplate.poundingSound;
-      var soundbite2 = Sound.Play(soundLocation2, .25f, -.5f);
+      Sound.Play(soundLocation2, .25f, -.5f);
       while (Script.Wait(2)) {
         yield return 0;
       }

@@ -111,7 +111,7 @@ namespace TheGame
             // value.
             Winkali.AdvanceStory(Winkali.StoryProgress.MetAgridge);
 
-            if (Bravelix.progress < Winkali.StoryProgress.HouseReunion)
+            if (Bravelix.progress < Bravelix.StoryProgress.FirstNightOver)
             {
                 ScreenTransition.DoStandardScriptTransition();
                 // The scene is cleaned up and the map loaded only once the screen is fully
@@ -170,7 +170,7 @@ namespace TheGame
 
             Winkali.AdvanceStory(Winkali.StoryProgress.FinishedPostMagicTutorial);
 
-            if (Bravelix.progress < Winkali.StoryProgress.FinishedPostMagicTutorial)
+            if (Bravelix.progress < Bravelix.StoryProgress.FinishedDateText)
             {
                 ScreenTransition.DoStandardScriptTransition();
                 while (ScreenTransition.IsNotFullyObscured)

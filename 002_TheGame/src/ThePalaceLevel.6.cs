@@ -148,8 +148,8 @@ namespace TheGame
         }
 
         /// <summary>
-        /// Runs when the player touches the waterfall trigger. Order of gates: past FinishedGame
-        /// only a line is spoken, below GotPowder nothing happens, otherwise Agridge and Ipo appear
+        /// Runs when the player touches the waterfall trigger. Order of gates: past FinishedPostDefeatSintravosScene
+        /// only a line is spoken, below GotElixir nothing happens, otherwise Agridge and Ipo appear
         /// and offer the dive.
         /// </summary>
         public static IEnumerable<int> StepIntoWaterfallEvent(TriggerRegion trigger)
@@ -164,7 +164,7 @@ namespace TheGame
             
             // This check comes before Agridge and Ipo are fetched or moved, so after the game is
             // finished they never reappear here.
-            if (Winkali.progress >= Winkali.StoryProgress.FinishedGame)
+            if (Winkali.progress >= Winkali.StoryProgress.FinishedPostDefeatSintravosScene)
             {
                 Dialog.SayAndContinue(player, "It seems the Glugs' elixir has worn off.\nWith the Spear's power I should return to the Palace and face Onija.");
                 while (Dialog.IsWaitingForContinue) yield return 0;
@@ -175,9 +175,9 @@ namespace TheGame
             var agridge = AI.Get("Agridge");
             var ipo = AI.Get("Ipo");
             trigger.triggerEvent.isEnabled = true;
-            // Progress below GotPowder exits silently, but CleanupScene must still run to undo
+            // Progress below GotElixir exits silently, but CleanupScene must still run to undo
             // SetupScene.
-            if (Winkali.progress < Winkali.StoryProgress.GotPowder)
+            if (Winkali.progress < Winkali.StoryProgress.GotElixir)
             {
                 Script.CleanupScene();
                 yield break;
@@ -217,8 +217,8 @@ namespace TheGame
             }
 
             // Choosing to wait only fades the companions out once Agridge has joined; below
-            // GotAgridge they stay visible when the scene ends.
-            if (Winkali.progress >= Winkali.StoryProgress.GotAgridge)
+            // MetAgridge they stay visible when the scene ends.
+            if (Winkali.progress >= Winkali.StoryProgress.MetAgridge)
             {
                 agridge.FadeOut(0.5f);
                 ipo.FadeOut(0.5f);

@@ -123,7 +123,7 @@ public static partial class ThePalaceLevel {
 		
 		// resetCamera:false pans from the current framing to the princess and mages instead of
 		// cutting.
-		Dialog.FrameScene(new List<Thing> {princess, ajiMage1, ajiMage2, ajiMage3}, resetCamera:false);
+		Dialog.FrameScene(new List<Thing> {princess, ajiMage1, ajiMage2, ajiMage3});
 		while(!Dialog.IsFrameSceneComplete())
 			yield return 0;
 		
@@ -323,9 +323,9 @@ public static partial class ThePalaceLevel {
 			if(flower.status == GardenFlower.Status.Unaquired)
 				continue;
 			if(flower.partyMember == "Ipo" || flower.partyMember == "Agridge") {
-				// Flowers at Bud stage or later die. Earlier ones revert to unacquired. Either way
+				// Flowers at Sprout stage or later die. Earlier ones revert to unacquired. Either way
 				// health and water drop to 0.
-				if(flower.status >= GardenFlower.Status.Bud)
+				if(flower.status >= GardenFlower.Status.Sprout)
 					flower.status = GardenFlower.Status.Dead;
 				else
 					flower.status = GardenFlower.Status.Unaquired;

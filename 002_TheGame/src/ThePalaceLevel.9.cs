@@ -76,7 +76,7 @@ namespace TheGame
                 yield return 0;
 
             Clunky.SoundEffectContent glowDroneSound = SoundEffectDepot.AcquireSound("absorb1");
-            Sound.PlayNextMusic(startPaused: false, volume: 0);
+            Sound.PlayNextMusic(fadeIn: 0);
 
             ComicPlayer.SetGate(BravelixMenus.judgeGlowPulseStart);
             // Subtracting float.Epsilon keeps the wait from hanging if the gated playback stops
@@ -87,7 +87,7 @@ namespace TheGame
             // as the line below waits on the player.
             ComicPlayer.SetLoopGate(BravelixMenus.judgeGlowPulseStart + 2 * BravelixMenus.judgePulseTime, BravelixMenus.judgeGlowPulseStart);
 
-            Dialog.SayByNameAndContinue("The Judge", "Bravelix...");
+            Dialog.SayByNameAndContinue("The Judge", "Bravelix...", Color.Gray);
             while (Dialog.IsWaitingForContinue)
                 yield return 0;
 
@@ -117,7 +117,7 @@ namespace TheGame
                 Sound.StopAndRelease(ref loopingDroneInstance);
             }
 
-            Dialog.SayByName("The Judge", "Your mother will be gone soon.\nAre you ready to stand on your own?");
+            Dialog.SayByName("The Judge", "Your mother will be gone soon.\nAre you ready to stand on your own?", Color.Gray);
             // -1 marks "no answer yet". The callback replaces it with the chosen index (0 =
             // "Yes.", 1 = "No."), and the loop below waits for that.
             chosenIndex = -1;

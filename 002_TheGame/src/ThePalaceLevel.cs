@@ -97,7 +97,7 @@ namespace TheGame
                     while (mapItemIndex < Map.currLoaded.orders.Length)
                     {
                         KeyValuePair<string, object> mapItem = Map.currLoaded.orders[mapItemIndex];
-                        Placement thing = Map.currLoaded.data[mapItem.Key];
+                        Model.Placement thing = Map.currLoaded.data[mapItem.Key];
                         MapModel mm = mapItem.Value as MapModel;
                         if (mm != null)
                         {
@@ -139,9 +139,9 @@ namespace TheGame
             Player wink = (Player)playerObject;
 
             // move the player character away from the hole that we could have placed them on
-            if (Vector2.DistanceSquared(wink.GetTrueXy(), new Vector2(25.4f, -28.7f)) < 5f)
+            if (Vector2.DistanceSquared(wink.Position.GetXy(), new Vector2(25.4f, -28.7f)) < 5f)
             {
-                wink.SetTrueXy(wink.GetTrueXy() + new Vector2(2f, 2f), true);
+                wink.Position += new Vector3(2f, 2f, 0f);
             }
             yield return 0;
         }
@@ -151,9 +151,9 @@ namespace TheGame
             Player wink = (Player)playerObject;
 
             // move the player character away from the hole that we could have placed them on
-            if (Vector2.DistanceSquared(wink.GetTrueXy(), new Vector2(-6.2f, -0.4f)) < 5f)
+            if (Vector2.DistanceSquared(wink.Position.GetXy(), new Vector2(-6.2f, -0.4f)) < 5f)
             {
-                wink.SetTrueXy(wink.GetTrueXy() + new Vector2(2f, 2f), true);
+                wink.Position += new Vector3(2f, 2f, 0f);
             }
 
             yield return 0;
@@ -372,7 +372,7 @@ namespace TheGame
 
         public static IEnumerable<int> ApproachIpo2Script(TriggerRegion trigger, object playerObject)
         {
-            if ((int)Winkali.progress < (int)Winkali.StoryProgress.BravelixFollowsWinkali)
+            if ((int)Winkali.progress < (int)Winkali.StoryProgress.MetIpo)
             {
                 Script.StartScript(MeetIpoScene());
             }
@@ -394,8 +394,8 @@ namespace TheGame
         public static IEnumerable<int> ApproachManyGuardsScript(TriggerRegion trigger, object playerObject)
         {
             // The guard fight runs only while progress is at least OpenedPalaceDoor and below
-            // BravelixTakesWinkPrinceAround.
-            if ((int)Winkali.progress >= (int)Winkali.StoryProgress.OpenedPalaceDoor && (int)Winkali.progress < (int)Winkali.StoryProgress.BravelixTakesWinkPrinceAround) {
+            // DefeatedManyGuards.
+            if ((int)Winkali.progress >= (int)Winkali.StoryProgress.OpenedPalaceDoor && (int)Winkali.progress < (int)Winkali.StoryProgress.DefeatedManyGuards) {
                 Player wink = (Player)playerObject;
 
                 Script.SetupScene();
@@ -472,7 +472,7 @@ namespace TheGame
                 yield return 0;
             }
             ScreenTransition.SignalGo();
-            Sound.FadeOutMusic(0f, 1f);
+            Sound.FadeOutAndStopMusic(1f);
             while (ScreenTransition.IsInTransition)
             {
                 yield return 0;
@@ -509,7 +509,7 @@ namespace TheGame
             Sound.Play(AgridgeTemplate.omSound);
             // Waits until no sound-effect channel is playing, so the om sound finishes before the
             // flash.
-            while (Sound.sfxPlayer.nChannelsPlaying > 0) {
+            while (Script.Wait(AgridgeTemplate.omSound.Duration)) {
                 yield return 0;
             }
             ScreenTransition.DoFlashTransition();
@@ -524,7 +524,7 @@ namespace TheGame
                 yield return 0;
             }
 
-            Winkali.AdvanceStory(Winkali.StoryProgress.ApprenticedWithAgridge);
+            Winkali.AdvanceStory(Winkali.StoryProgress.FinishedPostMagicTutorial);
             // popAll is set before LoadMap so the palaceHalls load clears the state stack.
             PlayGameState.Instance.popAll = true;
             PlayGameState.Instance.LoadMap("palaceHalls");
@@ -535,27 +535,27 @@ namespace TheGame
             Player wink = Player.ThePlayer;
             Dude agridge = AI.Get("Agridge");
             Dude ipo = AI.Get("Ipo");
-            Script.SetupScene(wink, agridge, ipo);
+            Script.SetupScene(); Dialog.FrameScene(new List<Thing> { wink, agridge, ipo });
             ipo.CutToFadeValue(0f);
-            ipo.PlayAnimation(IpoTemplate.meganGoStraightAnim);
-            while (!ipo.isAnimComplete)
+            ipo.PlayAnimation(IpoTemplate.meganGoStraightAnim.anim, LoopMode.NoLoop);
+            while (ipo.Wiggly.IsAnimating)
             {
                 yield return 0;
             }
             // Waits for the character to stop walking before switching to the meditation pose.
-            while (wink.isMoving)
+            while (wink.hasDestination)
             {
                 yield return 0;
             }
             wink.CutToFadeValue(0f);
-            wink.PlayAnimation(WinkaliTemplate.meditateAnim);
+            wink.PlayAnimation(WinkaliTemplate.meditateAnim.anim, LoopMode.Loop);
 
             Dialog.SayAndContinue(wink, "...");
             while (Dialog.IsWaitingForContinue)
             {
                 yield return 0;
             }
-            wink.PlayAnimation(WinkaliTemplate.ponderAnim);
+            wink.PlayAnimation(WinkaliTemplate.ponderAnim.anim, LoopMode.Loop);
             Dialog.SayAndContinue(wink, "...the princess is definitely Eena. I can hear her laughing from here.");
             while (Dialog.IsWaitingForContinue)
             {
@@ -574,14 +574,14 @@ namespace TheGame
                 UpdateIpoMeganFlicker(ipo, ref flicker);
                 yield return 0;
             }
-            wink.PlayAnimation(WinkaliTemplate.meditateAnim);
+            wink.PlayAnimation(WinkaliTemplate.meditateAnim.anim, LoopMode.Loop);
             Script.FrameScene(wink);
             Dialog.SayAndContinue(wink, "You've heard of me, haven't you?\nI've done a terrible thing. I need to start making up for it.");
             while (Dialog.IsWaitingForContinue)
             {
                 yield return 0;
             }
-            ipo.PlayAnimation(IpoTemplate.meganGoBack);
+            ipo.PlayAnimation(IpoTemplate.meganGoBack.anim, LoopMode.NoLoop);
             Script.FrameScene(ipo);
             Dialog.SayAndContinue(ipo, "You are our only hope.");
             while (Dialog.IsWaitingForContinue)
@@ -598,7 +598,7 @@ namespace TheGame
             // The trigger is disabled before progress advances, so the meeting cannot start a
             // second time on this map.
             Map.GetTrigger(null, "ApproachIpo2").isEnabled = false;
-            Winkali.AdvanceStory(Winkali.StoryProgress.BravelixFollowsWinkali);
+            Winkali.AdvanceStory(Winkali.StoryProgress.MetIpo);
             PlayGameState.Instance.LoadMap("netherwater");
         }
 
@@ -612,20 +612,22 @@ namespace TheGame
             Player wink = Player.ThePlayer;
             Dude agridge = AI.Get("Agridge");
             Dude ipo = AI.Get("Ipo");
-            Script.SetupScene(wink, agridge, ipo);
-            Sound.PlayBellSound("FJRsounds28", 1f, 0.5f, 0f);
+            Script.SetupScene(); Dialog.FrameScene(new List<Thing> { wink, agridge, ipo });
+            SoundEffectContent bellSound = SoundEffectDepot.AcquireSound("FJRsounds28");
+            Sound.Play(bellSound, 1f, 0.5f, 0f);
             // Waits for the bell sound to finish before the characters turn and sing.
-            while (Sound.IsBellSoundPlaying("FJRsounds28"))
+            while (Script.Wait(bellSound.Duration))
             {
                 yield return 0;
             }
+            SoundEffectDepot.ReleaseSound(ref bellSound);
             agridge.FaceDirection = new Vector2(1f, 0f);
             ipo.FaceDirection = new Vector2(1f, 0f);
             wink.FaceDirection = new Vector2(1f, 0f);
 
-            agridge.PlayAnimation(AgridgeTemplate.wideanim.anim);
-            ipo.PlayAnimation(IpoTemplate.singAnim.anim);
-            wink.PlayAnimation(WinkaliTemplate.singAnim.anim);
+            agridge.PlayAnimation(AgridgeTemplate.wideanim.anim, LoopMode.Loop);
+            ipo.PlayAnimation(IpoTemplate.singAnim.anim, LoopMode.Loop);
+            wink.PlayAnimation(WinkaliTemplate.singAnim.anim, LoopMode.Loop);
 
             Dialog.SayAndContinue(ipo, "The Stone Path is open! I can see it!");
             while (Dialog.IsWaitingForContinue)
@@ -660,7 +662,7 @@ namespace TheGame
                 dum++;
                 if (dum < 60)
                 {
-                    agridge.PlayAnimation(AgridgeTemplate.wideanim.anim, LoopMode.PingPong);
+                    agridge.PlayAnimation(AgridgeTemplate.wideanim.anim, LoopMode.Loop);
                 }
                 else
                 {
@@ -680,7 +682,7 @@ namespace TheGame
                 dum++;
                 if (dum < 60)
                 {
-                    ipo.PlayAnimation(IpoTemplate.singAnim.anim, LoopMode.PingPong);
+                    ipo.PlayAnimation(IpoTemplate.singAnim.anim, LoopMode.Loop);
                 }
                 else
                 {
@@ -764,9 +766,9 @@ namespace TheGame
         {
             Player wink = Player.ThePlayer;
 
-            // Before PalaceExitedAfterBravelixFight the waterfall only shows a refusal line. After it,
+            // Before IpoAndAgridgeDisappeared the waterfall only shows a refusal line. After it,
             // the player walks to the waterfall point before the transition starts.
-            if ((int)Winkali.progress < (int)Winkali.StoryProgress.PalaceExitedAfterBravelixFight)
+            if ((int)Winkali.progress < (int)Winkali.StoryProgress.IpoAndAgridgeDisappeared)
             {
                 Script.SetupScene();
 
@@ -810,7 +812,7 @@ namespace TheGame
 
             #region positioning
 
-            Script.SetupScene(princess);
+            Script.SetupScene(); Script.FrameScene(princess);
             princess.FaceDirection = new Vector2(1f, 0f);
             ipo.CutToFadeValue(0f);
             agridge.CutToFadeValue(0f);
@@ -839,7 +841,7 @@ namespace TheGame
 
             Sound.PlayNextMusic(true);
             Script.CleanupScene();
-            FightGameState.StartFight(FightGameState.princessGuardsFight1, FightGameState.winkAgridgeParty);
+            FightGameState.StartFight(FightGameState.scorcherFight1, FightGameState.winkAgridgeParty);
         }
 
         public static IEnumerable<int> FightPrincessGuardsAgain()
@@ -947,7 +949,7 @@ namespace TheGame
             {
                 yield return 0;
             }
-            princess.PlayAnimation(PrincessTemplate.pissedAnim.anim);
+            princess.PlayAnimation(ThePrincessTemplate.pissedAnim.anim);
             princess.isAnimDirectional = true;
             princess.toWigglyOrigin = new Vector3(0f, 1.5f, 0f);
             princess.FadeIn(0.2f);
@@ -1048,7 +1050,7 @@ namespace TheGame
             Player wink = Player.ThePlayer;
             Dude agridge = AI.Get("Agridge");
 
-            Script.SetupScene(agridge);
+            Script.SetupScene(); Script.FrameScene(agridge);
 
             // are you ready
             Dialog.SayByNameAndContinue(agridge.name, "Are you preparing to meditate?", agridge.color);
@@ -1076,11 +1078,11 @@ namespace TheGame
             // word such as "yesterday" also counts.
             if (!string.IsNullOrEmpty(leLine) && leLine.Contains("yes") || preLines.Any(x => x.Contains("yes")))
             {
-                Dialog.Say(AgridgeTemplate.defaultName, new string[] { "Yes" }, agridge.color);
+                Dialog.SayByNameAndContinue(agridge.name, "Yes", agridge.color);
             }
             else
             {
-                Dialog.Say(AgridgeTemplate.defaultName, new string[] { "No" }, agridge.color);
+                Dialog.SayByNameAndContinue(agridge.name, "No", agridge.color);
             }
             while (Dialog.IsWaitingForContinue)
             {
@@ -1101,7 +1103,7 @@ namespace TheGame
         {
             if (flicker < 4)
             {
-                ipo.PlayAnimation(IpoTemplate.meganStandF.anim, LoopMode.PingPong);
+                ipo.PlayAnimation(IpoTemplate.meganStandF.anim, LoopMode.Loop);
             }
             else
             {
@@ -1116,7 +1118,7 @@ namespace TheGame
         {
             if (flicker < 4)
             {
-                agridge.PlayAnimation(AgridgeTemplate.momStandF.anim, LoopMode.PingPong);
+                agridge.PlayAnimation(AgridgeTemplate.momStandF.anim, LoopMode.Loop);
             }
             else
             {
@@ -1185,12 +1187,12 @@ namespace TheGame
                 yield return 0;
             }
 
-            while (wink.isMoving)
+            while (wink.hasDestination)
             {
                 yield return 0;
             }
             wink.CutToFadeValue(0f);
-            wink.PlayAnimation(WinkaliTemplate.meditateAnim);
+            wink.PlayAnimation(WinkaliTemplate.meditateAnim.anim, LoopMode.Loop);
 
             Script.FrameScene(agridge);
             Dialog.SayAndContinue(agridge, "Winkali has arranged a complete illusion. We must disperse, before Bravelix can determine that we are not real.");
@@ -1201,7 +1203,7 @@ namespace TheGame
             agridge.FaceDirection = new Vector2(1f, 0f);
             Sound.Play(AgridgeTemplate.omSound);
             // Waits for every effect channel to go silent before the flash.
-            while (Sound.sfxPlayer.nChannelsPlaying > 0)
+            while (Script.Wait(AgridgeTemplate.omSound.Duration))
             {
                 yield return 0;
             }
@@ -1212,9 +1214,9 @@ namespace TheGame
             }
             Script.CleanupScene();
 
-            Sound.StopMusic(1f, 0f);
+            Sound.FadeOutAndStopMusic(1f);
             // Both stories advance to the same stage before Netherwater loads.
-            Winkali.AdvanceStory(Winkali.StoryProgress.PalaceExitedAfterBravelixFight);
+            Winkali.AdvanceStory(Winkali.StoryProgress.IpoAndAgridgeDisappeared);
             Bravelix.AdvanceStory(Bravelix.StoryProgress.PalaceExitedAfterBravelixFight);
             PlayGameState.Instance.LoadMap("netherwater");
         }
@@ -1228,10 +1230,10 @@ namespace TheGame
             wink.EndInteract();
             Script.SetupScene();
 
-            // Progress below TalkedToAgridgeFromBanquet reports barred doors. Progress from there
-            // up to LockedByAgridge matches no branch and only cleans up the scene. The smash
-            // plays only from LockedByAgridge up to OpenedPalaceDoor.
-            if ((int)Winkali.progress < (int)Winkali.StoryProgress.TalkedToAgridgeFromBanquet)
+            // Progress below FinishedPrincessGuardFight2 reports barred doors. Progress from there
+            // up to IpoAndAgridgeDisappeared matches no branch and only cleans up the scene. The smash
+            // plays only from IpoAndAgridgeDisappeared up to OpenedPalaceDoor.
+            if ((int)Winkali.progress < (int)Winkali.StoryProgress.FinishedPrincessGuardFight2)
             {
                 Dialog.SayAndContinue(wink, "The doors are barred shut. I am not strong enough to move them.");
                 while (Dialog.IsWaitingForContinue)
@@ -1239,7 +1241,7 @@ namespace TheGame
                     yield return 0;
                 }
             }
-            else if ((int)Winkali.progress >= (int)Winkali.StoryProgress.LockedByAgridge && (int)Winkali.progress < (int)Winkali.StoryProgress.OpenedPalaceDoor)
+            else if ((int)Winkali.progress >= (int)Winkali.StoryProgress.IpoAndAgridgeDisappeared && (int)Winkali.progress < (int)Winkali.StoryProgress.OpenedPalaceDoor)
             {
                 Script.FrameScene(wink);
                 while (!Dialog.IsFrameSceneComplete())
@@ -1252,7 +1254,7 @@ namespace TheGame
                 {
                     yield return 0;
                 }
-                wink.PlayAnimation(WinkaliTemplate.crossAnim.anim, LoopMode.PingPong);
+                wink.PlayAnimation(WinkaliTemplate.crossAnim.anim, LoopMode.Loop);
                 wink.isAnimDirectional = true;
                 wink.toWigglyOrigin = new Vector3(-0.75f, -1, 0);
                 // Hides the right door model on the current map so the doors read as broken during
@@ -1306,10 +1308,10 @@ namespace TheGame
 
         public static IEnumerable<int> AviVisitTriggerScript(TriggerRegion trigger, object playerObject)
         {
-            // Runs only while progress is at least TalkedToAgridgeFromBanquet and below AviVisit,
+            // Runs only while progress is at least FinishedPrincessGuardFight2 and below HeardGong,
             // and Bravelix's progress is below LanguishedInTheFinalBed. Outside that window the
             // trigger does nothing.
-            if ((int)Winkali.progress >= (int)Winkali.StoryProgress.TalkedToAgridgeFromBanquet && (int)Winkali.progress < (int)Winkali.StoryProgress.AviVisit && (int)Bravelix.progress < (int)Bravelix.StoryProgress.LanguishedInTheFinalBed)
+            if ((int)Winkali.progress >= (int)Winkali.StoryProgress.FinishedPrincessGuardFight2 && (int)Winkali.progress < (int)Winkali.StoryProgress.HeardGong && (int)Bravelix.progress < (int)Bravelix.StoryProgress.LanguishedInTheFinalBed)
             {
                 Script.SetupScene();
                 Sound.StopMusicImmediately();
@@ -1335,7 +1337,7 @@ namespace TheGame
 
         public static IEnumerable<int> ApproachOnijaTriggerScript(TriggerRegion trigger, object playerObject)
         {
-            if ((int)Winkali.progress >= (int)Winkali.StoryProgress.TalkedToAgridgeFromBanquet && (int)Winkali.progress < (int)Winkali.StoryProgress.BravelixFightIntro)
+            if ((int)Winkali.progress >= (int)Winkali.StoryProgress.FinishedPrincessGuardFight2 && (int)Winkali.progress < (int)Winkali.StoryProgress.DefeatedOnija)
             {
                 Script.StartScript(ConfrontOnijaScene());
             }
@@ -1373,7 +1375,9 @@ namespace TheGame
             {
                 yield return 0;
             }
-            Sound.PlayMusicImmediately("immaterialEvil3");
+            Sound.StopMusicImmediately();
+            Sound.LoadNextMusic("immaterialEvil3");
+            Sound.PlayNextMusic();
             // Enabling the JudgeScene event hands control to that scene. This coroutine then waits
             // until the event is disabled again before it continues.
             Map.eventDictionary.GetEvent("JudgeScene").isEnabled = true;
@@ -1574,7 +1578,7 @@ namespace TheGame
             {
                 yield return 0;
             }
-            Sound.PlaySound("rift_silence_6");
+            Sound.Play(SoundEffectDepot.AcquireSound("rift_silence_6"));
             if (live)
             {
                 foreach (Thing scenic in Thing.allExtantExcludingPlayer)

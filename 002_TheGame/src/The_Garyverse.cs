@@ -15,6 +15,12 @@ namespace TheGame
         public static SoundEffectSequence enterStepsSequence = null;
         public static SoundEffectSequence exitStepsSequence = null;
         public static Vector3 nightColorScale = new Vector3(0.5f, 0.5f, 0.66f);
+        // Song names, for Sound.LoadNextMusic, of the tracks the house, yard and cemetery scripts
+        // play directly instead of through LoadMusic.
+        public static readonly string casualTrackOne = "casualTrack01";
+        public static readonly string daveTrackOne = "daveTrack01";
+        public static readonly string tuesdayTrackOne = "tuesdayTrack01";
+        public static readonly string tuesdayTrackTwo = "tuesdayTrack02";
 
         public static void Init()
         {
@@ -264,7 +270,7 @@ namespace TheGame
     {
         public static DirectionalAnim[] standAnims = new DirectionalAnim[]
         {
-            new DirectionalAnim (Path.Combine ("Wiggloni", "Image", "characters", "sintravos", "ready"), AnimDirection.Up, false)
+            new DirectionalAnim (Path.Combine ("Wiggloni", "Image", "characters", "sintravos", "ready"), AnimDirection.Back, false)
         };
         public static SoundEffectContent revealSound = null;
         public static SoundEffectContent vanishSound = null;

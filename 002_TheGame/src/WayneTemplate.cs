@@ -7,13 +7,13 @@ namespace TheGame
 	{
 		public static Locomotion.DirectionalAnim[] standAnimSet = new Locomotion.DirectionalAnim[]
 		{
-			new Locomotion.DirectionalAnim(Path.Combine("wayne", "standRAnim"), Locomotion.AnimDirection.E, true),
-			new Locomotion.DirectionalAnim(Path.Combine("wayne", "standRAnim"), Locomotion.AnimDirection.W),
+			new Locomotion.DirectionalAnim(Path.Combine("wayne", "standRAnim"), Locomotion.AnimDirection.Right, true),
+			new Locomotion.DirectionalAnim(Path.Combine("wayne", "standRAnim"), Locomotion.AnimDirection.Left),
 		};
 		public static Locomotion.DirectionalAnim[] punchAnimSet = new Locomotion.DirectionalAnim[]
 		{
-			new Locomotion.DirectionalAnim(Path.Combine("wayne", "punchRAnim"), Locomotion.AnimDirection.E, true),
-			new Locomotion.DirectionalAnim(Path.Combine("wayne", "punchRAnim"), Locomotion.AnimDirection.W),
+			new Locomotion.DirectionalAnim(Path.Combine("wayne", "punchRAnim"), Locomotion.AnimDirection.Right, true),
+			new Locomotion.DirectionalAnim(Path.Combine("wayne", "punchRAnim"), Locomotion.AnimDirection.Left),
 		};
 		public static SoundEffectContent punchSound = null;
 
@@ -64,13 +64,13 @@ namespace TheGame
 			public override void OnInteract(Player player)
 			{
 				dude.EndInteract();
-				// Between MetWayne and WaynePunched, apart from the task stage itself, talking to
+				// Between GotWayneTask and WaynePunched, apart from the task stage itself, talking to
 				// Wayne starts no script.
 				if (Bravelix.progress == Bravelix.StoryProgress.GotWayneTask)
 				{
 					Script.StartScript(TheJumbomart.TauntWayneScene());
 				}
-				else if (Bravelix.progress < Bravelix.StoryProgress.MetWayne)
+				else if (Bravelix.progress < Bravelix.StoryProgress.GotWayneTask)
 				{
 					Script.StartScript(TheJumbomart.WayneConvo1(player, dude));
 				}

@@ -65,6 +65,21 @@ namespace TheGame
 			Locomotion.AnimDirection.Front
 		);
 
+		public static Locomotion.DirectionalAnim meditateAnim = new Locomotion.DirectionalAnim(
+			Path.Combine("Wiggloni","Image","characters","Winkali","meditate"),
+			Locomotion.AnimDirection.Front
+		);
+
+		public static Locomotion.DirectionalAnim ponderAnim = new Locomotion.DirectionalAnim(
+			Path.Combine("Wiggloni","Image","characters","Winkali","ponder"),
+			Locomotion.AnimDirection.Front
+		);
+
+		public static Locomotion.DirectionalAnim singAnim = new Locomotion.DirectionalAnim(
+			Path.Combine("Wiggloni","Image","characters","Winkali","sing"),
+			Locomotion.AnimDirection.Front
+		);
+
 		/// <summary>
 		/// Sounds stay null unless the current story stage acquires them, so callers must tolerate
 		/// null.
@@ -79,6 +94,11 @@ namespace TheGame
 		public override void AcquireAssets()
 		{
 			base.AcquireAssets();
+
+			// The palace scenes play these at any stage, so they are loaded with the template.
+			Acquire( ref meditateAnim );
+			Acquire( ref ponderAnim );
+			Acquire( ref singAnim );
 
 			// The branches are exclusive by story stage, so at most one stage's extra assets are
 			// loaded at a time.
@@ -123,6 +143,9 @@ namespace TheGame
 			Release( ref landFAnim );
 			Release( ref dropFAnim );
 			ReleaseDirectionalAnimSet( sitAnims );
+			Release( ref singAnim );
+			Release( ref ponderAnim );
+			Release( ref meditateAnim );
 			base.ReleaseAssets();
 		}
 

@@ -11,7 +11,7 @@ namespace TheGame
         public static Locomotion.DirectionalAnim[] standSet = new Locomotion.DirectionalAnim[]
         {
             new Locomotion.DirectionalAnim(Path.Combine("Wiggloni", "Image", "characters", "yagoon", "ready"),
-                Locomotion.AnimDirection.S, false, false),
+                Locomotion.AnimDirection.Front, false, false),
         };
 
         public YagoonTemplate(string id)

@@ -10,7 +10,7 @@ namespace TheGame
 			get
 			{
 				// Zay always spawns on the cemetery map. Elsewhere, only until the market is left.
-				return IsLoadingMap("cemetery") || Winkali.progress < Winkali.StoryProgress.LeftMarket;
+				return IsLoadingMap("cemetery") || Winkali.progress < Winkali.StoryProgress.DefeatedZay;
 			}
 		}
 
@@ -30,7 +30,7 @@ namespace TheGame
 
 		public static Locomotion.DirectionalAnim[] standAnims = new Locomotion.DirectionalAnim[]
 		{
-			new Locomotion.DirectionalAnim(Path.Combine("Wiggloni", "Image", "characters", "zay", "ready"), Locomotion.AnimDirection.S)
+			new Locomotion.DirectionalAnim(Path.Combine("Wiggloni", "Image", "characters", "zay", "ready"), Locomotion.AnimDirection.Front)
 		};
 
 		public class Talk : Talky

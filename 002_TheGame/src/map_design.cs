@@ -29,7 +29,7 @@ namespace TheGame
 			new Locomotion.DirectionalAnim( Path.Combine( "princess", "sitRAnim" ), Locomotion.AnimDirection.Left, false, false )
 		};
 
-		public static Locomotion.DirectionalAnim deadAnim = new Locomotion.DirectionalAnim( Path.Combine( "princess", "deadAnim" ), Locomotion.AnimDirection.None, false, false );
+		public static Locomotion.DirectionalAnim deadAnim = new Locomotion.DirectionalAnim( Path.Combine( "princess", "deadAnim" ), Locomotion.AnimDirection.Front, false, false );
 
 		public static SoundEffectContent surpriseSound = null;
 		public static SoundEffectContent lookIntoSample = null;
@@ -153,10 +153,10 @@ namespace TheGame
 	{
 		public static Locomotion.DirectionalAnim[] sitSet = new Locomotion.DirectionalAnim[]
 		{
-			new Locomotion.DirectionalAnim( Path.Combine( "king", "sitFAnim" ), Locomotion.AnimDirection.None, false, false )
+			new Locomotion.DirectionalAnim( Path.Combine( "king", "sitFAnim" ), Locomotion.AnimDirection.Front, false, false )
 		};
 
-		public static Locomotion.DirectionalAnim sitCastF = new Locomotion.DirectionalAnim( Path.Combine( "king", "sitCastFAnim" ), Locomotion.AnimDirection.None, false, false );
+		public static Locomotion.DirectionalAnim sitCastF = new Locomotion.DirectionalAnim( Path.Combine( "king", "sitCastFAnim" ), Locomotion.AnimDirection.Front, false, false );
 
 		public static Clunky.SoundEffectContent disappearSound = null;
 
@@ -206,7 +206,7 @@ namespace TheGame
 	{
 		public static Locomotion.DirectionalAnim[] standAnims = new Locomotion.DirectionalAnim[]
 		{
-			new Locomotion.DirectionalAnim( Path.Combine( "isaac", "standFAnim" ), Locomotion.AnimDirection.None, false, false  )
+			new Locomotion.DirectionalAnim( Path.Combine( "isaac", "standFAnim" ), Locomotion.AnimDirection.Front, false, false  )
 		};
 
 		public static SoundEffectContent landingSound = null;

@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Clunky;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Runs the real program (Game1, as Program.Main makes it) on one thread of its own, a frame at a
+    /// time, in a fresh working folder; tests hand it work between frames. One game a test run, as
+    /// one program run has one.
+    /// </summary>
+    public sealed class GameHost
+    {
+        static GameHost inst;
+        public static GameHost Get()
+        {
+            if (inst == null || inst.exited)
+                inst = new GameHost();
+            return inst;
+        }
+
+        public TheGame.Game1 game;
+        public string folder;
+        public bool exited;
+        Thread thread;
+        BlockingCollection<Action> work = new BlockingCollection<Action>();
+
+        GameHost()
+        {
+            folder = EngineTests.MakeTempDir();
+            Directory.SetCurrentDirectory(folder);
+            thread = new Thread(() => { foreach (Action a in work.GetConsumingEnumerable()) a(); });
+            thread.IsBackground = true;
+            thread.Start();
+            Do(() =>
+            {
+                game = new TheGame.Game1();
+                game.Exiting += (s, e) => exited = true;
+            });
+            Frames(2);
+        }
+
+        /// <summary>Runs the action on the game's thread and waits for it.</summary>
+        public T Get<T>(Func<T> f)
+        {
+            T result = default(T);
+            Exception error = null;
+            ManualResetEventSlim done = new ManualResetEventSlim();
+            work.Add(() =>
+            {
+                try { result = f(); }
+                catch (Exception e) { error = e; }
+                done.Set();
+            });
+            done.Wait();
+            if (error != null)
+                throw new Exception("on the game thread: " + error.Message, error);
+            return result;
+        }
+
+        public void Do(Action a)
+        {
+            Get(() => { a(); return 0; });
+        }
+
+        public void Frames(int n)
+        {
+            for (int i = 0; i < n && !exited; i++)
+                Do(() => game.RunOneFrame());
+        }
+
+        /// <summary>Runs frames until the condition holds; fails after the given seconds.</summary>
+        public void Until(Func<bool> condition, float seconds = 20f)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!Get(condition))
+            {
+                Assert.True(DateTime.Now < end, "timed out waiting");
+                Frames(1);
+            }
+        }
+
+        public IGameState Top
+        {
+            get { return Get(() => Game.theFuckShitStack.Count > 0 ? Game.theFuckShitStack.Peek() : null); }
+        }
+
+        /// <summary>Presses a GUI button found by its label anywhere under the GUI root.</summary>
+        public void Press(string label)
+        {
+            Do(() =>
+            {
+                GUIButton button = FindButton(GUI.root, label);
+                Assert.True(button != null, "no button " + label);
+                button.butt.Trigger();
+            });
+            Frames(2);
+        }
+
+        public bool HasButton(string label)
+        {
+            return Get(() => FindButton(GUI.root, label) != null);
+        }
+
+        static GUIButton FindButton(GUIElement e, string label)
+        {
+            GUIButton b = e as GUIButton;
+            if (b != null && b.IsShown && b.Label == label)
+                return b;
+            foreach (GUIElement baby in e.Babies.ToArray())
+            {
+                GUIButton found = FindButton(baby, label);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+    }
+}
