@@ -875,6 +875,48 @@ namespace Clunky
         }
 
         /// <summary>
+        /// One line said by a portrait rather than by a Dude in the world.
+        /// </summary>
+        public class Phrase
+        {
+            public DialogPortrait portrait;
+            public string text;
+            public Color color;
+            public SoundEffectContent sound;
+
+            public Phrase(DialogPortrait portrait, string text, Color color, SoundEffectContent sound)
+            {
+                this.portrait = portrait;
+                this.text = text;
+                this.color = color;
+                this.sound = sound;
+            }
+        }
+
+        /// <summary>
+        /// Says the phrases in order, each waiting for its own continue. The handler runs on the
+        /// continue after the last one.
+        /// </summary>
+        static public void SayPhrasesAndContinue(List<Phrase> phrases, OnContinueDelegate del = null)
+        {
+            SayPhrasesAndContinue(phrases, 0, del);
+        }
+
+        static void SayPhrasesAndContinue(List<Phrase> phrases, int index, OnContinueDelegate del)
+        {
+            Phrase phrase = phrases[index];
+            SayByName(phrase.portrait.name, phrase.text, phrase.color, phrase.sound);
+            if (index + 1 < phrases.Count)
+            {
+                ShowContinue(() => SayPhrasesAndContinue(phrases, index + 1, del));
+            }
+            else
+            {
+                ShowContinue(del);
+            }
+        }
+
+        /// <summary>
         /// False only while a continue or choices are pending and the mouse is below the bottom
         /// blurb's bottom edge. Choices count as showing while their anim is still queued.
         /// </summary>

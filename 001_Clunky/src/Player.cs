@@ -28,9 +28,17 @@ namespace Clunky
         private double highlightDestInteractyTime;
         public readonly static float interactyTextLingerTime = 0.5f;
         public readonly static float interactyTextFadeoutTime = 0.5f;
+        /// <summary>
+        /// The side a team the player plays with is put on.
+        /// </summary>
+        public const int defaultPlayerTeamSide = 0;
         #endregion
         
         public bool enableInteractWithSelf;
+        /// <summary>
+        /// The door point a pending spawn placed this player at; null when he woke up or loaded in.
+        /// </summary>
+        public RefPointName pendingInteractionLocation = null;
 
         /// <summary>
         /// Slot 0 of theCouch is the local player.

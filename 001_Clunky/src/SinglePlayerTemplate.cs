@@ -40,6 +40,8 @@ namespace Clunky
 				RefPoint destRefPoint = pendingSpawnPoint.Resolve();
 				if (destRefPoint != null)
 					player.TeleportToRefPoint(destRefPoint);
+				// Kept on the player, so the map's start script can tell he came through a door.
+				player.pendingInteractionLocation = pendingSpawnPoint;
 
 				// The pending point is used once and cleared even if it does not resolve.
 				pendingSpawnPoint = null;

@@ -186,7 +186,7 @@ namespace Clunky
             return new Color() { A = color.A, R = color.R, G = color.G, B = color.B };
         }
 
-        public static float Lerp(float zeroVal, float oneVal, float t)
+        public static float Lerp(this float zeroVal, float oneVal, float t)
         {
             return (oneVal - zeroVal) * t + zeroVal;
         }

@@ -172,6 +172,14 @@ namespace TheGame
             }
         }
 
+        /// <summary>
+        /// Bravelix backs Mom's Kickstarter, and her money troubles are over.
+        /// </summary>
+        public static void DoKickstarter()
+        {
+            AdvanceStory(StoryProgress.MomHasMoney);
+        }
+
         public static void SetChoiceMotivationRequirement(int choiceIndex, int req)
         {
             if (motivation < req)

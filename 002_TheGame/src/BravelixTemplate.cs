@@ -90,6 +90,14 @@ public class BravelixTemplate : SinglePlayerTemplate
 	public static IEnumerable<int> engadgeTutorial = null;
 
 	/// <summary>
+	/// Isaac's Gariverse team as he first brings it: Engadget, Binary Bard and Arsonaut.
+	/// </summary>
+	public static HomeTeam BuildIsaacTeam()
+	{
+		return new HomeTeam(new Engadget(2), new BinaryBard(4), new Arsonaut(1));
+	}
+
+	/// <summary>
 	/// Shared volume for every footstep keyframe set in the constructor.
 	/// </summary>
 	public static readonly float footstepVolume = 0.75f;

@@ -522,7 +522,7 @@ namespace TheGame
 			// standing one is used instead when one exists and faces forward.
 			if (anim == null && dude != null && dude.myWalky != null)
 			{
-				var animSetForward = dude.myWalky.GetAnimSet(Clunky.Locomotion.BodyAction.Walking);
+				var animSetForward = dude.myWalky.GetAnimSet(Clunky.Locomotion.BodyAction.Moving);
 				if (animSetForward == null && dude.spawnTemplate != null)
 				{
 					animSetForward = dude.spawnTemplate.directionalAnimSets.FirstOrDefault();
@@ -568,7 +568,7 @@ namespace TheGame
 			if (anim != null)
 			{
 				bool hackFlip = false;
-				int directionalFrameIndex = dude != null && dude.isAnimDirectional ? Thing.GetDirectionalFrameIndex(new Vector2(0f, 1f), anim, ref hackFlip) : 0;
+				int directionalFrameIndex = dude != null && dude.isAnimDirectional ? Thing.GetDirectionalFrameIndex(new Vector2(0f, 1f), anim, out hackFlip) : 0;
 				if (hackFlip)
 				{
 					flipAnimation = !flipAnimation;

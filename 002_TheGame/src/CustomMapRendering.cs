@@ -82,7 +82,7 @@ namespace TheGame {
 
 				Color c = new Color(1f, 0.3f, 1f, 0.25f);
 				// Glow size is scaled by camera zoom so it keeps its size relative to the sprite.
-				LightEffects.DrawSoftLightEffect(c, pos, 150f*new Vector2(Camera.Zoom, Camera.Zoom));
+				LightEffects.DrawSoftLightEffect(c, pos, 150f*new Vector2(Camera.Zoom, Camera.Zoom), LightEffects.LightEffectShader.SoftLight);
 			}
 		}
 

@@ -139,7 +139,7 @@ public static class FightyUI
 	{
 		GUIButton butt = new GUIButton (label, onClickDelegate, buttonContext, labelFont);
 		butt.panelArt = null;
-		butt.butt.textAlign = ButtonInternal.TextAlign.Left;
+		butt.butt.textAlign = ButtonInternal.TextAlign.TopLeft;
 		// The label starts after the icon column and is centred vertically in an icon-high row.
 		// With a line spacing of 30, the Y offset is 24 - 15 = 9.
 		butt.butt.textOffset = new Vector2 (commandIconScreenSize, .5f * commandIconScreenSize - .5f * labelFont.XnaSpriteFont.LineSpacing);

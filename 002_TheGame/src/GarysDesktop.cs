@@ -25,6 +25,15 @@ namespace TheGame {
 		Mode mode;
 
 		public Mode CurrentMode { get { return mode; } set { mode = value; } }
+		/// <summary>
+		/// Sets the mode of the desktop in the world, if one has been spawned.
+		/// </summary>
+		public static void CutToMode( Mode mode ) {
+			GarysDesktop desktop = TheDesktop;
+			if( desktop != null ) {
+				desktop.CurrentMode = mode;
+			}
+		}
 		public float progressBarRatio = 0;
 
 		public GarysDesktop( GarysDesktopTemplate template ) {

@@ -75,7 +75,7 @@ namespace TheGame
 			TheTelescope.Init();
 			FingerGameState.Init();
 
-			AsyncLoad.loadMusicDelegate = (doThreadsafeMusicLoad) => TheGaryverse.LoadMusic(doThreadsafeMusicLoad);
+			AsyncLoad.loadMusicDelegate = () => TheGaryverse.LoadMusic();
 
 			bigFontMode = OptionsMenuGameState.bigTextMode;
 			OptionsMenuGameState.Instance.applyDelegate = () => 
@@ -251,6 +251,7 @@ namespace TheGame
 			}				
 
 			AI.Update();
+			Global.Update();
 			Script.Update();
 			Dialog.Update();
 			World.Update();

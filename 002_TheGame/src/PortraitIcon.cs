@@ -15,7 +15,7 @@ namespace TheGame {
 			this.motivationText.panelArt = null;
 			this.motivationText.wordWrap = false;
 			this.motivationText.alignX = GUIText.AlignX.Center;
-			this.motivationText.alignY = GUIText.AlignY.Below;
+			this.motivationText.alignY = GUIText.AlignY.Bottom;
 			this.motivationText.IsSolid = false;
 			// One unit tall and sitting just above the image bounds, with the text aligned below
 			// that box.

@@ -853,7 +853,7 @@ namespace TheGame
 
 			Vector3 anEndFocus = default(Vector3);
 			float secZoom = 0f;
-			gardenCamBlend.Update(blendDestFocus, blendDestZoom, ref anEndFocus, ref secZoom);
+			gardenCamBlend.Update(blendDestFocus, blendDestZoom, out anEndFocus, out secZoom);
 			Camera.Zoom = secZoom;
 			cam.FocusPosition = anEndFocus;
         }

@@ -260,39 +260,22 @@ namespace TheGame {
             }
             // While the screen is dark the desk is switched to its mid-game look and Bravelix is
             // turned to face it, so the reveal shows him already seated at the garden screen.
-            GarysDesktop.CutToMode(GarysDesktop.Mode.MidGame);
+            GarysDesktop.TheDesktop.CurrentMode = GarysDesktop.Mode.MidGame;
             bravelix.Stand(); bravelix.FaceDirection = -Vector2.UnitY;
             bravelix.FacePosition(Vector3.FromXyAndZ(new Vector2(0, 160), 0));
             Script.FrameScene(bravelix, true);
-            // Stops the camera and clears its velocity so the framed shot holds still instead of
-            // drifting during the reveal.
-            PlayGameState.Instance.gameCam.MainVelocityXIsDecaying = false;
-            PlayGameState.Instance.gameCam.MainVelocity = Vector2.Zero;
             ScreenTransition.SignalGo();
             while (ScreenTransition.IsInTransition) {
                 yield return 0;
             }
-            // Also zeroes the gardening state's own camera, so the garden view opens without
-            // movement carried over from an earlier visit.
-            GardeningGameState.inst.theGameCam.MainVelocityXIsDecaying = false;
-            GardeningGameState.inst.theGameCam.MainVelocity = Vector2.Zero;
-            // The gardening player is only given the shared Markov data when it is that specific
-            // type; any other player type is left unchanged.
-            MarkovTrinaDude trina = GardeningGameState.inst.thePlayer as MarkovTrinaDude;
-            if (trina != null) {
-                trina.markov = TheGaryverse.theTrinaMarkov;
-            }
-            // Queues the scripted garden scene and the return mode before loading, so both are set
-            // by the time the garden map starts.
-            GardingScene = GardeningScene1();
+            // The scene before gardening runs under the next cover; it starts the garden itself.
             ScreenTransition.DoStandardScriptTransition();
             while (ScreenTransition.IsNotFullyObscured) {
                 yield return 0;
             }
-            ReturnFromMode = GarysDesktop.Mode.AfterGardening;
-            PlayGameState.Instance.LoadMap("garden");
-            // CleanupScene runs after LoadMap, unlike the front door handlers, so the scene stays
-            // set up through the map switch.
+            foreach (int step in GardenScript()) {
+                yield return step;
+            }
             Script.CleanupScene();
         }
 
@@ -392,13 +375,12 @@ namespace TheGame {
             // A pending interaction location means the player arrived here through a door, not by
             // waking up; the daily garden tick and morning scenes run only on a fresh start.
             if (bravelix.pendingInteractionLocation != null) {
-                BravelixTemplate.LoadToHouseAtFrontDoor();
+                // The spawn has already put him at the front door.
                 yield return 0;
             }
             else {
-                // Runs the new-day garden update, then waits one second and an extra frame before
-                // TickDayComplete so the two steps do not land on the same frame.
-                TheGarden.inst.NewDayOnGarden();
+                // Waits one second and an extra frame before TickDayComplete, the new-day garden
+                // update, so it does not land on the start frame.
                 while (Script.Wait(1)) {
                     yield return 0;
                 }
@@ -627,8 +609,8 @@ namespace TheGame {
                     }
                     kali.CutToPose(Kali.Attack);
                     // sign gives -1, 0 or +1, so Bravelix turns toward Kali horizontally; if both are
-                    // exactly level he faces neither way.
-                    bravelix.ruddyFaceDirection.X = Math.Sign(kali.PositionCentral.X - bravelix.PositionCentral.X);
+                    // exactly level he keeps his facing.
+                    bravelix.FaceDirection = new Vector2(Math.Sign(kali.Position.X - bravelix.Position.X), 0);
                     Script.FrameScene(kali);
                     ScreenTransition.DoStandardScriptTransition();
                     while (ScreenTransition.IsNotFullyObscured) {
@@ -781,7 +763,7 @@ namespace TheGame {
         }
         public static IEnumerable<int> MomIsBrokeScene() {
             Player bravelix = Player.ThePlayer;
-            Mom mom = TheMomLevel.GetTheMom();
+            Dude mom = AI.Get("Mom");
             if (Bravelix.progress == Bravelix.StoryProgress.LearnedAboutMomsMoney) {
                 SetupReturnFromGameScene();
                 // The line is queued before the wait, so it shows during the reveal rather than
@@ -790,9 +772,10 @@ namespace TheGame {
                 while (ScreenTransition.IsInTransition) {
                     yield return 0;
                 }
-                // Yields a parallel zoom event to the runner in place of a plain frame count; both
-                // zooms run at once.
-                yield return RotatedEvent.Parallel(Kali.ZoomToGarden(), Kali.ZoomToIsaac());
+                // Both zooms run at once.
+                foreach (int step in RotatedEvent.Parallel(Kali.ZoomToGarden(), Kali.ZoomToIsaac())) {
+                    yield return step;
+                }
                 Script.CleanupScene();
                 // DoKickstarter runs only when the player presses continue, before the story moves
                 // to MomHasMoney.
@@ -911,12 +894,9 @@ namespace TheGame {
             yield break;
         }
         public static IEnumerable<int> CallDave() {
-            Phone.PlayPhoneNumber(Bravelix.OldBabyNumber);
-            // Waits a frame so the call has begun before IsInCall is checked; otherwise the loop
-            // could end before the call starts.
-            yield return 0;
-            while (Phone.IsInCall) {
-                yield return 0;
+            // The call to Dave is the text exchange with him.
+            foreach (int step in SmsDave()) {
+                yield return step;
             }
             yield return 0;
         }

@@ -812,9 +812,7 @@ namespace TheGame
 
 			Script.SetupScene();
 
-			// Moves the camera up by 44 units so the breakroom table is in view. The coworkers are
-			// placed below before the screen transition starts.
-			bravelix.Camera.offsetPosition = new Vector2(0.0f, -44.0f);
+			// The coworkers are placed below before the screen transition starts.
 			// Repeats the placement from StartBustingUnionTaskScene, so the scene looks right even
 			// if the coworkers have moved since then.
 			marcy.TeleportToRefPoint(
@@ -864,9 +862,13 @@ namespace TheGame
 			Player bravelix = Player.ThePlayer;
 
 			// The player is first walked to the labelled spot by the flyer. The line is spoken
-			// only after that action has run.
-			Script.SetupScene(
-				new SceneAction[] { Map.GotoLabeledSpot(bravelix, "Flyer", "WayneBustPoint") });
+			// only after that walk has finished.
+			Script.SetupScene();
+			bravelix.MoveToRefPoint(Map.GetRefPoint("Flyer", "WayneBustPoint"));
+			while (bravelix.hasDestination)
+			{
+				yield return 0;
+			}
 
 			Dialog.SayAndContinue(bravelix,
 				"Looks like Dean wrote this.");

@@ -477,7 +477,7 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			foreach (int x in Script.SayWait(bowjooin, "I should be punished for not seeing through it sooner!")) yield return 0;
 
 			// The warp runs as its own scene, started before the reveal scene below.
-			Script.StartScript(Global.WarpWithActor(bowjooin, bowjooin.currentMap.currentRefPointName, "PostThiefCenter"));
+			Script.StartScript(Global.WarpWithActor(bowjooin, bowjooin.templateID, "PostThiefCenter"));
 
 			// False means the player stays where they are; the reveal scene then moves only the
 			// NPCs.
@@ -544,7 +544,7 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			}
 			agridge.TeleportToRefPoint(agridgePoint);
 
-			Player.ThePlayer.direction = HorizontalDirection.Left;
+			Player.ThePlayer.FaceDirection = -Vector2.UnitX;
 
 			if (teleportWink)
 			{
@@ -804,9 +804,9 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 
             Script.CleanupScene();
 
-			// The fight cast comes from BravelixTown, while the party is the same Wink, Agridge
-			// and Ipo party used by the other fights here.
-			FightGameState.StartFight(BravelixTown.npcFightCastFightAgridgeIpo, FightGameState.winkAgridgeIpoParty);
+			// The mutiny fight, with the same Wink, Agridge and Ipo party used by the other
+			// fights here.
+			FightGameState.StartFight(FightGameState.mutinyFight, FightGameState.winkAgridgeIpoParty);
         }
 
 		public static IEnumerable<int> PostTraitorsFightScene()
@@ -953,10 +953,8 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			omniscienceVoice.CutToFadeValue(0);
 			omniscienceVoice.CutToFadeValue(1f);
 
-			// The depth offset is built from layer constants scaled by the layer grid size, so the
-			// voice is placed a fixed number of layers in front of the ground regardless of where
-			// the player stands.
-			omniscienceVoice.TeleportTo(wink.position + new Vector3(-0.5f, 0.3f, (8 * la.GROUND + la.BG * 2 + la.FLAT * 3) * Map.LAYER_GRID_SIZE));
+			// The voice is placed just beside the player; its depth is set below.
+			omniscienceVoice.TeleportTo(wink.Position + new Vector3(-0.5f, 0.3f, 0f));
 			omniscienceVoice.FadeIn(0.1f);
 			// Depth is set again after the teleport so the voice always draws three grid layers in
 			// front of the player, whatever depth the teleport gave it.
@@ -1060,7 +1058,7 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 
 			Winkali.AdvanceStory(Winkali.StoryProgress.GotAugerEgg);
 
-			Script.StartScript(ReturnFromSpearToMarket());
+			Script.StartScript(OnTheSceneCommonA(false));
 		}
 
         public static IEnumerable<int> PostBowJooinFightScene()
@@ -1089,7 +1087,7 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			foreach (int x in Script.SayWait(wink, "Spear, where is our King?\nTell me now!")) yield return 0;
 			foreach (int x in Script.SayWait(bowjooin, Strings.Get("spear_denial_3"))) yield return 0;
 
-			Global.WarpWithActor(bowjooin, bowjooin.currentMap.currentRefPointName, "PostBowJooinFightCenter");
+			foreach (int x in Global.WarpWithActor(bowjooin, bowjooin.templateID, "PostBowJooinFightCenter")) yield return 0;
 
 			Script.CleanupScene();
 

@@ -477,12 +477,12 @@ namespace TheGame
             {
                 yield return 0;
             }
-            Dialog.SayAndContinue(agridge, "Good. Feel free to wander the palace.\nIpo completed your training.", Color.DarkCyan);
+            Dialog.SayByNameAndContinue(agridge.name, "Good. Feel free to wander the palace.\nIpo completed your training.", Color.DarkCyan);
             while (Dialog.IsWaitingForContinue)
             {
                 yield return 0;
             }
-            Dialog.SayAndContinue(agridge, "I have unfortunate news. The murderer has descended to the lands below.\nI must track him.", Color.DarkCyan);
+            Dialog.SayByNameAndContinue(agridge.name, "I have unfortunate news. The murderer has descended to the lands below.\nI must track him.", Color.DarkCyan);
             while (Dialog.IsWaitingForContinue)
             {
                 yield return 0;
@@ -494,13 +494,13 @@ namespace TheGame
                 UpdateIpoMeganFlicker(ipo, ref flicker);
                 yield return 0;
             }
-            Dialog.SayAndContinue(ipo, "Prince Gleeb's [i]soul[/i] resides there. Not him.", Color.DarkCyan);
+            Dialog.SayByNameAndContinue(ipo.name, "Prince Gleeb's [i]soul[/i] resides there. Not him.", Color.DarkCyan);
             while (Dialog.IsWaitingForContinue)
             {
                 UpdateIpoMeganFlicker(ipo, ref flicker);
                 yield return 0;
             }
-            Dialog.SayAndContinue(agridge, "The murderer resides there, and so does the soul of the prince. It is not satisfactory.", Color.DarkCyan);
+            Dialog.SayByNameAndContinue(agridge.name, "The murderer resides there, and so does the soul of the prince. It is not satisfactory.", Color.DarkCyan);
             while (Dialog.IsWaitingForContinue)
             {
                 yield return 0;
@@ -691,7 +691,7 @@ namespace TheGame
                 }
                 yield return 0;
             }
-            Dialog.SayAndContinue(ipo, "Wait for me...", Color.LightGoldenrodYellow);
+            Dialog.SayByNameAndContinue(ipo.name, "Wait for me...", Color.LightGoldenrodYellow);
             while (Dialog.IsWaitingForContinue)
             {
                 yield return 0;
@@ -1446,7 +1446,7 @@ namespace TheGame
                 // The first target is within personalSpace of the player. The destination chosen
                 // below is taken relative to this target.
                 newDude.MoveToXy(wink.GetTrueXy() + wink.random.UniformOnDiscIntNormal(personalSpace));
-                newDude.moveType = DudeMove.Direct;
+                newDude.isFlying = true;
                 float minDistToTry = minDist;
                 Vector2 destination;
                 int j;
@@ -1485,9 +1485,9 @@ namespace TheGame
                 // below never divides by zero.
                 nockedDown = (int)Math.Ceiling((float)allJurors.Count / (personalSpace * 4f));
 
-                // Waits until the music has finished loading before its state is queried or
-                // playback starts.
-                while (Wadsworth.bestMusic.loadState != SaveState.Loaded)
+                // Waits until the queued music has loaded and started before its state is queried or
+                // resumed.
+                while (Sound.IsMusicStopped)
                 {
                     yield return 0;
                 }
@@ -1495,11 +1495,11 @@ namespace TheGame
                 foreach (Dude dude in allJurors) {
                     dude.Update();
                 }
-                // Playback is started only when the track is not already playing, so the loop does
+                // Playback is resumed only when the track is paused, so the loop does
                 // not restart it for each new juror.
-                if (Wadsworth.bestMusic.sound.State != SoundState.Playing)
+                if (Sound.IsMusicPaused)
                 {
-                    Wadsworth.bestMusic.PlayViaWadsworth();
+                    Sound.ResumeMusic();
                 }
             }
             ScreenTransition.start = ScreenTransition.End.In;
@@ -1517,7 +1517,7 @@ namespace TheGame
             {
                 yield return 0;
             }
-            Dside dside = null;
+            Dude dside = null;
             bool live;
             int i;
             while (true)
@@ -1544,7 +1544,7 @@ namespace TheGame
                 }
                 // The tally repeats every frame while live is still true, dside is still Bravelix and
                 // the music keeps playing. Any one of these changing ends it.
-                if (!(live && dside == bravelix && Wadsworth.bestMusic.sound.State == SoundState.Playing))
+                if (!(live && dside == bravelix && !Sound.IsMusicStopped && !Sound.IsMusicPaused))
                 {
                     break;
                 }
@@ -1574,7 +1574,7 @@ namespace TheGame
             }
             // The following effects start only after the track has fully stopped, not merely
             // paused.
-            while (Wadsworth.bestMusic.sound.State != SoundState.Stopped)
+            while (!Sound.IsMusicStopped)
             {
                 yield return 0;
             }
@@ -1591,9 +1591,9 @@ namespace TheGame
                             dude5.moveToDestinationTime = wink.random.NextFloat(0f, 0.5f);
                         }
                         float startPosY = scenic.Position.Y;
-                        // The drop distance is the lowest mold pixel scaled by 2/16. For example,
+                        // The drop distance is the lowest drawn pixel scaled by 2/16. For example,
                         // a lowest pixel of 24 sinks the object 3 units.
-                        float goalPosY = startPosY - ((scenic.Graphics as GraphicsComponent).GetLowestMoldPixel() * 2f / 16f);
+                        float goalPosY = startPosY - (scenic.GetLocalDrawBoundsNoZoom().Bottom * 2f / 16f);
                         float striveSeconds = 15f;
                         // The 15 seconds are counted down by a fixed 0.01666 per frame rather than
                         // by elapsed time, so the sink takes about 900 frames whatever the frame
@@ -1603,11 +1603,11 @@ namespace TheGame
                             scenic.rotationalDegrees += 20f;
                             // The lerp fraction runs from 0 to 1 as striveSeconds falls from 15 to
                             // 0, moving the object from its start height to its goal.
-                            scenic.Position.Y = Microsoft.Xna.Framework.MathHelper.Lerp(startPosY, goalPosY, 1f - (striveSeconds / 15f));
+                            scenic.Position = new Vector3(scenic.Position.X, Microsoft.Xna.Framework.MathHelper.Lerp(startPosY, goalPosY, 1f - (striveSeconds / 15f)), scenic.Position.Z);
                             striveSeconds -= 0.01666f;
                             foreach (Thing glub in Thing.allExtantExcludingPlayer)
                             {
-                                glub.Position.Y -= 0.2f;
+                                glub.Position -= new Vector3(0f, 0.2f, 0f);
                             }
                             yield return 0;
                         }
@@ -1685,13 +1685,12 @@ namespace TheGame
 
             yield return 0;
 
-            Glug_K_Filth glugData = (Glug_K_Filth)Glug.instance.customData;
-            float startX = Wink_R_Thrower.instance.Position.X;
-            float goalX = glugData.CombatX;
+            float startX = wink.Position.X;
+            float goalX = glug.Position.X;
             float momentum = 0.97f;
-            while (Wink_R_Thrower.instance.Position.X > goalX) {
-                Wink_R_Thrower.instance.Position.X += (goalX - startX) * (1f - momentum);
-                // Momentum shrinks by 0.97 each frame, so each step is smaller than the one
+            while (wink.Position.X > goalX) {
+                wink.Position += new Vector3((goalX - startX) * (1f - momentum), 0f, 0f);
+                // Momentum shrinks by 0.97 each frame, so each step is bigger than the one
                 // before.
                 momentum *= 0.97f;
                 foreach (Dude dude8 in allJurors)
