@@ -23,8 +23,9 @@ namespace Clunky {
 
 		public static void Draw () {
 			foreach (Dude d in nonPlayerDudes) {
-				// Objects with no map layer are always drawn; only a hidden layer hides them.
-				if (d.MapLayer == null || ! d.MapLayer.IsHidden) {
+				// Objects with no map layer, or forced visible, are always drawn; only a hidden layer
+				// hides them.
+				if (d.forceVisible || d.MapLayer == null || ! d.MapLayer.IsHidden) {
 					d.Draw ();
 				}
 			}

@@ -360,6 +360,11 @@ namespace Clunky
                     ChooseContinue();
                 }
 
+                if (questionIsUp)
+                {
+                    UpdateQuestion();
+                }
+
                 if (topBlurbDude != null)
                 {
                     topArrow.Show();
@@ -956,6 +961,59 @@ namespace Clunky
                     || (bottomBlurb.Mama != null && bottomBlurb.IsShown);
             }
         }
+
+        #region question
+
+        // A timed text-entry question. The line said with it leaves its first line blank, and the
+        // letters typed so far are shown there.
+        public static bool questionIsUp = false;
+        public static string Answer = "";
+        static int answerMaxLength = 0;
+        static double questionStartTime = 0;
+
+        static public bool IsAnswered { get { return !questionIsUp; } }
+
+        /// <summary>
+        /// Seconds since the question went up.
+        /// </summary>
+        static public float AnswerDuration { get { return (float)(Game.CurrentTime - questionStartTime); } }
+
+        /// <summary>
+        /// Only the length of the expected answer is used: the entry takes at most that many
+        /// letters. Enter gives the answer.
+        /// </summary>
+        static public void AskForString(string expectedAnswer)
+        {
+            Answer = "";
+            answerMaxLength = expectedAnswer.Length;
+            questionStartTime = Game.CurrentTime;
+            questionIsUp = true;
+        }
+
+        /// <summary>
+        /// Ends the question with whatever has been typed so far as the answer.
+        /// </summary>
+        static public void AbortQuestion()
+        {
+            questionIsUp = false;
+        }
+
+        static void UpdateQuestion()
+        {
+            for (Keys k = Keys.A; k <= Keys.Z; k++)
+            {
+                if (Keyboard.WasKeyPressedThisFrame(k) && Answer.Length < answerMaxLength) Answer += (char)k;
+            }
+            if (Keyboard.WasKeyPressedThisFrame(Keys.Back) && Answer.Length > 0) Answer = Answer.Substring(0, Answer.Length - 1);
+            if (Keyboard.WasKeyPressedThisFrame(Keys.Enter)) questionIsUp = false;
+            int firstLineEnd = topBlurb.text.IndexOf('\n');
+            if (firstLineEnd >= 0)
+            {
+                topBlurb.text = Answer + "_" + topBlurb.text.Substring(firstLineEnd);
+            }
+        }
+
+        #endregion
 
         public static void FillCinematicBarsImmediately()
         {

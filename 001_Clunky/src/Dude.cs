@@ -24,8 +24,11 @@ namespace Clunky
 		public bool isSitting;
 		public bool isFlying;
 		public bool hasShadow = true;
+		public bool forceVisible = false; // drawn even on a hidden map layer
 		public Color color = Color.Black;
 		public bool pendingReturnToDefaultFacing = false;
+		public float moveToDestinationTime = 0; // seconds to wait before setting off toward the destination
+		public bool hasJudgeRuling = false; // set on the jurors once the judge's ruling is given
 		public static Animation placeholderWiggle;
 
 		public static bool debugPinDudes = false;
@@ -118,8 +121,11 @@ namespace Clunky
 
 				bool reachedEndOfPath = false;
 
+				// A dude given a delay waits it out before setting off toward his destination.
+				if( moveToDestinationTime > 0 ) moveToDestinationTime -= Game.FrameDeltaTime;
+
 				//have we reached our destination yet?
-				if( hasDestination )
+				if( hasDestination && moveToDestinationTime <= 0 )
 				{
 					if( isFlying )
 					{
@@ -257,6 +263,14 @@ namespace Clunky
 				SetDestination( rp.position );
 				destinationFacing = rp.facing;
 			}
+		}
+
+		/// <summary>
+		/// True while the dude is still walking to his destination or fading.
+		/// </summary>
+		public bool IsSceneBusy()
+		{
+			return hasDestination || !IsFadingComplete;
 		}
 
 		public virtual void OnReachedDestination()

@@ -517,6 +517,15 @@ namespace Clunky
 			return null;
 		}
 		
+		/// <summary>
+		/// The spawned thing with the given template ID (for a clickable thing, its clickable ID),
+		/// or null.
+		/// </summary>
+		public static Thing GetThing(string templateID)
+		{
+			return World.Everything.FirstOrDefault(t => t.templateID == templateID);
+		}
+		
 		public static Model.Placement GetModelPlacement(string layerName, string modelNameSubstring)
 		{
 			// Throws on a null substring, and on a null map.
@@ -637,6 +646,20 @@ namespace Clunky
 				
 				mapLayer.freePlacements[placementIndex] = placement;
 			}
+		}
+
+		/// <summary>
+		/// Every trigger region, on any layer, whose event has the given id.
+		/// </summary>
+		public static List<TriggerRegion> GetTriggerList(string eventID)
+		{
+			List<TriggerRegion> regions = new List<TriggerRegion>();
+			if (theMap != null)
+			{
+				foreach (MapLayer mapLayer in theMap.layers)
+					regions.AddRange(mapLayer.triggers.Where(tr => tr.triggerEvent != null && tr.triggerEvent.eventId == eventID));
+			}
+			return regions;
 		}
 
 		public static void SetEnableEvent(string eventID, bool isEnabled)

@@ -14,6 +14,7 @@ namespace Clunky
         public IntVector2 mousePressScreenPosition = IntVector2.Zero;
 
         public bool isDestinationFromInput;
+        public Random random = new Random();
 
         private Thing mouseOverInteracty; // the nearest interacty that you are mousing over.
         private Thing destinationInteracty; // the nearest interacty that you *will be over* when you *arrive* at your destination.
@@ -216,6 +217,16 @@ namespace Clunky
                     {
                         TriggerRegion.TheLastTriggered = tr;
                         tr.triggerEvent.fireDelegate(tr, this);
+                    }
+                }
+
+                foreach (TriggerRegion tr in mapLayer.triggers)
+                {
+                    if (tr.redoOnExit)
+                    {
+                        bool isTouching = tr.IsTouching(myPosition.GetXy());
+                        if (tr.wasTouching && !isTouching) tr.triggerEvent.isEnabled = true;
+                        tr.wasTouching = isTouching;
                     }
                 }
             }

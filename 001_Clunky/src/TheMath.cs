@@ -307,5 +307,34 @@ namespace Clunky
             else
                 return p3;
         }
+
+        public static float NextFloat(this Random random, float min, float max)
+        {
+            return min + (float)random.NextDouble() * (max - min);
+        }
+
+        /// <summary>
+        /// A point spread evenly over the disc of the given radius around the origin.
+        /// </summary>
+        public static Vector2 UniformOnDiscIntNormal(this Random random, float radius)
+        {
+            float angle = (float)(random.NextDouble() * 2.0 * Math.PI);
+            float r = radius * (float)Math.Sqrt(random.NextDouble());
+            return new Vector2((float)Math.Cos(angle) * r, (float)Math.Sin(angle) * r);
+        }
+
+        /// <summary>
+        /// Puts the list in a random order, each order equally likely.
+        /// </summary>
+        public static void Shuffle<T>(this Random random, System.Collections.Generic.IList<T> list)
+        {
+            for (int i = list.Count - 1; i > 0; i--)
+            {
+                int j = random.Next(i + 1);
+                T t = list[i];
+                list[i] = list[j];
+                list[j] = t;
+            }
+        }
     }
 }

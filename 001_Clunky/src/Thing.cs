@@ -133,6 +133,14 @@ namespace Clunky
 
     public Player InteractingPlayer { get { return interactingPlayer; } }
 
+    public float pitch = 1; // 1 is the normal pitch
+    public object customData = null; // data a script keeps on this thing
+
+    /// <summary>
+    /// Every Thing in the world but the player.
+    /// </summary>
+    public static IEnumerable<Thing> allExtantExcludingPlayer { get { return World.Everything.Where(t => t != Player.ThePlayer); } }
+
     public float fade = 1;
     public float fadeGoal = 1;
     public float fadeDuration = 0.5f;

@@ -38,6 +38,12 @@ namespace Clunky
 		public Polygon gon;
 		public TriggerEvent triggerEvent;
 		public bool activateOnPlayerTouch = true;
+		/// <summary>
+		/// When set, the region's event is enabled again as the player steps out of the region, so
+		/// it fires anew on the next entry.
+		/// </summary>
+		public bool redoOnExit = false;
+		public bool wasTouching = false;
 
 		/// <summary>
 		/// The region whose event fired most recently, by touch or by click.

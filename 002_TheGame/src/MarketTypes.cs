@@ -82,6 +82,22 @@ namespace TheGame
 		}
 	}
 
+	/// <summary>
+	/// Goldy spawns under the name set in overrideName, when one is set.
+	/// </summary>
+	public class GoldyTemplate : NonPlayerDudeTemplate
+	{
+		public string overrideName;
+
+		public GoldyTemplate() : base("Goldy") { }
+
+		public override void SetupForSpawn(Dude dude)
+		{
+			if (overrideName != null)
+				dude.name = overrideName;
+		}
+	}
+
 	public enum InteractionType
 	{
 		Look,

@@ -51,12 +51,13 @@ namespace TheGame
     }
 
     /// <summary>
-    /// Whether the prince is in the palace halls; on the banquet map this, like Bravelix being in
-    /// the house, switches the lamps off.
+    /// Whether the prince is in the palace halls, and whether Bravelix is in the house; on the
+    /// banquet map either switches the lamps off.
     /// </summary>
     public static class PalaceHallsGameState
     {
         public static bool hasPrince = false;
+        public static bool bravelixInHouse = false;
     }
 
     /// <summary>

@@ -24,6 +24,9 @@ namespace TheGame
 
 		public static string previousMap = null;
 
+		public bool popAll = false; // the next LoadMap first stops every state above this one
+		public System.Collections.Generic.List<string> statusToAdd = new System.Collections.Generic.List<string>();
+
 		public PlayGameState()
 			: base()
 		{
@@ -348,6 +351,16 @@ namespace TheGame
 				AsyncLoad.loadWidgetAnimName = Locomotion.GetDirectionalAnim(WinkaliTemplate.jogAnims, Locomotion.AnimDirection.FrontRight).animFileLocation;
 			}
 			
+			if (popAll)
+			{
+				popAll = false;
+				foreach (IGameState state in Game.theFuckShitStack.ToArray())
+				{
+					if (state == this) break;
+					Game.StopState(state);
+				}
+			}
+
 			AsyncLoad.RequestMap(mapName);
 			// Request comes first so the loading state has a map to load when it starts.
 			Game.StartStateImmediate(mapLoadingState);

@@ -24,8 +24,46 @@ namespace TheGame
         public static bool zayMerch2Apologized = false;
         private static bool hadRenjaConvo1;
 
+        // Set false to load the next redirect without the fade out first; LoadMapIndirectly turns
+        // it back on.
+        static bool enableTransitions = true;
+
 
         #endregion
+
+
+        /// <summary>
+        /// A redirect is a ref point on the loaded map, found by its id; its tag names the map it
+        /// leads to.
+        /// </summary>
+        static RefPoint GetRedirect(string redirectID)
+        {
+            return Map.GetRefPoint(null, redirectID);
+        }
+
+        static void LoadMapIndirectly(RefPoint redirect)
+        {
+            if (enableTransitions)
+            {
+                ScreenTransition.DoStandardScriptTransition();
+            }
+            enableTransitions = true;
+            PlayGameState.Instance.LoadMap(redirect.tag);
+        }
+
+        /// <summary>
+        /// From the next frame on, the possessed player comes back into view at the given x, and
+        /// the next scene starts once the fade in is done.
+        /// </summary>
+        public static IEnumerable<int> PossessPlayerScene(float x, Func<IEnumerable<int>> nextScene)
+        {
+            yield return 0;
+            Player wink = Player.ThePlayer;
+            wink.Position = new Vector3(x, wink.Position.Y, wink.Position.Z);
+            wink.FadeIn(0.5f);
+            while (!wink.IsFadingComplete) yield return 0;
+            Script.StartScript(nextScene());
+        }
 
 
         public static void Init()
@@ -52,8 +90,7 @@ namespace TheGame
 
 			// Clickable things
 			Clunky.ClickableThingDefinition bowJooinThrone = Clunky.ClickableThing.Define("Bow-Jooin", "BowJooinThrone", BowJooinThroneScript);
-			// Normalized spawn point of the throne; MarketArrivalScene sets the same x and y again
-			// with the Center layer's depth.
+			// Normalized spawn point of the throne; MarketArrivalScene sets the same point again.
 			bowJooinThrone.normalizedSpawnPoint = new Vector2(-1f, 0.5f);
 
 			// Define ambient sounds
@@ -185,9 +222,9 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			Player wink = Player.ThePlayer;
             Dude bowJooin = AI.Get("Bow-Jooin");
 
-			// The throne is moved to the Center layer's depth here, since the normalized point set
-			// in Init carries no depth.
-			Map.GetThing("BowJooinThrone").SetSpawnPoint(new Vector3(-1f,0.5f,Map.current.layers["Center"].depth));
+			// The throne's spawn point is set again here; the throne takes its depth from the layer
+			// of its trigger region.
+			ClickableThingDefinition.factory["BowJooinThrone"].normalizedSpawnPoint = new Vector2(-1f, 0.5f);
 			Script.SetupScene();
 
 			// Define Bow-Jooin time
@@ -225,7 +262,7 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 
 			// The blank egg goes into the pocket before the story advances, so it is already held
 			// when GotDefeatJangLaQuest begins.
-			GarysPockets.augurEggBlank.LoadToPocket();
+			GarysPockets.augurEggIcon.LoadToPocket();
 
 			Script.CleanupScene();
 
@@ -239,15 +276,12 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			Player wink = Player.ThePlayer;
 			Dude bowjooin = AI.Get("Bow-Jooin");
 
-			// Teleports the captain to her own target position, snapping her there at once instead
-			// of letting her walk.
-			Vector3 jangLaTeleportTarget = ((Thing)bowjooin).targetPosition;
-			((Thing)bowjooin).TeleportTo(jangLaTeleportTarget);
-			// The map is notified of visibility before Show and FixLayer so she is drawn on the
-			// right layer from the first frame.
-			Map.current.NotifyVisibility(bowjooin);
+			// Teleports the captain to her own destination, snapping her there at once instead
+			// of letting her walk. She paths within one layer, so her layer stays right.
+			Vector3 jangLaTeleportTarget = Vector3.FromXyAndZ(bowjooin.destination, bowjooin.Position.Z);
+			bowjooin.Position = jangLaTeleportTarget;
+			bowjooin.ClearDestination();
 			((Thing)bowjooin).CutToFadeValue(1f);
-			((Thing)bowjooin).FixLayer();
 
 			yield return 200;
 
@@ -266,10 +300,10 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 
 			// The spawn point must be set before the map loads, because JangLa is placed from it
 			// when the new map spawns its things.
-			Map.GetThing("JangLa").SetSpawnPoint(Map.GetEntityPosition("JangLaEnterPoint"));
+			((NonPlayerDudeTemplate)Map.spawnFactory.GetTemplate("JangLa")).pendingSpawnPoint = new RefPointName(null, null, "JangLaEnterPoint");
 			// The redirect depends on story progress: at or past ReachedPalaceWithConfession2 the
 			// "normal" redirect is used, earlier the "needGo" one.
-			Map.LoadMapIndirectly(Map.GetRedirect(Winkali.progress >= Winkali.StoryProgress.ReachedPalaceWithConfession2 ? "normal" : "needGo"));
+			LoadMapIndirectly(GetRedirect(Winkali.progress >= Winkali.StoryProgress.ReachedPalaceWithConfession2 ? "normal" : "needGo"));
 		}
 
 		public static IEnumerable<int> SolveEggScene(string lookingForName, string eggRequest, string failSpeaker, string failAnswer, Color failSpeakerColor)
@@ -277,9 +311,8 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			Player wink = Player.ThePlayer;
 			Dude bowjooin = AI.Get("Bow-Jooin");
 
-			// The camera looks at the egg until the question goes up, which SolveEggScene raises a
-			// few steps below.
-			Script.LookAtStuff(wink, Map.GetThing("GoldenEgg"), () => Dialog.questionIsUp, true, 3.5f);
+			// The camera looks at the egg before the scene frames the captain.
+			Script.FrameScene(wink, Map.GetThing("GoldenEgg"));
 
 			Script.SetupScene(wink, bowjooin);
 			Dialog.SayAndContinue(wink, "This egg belongs to the King...");
@@ -288,8 +321,8 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			while(Dialog.IsWaitingForContinue)yield return 0;
 
 			// The request is shown with three leading blank lines so it sits below the name prompt
-			// in the timer message box.
-			Dialog.SayNoContinue(Dialog.timerMessage, "\n\n\n(" + failSpeaker + ") " + eggRequest, TheGaryverse.dodialog);
+			// in the message box.
+			Dialog.Say((Dude)null, "\n\n\n(" + failSpeaker + ") " + eggRequest);
 	        Dialog.AskForString(lookingForName);
 	        while (!Dialog.IsAnswered)
 	        {
@@ -306,9 +339,9 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 
 	        // Echoes the typed answer back with the speaker's reply; this runs for right and wrong
 	        // answers alike.
-	        Dialog.SayNoContinue(Dialog.timerMessage, "You entered: \"" + Dialog.Answer + "\"\n(" + failSpeaker + ") " + failAnswer, TheGaryverse.dodialog);
+	        Dialog.SayAndContinue((Dude)null, "You entered: \"" + Dialog.Answer + "\"\n(" + failSpeaker + ") " + failAnswer);
 
-	        while (TheGaryverse.dodialog.isActive)
+	        while (Dialog.IsWaitingForContinue)
 	        {
 	            yield return 0;
 	        }
@@ -347,7 +380,7 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 		        Dialog.SayAndContinue((Dude)null, "YOU HAVE OBTAINED\nTHE AUGUR EGG.");
 		        // Waits for the dialog stack to empty, not just for the continue prompt, so the
 		        // pocket icon appears only after the banner is fully gone.
-		        while (TheGaryverse.dialog.top != null)
+		        while (Dialog.IsShowingAnything)
 		        {
 		            yield return 0;
 		        }
@@ -372,10 +405,9 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 				        template.overrideName = lookingForName;
 				        template.pendingSpawnPoint = new RefPointName("CupLevel", null, "ReturnToCupPoint", false);
 			        }
-			        // The comic state is told to return to play, so the level load below happens
-			        // after the comic finishes instead of ending the game.
-			        ComicGameState.HandleEnd = (game, data) => PlayGameState.Instance;
-			        ComicGameState.SetContent(ComicGameState.PlayGameContent);
+			        // Any comic state is stopped, so the level load below returns to play instead
+			        // of ending in the comic.
+			        ComicGameState.Stop();
 			        PlayGameState.Instance.LoadMap("CupLevel");
 		        }
 			}
@@ -453,8 +485,8 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 
 			// Transitions are switched off so the redirect to the thief fight loads with no screen
 			// transition in the middle of the scene.
-			Map.enableTransitions = false;
-			Map.LoadMapIndirectly(Map.GetRedirect("thief"));
+			enableTransitions = false;
+			LoadMapIndirectly(GetRedirect("thief"));
         }
 
         public static IEnumerable<int> PostThiefFightScene()
@@ -550,7 +582,7 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			{
 	            // bowjooinPoint is dereferenced here without a null check, so this branch needs
 	            // the BowJooinSpot point to exist on the Center layer.
-	            Script.MoveScene(wink, bowjooinPoint.position + new Vector2(1f, 0));
+	            wink.SetDestination(bowjooinPoint.position + new Vector2(1f, 0));
 	            while (wink.hasDestination)
 	                yield return 0;
 			}
@@ -953,12 +985,12 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			omniscienceVoice.CutToFadeValue(0);
 			omniscienceVoice.CutToFadeValue(1f);
 
-			// The voice is placed just beside the player; its depth is set below.
-			omniscienceVoice.TeleportTo(wink.Position + new Vector3(-0.5f, 0.3f, 0f));
+			// The voice is placed just beside the player; its draw plane is set below.
+			omniscienceVoice.Position = wink.Position + new Vector3(-0.5f, 0.3f, 0f);
 			omniscienceVoice.FadeIn(0.1f);
-			// Depth is set again after the teleport so the voice always draws three grid layers in
-			// front of the player, whatever depth the teleport gave it.
-			omniscienceVoice.depth = wink.depth + 3 * Map.LAYER_GRID_SIZE;
+			// The draw plane is set after the teleport so the voice always draws three tiles in
+			// front of the player, whatever plane the teleport gave it.
+			omniscienceVoice.SetCustomDrawPlane(wink.GetDrawPlaneY() + 3f);
 
 			Script.FrameScene(wink, bowjooin);
 
@@ -978,10 +1010,10 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			// A pale blue tint sets the boss double apart from the player.
 			bossWink.color = new Clunky.Color(0.8f, 0.8f, 1f);
 			// Forced visible so it shows even where normal visibility rules would hide it.
-			bossWink.ForceVisible = true;
+			bossWink.forceVisible = true;
 			bossWink.FadeIn(0.1f);
 
-			Script.ToggleThing(Map.GetThing("JangLa"), true);
+			AI.Get("JangLa").CutToFadeValue(1f);
 			AI.Get("JangLa").TeleportToRefPoint(Map.GetRefPoint(null, "CaptureWinkSpot"));
 
             ScreenTransition.DoVisionTransition();
@@ -991,10 +1023,9 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			while (ScreenTransition.IsInTransition) yield return 0;
 			Script.CleanupScene();
 
-			// The x position is read now, while this map is loaded, and captured by the lambda for
-			// the next scene.
-			Vector3 p = Map.current.GetEntityPosition("JangLaEnterPoint");
-			Script.StartScript(PossessPlayerScene(p.X, TalkToBowJooinAgainScene));
+			// The x position is read now, while this map is loaded, and handed to the next scene.
+			Vector2 p = Map.GetRefPoint(null, "JangLaEnterPoint").position;
+			Script.StartScript(PossessPlayerScene(p.X, TalkToBowJooin));
 
 			TheSpear.PlaySong("");
 			// Both Winks are hidden after the next scene is queued, so the possession scene starts
@@ -1066,7 +1097,7 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			Player wink = Player.ThePlayer;
             Dude bowjooin = AI.Get("Bow-Jooin");
 
-			Script.LookAtStuff(wink, bowjooin, null);
+			Script.FrameScene(wink, bowjooin);
 
 			Script.SetupScene();
 			foreach (int x in Script.SayWait(wink, Strings.Get("bow_jooin_fight_2"))) yield return 0;
@@ -1122,7 +1153,8 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			while (Dialog.IsWaitingForContinue) yield return 0;
 
 			// Walks the player six units right of the office arrival point.
-			Script.WalkScene(wink, Map.GetRedirect("ToOffice").arrivalPos + new Vector2(6, 0));
+			wink.SetDestination(GetRedirect("ToOffice").position + new Vector2(6, 0));
+			while (wink.hasDestination) yield return 0;
 
 			// Progress and the save flag are both set to GotSpear, so the throne offers the spear
 			// scene on the next visit.
@@ -1169,7 +1201,7 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			foreach (int x in Script.SayWait(aven, "My name is Aven. What is yours?")) yield return 0;
             while (Dialog.questionIsUp) yield return 0;
 
-			Dialog.SayNoContinue("You tell Aven your name is " + Player.ThePlayer.name + ".");
+			Dialog.Say((Dude)null, "You tell Aven your name is " + Player.ThePlayer.name + ".");
 			aven.FacePosition(wink.Position);
 			Dialog.SayAndContinue(aven, "Yes, I know that, but it does not feel\nlike your spirit animal is correct.");
 			while (Dialog.IsWaitingForContinue)yield return 0;

@@ -90,30 +90,24 @@ namespace TheGame
                 // house flag or the prince flag is set, the lamps are switched off once. The break
                 // then ends this coroutine for good, so the flicker below never runs again on this
                 // visit.
-                if ((int)Winkali.progress >= (int)Winkali.StoryProgress.GlimpsedFromWindow && Map.currentMapName == "banquet" && (Map.currLoaded.bravelixInHouse || PalaceHallsGameState.hasPrince))
+                if ((int)Winkali.progress >= (int)Winkali.StoryProgress.GlimpsedFromWindow && Map.IsLoaded("banquet") && (PalaceHallsGameState.bravelixInHouse || PalaceHallsGameState.hasPrince))
                 {
                     // turn off all the lights
-                    int mapItemIndex = 0;
-                    while (mapItemIndex < Map.currLoaded.orders.Length)
+                    foreach (MapLayer layer in Map.theMap.layers)
                     {
-                        KeyValuePair<string, object> mapItem = Map.currLoaded.orders[mapItemIndex];
-                        Model.Placement thing = Map.currLoaded.data[mapItem.Key];
-                        MapModel mm = mapItem.Value as MapModel;
-                        if (mm != null)
+                        foreach (Model.Placement thing in layer.freePlacements)
                         {
+                            string mm = Path.GetFileName(thing.mySelf.fileLocation);
                             // Only models ending in a power pole, or the one named lamp model,
-                            // lose their lights. Other lit models are left alone.
-                            if (mm.endsWithPowerPole || mm.name == "castleLampWinkaliRef")
+                            // lose the lights standing within them. Other lit models are left
+                            // alone.
+                            if (mm.EndsWith("PowerPole") || mm == "castleLampWinkaliRef")
                             {
-                                mm.disableLighting = true;
-                                mm.lights = null;
+                                FloatRectangle lampXy = thing.TileBounds.ToXY().ToFloatRectangle();
+                                layer.lightPoints.RemoveAll(light => Intersect.PointRectangle(light.position, lampXy));
                             }
                         }
-                        int num = mapItemIndex + 1;
-                        mapItemIndex = num;
                     }
-                    // Called once after every model has been changed, not once per model.
-                    Map.RevisitAll();
                     break;
                 }
 
@@ -121,10 +115,10 @@ namespace TheGame
                 {
                     if (flicker < 15)
                     {
-                        flickerTrigger.isEnabled = true;
+                        flickerTrigger.triggerEvent.isEnabled = true;
                     } else
                     {
-                        flickerTrigger.isEnabled = false;
+                        flickerTrigger.triggerEvent.isEnabled = false;
                     }
                 }
                 // The counter runs 0..30 (31 values) and then resets. The extra light is on for
@@ -597,7 +591,7 @@ namespace TheGame
 
             // The trigger is disabled before progress advances, so the meeting cannot start a
             // second time on this map.
-            Map.GetTrigger(null, "ApproachIpo2").isEnabled = false;
+            Map.SetEnableEvent("ApproachIpo2", false);
             Winkali.AdvanceStory(Winkali.StoryProgress.MetIpo);
             PlayGameState.Instance.LoadMap("netherwater");
         }
@@ -949,7 +943,7 @@ namespace TheGame
             {
                 yield return 0;
             }
-            princess.PlayAnimation(ThePrincessTemplate.pissedAnim.anim);
+            princess.PlayAnimation(ThePrincessTemplate.pissedAnim.anim, LoopMode.Loop);
             princess.isAnimDirectional = true;
             princess.toWigglyOrigin = new Vector3(0f, 1.5f, 0f);
             princess.FadeIn(0.2f);
@@ -1058,13 +1052,13 @@ namespace TheGame
             {
                 yield return 0;
             }
-            // Waits for the voice to be generated before reading Dialog.currentText, so the text
-            // inspected below belongs to the answer just given.
-            while (!Dialog.isVoiceGenerated)
+            // Waits for the answer before reading Dialog.Answer, so the text inspected below
+            // belongs to the answer just given.
+            while (!Dialog.IsAnswered)
             {
                 yield return 0;
             }
-            string[] allString = Dialog.currentText.ToLowerInvariant().Split('\n');
+            string[] allString = Dialog.Answer.ToLowerInvariant().Split('\n');
             // Splits the spoken text into lines. With fewer than two lines, preLines is one empty
             // string and leLine is empty, so neither can hold "yes". Otherwise leLine is the
             // second-to-last line and preLines are all lines before it; the last line is never
@@ -1351,7 +1345,7 @@ namespace TheGame
             Dude ipo = AI.Get("Ipo");
             Script.SetupScene();
             // Onija walks 15 units to the right, and the dialog waits until he arrives.
-            onija.MoveToXy(onija.Position.GetXy() + new Vector2(15f, 0f));
+            onija.SetDestination(onija.Position.GetXy() + new Vector2(15f, 0f));
             while (onija.hasDestination)
             {
                 yield return 0;
@@ -1396,7 +1390,7 @@ namespace TheGame
             {
                 // Custom data is cleared only for objects belonging to palaceHalls; objects on
                 // other maps keep theirs.
-                if (thing.mapName == "palaceHalls") {
+                if (thing.MapLayer != null && thing.MapLayer.parentMap.fileLocation == "palaceHalls") {
                     thing.customData = null;
                 }
             }
@@ -1431,21 +1425,19 @@ namespace TheGame
                 Dude newDude;
                 switch (wink.random.Next(3))
                 {
-                    case 0: newDude = new Dude(Microsoft.Xna.Framework.Input.Keyboard.GetState(), "judge"); break;
-                    case 1: newDude = new Dude(Microsoft.Xna.Framework.Input.Keyboard.GetState(), "judge 3"); break;
-                    default: newDude = new Dude(Microsoft.Xna.Framework.Input.Keyboard.GetState(), "judge 5"); break;
+                    case 0: newDude = new Dude() { name = "judge" }; break;
+                    case 1: newDude = new Dude() { name = "judge 3" }; break;
+                    default: newDude = new Dude() { name = "judge 5" }; break;
                 }
-                // The spawned jurors do not register with the scene, cannot be selected and ignore
-                // the within-signal. They are stepped by hand through Update in this method.
-                newDude.registerWithScene = false;
-                newDude.isSelectable = false;
-                newDude.isAffectableByWithinSignal = false;
-                newDude.moveSpeed = wink.moveSpeed;
+                // The jurors are made with new and never spawned, so they do not register with
+                // the scene, cannot be selected and ignore the within-signal. They are stepped by
+                // hand through Update in this method.
+                newDude.myWalky.moveSpeed = wink.myWalky.moveSpeed;
                 newDude.TeleportToRefPoint(Map.GetRefPoint(null, "JudgePoint1"));
                 newDude.FaceDirection = new Vector2(0f, 1f);
                 // The first target is within personalSpace of the player. The destination chosen
                 // below is taken relative to this target.
-                newDude.MoveToXy(wink.GetTrueXy() + wink.random.UniformOnDiscIntNormal(personalSpace));
+                newDude.SetDestination(wink.Position.GetXy() + wink.random.UniformOnDiscIntNormal(personalSpace));
                 newDude.isFlying = true;
                 float minDistToTry = minDist;
                 Vector2 destination;
@@ -1455,13 +1447,13 @@ namespace TheGame
                     // Each try offsets up to maxRadius / 2 = 10 units from the juror's first
                     // target. The try is kept only if it is at least minDistToTry from every juror
                     // already placed.
-                    destination = newDude.targetLocation + wink.random.UniformOnDiscIntNormal(maxRadius / 2f);
+                    destination = newDude.destination + wink.random.UniformOnDiscIntNormal(maxRadius / 2f);
                     j = 0;
                     while (j < allJurors.Count)
                     {
                         Dude dude2 = allJurors[j];
                         // Squared distances are compared, so the square root is never taken.
-                        if (Vector2.DistanceSquared(destination, dude2.targetLocation) < (minDistToTry * minDistToTry))
+                        if (Vector2.DistanceSquared(destination, dude2.destination) < (minDistToTry * minDistToTry))
                         {
                             break;
                         }
@@ -1478,7 +1470,7 @@ namespace TheGame
                     yield return 0;
                 }
 
-                newDude.MoveToXy(destination);
+                newDude.SetDestination(destination);
                 allJurors.Add(newDude);
                 // Sets how many jurors are released per frame later on. With 40 jurors it is
                 // ceil(40 / 6) = 7, and it is always at least 1 once a juror exists, so the modulo
@@ -1512,7 +1504,7 @@ namespace TheGame
             {
                 yield return 0;
             }
-            Dialog.SayByNameAndContinue(onija.GetLegalName(), "Glug speaketh thee truth, and we must reach a decision.", onija.voiceOratory, onija.voicePitch);
+            Dialog.SayByNameAndContinue(onija.name, "Glug speaketh thee truth, and we must reach a decision.", onija.color);
             while (Dialog.IsWaitingForContinue)
             {
                 yield return 0;
@@ -1533,7 +1525,7 @@ namespace TheGame
                     }
                     else
                     {
-                        if (dude3.targetLocation.X > dside.targetLocation.X + 0.5f)
+                        if (dude3.destination.X > dside.destination.X + 0.5f)
                         {
                             dside = dude3;
                         } else if (i == nJurors - 1 && dside != bravelix)
@@ -1583,7 +1575,7 @@ namespace TheGame
             {
                 foreach (Thing scenic in Thing.allExtantExcludingPlayer)
                 {
-                    if (scenic.mapName == "palaceHalls")
+                    if (scenic.MapLayer != null && scenic.MapLayer.parentMap.fileLocation == "palaceHalls")
                     {
                         wink.random.Shuffle(allJurors);
                         foreach (Dude dude5 in allJurors)
@@ -1600,7 +1592,7 @@ namespace TheGame
                         // rate.
                         while (striveSeconds > 0f)
                         {
-                            scenic.rotationalDegrees += 20f;
+                            scenic.FaceDirection = scenic.FaceDirection.Vector2Rotate(Microsoft.Xna.Framework.MathHelper.ToRadians(20f));
                             // The lerp fraction runs from 0 to 1 as striveSeconds falls from 15 to
                             // 0, moving the object from its start height to its goal.
                             scenic.Position = new Vector3(scenic.Position.X, Microsoft.Xna.Framework.MathHelper.Lerp(startPosY, goalPosY, 1f - (striveSeconds / 15f)), scenic.Position.Z);
@@ -1648,7 +1640,7 @@ namespace TheGame
             {
                 yield return 0;
             }
-            Dialog.SayByNameAndContinue(onija.GetLegalName(), "WORSHIP, what a good idea we haven't tried! So Glug, what WORSHIP would speak thee?", onija.voiceOratory, onija.voicePitch);
+            Dialog.SayByNameAndContinue(onija.name, "WORSHIP, what a good idea we haven't tried! So Glug, what WORSHIP would speak thee?", onija.color);
             while (Dialog.IsWaitingForContinue)
             {
                 yield return 0;
@@ -1668,7 +1660,7 @@ namespace TheGame
             }
             // The callback maps the chosen line index into options, so texts and options must stay
             // the same length and in the same order.
-            Dialog.Say(glug.GetLegalName(), texts, glug.voiceOratory, glug.voicePitch, true, (int index) => {
+            Dialog.OfferChoices(texts, (int index) => {
                 answer = options[index];
             });
             while (Dialog.IsWaitingForContinue)

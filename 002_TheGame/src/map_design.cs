@@ -30,6 +30,7 @@ namespace TheGame
 		};
 
 		public static Locomotion.DirectionalAnim deadAnim = new Locomotion.DirectionalAnim( Path.Combine( "princess", "deadAnim" ), Locomotion.AnimDirection.Front, false, false );
+		public static Locomotion.DirectionalAnim pissedAnim = new Locomotion.DirectionalAnim( Path.Combine( "princess", "pissedAnim" ), Locomotion.AnimDirection.Front, false, false );
 
 		public static SoundEffectContent surpriseSound = null;
 		public static SoundEffectContent lookIntoSample = null;
@@ -42,6 +43,7 @@ namespace TheGame
 			// stages skip loading it.
 			if ( Winkali.progress >= Winkali.StoryProgress.princessDance )
 				Acquire( ref deadAnim );
+			Acquire( ref pissedAnim );
 			if ( Winkali.progress < Winkali.StoryProgress.firstPalaceClue )
 				Acquire( ref surpriseSound, "surprise1" );
 			// The look-into sample and song are loaded together only inside the window from the
@@ -60,6 +62,7 @@ namespace TheGame
 			Release( ref princessSong );
 			Release( ref lookIntoSample );
 			Release( ref surpriseSound );
+			Release( ref pissedAnim );
 			Release( ref deadAnim );
 			base.ReleaseAssets();
 		}

@@ -1,0 +1,56 @@
+using System;
+using System.IO;
+using Clunky;
+using TheGame;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The program from its start: the title menu and the menus it reaches.
+    /// </summary>
+    public class TitleAndMenusTests
+    {
+        GameHost g = GameHost.Get();
+
+        void BackToTitle()
+        {
+            g.Do(() =>
+            {
+                foreach (IGameState s in Game.theFuckShitStack.ToArray())
+                    Game.StopStateImmedate(s);
+                Game.StartStateImmediate(BravelixMenus.CreateMainMenu());
+            });
+            g.Until(() => g.HasButton("New Game"));
+        }
+
+        [Fact]
+        public void TitleShowsItsMenuAfterTheDelay()
+        {
+            BackToTitle();
+            Assert.IsType<MainMenuGameState>(g.Top);
+            Assert.False(g.HasButton("Continue"));
+            Assert.True(g.HasButton("Options") && g.HasButton("Credits") && g.HasButton("Exit"));
+        }
+
+        [Fact]
+        public void TitleOpensOptionsAndCreditsAndAsksBeforeExit()
+        {
+            BackToTitle();
+            g.Press("Options");
+            Assert.Same(OptionsMenuGameState.Instance, g.Top);
+            g.Press("OK");
+            Assert.IsType<MainMenuGameState>(g.Top);
+            Assert.True(File.Exists("config.ini"));
+
+            g.Press("Credits");
+            Assert.Same(CreditsGameState.inst, g.Top);
+            g.Do(() => Game.StopStateImmedate(CreditsGameState.inst));
+
+            g.Press("Exit");
+            Assert.True(g.HasButton("Yes"));
+            g.Press("No");
+            Assert.True(g.HasButton("New Game"));
+        }
+    }
+}
