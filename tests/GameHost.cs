@@ -38,8 +38,13 @@ namespace Tests
             thread.Start();
             Do(() =>
             {
+                // MonoGame takes the thread that first touched it for its UI thread; here that is
+                // this one.
+                typeof(Microsoft.Xna.Framework.Game).Assembly.GetType("Microsoft.Xna.Framework.Threading")
+                    .GetField("_mainThreadId", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)
+                    .SetValue(null, Environment.CurrentManagedThreadId);
                 game = new TheGame.Game1();
-                game.Exiting += (s, e) => exited = true;
+                game.Exiting += new EventHandler<EventArgs>((s, e) => exited = true);
             });
             Frames(2);
         }

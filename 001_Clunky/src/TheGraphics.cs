@@ -29,7 +29,9 @@ namespace Clunky
             {
                 PreferredDepthStencilFormat = Microsoft.Xna.Framework.Graphics.DepthFormat.Depth24Stencil8,
                 SynchronizeWithVerticalRetrace = true,
-                PreferMultiSampling = true,
+                // Off: OpenGL without a multisampled visual (Mesa's software renderer under Xvfb)
+                // cannot create the device with it.
+                PreferMultiSampling = false,
                 PreferredBackBufferWidth = displayWidth,
                 PreferredBackBufferHeight = displayHeight,
                 IsFullScreen = fullScreen
