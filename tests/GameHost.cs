@@ -52,6 +52,8 @@ namespace Tests
         /// <summary>Runs the action on the game's thread and waits for it.</summary>
         public T Get<T>(Func<T> f)
         {
+            if (Thread.CurrentThread == thread)
+                return f();
             T result = default(T);
             Exception error = null;
             ManualResetEventSlim done = new ManualResetEventSlim();
@@ -61,7 +63,7 @@ namespace Tests
                 catch (Exception e) { error = e; }
                 done.Set();
             });
-            done.Wait();
+            Assert.True(done.Wait(TimeSpan.FromSeconds(60)), "the game thread did not answer");
             if (error != null)
                 throw new Exception("on the game thread: " + error.Message, error);
             return result;

@@ -21,7 +21,7 @@ namespace Tests
                     Game.StopStateImmedate(s);
                 Game.StartStateImmediate(BravelixMenus.CreateMainMenu());
             });
-            g.Until(() => g.HasButton("New Game"));
+            g.Until(() => g.HasButton("Exit"));
         }
 
         [Fact]

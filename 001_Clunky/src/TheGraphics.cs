@@ -36,6 +36,7 @@ namespace Clunky
                 PreferredBackBufferHeight = displayHeight,
                 IsFullScreen = fullScreen
             };
+            deviceManager.PreparingDeviceSettings += OnPrepareDeviceSettings;
         }
 
         private static XnaGraphicsDeviceManager deviceManager;
