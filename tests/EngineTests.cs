@@ -139,5 +139,26 @@ namespace Tests
                 Directory.SetCurrentDirectory(old);
             }
         }
+    
+        [Fact]
+        public void ScreenTransitionCoversWaitsForGoThenUncovers()
+        {
+            // The states that show transitions update them once a frame; here the test does.
+            Func<bool> step = () => { ScreenTransition.Update(); return true; };
+            GameHost g = GameHost.Get();
+            g.Do(() => ScreenTransition.DoStandardScriptTransition());
+            Assert.True(g.Get(() => ScreenTransition.IsInTransition && ScreenTransition.IsNotFullyObscured));
+            g.Until(() => step() && !ScreenTransition.IsNotFullyObscured);
+            // Covered, it holds until the script says go.
+            for (int i = 0; i < 30; i++)
+                g.Until(() => step());
+            Assert.False(g.Get(() => ScreenTransition.IsNotFullyObscured));
+            g.Do(() => ScreenTransition.SignalGo());
+            g.Until(() => step() && !ScreenTransition.IsInTransition);
+
+            // A flash uncovers by itself.
+            g.Do(() => ScreenTransition.DoFlash(Color.White));
+            g.Until(() => step() && !ScreenTransition.IsInTransition);
+        }
     }
 }
