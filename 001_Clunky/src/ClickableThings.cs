@@ -55,11 +55,12 @@ namespace Clunky
 
 		public static ClickableThingDefinition Define(string clickableName, string clickableID, Script.TriggerScript script)
 		{
-			// The clickable ID is used both as the event ID and as the factory key.
+			// The clickable ID is used both as the event ID and as the factory key. Defining an ID
+			// again, as a second start of play does, replaces the earlier one, as AddEvent does.
 			TriggerEvent tEvent = new TriggerEvent(clickableID, Script.GetTriggerHandler(script));
 			Map.eventDictionary.AddEvent(tEvent);
 			ClickableThingDefinition clickableDef = new ClickableThingDefinition(tEvent, clickableName);
-			ClickableThingDefinition.factory.Add(clickableID, clickableDef);
+			ClickableThingDefinition.factory[clickableID] = clickableDef;
 			return clickableDef;
 		}
 

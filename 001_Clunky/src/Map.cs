@@ -32,6 +32,9 @@ namespace Clunky
 		{
 			spawnFactory = new SpawnFactory();
 			eventDictionary = new TriggerEventDictionary();
+			// Each clickable definition holds an event of the dictionary it was defined with, so
+			// the definitions start over with it.
+			ClickableThingDefinition.factory.Clear();
 		}
 
 		// Execute end-of-game, reset to start state.

@@ -37,7 +37,7 @@ namespace TheGame {
 			public override void OnInteract(Player player) {
 				dude.EndInteract();
 				// The challenge scene plays only from hadFirstMeeting up to, but not including,
-				// acceptedJangChallenge. At other times the talk script ends right away.
+				// acceptedJangChallenge. At other times Jang-La's own conversation plays.
 				if (Winkali.progress >= Winkali.StoryProgress.hadFirstMeeting && Winkali.progress < Winkali.StoryProgress.acceptedJangChallenge) {
 					Script.StartScript(TheMarketLevel.ChallengeJangLaScene());
 				} else {
@@ -45,7 +45,7 @@ namespace TheGame {
 				}
 			}
 			IEnumerable<int> TalkScript(Player player) {
-				yield break;
+				return TheMarketLevel.JangLaHandler();
 			}
 		}
 

@@ -48,7 +48,7 @@ namespace TheGame
 				// first conversation plays, and later stages start nothing.
 				if (Bravelix.progress == Bravelix.StoryProgress.GotFireOldBravelixMission)
 				{
-					Script.StartScript(TheJumbomart.FireOldBravelixScene());
+					Script.StartScript(TheJumbomart.OldBravelixStepsOnOut());
 				}
 				else if (Bravelix.progress < Bravelix.StoryProgress.WantToSeeOldBravelixAgain)
 				{

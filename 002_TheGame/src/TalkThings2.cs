@@ -96,7 +96,7 @@ namespace TheGame
 				}
 				else if (Bravelix.progress < Bravelix.StoryProgress.DefeatedVinroar)
 				{
-					Script.StartScript(TheJumbomart.TrinaConvo3(player, dude));
+					Script.StartScript(TheJumbomart.TrinaSamplesConvo(player, dude));
 				}
 				else
 				{

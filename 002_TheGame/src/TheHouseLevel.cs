@@ -31,7 +31,9 @@ namespace TheGame {
                 d.normalizedSpawnPoint.Y = 1.0f;
             }
             {
-                ClickableThingDefinition d = ClickableThing.Define("Check under steps", "FrontSteps", GardenInteract);
+                // The steps are open only the morning after the nap, when the time capsule with the
+                // king toy is found under them.
+                ClickableThingDefinition d = ClickableThing.Define("Check under steps", "FrontSteps", (trigger, player) => { Player.ThePlayer.EndInteract(); return FindKingToyScene2(); });
                 d.normalizedSpawnPoint.X = -1.25f;
                 d.normalizedSpawnPoint.Y = 1.0f;
             }
@@ -395,8 +397,9 @@ namespace TheGame {
                 // TickDaySubScript.
                 TheGarden.TickDayComplete(out anyDied, out anyBloomed, out anySprouted, out anyNeedWater, out anyWaiting, out anyHappy);
                 yield return 0;
-                // Chooses exactly one morning scene by story stage: the intro on the very first
-                // day, Isaac's intro on the second, and the normal day start after that.
+                // The intro on the very first day and Isaac's intro on the second take over from
+                // here; every later morning goes on to HouseStartScript below, which runs the day
+                // start itself.
                 if (Bravelix.progress == Bravelix.StoryProgress.None) {
                     Script.StartScript(BravelixIntro());
                 }
@@ -404,17 +407,12 @@ namespace TheGame {
                     Script.StartScript(IsaacIntro());
                     yield return 0;
                 }
-                else {
-                    Script.StartScript(DayStartScript());
-                    yield return 0;
-                }
             }
             yield return 0;
-            // Stays alive until the started scene finishes, so this start trigger cannot fire
-            // again while a morning scene runs.
-            while (Script.activeRoutineIter != null) {
-                yield return 0;
-            }
+            // The reveal's scene ends here and the day dispatcher sets the house up for the story
+            // stage and starts that stage's scene, whether he woke up or came in the front door.
+            Script.CleanupScene();
+            Script.StartScript(HouseStartScript());
             yield break;
         }
         /// <summary>
@@ -446,6 +444,11 @@ namespace TheGame {
             }
             else {
                 Sound.LoadNextMusic(TheGaryverse.casualTrackOne); Sound.PlayNextMusic();
+            }
+            // Dave's car, the front steps and the stage's yard scene are set while the screen is
+            // still dark; a scene started there takes over from this script at the next frame.
+            foreach (int step in DayStartEvents()) {
+                yield return step;
             }
             ScreenTransition.SignalGo();
             while (ScreenTransition.IsInTransition) {

@@ -13,7 +13,7 @@ namespace TheGame
         /// Coroutine scene: each yield hands control back to the script runner, so the dialog flow
         /// advances one frame at a time while the player reads and picks choices.
         /// </summary>
-        public static IEnumerable<object> WandaFireOldBravelix()
+        public static IEnumerable<int> WandaFireOldBravelix()
         {
             var thePlayer = Player.ThePlayer;
             var wanda = AI.Get("Wanda");
@@ -21,7 +21,8 @@ namespace TheGame
             Script.SetupScene();
 
             Script.FrameScene(thePlayer, wanda, false);
-            yield return Script.Wait(0.5f);
+            while (Script.Wait(0.5f))
+                yield return 0;
             WandaSitLeft();
             Dialog.Say(wanda, "Yes?");
             var chosenIndex = -1;
@@ -36,12 +37,12 @@ namespace TheGame
             // it to -1 before each new OfferChoices or the wait passes at once with the old
             // answer.
             while (chosenIndex == -1)
-                yield return null;
+                yield return 0;
 
             // Picking a choice can leave the dialog waiting for a continue press; starting the
             // next line before it clears would talk over it.
             while (Dialog.IsWaitingForContinue)
-                yield return null;
+                yield return 0;
 
             // Only the direct answer (index 3) skips the small talk; any other greeting makes the
             // player work round to asking for the job.
@@ -52,24 +53,24 @@ namespace TheGame
                 Dialog.SayAndContinue(wanda, "What is it?");
 
                 while (Dialog.IsWaitingForContinue)
-                    yield return null;
+                    yield return 0;
 
                 Dialog.SayAndContinue(thePlayer, "I came here to, uh, ask for my job back.");
 
                 while (Dialog.IsWaitingForContinue)
-                    yield return null;
+                    yield return 0;
             }
 
             Dialog.SayAndContinue(wanda, "You said you wanted fewer hours.");
 
             while (Dialog.IsWaitingForContinue)
-                yield return null;
+                yield return 0;
 
             Dialog.SayAndContinue(thePlayer, "I did. And you gave me zero hours. Which I was okay with.\n" +
                 "But I've had a change of heart. I'm ready to work.");
 
             while (Dialog.IsWaitingForContinue)
-                yield return null;
+                yield return 0;
 
             // Say rather than SayAndContinue, because the choices offered next serve as the reply
             // to this line.
@@ -82,21 +83,21 @@ namespace TheGame
 
             // All three reasons get the same answer, so the index is only waited on, never read.
             while (chosenIndex == -1)
-                yield return null;
+                yield return 0;
 
             while (Dialog.IsWaitingForContinue)
-                yield return null;
+                yield return 0;
 
             Dialog.SayAndContinue(wanda, "Uh huh.");
 
             while (Dialog.IsWaitingForContinue)
-                yield return null;
+                yield return 0;
 
             Dialog.SayAndContinue(wanda, "Look, there are lots of people eager to work.\n" +
                 "I don't bother with anyone who isn't. I need to see that you're serious.");
 
             while (Dialog.IsWaitingForContinue)
-                yield return null;
+                yield return 0;
 
             Dialog.Say(wanda, "You saw the greeter at the entrance? He's named Bravelix, too.\nHe's laid off now. You deliver the message.");
             chosenIndex = -1;
@@ -107,10 +108,10 @@ namespace TheGame
             }, choiceIndex => chosenIndex = choiceIndex);
 
             while (chosenIndex == -1)
-                yield return null;
+                yield return 0;
 
             while (Dialog.IsWaitingForContinue)
-                yield return null;
+                yield return 0;
 
             // Index 0 ("...Okay.") has no case and falls straight through to the closing line.
             switch (chosenIndex)
@@ -120,7 +121,7 @@ namespace TheGame
                         "But you show me you can do it, then I'll give you some work.");
 
                     while (Dialog.IsWaitingForContinue)
-                        yield return null;
+                        yield return 0;
 
                     break;
 
@@ -129,12 +130,12 @@ namespace TheGame
                         "Who knows why. But he's getting senile. He's gotta go.\n");
 
                     while (Dialog.IsWaitingForContinue)
-                        yield return null;
+                        yield return 0;
 
                     Dialog.SayAndContinue(wanda, "You show me you can do it, then I'll give you some work.");
 
                     while (Dialog.IsWaitingForContinue)
-                        yield return null;
+                        yield return 0;
 
                     break;
 
@@ -143,7 +144,7 @@ namespace TheGame
                         "But you show me you can do it, then I'll give you some work.");
 
                     while (Dialog.IsWaitingForContinue)
-                        yield return null;
+                        yield return 0;
 
                     break;
             }
@@ -151,11 +152,12 @@ namespace TheGame
             Dialog.SayAndContinue(wanda, "Come back here when it's done.");
 
             while (Dialog.IsWaitingForContinue)
-                yield return null;
+                yield return 0;
 
             // Wanda turns back to her right-facing seat only after the pause, ending the scene in
             // her default pose before the story moves on.
-            yield return Script.Wait(0.5f);
+            while (Script.Wait(0.5f))
+                yield return 0;
             WandaSitRight();
             // Advancing the story before cleanup makes the next scene, OldBravelixStepsOnOut, the one
             // that follows.
@@ -163,7 +165,7 @@ namespace TheGame
             Script.CleanupScene();
         }
 
-        public static IEnumerable<object> OldBravelixStepsOnOut()
+        public static IEnumerable<int> OldBravelixStepsOnOut()
         {
             var thePlayer = Player.ThePlayer;
             var oldBravelix = AI.Get("Old Bravelix");
@@ -172,7 +174,8 @@ namespace TheGame
             Script.SetupScene();
 
             Script.FrameScene(thePlayer, oldBravelix, false);
-            yield return Script.Wait(0.5f);
+            while (Script.Wait(0.5f))
+                yield return 0;
 
             // Swaps the office chair models and turns Wanda to face left, so she appears seated
             // the way WandaSitLeft leaves her while the camera is on Old Bravelix.
@@ -183,7 +186,7 @@ namespace TheGame
             Dialog.SayAndContinue(oldBravelix, "Hi there, Bravelix.");
 
             while (Dialog.IsWaitingForContinue)
-                yield return null;
+                yield return 0;
 
             Dialog.Say(thePlayer, "Hey, Bravelix. I, uh...");
             var choiceIndex = -1;
@@ -196,59 +199,59 @@ namespace TheGame
             Bravelix.SetChoiceMotivationRequirement(2, 8);
 
             while (choiceIndex == -1)
-                yield return null;
+                yield return 0;
 
             while (Dialog.IsWaitingForContinue)
-                yield return null;
+                yield return 0;
 
             if (choiceIndex != 2)
             {
                 Dialog.SayAndContinue(oldBravelix, "I know what this is...");
 
                 while (Dialog.IsWaitingForContinue)
-                    yield return null;
+                    yield return 0;
             }
 
             Dialog.SayAndContinue(oldBravelix, "You've come to can me!\nThey sent a kid!? Do you know how long I've been here?");
 
             while (Dialog.IsWaitingForContinue)
-                yield return null;
+                yield return 0;
 
             Dialog.SayAndContinue(thePlayer, "Sorry, Wanda said--");
 
             while (Dialog.IsWaitingForContinue)
-                yield return null;
+                yield return 0;
 
             Dialog.SayAndContinue(oldBravelix, "Goodness, I did not see this coming.\nI really needed this job.");
 
             while (Dialog.IsWaitingForContinue)
-                yield return null;
+                yield return 0;
 
             Dialog.SayAndContinue(thePlayer, "...");
 
             while (Dialog.IsWaitingForContinue)
-                yield return null;
+                yield return 0;
 
             Dialog.SayAndContinue(oldBravelix, "Alright. Alright. It's your time now, huh kid?\n" +
                 "Well at least let me leave you some old-timer wisdom.");
             
             while (Dialog.IsWaitingForContinue)
-                yield return null;
+                yield return 0;
 
             Dialog.SayAndContinue(oldBravelix, "When is a manager fit for management?");
 
             while (Dialog.IsWaitingForContinue)
-                yield return null;
+                yield return 0;
 
             Dialog.SayAndContinue(thePlayer, "...I really--");
 
             while (Dialog.IsWaitingForContinue)
-                yield return null;
+                yield return 0;
             
             Dialog.SayAndContinue(oldBravelix, "When she is unwilling to manage anything. Remember that.\nHave a nice career, kid.");
 
             while (Dialog.IsWaitingForContinue)
-                yield return null;
+                yield return 0;
 
             oldBravelix.FadeOut(0.5f);
             Sound.PlaySequence(TheGaryverse.exitStepsSequence);
@@ -256,21 +259,21 @@ namespace TheGame
             // Motivation is only taken once Old Bravelix is fully gone, so the guilt message follows
             // his exit instead of overlapping it.
             while (!oldBravelix.IsFadingComplete)
-                yield return null;
+                yield return 0;
 
             // Motivation drops by 3; the following wait lets the player dismiss the message this
             // raises before the screen transition begins.
             Bravelix.AddMotivation(-3, "from guilt.");
 
             while (Dialog.IsWaitingForContinue)
-                yield return null;
+                yield return 0;
 
             ScreenTransition.DoStandardScriptTransition();
 
             // Teleporting and reframing must happen while the screen is fully covered, otherwise
             // the jump to the office would be seen.
             while (ScreenTransition.IsNotFullyObscured)
-                yield return null;
+                yield return 0;
 
             thePlayer.TeleportToRefPoint(Map.GetRefPoint("office", "BenchPoint1"));
             WandaSitLeft();
@@ -279,14 +282,15 @@ namespace TheGame
             ScreenTransition.SignalGo();
 
             while (ScreenTransition.IsInTransition)
-                yield return null;
+                yield return 0;
 
             Dialog.SayAndContinue(wanda, "Good. You can be useful.\nI'll put you on the schedule for the rest of the week. Don't be late.");
 
             while (Dialog.IsWaitingForContinue)
-                yield return null;
+                yield return 0;
 
-            yield return Script.Wait(0.5f);
+            while (Script.Wait(0.5f))
+                yield return 0;
             WandaSitRight();
             Bravelix.AdvanceStory(Bravelix.StoryProgress.GotJobBack);
             Script.CleanupScene();

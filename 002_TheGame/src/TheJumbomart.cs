@@ -184,6 +184,9 @@ namespace TheGame
 		public static IEnumerable<int> StartScript(
 			TriggerRegion trigger, Object playerObject)
 		{
+			// The store's own start sets the props and who is present from the progress, then
+			// starts the entry scene.
+			Script.StartScript(TheJumbomartInitScript());
 			yield break;
 		}
 

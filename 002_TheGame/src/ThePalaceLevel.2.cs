@@ -460,16 +460,16 @@ namespace TheGame {
       if (Winkali.progress >= Winkali.StoryProgress.OpenedPalaceDoor) {
         Map.SetPlacementVisible(null, "treeDooRightModel", false);
       }
-      // The branches are checked in order and at most one scene starts. The first test only
-      // matches exactly FinishedOnijaFight1.
+      // The branches are checked in order and at most one scene starts. The first two tests only
+      // match exactly FinishedOnijaFight1 and FinishedPrincessGuardFight2.
       if (Winkali.progress == Winkali.StoryProgress.FinishedOnijaFight1) {
         Script.StartScript(FallFromPalaceScene());
       }
-      else if (Winkali.progress >= Winkali.StoryProgress.FinishedPrincessGuardFight2 && Winkali.progress < Winkali.StoryProgress.DefeatedOnija) {
-        Script.StartScript(ApproachTreeEntryScene());
-      }
       else if (Winkali.progress == Winkali.StoryProgress.FinishedPrincessGuardFight2) {
         Script.StartScript(IpoLastScene());
+      }
+      else if (Winkali.progress >= Winkali.StoryProgress.FinishedPrincessGuardFight2 && Winkali.progress < Winkali.StoryProgress.DefeatedOnija) {
+        Script.StartScript(ApproachTreeEntryScene());
       }
       yield break;
     }

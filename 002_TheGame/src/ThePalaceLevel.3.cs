@@ -75,7 +75,7 @@ namespace TheGame
 				case Winkali.StoryProgress.MetIpo: break;
 				case Winkali.StoryProgress.MetAgridge: Script.StartScript(PreMagicFight1Scene()); break;
 				case Winkali.StoryProgress.FinishedMagicTutorial: Script.StartScript(EndMagicFight1Scene()); break;
-				case Winkali.StoryProgress.FinishedGlugFight1: Script.StartScript(PostGlugFight1Scene()); break;
+				case Winkali.StoryProgress.FinishedGlugFight1: Script.StartScript(StepIntoWaterfallWithElixir()); break;
 				case Winkali.StoryProgress.FoundPrincessInForest: Script.StartScript(FightPrincessGuardsAgain()); break;
 				case Winkali.StoryProgress.FinishedPrincessGuardFight1: Script.StartScript(PostFightPrincessGuards()); break;
 				case Winkali.StoryProgress.HeardPrincessSong: Script.StartScript(AgridgeConsultScene()); break;

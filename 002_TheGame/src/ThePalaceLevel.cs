@@ -71,6 +71,7 @@ namespace TheGame
 
         public static IEnumerable<int> StartBanquetScript(TriggerRegion trigger, object playerObject)
         {
+            Script.StartScript(SetupStoryStateAfterLoad(playerObject));
             int flicker = 0;
             while (true)
             {
@@ -137,6 +138,7 @@ namespace TheGame
             {
                 wink.Position += new Vector3(2f, 2f, 0f);
             }
+            Script.StartScript(SetupStoryStateAfterLoad2(playerObject));
             yield return 0;
         }
 
@@ -149,12 +151,14 @@ namespace TheGame
             {
                 wink.Position += new Vector3(2f, 2f, 0f);
             }
+            Script.StartScript(PreSceneSetup(playerObject));
 
             yield return 0;
         }
 
         public static IEnumerable<int> StartPalaceHallsScript(TriggerRegion trigger, object playerObject)
         {
+            Script.StartScript(AtCrystalScene());
             yield break;
         }
 
@@ -406,21 +410,21 @@ namespace TheGame
 
         public static IEnumerable<int> WinkaliIntro()
         {
-            yield return 0;
+            return PreIntroTransitionScene();
         }
 
         public static IEnumerable<int> MeetOnijaScene()
         {
-            yield return 0;
+            return PalaceOpens();
         }
 
         public static IEnumerable<int> FallFromPalaceScene()
         {
-            yield return 0;
+            return FellDownHole();
         }
         public static IEnumerable<int> MeetAgridgeScene()
         {
-            yield return 0;
+            return MeetAgridgeTalkScene();
         }
 
         public static IEnumerable<int> PreMagicFight1Scene()
@@ -598,7 +602,7 @@ namespace TheGame
 
         public static IEnumerable<int> FailHarpScene()
         {
-            yield return 0;
+            return PostMagicFight2Scene();
         }
 
         public static IEnumerable<int> PlayHarpScene()

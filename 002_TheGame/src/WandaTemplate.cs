@@ -47,7 +47,7 @@ namespace TheGame
 
 				if (Bravelix.progress == Bravelix.StoryProgress.MetOldBravelix)
 				{
-					Script.StartScript(TheJumbomart.WandaIntroScene());
+					Script.StartScript(TheJumbomart.WandaFireOldBravelix());
 				}
 				
 				else if (Bravelix.progress == Bravelix.StoryProgress.GotFireOldBravelixMission)

@@ -1,0 +1,182 @@
+using System;
+using System.Linq;
+using Clunky;
+using TheGame;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Fights, started through FightGameState.StartFight from play as the scripts start them, and
+    /// played through the fight's own turn rules.
+    /// </summary>
+    public class FightTests
+    {
+        GameHost g = GameHost.Get();
+
+        /// <summary>New Game from the title, as the player starts play.</summary>
+        void StartPlay()
+        {
+            EngineTests.CaptureErrors(() =>
+            {
+                g.Do(() =>
+                {
+                    Game.StopAllStates();
+                    Game.StartStateImmediate(BravelixMenus.CreateMainMenu());
+                });
+                g.Until(() => g.HasButton("New Game"));
+                g.Press("New Game");
+                g.Until(() => g.Top is PlayGameState);
+            });
+        }
+
+        /// <summary>
+        /// Starts the fight as a script does and waits until its loading state is gone. The battle
+        /// map's content is absent, so the engine's empty map stands in under its name (a win
+        /// saves the map it was won on).
+        /// </summary>
+        void StartFight(Fighty.Scenario scenario, Fighty.Party party)
+        {
+            EngineTests.CaptureErrors(() =>
+            {
+                g.Do(() => FightGameState.StartFight(scenario, party));
+                g.Until(() => g.Top == FightGameState.Instance);
+            });
+            g.Do(() =>
+            {
+                Map.SetEmptyMap();
+                Map.theMap.fileLocation = scenario.battleMap;
+            });
+        }
+
+        /// <summary>Orders every fighter that needs one, then ends the turn as the button does.</summary>
+        void PlayTurn(Func<Fighter, FightMove> choose)
+        {
+            g.Until(() => !Fighty.HasInterrupt);
+            int turn = g.Get(() => Fighty.numTurns);
+            g.Do(() =>
+            {
+                foreach (Fighter f in Fighty.theField.fighters.Where(f => f.needsPlayerOrder).ToArray())
+                {
+                    Fighty.SelectFighter(f);
+                    Fighty.GiveOrder(choose(f) ?? FightMove.RestMove.inst);
+                }
+                FightyUI.OnClickCommitTurn(null);
+            });
+            g.Until(() => Fighty.numTurns > turn);
+        }
+
+        [Fact]
+        public void WinningAFightSavesThePendingWinAndContinuingAdvancesTheStory()
+        {
+            StartPlay();
+            g.Do(() => Winkali.progress = Winkali.StoryProgress.MetSintravos);
+            StartFight(FightGameState.tavrosFight, FightGameState.winkIpoPreGrabParty);
+            g.Do(() => FighterAI.braindeadEnemies = true);
+            try
+            {
+                for (int i = 0; i < 20 && !g.Get(() => Fighty.isMatchOver); i++)
+                    PlayTurn(f => new FighterAI.QuickStrikeBrain().ChooseMove(f));
+            }
+            finally { g.Do(() => FighterAI.braindeadEnemies = false); }
+
+            Assert.True(g.Get(() => Fighty.isMatchOver && !Fighty.isDefeated));
+            Assert.Equal(FightGameState.ScenarioCode.TavrosFight, g.Get(() => Winkali.pendingWinScenario));
+            Assert.True(g.Get(() => TheSave.CheckHasSave()));
+            Assert.Equal(Winkali.StoryProgress.MetSintravos, g.Get(() => Winkali.progress));
+
+            g.Press("OK");
+            g.Press("Stop");
+            string errors = EngineTests.CaptureErrors(() =>
+            {
+                g.Press("Continue Game");
+                g.Until(() => g.Top is PlayGameState);
+            });
+            Assert.False(g.Get(() => FightGameState.Instance.IsOnStack));
+            Assert.Equal(Winkali.StoryProgress.FinishedTavrosFight, g.Get(() => Winkali.progress));
+            Assert.Contains("Map/netherwater.emap", errors);
+        }
+
+        [Fact]
+        public void LosingAFightEndsItInDefeatAndRewindAndRetryRestoreItsStart()
+        {
+            StartPlay();
+            StartFight(FightGameState.tavrosFight, FightGameState.winkIpoPreGrabParty);
+            var start = g.Get(() => Fighty.theField.fighters.Select(f => Tuple.Create(f.state.hp, f.state.stamina, f.state.position, f.state.pose)).ToArray());
+
+            for (int i = 0; i < 30 && !g.Get(() => Fighty.isMatchOver); i++)
+                PlayTurn(f => FightMove.RestMove.inst);
+            Assert.True(g.Get(() => Fighty.isMatchOver && Fighty.isDefeated));
+            Assert.Equal(FightGameState.ScenarioCode.None, g.Get(() => Winkali.pendingWinScenario));
+            g.Press("OK");
+            g.Press("Stop");
+
+            // Rewinding one turn puts every fighter back to that turn's start and reopens the match.
+            var before = g.Get(() => Fighty.turnHistory.Peek().initialStates.Select(s => Tuple.Create(s.hp, s.stamina, s.position, s.pose)).ToArray());
+            int turns = g.Get(() => Fighty.numTurns);
+            g.Press("Rewind");
+            g.Press("OK");
+            Assert.Equal(turns - 1, g.Get(() => Fighty.numTurns));
+            Assert.False(g.Get(() => Fighty.isMatchOver));
+            Assert.Equal(before, g.Get(() => Fighty.theField.fighters.Select(f => Tuple.Create(f.state.hp, f.state.stamina, f.state.position, f.state.pose)).ToArray()));
+
+            PlayTurn(f => FightMove.RestMove.inst);
+            Assert.True(g.Get(() => Fighty.isMatchOver && Fighty.isDefeated));
+            g.Press("OK");
+            g.Press("Stop");
+            g.Press("Retry Fight");
+            Assert.False(g.Get(() => Fighty.isMatchOver));
+            Assert.Equal(0, g.Get(() => Fighty.numTurns + Fighty.turnHistory.Count));
+            Assert.Equal(start, g.Get(() => Fighty.theField.fighters.Select(f => Tuple.Create(f.state.hp, f.state.stamina, f.state.position, f.state.pose)).ToArray()));
+            EngineTests.CaptureErrors(() => { g.Do(FightGameState.EndFight); g.Until(() => g.Top is PlayGameState); });
+        }
+
+        [Fact]
+        public void EveryScenarioStartsAsItsScriptStartsIt()
+        {
+            StartPlay();
+            var fights = new[]
+            {
+                Tuple.Create(FightGameState.firstScenario, FightGameState.winkPreMagicParty),
+                Tuple.Create(FightGameState.magicScenario, FightGameState.winkAgridgePreGrabParty),
+                Tuple.Create(FightGameState.glugFight1, FightGameState.winkAgridgeIpoPreGrabParty),
+                Tuple.Create(FightGameState.tavrosFight, FightGameState.winkIpoPreGrabParty),
+                Tuple.Create(FightGameState.janglaFight, FightGameState.winkPreGrabParty),
+                Tuple.Create(FightGameState.thievesFight, FightGameState.winkAgridgeIpoParty),
+                Tuple.Create(FightGameState.summonerFight, FightGameState.winkAgridgeIpoParty),
+                Tuple.Create(FightGameState.mutinyFight, FightGameState.winkAgridgeIpoParty),
+                Tuple.Create(FightGameState.glugFight2, FightGameState.winkAgridgeIpoParty),
+                Tuple.Create(FightGameState.scorcherFight1, FightGameState.winkAgridgeParty),
+                Tuple.Create(FightGameState.bowJooinFight, FightGameState.superWinkAgridgeIpoParty),
+                Tuple.Create(FightGameState.sintravosFight, FightGameState.superWinkParty),
+                Tuple.Create(FightGameState.megaScorcherFight1, FightGameState.superWinkAgridgeIpoParty),
+                Tuple.Create(FightGameState.lotsaguysFight, FightGameState.superWinkParty),
+                Tuple.Create(FightGameState.onijaFight, FightGameState.superWinkParty),
+            };
+            foreach (var fight in fights.Reverse())
+            {
+                Console.Error.WriteLine("FIGHT " + fight.Item1.battleMap);
+                StartFight(fight.Item1, fight.Item2);
+                g.Do(() =>
+                {
+                    var b = FighterContent.blockerImage;
+                    if (b != null) Console.Error.WriteLine("BLOCKER " + b.fileLocation + " tex " + (b.texture != null) + " pending " + b.isPendingLoad + " exists " + ImageDepot.theDepot.Exists(b.fileLocation));
+                    var fighters = Fighty.theField.fighters;
+                    Assert.Same(fight.Item1, Fighty.currentScenario);
+                    Assert.Equal(fight.Item2.members.Count + fight.Item1.enemies.Count, fighters.Count);
+                    Assert.Equal(fight.Item2.members.Count, fighters.Count(f => f.team == 0 && f.needsPlayerOrder));
+                    Assert.All(fighters, f => Assert.True(f.state.hp > 0 && f.state.hp == f.stats.maxHp && f.state.position == f.initialPosition));
+                    Assert.Equal(fighters.Count, fighters.Select(f => f.state.position).Distinct().Count());
+                });
+                EngineTests.CaptureErrors(() =>
+                {
+                    g.Do(FightGameState.EndFight);
+                    g.Until(() => !FightGameState.Instance.IsOnStack && !(g.Top is LoadingGameState));
+                    if (g.Top is ComicGameState)
+                        g.Do(ComicGameState.Stop);
+                    g.Until(() => g.Top is PlayGameState);
+                });
+            }
+        }
+    }
+}

@@ -1,0 +1,127 @@
+using System;
+using System.Linq;
+using Clunky;
+using TheGame;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Fantasy scenes that nothing started, each reached through the map start, talk handler or
+    /// state its moment comes from, checked by the joined scene's first line.
+    /// </summary>
+    public class JoinedFantasyTests
+    {
+        GameHost g = GameHost.Get();
+
+        /// <summary>
+        /// Play as "New Game" starts it, then a built map standing in for the missing map file:
+        /// the player spawns as Winkali, with the named spawn points (ids with a space or a
+        /// template's name) and reference points.
+        /// </summary>
+        void StartMap(string map, string startEvent, Winkali.StoryProgress progress, params string[] points)
+        {
+            g.Do(() =>
+            {
+                foreach (IGameState s in Game.theFuckShitStack.ToArray())
+                    Game.StopStateImmedate(s);
+                Script.StopScript();
+                Game.StartStateImmediate(BravelixMenus.CreateMainMenu());
+            });
+            g.Until(() => g.HasButton("New Game"));
+            EngineTests.CaptureErrors(() =>
+            {
+                g.Press("New Game");
+                g.Until(() => g.Top is PlayGameState);
+                g.Frames(5);
+            });
+            g.Do(() =>
+            {
+                Winkali.progress = progress;
+                MapContent content = new MapContent();
+                content.fileLocation = map;
+                MapLayer layer = new MapLayer();
+                layer.tableWorldAreaXy = new IntRectangle(new IntVector2(0, 0), new IntVector2(31, 31));
+                foreach (Vector2 v in new[] { new Vector2(0, 0), new Vector2(32, 0), new Vector2(32, 32), new Vector2(0, 32) })
+                    layer.pathBounds.vertices.Add(v);
+                layer.pathMesh.MapIt(layer.obstagons, layer.pathBounds);
+                layer.parentMap = content;
+                layer.spawnPoints.Add(new SpawnPoint("Winkali", layer, new Vector2(16, 16)));
+                int i = 0;
+                foreach (string p in points)
+                {
+                    Vector2 at = new Vector2(8 + 2 * (i % 8), 10 + 2 * (i++ / 8));
+                    if (Map.spawnFactory.GetTemplate(p) != null) layer.spawnPoints.Add(new SpawnPoint(p, layer, at));
+                    else layer.refPoints.Add(new RefPoint(p, layer, at));
+                }
+                content.layers.Add(layer);
+                content.onStartEvent = startEvent == null ? null : Map.eventDictionary.GetEvent(startEvent);
+                Map.SetMap(content);
+                Map.RestartLevel();
+            });
+            g.Frames(2);
+        }
+
+        bool Shows(string words)
+        {
+            return g.Get(() => Texts(GUI.root).Any(t => t.text != null && t.text.Contains(words)));
+        }
+
+        static System.Collections.Generic.IEnumerable<GUIText> Texts(GUIElement e)
+        {
+            GUIText t = e as GUIText;
+            if (t != null && t.IsShown) yield return t;
+            foreach (GUIElement baby in e.Babies.ToArray())
+                foreach (GUIText found in Texts(baby)) yield return found;
+        }
+
+        void Talk(string dudeName)
+        {
+            g.Do(() => AI.Get(dudeName).myTalky.OnInteract(Player.ThePlayer));
+        }
+
+        [Fact]
+        public void BanquetStartPlaysTheIntroAndThePrincessOpensThePalace()
+        {
+            StartMap("banquet", "BanquetStart", Winkali.StoryProgress.None, "The Princess", "Ipo", "The King", "PrincessSeat", "IpoSeat", "WinkaliSeat");
+            g.Until(() => Shows("Winkali, are you always so serious?"));
+            g.Do(() => Script.StopScript());
+
+            Talk("The Princess");
+            g.Until(() => g.HasButton("As you please."));
+            g.Press("As you please.");
+            g.Until(() => Shows("Winkali of the Wooly tribe is much more than a huntsman."), 30f);
+        }
+
+        [Fact]
+        public void TreeEntryStartFallsFromThePalaceThenLosesIpoAndAgridge()
+        {
+            StartMap("treeEntry", "TreeEntryStart", Winkali.StoryProgress.FinishedOnijaFight1);
+            g.Until(() => Shows("I am no match against that man."), 30f);
+
+            StartMap("treeEntry", "TreeEntryStart", Winkali.StoryProgress.FinishedPrincessGuardFight2, "Ipo", "Agridge", "The Princess", "IpoEndPoint", "AgridgeEndPoint", "PrincessEndPoint");
+            g.Until(() => Shows("Winkali..."), 30f);
+        }
+
+        [Fact]
+        public void ForestStartAfterTheGlugFightGivesTheElixirScene()
+        {
+            StartMap("forest", "ForestStart", Winkali.StoryProgress.FinishedGlugFight1, "Ipo", "Agridge", "Glug 1", "Glug 2", "WaterfallPoint1", "WaterfallPoint2", "WaterfallPoint3");
+            g.Until(() => Shows("A spirit of the Sacred Garden is impressed by your performance."), 30f);
+        }
+
+        [Fact]
+        public void AgridgeAndJangLaTalksReachTheirFullScenes()
+        {
+            StartMap("forest", null, Winkali.StoryProgress.MetLitzStrong, "Agridge");
+            Talk("Agridge");
+            g.Until(() => Shows("You are the Royal Shaman. Agridge?"));
+
+            StartMap("market2", null, Winkali.StoryProgress.PassedSintravosTest, "Jang-La");
+            Talk("Jang-La");
+            g.Until(() => Shows("You've come to defeat me, right?"));
+
+            g.Do(() => Script.StopScript());
+        }
+    }
+}
