@@ -45,8 +45,12 @@ namespace Tests
                     .SetValue(null, Environment.CurrentManagedThreadId);
                 game = new TheGame.Game1();
                 game.Exiting += new EventHandler<EventArgs>((s, e) => exited = true);
+                // RunOneFrame initialises the game, but it also calls EndRun, the program's exit
+                // path (Game.Shutdown stops the map loader for good), so later frames are Tick
+                // alone, as MonoGame's own run loop calls it.
+                game.RunOneFrame();
             });
-            Frames(2);
+            Frames(1);
         }
 
         /// <summary>Runs the action on the game's thread and waits for it.</summary>
@@ -77,7 +81,7 @@ namespace Tests
         public void Frames(int n)
         {
             for (int i = 0; i < n && !exited; i++)
-                Do(() => game.RunOneFrame());
+                Do(() => game.Tick());
         }
 
         /// <summary>Runs frames until the condition holds; fails after the given seconds.</summary>

@@ -1,4 +1,3 @@
-using System;
 using Clunky;
 using TheGame;
 using Xunit;
@@ -8,13 +7,11 @@ namespace Tests
     /// <summary>
     /// Real-life scripts that nothing used to start, each through the event, clickable or talk
     /// that now reaches it. Maps are not in the source, so each test lays out a bare map with the
-    /// spawns and ref points the scene reads and fires the entry as the map would.
+    /// spawns the scene reads and fires the entry as the map would.
     /// </summary>
     public class JoinedHouseTests
     {
         GameHost g = GameHost.Get();
-        Xunit.Abstractions.ITestOutputHelper o;
-        public JoinedHouseTests(Xunit.Abstractions.ITestOutputHelper o) { this.o = o; }
 
         void PlayOn(string map, params string[] spawns)
         {
@@ -26,11 +23,7 @@ namespace Tests
                         if (s != PlayGameState.Instance)
                             Game.StopStateImmedate(s);
                     if (PlayGameState.Instance == null)
-                    {
-                        // Starting play a second time defines the clickables again.
-                        ClickableThingDefinition.factory.Clear();
                         Game.StartStateImmediate(new PlayGameState());
-                    }
                 });
                 g.Until(() => g.Top is PlayGameState);
             });
@@ -59,15 +52,24 @@ namespace Tests
 
         void Talk(string dude) { g.Do(() => AI.Get(dude).TryInteract(Player.ThePlayer)); }
 
-        /// <summary>Continues each line and picks the given choices until the story reaches the step.</summary>
-        void PlayUntil(Bravelix.StoryProgress step, params string[] choices)
+        static string FirstChoice(GUIElement e)
         {
+            if (e is GUIButton b && b.IsShown && b.Label != "" && b.Label != "Continue") return b.Label;
+            foreach (GUIElement x in e.Babies)
+                if (FirstChoice(x) is string c) return c;
+            return null;
+        }
+
+        /// <summary>Continues each line and takes the first choice until the story reaches the step.</summary>
+        void PlayUntil(Bravelix.StoryProgress step)
+        {
+            int waited = 0;
             g.Until(() =>
             {
-                o.WriteLine(Bravelix.progress + " script=" + Script.activeRoutineIter + " wait=" + Dialog.IsWaitingForContinue + " trans=" + ScreenTransition.IsInTransition);
-                foreach (string c in choices)
-                    if (g.HasButton(c)) g.Press(c);
-                if (Dialog.IsWaitingForContinue) Dialog.ChooseContinue();
+                if (!Dialog.IsAnimatingBubbles && FirstChoice(GUI.root) is string c) { g.Press(c); waited = 0; }
+                // A line that offers choices also waits; the choices get a moment to show first.
+                waited = Dialog.IsWaitingForContinue ? waited + 1 : 0;
+                if (waited > 30) Dialog.ChooseContinue();
                 return Bravelix.progress == step;
             }, 30);
         }
@@ -87,12 +89,10 @@ namespace Tests
         public void YardStartOpensTheStepsWhereTheKingToyIsFound()
         {
             PlayOn("yard", "Bravelix");
-            g.Do(() => Bravelix.progress = Bravelix.StoryProgress.WokeFromNap);
+            g.Do(() => { Bravelix.progress = Bravelix.StoryProgress.WokeFromNap; Map.eventDictionary.GetEvent("FrontSteps").isEnabled = false; });
             Fire("YardStart");
             Assert.True(g.Get(() => Map.eventDictionary.GetEvent("FrontSteps").isEnabled));
-            g.Until(() => Dialog.IsWaitingForContinue);
-            g.Press("Continue");
-            g.Until(() => Script.activeRoutineIter == null);
+            g.Until(() => { if (Dialog.IsWaitingForContinue) Dialog.ChooseContinue(); return Script.activeRoutineIter == null; });
 
             Fire("FrontSteps");
             g.Until(() => ShowPocketItemState.inst.IsOnStack);
@@ -109,10 +109,10 @@ namespace Tests
             PlayUntil(Bravelix.StoryProgress.MetOldBravelix);
 
             Talk("Wanda");
-            PlayUntil(Bravelix.StoryProgress.GotFireOldBravelixMission, "Hi Wanda!");
+            PlayUntil(Bravelix.StoryProgress.GotFireOldBravelixMission);
 
             Talk("Old Bravelix");
-            PlayUntil(Bravelix.StoryProgress.GotJobBack, "You thinking about retiring soon?");
+            PlayUntil(Bravelix.StoryProgress.GotJobBack);
         }
 
         [Fact]

@@ -98,17 +98,38 @@ namespace Tests
                 foreach (GUIText found in Texts(baby)) yield return found;
         }
 
-        /// <summary>A left click as the window's mouse-down event hands it to the engine.</summary>
+        [System.Runtime.InteropServices.DllImport("libSDL2-2.0.so.0")]
+        static extern int SDL_SetWindowInputFocus(IntPtr window);
+        [System.Runtime.InteropServices.DllImport("libSDL2-2.0.so.0")]
+        static extern void SDL_PumpEvents();
+        [System.Runtime.InteropServices.DllImport("libSDL2-2.0.so.0")]
+        static extern uint SDL_GetWindowFlags(IntPtr window);
+        [System.Runtime.InteropServices.DllImport("libSDL2-2.0.so.0")]
+        static extern void SDL_ShowWindow(IntPtr window);
+
+        /// <summary>
+        /// A left click as the window's mouse-down event hands it to the engine. The window is
+        /// given the input focus first, as a player's window has it (the test display has no
+        /// window manager to give it).
+        /// </summary>
         void Click()
         {
+            if (!g.Get(() => Game.HasFocus))
+            {
+                o.WriteLine("flags " + g.Get(() => SDL_GetWindowFlags(Game.gameInstance.XnaGame.Window.Handle)));
+                g.Do(() => { SDL_ShowWindow(Game.gameInstance.XnaGame.Window.Handle); o.WriteLine("setfocus " + SDL_SetWindowInputFocus(Game.gameInstance.XnaGame.Window.Handle)); });
+                g.Frames(3); g.Do(() => SDL_PumpEvents());
+                o.WriteLine("flags " + g.Get(() => SDL_GetWindowFlags(Game.gameInstance.XnaGame.Window.Handle)));
+                g.Until(() => { SDL_PumpEvents(); return Game.HasFocus; }, 5);
+            }
             g.Do(() => Mouse.OnLeftMouseDownEvent());
             g.Frames(1);
         }
 
-        void Continue(string words)
+        void Continue(string words = null)
         {
             Dump("continue " + words);
-            g.Until(() => Shows(words) && Dialog.IsWaitingForContinue && !Dialog.IsAnimatingBubbles);
+            g.Until(() => (words == null || Shows(words)) && Dialog.IsWaitingForContinue && !Dialog.IsAnimatingBubbles);
             Click();
             Dump("after " + words);
         }
@@ -134,8 +155,7 @@ namespace Tests
             Assert.False(g.Get(() => Button("Actually, I do want to play\nthis new game all day tomorrow.").IsEnabled));
             Assert.True(g.Get(() => Button("Nevermind. Plans cancelled.").IsEnabled));
             g.Press("Nevermind. Plans cancelled.");
-            g.Until(() => g.HasButton("Continue"));
-            g.Press("Continue");
+            Continue();
             g.Until(() => !GarysPhoneState.inst.IsOnStack);
             Assert.Equal(Bravelix.StoryProgress.FinishedDateText, g.Get(() => Bravelix.progress));
         }

@@ -232,7 +232,7 @@ namespace Tests
         {
             Play();
             g.Do(() => FightGameState.StartFight(FightGameState.firstScenario, FightGameState.winkParty));
-            g.Frames(2);
+            g.Frames(1);
             Assert.IsType<LoadFightGameState>(g.Top);
             Assert.True(g.Get(() => PauseGameState.preventPause));
             EngineTests.CaptureErrors(() => g.Until(() => g.Top == FightGameState.Instance));

@@ -99,12 +99,18 @@ namespace Tests
             g.Until(() => g.Top is GariverseGameState);
             Assert.Equal(Bravelix.StoryProgress.Introduced, g.Get(() => Bravelix.progress));
 
-            // The next house start tests Introduced and runs Isaac's intro, which seats Bravelix
-            // at the table and ends on MetIsaac, bound for the yard.
+            // A click leaves the demo. The next house start, a wake-up (the front-door spawn the
+            // intro asked for is left unused by its load of the map already open), tests
+            // Introduced and runs Isaac's intro: breakfast at the table with Mom, Isaac and Gabby,
+            // ending on MetIsaac, bound for the yard.
             string errors = EngineTests.CaptureErrors(() =>
             {
-                g.Do(() => { Game.StopStateImmedate(GariverseGameState.inst); Map.RestartLevel(); });
-                for (int i = 0; i < 300; i += 10) { g.Frames(10); File.AppendAllText("/tmp/tstory/log", i + " " + g.Get(() => Bravelix.progress + " " + Script.activeRoutineIter + " " + Player.ThePlayer.Position + " top=" + g.Top + " wait=" + Dialog.IsWaitingForContinue + " trans=" + ScreenTransition.IsInTransition + " locked=" + Player.IsMovementLocked() + " layer=" + Player.ThePlayer.MapLayer + " en=" + Map.eventDictionary.GetEvent("HouseStart").isEnabled + " spawned=" + Player.ThePlayer.IsSpawned + " trig=" + Map.theMap.layers[0].triggers.Count) + "\n"); }
+                g.Do(() =>
+                {
+                    Game.StopStateImmedate(GariverseGameState.inst);
+                    ((BravelixTemplate)Map.spawnFactory.GetTemplate("Bravelix")).pendingSpawnPoint = null;
+                    Map.RestartLevel();
+                });
                 g.Until(() => Player.ThePlayer.Position.GetXy() == new Vector2(40, 40));
                 PlayUntil(() => Bravelix.progress == Bravelix.StoryProgress.MetIsaac, "Forgot? I've been waiting for you.", "Okay.");
                 g.Until(() => g.Top is PlayGameState);

@@ -117,7 +117,8 @@ namespace Clunky
 
             if (!IsShown || hideImage) return;
 
-            if (image != null)
+            // An image whose art did not load draws as blank.
+            if (image != null && image.texture != null)
             {
                 Color cData = tint;
                 // Opacity is clamped to [0, 1] before scaling to a byte, so 0.5 gives alpha 127

@@ -2452,7 +2452,7 @@ namespace TheGame
             // timeline begin together.
             judgePanel.onPanelStart = () =>
             {
-                Script.StartScript(ThePalaceLevel.JudgeScene());
+                Script.StartScript(ThePalaceLevel.TheJudgeAppears());
             };
         }
     }

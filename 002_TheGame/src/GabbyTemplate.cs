@@ -10,8 +10,10 @@ namespace TheGame
 		{
 			get
 			{
-				// Only between meeting Onija and the forest meeting, unless on the cemetery map.
-				return SpawnTemplate.IsLoadingMap("cemetery") || (Bravelix.progress >= Bravelix.StoryProgress.MetOnija && Bravelix.progress < Bravelix.StoryProgress.MetLabalaba1Forest);
+				// Until the breakfast where she drops Isaac off (IsaacIntro, from Introduced until it
+				// sets MetIsaac), and between meeting Onija and the forest meeting, unless on the
+				// cemetery map.
+				return SpawnTemplate.IsLoadingMap("cemetery") || (Bravelix.progress >= Bravelix.StoryProgress.Introduced && Bravelix.progress < Bravelix.StoryProgress.MetIsaac) || (Bravelix.progress >= Bravelix.StoryProgress.MetOnija && Bravelix.progress < Bravelix.StoryProgress.MetLabalaba1Forest);
 			}
 		}
 

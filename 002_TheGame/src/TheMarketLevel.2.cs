@@ -305,7 +305,7 @@ namespace TheGame
 			}
 
 			// Zay is faded out from DefeatedZay onward, the same progress that starts
-			// PostThiefFightScene.
+			// IntroduceBonusCrimeScene.
 			if (Winkali.progress >= Winkali.StoryProgress.DefeatedZay)
 			{
 				Dude d = AI.Get("Zay");
@@ -314,7 +314,7 @@ namespace TheGame
 			}
 
 			// This uses > rather than >=. Wy-Yueen is still shown at DefeatedWyYueen, when
-			// PostPossessedFightScene runs.
+			// Ambush1Scene runs and fades her out.
 			if (Winkali.progress > Winkali.StoryProgress.DefeatedWyYueen)
 			{
 				Dude d = AI.Get("Wy-Yueen");
@@ -365,27 +365,27 @@ namespace TheGame
 					Script.StartScript(MarketIntroScene());
 					break;
 				case Winkali.StoryProgress.DefeatedJangLa:
-					Script.StartScript(PostJangLaFightScene());
+					Script.StartScript(JadeWelcomeHandler());
 					break;
 				case Winkali.StoryProgress.GotFindTheifQuest:
-					// Initiate passes true here, while TalkToBowJooin passes false for the same
-					// scene.
-					Script.StartScript(RevealThiefScene(true));
+					// Initiate passes true here, while talking to Bow-Jooin passes false for the
+					// same scene.
+					Script.StartScript(PleaseSolveWayneCrimeScene(true));
 					break;
 				case Winkali.StoryProgress.DefeatedZay:
-					Script.StartScript(PostThiefFightScene());
+					Script.StartScript(IntroduceBonusCrimeScene());
 					break;
 				case Winkali.StoryProgress.GotFindPossessedQuest:
-					Script.StartScript(RevealPosessedScene(true));
+					Script.StartScript(PleaseSolveBonusCrimeScene(true));
 					break;
 				case Winkali.StoryProgress.DefeatedWyYueen:
-					Script.StartScript(PostPossessedFightScene());
+					Script.StartScript(Ambush1Scene());
 					break;
 				case Winkali.StoryProgress.GotFindTraitorQuest:
-					Script.StartScript(RevealTraitorScene(true));
+					Script.StartScript(Ambush2Scene(true));
 					break;
 				case Winkali.StoryProgress.DefeatedTraitors:
-					Script.StartScript(PostTraitorsFightScene());
+					SetupPostTraitorScene();
 					break;
 				case Winkali.StoryProgress.FinishedPostTraitorScene:
 					Script.StartScript(GetAugurEggScene());
@@ -396,7 +396,7 @@ namespace TheGame
 					Script.StartScript(ReturnToBowJooinWithSpearScene());
 					break;
 				case Winkali.StoryProgress.DefeatedBowJooin:
-					Script.StartScript(PostBowJooinFightScene());
+					Script.StartScript(OnTheSceneAfterDefeatingBowJooin());
 					break;
 				case Winkali.StoryProgress.FinishedPostDefeatBowJooinScene:
 					Script.StartScript(ReturnToPalaceAgainScene(true));

@@ -47,7 +47,7 @@ namespace TheGame
 				yield return 0;
 			// Forward every frame of the egg sub-scene so this coroutine pauses until it ends;
 			// solvedEgg is read only after it completes.
-			foreach (int a in SolveEggScene("WAYNE","Feed me the thief's true name,\nand I will reveal them.", "Bow-Jooin", "Curious, but what about the theif?", bowJoin.color))
+			foreach (int a in SolveEgg_Coroutine("WAYNE","Feed me the thief's true name,\nand I will reveal them.", "Bow-Jooin", "Curious, but what about the theif?", bowJoin.color))
 				yield return a;
 
 			// A correct answer alone is not enough: without Bravelix's progress at
@@ -203,7 +203,7 @@ namespace TheGame
 			while(Dialog.IsWaitingForContinue)
 				yield return 0;
 			
-			foreach (int i in SolveEggScene("DIANE", "Feed me the host's true name,\nand I will reveal them.", "Bow-Jooin", "Interesting. But I must know who among my crew is possessed.", bowJoin.color))
+			foreach (int i in SolveEgg_Coroutine("DIANE", "Feed me the host's true name,\nand I will reveal them.", "Bow-Jooin", "Interesting. But I must know who among my crew is possessed.", bowJoin.color))
 				yield return i;
 			
 			if (solvedEgg && Bravelix.progress >= Bravelix.StoryProgress.Polarization)

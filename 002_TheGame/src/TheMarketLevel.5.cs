@@ -153,7 +153,7 @@ namespace TheGame
 			while (Dialog.IsWaitingForContinue) yield return 0;
 			// Runs the egg riddle as a nested coroutine, yielding a frame for each of its steps so
 			// this scene resumes only after the riddle ends.
-			using (var enumerator = SolveEggScene("MARCY", "Feed me the traitor's true name,\nand I will reveal them.", "Bow-Jooin", "Enough of this! Reveal the traitor!", wink.color).GetEnumerator())
+			using (var enumerator = SolveEgg_Coroutine("MARCY", "Feed me the traitor's true name,\nand I will reveal them.", "Bow-Jooin", "Enough of this! Reveal the traitor!", wink.color).GetEnumerator())
 				while (enumerator.MoveNext())
 					yield return 0;
 

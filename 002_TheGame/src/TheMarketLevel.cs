@@ -168,6 +168,18 @@ else if (Winkali.progress == Winkali.StoryProgress.GotDefeatJangLaQuest)
 {
 Script.StartScript(BowJooinPreJangLaConvo(wink, bowjooin));
 }
+else if (Winkali.progress == Winkali.StoryProgress.GotFindTheifQuest)
+{
+Script.StartScript(PleaseSolveWayneCrimeScene(false));
+}
+else if (Winkali.progress == Winkali.StoryProgress.GotFindPossessedQuest)
+{
+Script.StartScript(PleaseSolveBonusCrimeScene(false));
+}
+else if (Winkali.progress == Winkali.StoryProgress.GotFindTraitorQuest)
+{
+Script.StartScript(Ambush2Scene(false));
+}
 else if (Winkali.progress == Winkali.StoryProgress.DefeatedJangLa)
 {
 Script.StartScript(BowJooinGotoWyYueenConvo(wink, bowjooin));
@@ -202,17 +214,18 @@ yield break;
 public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger, object playerObject)
         {
 			// Re-enabled so re-entering the market replays the right scene for the current
-			// progress.
-			trigger.triggerEvent.isEnabled = true;
+			// progress. As the map's start event it fires with no region, so it is enabled by id.
+			Map.SetEnableEvent("MarketIntro", true);
 			// A player who already holds the egg skips the intro and goes straight to the
-			// palace-return scene.
+			// palace-return scene. Every other entry runs the level setup, which starts the scene
+			// for the current progress (the arrival plays MarketIntroScene).
 			if (Winkali.progress == Winkali.StoryProgress.GotAugerEgg)
 			{
 				Script.StartScript(ReturnToPalaceScene());
 			}
 			else
 			{
-				Script.StartScript(MarketArrivalScene());
+				Script.StartScript(Initiate());
 			}
             yield break;
         }

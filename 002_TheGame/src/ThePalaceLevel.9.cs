@@ -65,7 +65,7 @@ namespace TheGame
             FightGameState.StartFight(FightGameState.onijaFight, FightGameState.superWinkParty);
         }
 
-        static IEnumerable<int> TheJudgeAppears()
+        public static IEnumerable<int> TheJudgeAppears()
         {
             int chosenIndex = 0;
 

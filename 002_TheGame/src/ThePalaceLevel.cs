@@ -28,6 +28,8 @@ namespace TheGame
             Map.eventDictionary.AddEvent(new TriggerEvent("ApproachManyGuards", Script.GetTriggerHandler(ApproachManyGuardsScript)));
             Map.eventDictionary.AddEvent(new TriggerEvent("ApproachOnija", Script.GetTriggerHandler(ApproachOnijaTriggerScript)));
             Map.eventDictionary.AddEvent(new TriggerEvent("AviVisitTrigger", Script.GetTriggerHandler(AviVisitTriggerScript)));
+            // Enabled by ConfrontOnijaScene, which waits until its trigger has fired.
+            Map.eventDictionary.AddEvent(new TriggerEvent("JudgeScene", Script.GetTriggerHandler((trigger, playerObject) => JudgeScene())));
 
             ClickableThingDefinition ct1 = ClickableThing.Define("Enter Netherwater", "WaterfallEntry", WaterfallTriggerScript);
             // Sets the spawn point's normalized Y to 1; the other exits use -1 on Y or -1 on X in

@@ -218,10 +218,13 @@ namespace TheGame
 		{
 			get
 			{
-				// The cemetery map always gets Isaac; elsewhere he appears in two stage windows,
-				// each with an exclusive upper bound.
+				// The cemetery map always gets Isaac; elsewhere he appears in three stage windows,
+				// each with an exclusive upper bound. The first runs from his breakfast arrival,
+				// which IsaacIntro plays on Introduced, through the gardening with him.
 				return
 					SpawnTemplate.IsLoadingMap( "cemetery" ) ||
+					( Bravelix.progress >= Bravelix.StoryProgress.Introduced &&
+					Bravelix.progress < Bravelix.StoryProgress.FinishedGardening1 ) ||
 					( Bravelix.progress >= Bravelix.StoryProgress.approachThePrincess &&
 					Bravelix.progress < Bravelix.StoryProgress.knowEverything ) ||
 					( Bravelix.progress >= Bravelix.StoryProgress.watchedBravelixFall &&
