@@ -19,8 +19,9 @@ namespace Tests
 
         /// <summary>
         /// Play as the title's "New Game" starts it. With no map files the house fails to load and
-        /// play goes on without a map; a map built here (as SetEmptyMap builds one) stands in for a
-        /// map file, with the spawn and reference points a scene needs.
+        /// play goes on without a map; a map built here (as SetEmptyMap builds one) stands in for
+        /// the map file: the player's spawn, then for each name a spawn point (a template's name),
+        /// a clickable's region, a blank model ("...Model") or a reference point.
         /// </summary>
         void StartPlay(string map = null, string startEvent = null, params string[] points)
         {
@@ -46,16 +47,29 @@ namespace Tests
                 MapContent content = new MapContent();
                 content.fileLocation = map;
                 MapLayer layer = new MapLayer();
+                layer.name = layerName;
                 layer.tableWorldAreaXy = new IntRectangle(new IntVector2(0, 0), new IntVector2(31, 31));
                 foreach (Vector2 v in new[] { new Vector2(0, 0), new Vector2(32, 0), new Vector2(32, 32), new Vector2(0, 32) })
                     layer.pathBounds.vertices.Add(v);
                 layer.pathMesh.MapIt(layer.obstagons, layer.pathBounds);
                 layer.parentMap = content;
-                layer.spawnPoints.Add(new SpawnPoint("Bravelix", layer, new Vector2(16, 16)));
+                layer.spawnPoints.Add(new SpawnPoint(Bravelix.IsMapRealLife(map) ? "Bravelix" : "Winkali", layer, new Vector2(16, 16)));
+                int i = 0;
                 foreach (string p in points)
                 {
-                    if (p.EndsWith("Point")) layer.refPoints.Add(new RefPoint(p, layer, new Vector2(10, 10)));
-                    else layer.spawnPoints.Add(new SpawnPoint(p, layer, new Vector2(12, 12)));
+                    Vector2 at = new Vector2(8 + 2 * (i % 8), 10 + 2 * (i++ / 8));
+                    if (Map.spawnFactory.GetTemplate(p) != null)
+                        layer.spawnPoints.Add(new SpawnPoint(p, layer, at));
+                    else if (ClickableThingDefinition.factory.ContainsKey(p))
+                    {
+                        TriggerRegion r = new TriggerRegion { gon = new Polygon(), triggerEvent = Map.eventDictionary.GetEvent(p) };
+                        r.gon.vertices.AddRange(new[] { at, at + new Vector2(2, 0), at + new Vector2(2, 2), at + new Vector2(0, 2) });
+                        layer.triggers.Add(r);
+                    }
+                    else if (p.EndsWith("Model"))
+                        layer.freePlacements.Add(new Model.Placement(new Model { fileLocation = p }, new IntVector3((int)at.X, (int)at.Y, 0)));
+                    else
+                        layer.refPoints.Add(new RefPoint(p, layer, at));
                 }
                 content.layers.Add(layer);
                 content.onStartEvent = startEvent == null ? null : Map.eventDictionary.GetEvent(startEvent);
@@ -64,6 +78,8 @@ namespace Tests
             });
             g.Frames(2);
         }
+
+        string layerName = null;
 
         static string DialogDebug()
         {

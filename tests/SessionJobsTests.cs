@@ -49,13 +49,15 @@ namespace Tests
             ToTitle();
             Assert.True(g.HasButton("Continue"));
 
+            g.Do(() => LoadingGameState.timeShowingLoadingScreen = -1f);
             string errors = EngineTests.CaptureErrors(() =>
             {
                 g.Press("New Game");
-                Assert.Same(PlayGameState.Instance.mapLoadingState, g.Top);
-                Assert.True(g.Get(() => PauseGameState.preventPause));
                 g.Until(() => g.Top is PlayGameState);
             });
+            // The loading screen ran (its OnStart resets the time) and has gone.
+            Assert.True(g.Get(() => LoadingGameState.timeShowingLoadingScreen) >= 0f);
+            Assert.False(g.Get(() => PlayGameState.Instance.mapLoadingState.IsOnStack));
             Assert.Equal("<bravelixSave />", File.ReadAllText("saves/backups/backup1.save"));
             Assert.False(File.Exists(TheSave.saveFilePath));
             Assert.Contains("Map/house.emap", errors);
@@ -132,7 +134,7 @@ namespace Tests
             });
             g.Press("Normal");
             g.Press("OK");
-            Assert.Equal(new[] { "musicvolume = 7", "sfxvolume = 3", "bigspeechtext = True" },
+            Assert.Equal(new[] { "bigspeechtext = True", "musicvolume = 7", "sfxvolume = 3" },
                 File.ReadAllLines("config.ini").OrderBy(l => l));
             Assert.True(g.Get(() => PlayGameState.bigFontMode));
             Assert.Equal(0.3f, g.Get(() => Sound.SoundEffectsVolume), 3);
@@ -231,12 +233,20 @@ namespace Tests
         public void FightLoadingScreenHidesTheFightUIAndBlocksPause()
         {
             Play();
-            g.Do(() => FightGameState.StartFight(FightGameState.firstScenario, FightGameState.winkParty));
+            g.Do(() => FightGameState.StartFight(FightGameState.magicScenario, FightGameState.winkParty));
             g.Frames(1);
             Assert.IsType<LoadFightGameState>(g.Top);
             Assert.True(g.Get(() => PauseGameState.preventPause));
             EngineTests.CaptureErrors(() => g.Until(() => g.Top == FightGameState.Instance));
             Assert.False(g.Get(() => PauseGameState.preventPause));
+
+            // Ending the fight loads its map after the win through the plain loading screen.
+            string errors = EngineTests.CaptureErrors(() =>
+            {
+                g.Do(() => FightGameState.EndFight());
+                g.Until(() => g.Top is PlayGameState);
+            });
+            Assert.Contains("Map/forest.emap", errors);
         }
 
         [Fact]

@@ -113,7 +113,7 @@ namespace Tests
                 });
                 g.Until(() => Player.ThePlayer.Position.GetXy() == new Vector2(40, 40));
                 PlayUntil(() => Bravelix.progress == Bravelix.StoryProgress.MetIsaac, "Forgot? I've been waiting for you.", "Okay.");
-                g.Until(() => g.Top is PlayGameState);
+                g.Until(() => Map.theMap == null && g.Top is PlayGameState);
             });
             Assert.Contains("Map/yard.emap", errors);
         }

@@ -55,7 +55,7 @@ public static partial class ThePalaceLevel {
 		
 		// Runs the egg puzzle as a nested coroutine and forwards its frames, so this scene pauses
 		// until the puzzle finishes. "RYAN" is the answer the puzzle checks against.
-		foreach(int step in TheMarketLevel.SolveEggScene(
+		foreach(int step in TheMarketLevel.SolveEgg_Coroutine(
 		"RYAN",
 		"Feed me the King's true name,\nand I will reveal his whereabouts.",
 		"Winkali",

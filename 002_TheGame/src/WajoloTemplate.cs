@@ -39,7 +39,7 @@ namespace TheGame
 
 				if (Winkali.progress < Winkali.StoryProgress.LearnedAboutElementium)
 				{
-					Script.StartScript(TheMarketLevel.AvenMarketConvo1(player, dude));
+					Script.StartScript(TheMarketLevel.AvenScene(player, dude));
 				}
 				else if (Winkali.progress < Winkali.StoryProgress.LearnedWaruJuicedElementiumUpstream)
 				{
