@@ -30,22 +30,13 @@ namespace Tests
             });
         }
 
-        /// <summary>
-        /// Starts the fight as a script does and waits until its loading state is gone. The battle
-        /// map's content is absent, so the engine's empty map stands in under its name (a win
-        /// saves the map it was won on).
-        /// </summary>
+        /// <summary>Starts the fight as a script does and waits until its loading state is gone.</summary>
         void StartFight(Fighty.Scenario scenario, Fighty.Party party)
         {
             EngineTests.CaptureErrors(() =>
             {
                 g.Do(() => FightGameState.StartFight(scenario, party));
                 g.Until(() => g.Top == FightGameState.Instance);
-            });
-            g.Do(() =>
-            {
-                Map.SetEmptyMap();
-                Map.theMap.fileLocation = scenario.battleMap;
             });
         }
 
@@ -66,13 +57,31 @@ namespace Tests
             g.Until(() => Fighty.numTurns > turn);
         }
 
+        /// <summary>What a turn changes in each fighter: hp, stamina, place and pose.</summary>
+        static string[] States(System.Collections.Generic.IEnumerable<Fighter.TurnState> states)
+        {
+            return states.Select(s => s.hp + " " + s.stamina + " " + s.position + " " + s.pose).ToArray();
+        }
+
+        string[] Fighters()
+        {
+            return g.Get(() => States(Fighty.theField.fighters.Select(f => f.state)));
+        }
+
         [Fact]
         public void WinningAFightSavesThePendingWinAndContinuingAdvancesTheStory()
         {
             StartPlay();
             g.Do(() => Winkali.progress = Winkali.StoryProgress.MetSintravos);
             StartFight(FightGameState.tavrosFight, FightGameState.winkIpoPreGrabParty);
-            g.Do(() => FighterAI.braindeadEnemies = true);
+            // The battle map's content is absent, so the engine's empty map stands in under its
+            // name: the win saves the map it was won on.
+            g.Do(() =>
+            {
+                Map.SetEmptyMap();
+                Map.theMap.fileLocation = FightGameState.tavrosFight.battleMap;
+                FighterAI.braindeadEnemies = true;
+            });
             try
             {
                 for (int i = 0; i < 20 && !g.Get(() => Fighty.isMatchOver); i++)
@@ -95,30 +104,34 @@ namespace Tests
             Assert.False(g.Get(() => FightGameState.Instance.IsOnStack));
             Assert.Equal(Winkali.StoryProgress.FinishedTavrosFight, g.Get(() => Winkali.progress));
             Assert.Contains("Map/netherwater.emap", errors);
+            // The next autosave would clear the pending win; later tests start from none.
+            g.Do(() => Winkali.pendingWinScenario = FightGameState.ScenarioCode.None);
         }
 
         [Fact]
         public void LosingAFightEndsItInDefeatAndRewindAndRetryRestoreItsStart()
         {
             StartPlay();
+            g.Do(() => Winkali.pendingWinScenario = FightGameState.ScenarioCode.None);
             StartFight(FightGameState.tavrosFight, FightGameState.winkIpoPreGrabParty);
-            var start = g.Get(() => Fighty.theField.fighters.Select(f => Tuple.Create(f.state.hp, f.state.stamina, f.state.position, f.state.pose)).ToArray());
+            string[] start = Fighters();
 
             for (int i = 0; i < 30 && !g.Get(() => Fighty.isMatchOver); i++)
                 PlayTurn(f => FightMove.RestMove.inst);
             Assert.True(g.Get(() => Fighty.isMatchOver && Fighty.isDefeated));
             Assert.Equal(FightGameState.ScenarioCode.None, g.Get(() => Winkali.pendingWinScenario));
+            Assert.NotEqual(start, Fighters());
             g.Press("OK");
             g.Press("Stop");
 
             // Rewinding one turn puts every fighter back to that turn's start and reopens the match.
-            var before = g.Get(() => Fighty.turnHistory.Peek().initialStates.Select(s => Tuple.Create(s.hp, s.stamina, s.position, s.pose)).ToArray());
+            string[] before = g.Get(() => States(Fighty.turnHistory.Peek().initialStates));
             int turns = g.Get(() => Fighty.numTurns);
             g.Press("Rewind");
             g.Press("OK");
             Assert.Equal(turns - 1, g.Get(() => Fighty.numTurns));
             Assert.False(g.Get(() => Fighty.isMatchOver));
-            Assert.Equal(before, g.Get(() => Fighty.theField.fighters.Select(f => Tuple.Create(f.state.hp, f.state.stamina, f.state.position, f.state.pose)).ToArray()));
+            Assert.Equal(before, Fighters());
 
             PlayTurn(f => FightMove.RestMove.inst);
             Assert.True(g.Get(() => Fighty.isMatchOver && Fighty.isDefeated));
@@ -127,7 +140,7 @@ namespace Tests
             g.Press("Retry Fight");
             Assert.False(g.Get(() => Fighty.isMatchOver));
             Assert.Equal(0, g.Get(() => Fighty.numTurns + Fighty.turnHistory.Count));
-            Assert.Equal(start, g.Get(() => Fighty.theField.fighters.Select(f => Tuple.Create(f.state.hp, f.state.stamina, f.state.position, f.state.pose)).ToArray()));
+            Assert.Equal(start, Fighters());
             EngineTests.CaptureErrors(() => { g.Do(FightGameState.EndFight); g.Until(() => g.Top is PlayGameState); });
         }
 
@@ -153,14 +166,11 @@ namespace Tests
                 Tuple.Create(FightGameState.lotsaguysFight, FightGameState.superWinkParty),
                 Tuple.Create(FightGameState.onijaFight, FightGameState.superWinkParty),
             };
-            foreach (var fight in fights.Reverse())
+            foreach (var fight in fights)
             {
-                Console.Error.WriteLine("FIGHT " + fight.Item1.battleMap);
                 StartFight(fight.Item1, fight.Item2);
                 g.Do(() =>
                 {
-                    var b = FighterContent.blockerImage;
-                    if (b != null) Console.Error.WriteLine("BLOCKER " + b.fileLocation + " tex " + (b.texture != null) + " pending " + b.isPendingLoad + " exists " + ImageDepot.theDepot.Exists(b.fileLocation));
                     var fighters = Fighty.theField.fighters;
                     Assert.Same(fight.Item1, Fighty.currentScenario);
                     Assert.Equal(fight.Item2.members.Count + fight.Item1.enemies.Count, fighters.Count);

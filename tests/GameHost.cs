@@ -46,8 +46,9 @@ namespace Tests
                 game = new TheGame.Game1();
                 game.Exiting += new EventHandler<EventArgs>((s, e) => exited = true);
                 // RunOneFrame initialises the game, but it also calls EndRun, the program's exit
-                // path (Game.Shutdown stops the map loader for good), so later frames are Tick
-                // alone, as MonoGame's own run loop calls it.
+                // path (Game.Shutdown stops the map loader for good), so later frames are what
+                // MonoGame's own run loop does a frame: Tick, then the work other threads handed
+                // to this one (the map loader's textures wait on it).
                 game.RunOneFrame();
             });
             Frames(1);
@@ -78,10 +79,17 @@ namespace Tests
             Get(() => { a(); return 0; });
         }
 
+        static System.Reflection.MethodInfo runUIThreadWork = typeof(Microsoft.Xna.Framework.Game).Assembly
+            .GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
+
         public void Frames(int n)
         {
             for (int i = 0; i < n && !exited; i++)
-                Do(() => game.Tick());
+                Do(() =>
+                {
+                    game.Tick();
+                    runUIThreadWork.Invoke(null, null);
+                });
         }
 
         /// <summary>Runs frames until the condition holds; fails after the given seconds.</summary>

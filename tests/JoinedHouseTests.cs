@@ -61,7 +61,9 @@ namespace Tests
         }
 
         /// <summary>Continues each line and takes the first choice until the story reaches the step.</summary>
-        void PlayUntil(Bravelix.StoryProgress step)
+        void PlayUntil(Bravelix.StoryProgress step, float seconds = 30) { PlayUntil(() => Bravelix.progress == step, seconds); }
+
+        void PlayUntil(System.Func<bool> done, float seconds = 30)
         {
             int waited = 0;
             g.Until(() =>
@@ -70,8 +72,10 @@ namespace Tests
                 // A line that offers choices also waits; the choices get a moment to show first.
                 waited = Dialog.IsWaitingForContinue ? waited + 1 : 0;
                 if (waited > 30) Dialog.ChooseContinue();
-                return Bravelix.progress == step;
-            }, 30);
+                // A pocket item shown mid-scene is put away as the player would.
+                if (ShowPocketItemState.inst.IsTopState) Game.StopStateImmedate(ShowPocketItemState.inst);
+                return done();
+            }, seconds);
         }
 
         [Fact]
@@ -113,6 +117,55 @@ namespace Tests
 
             Talk("Old Bravelix");
             PlayUntil(Bravelix.StoryProgress.GotJobBack);
+        }
+
+        [Fact]
+        public void MomsTalkOnDayThreeRunsThePodcastThroughMegansVisit()
+        {
+            // Neil's and Jude's spawn rules leave out day 3, so the band is spawned at a step
+            // their rules hold before day 3 is set.
+            g.Do(() => Bravelix.progress = Bravelix.StoryProgress.NeilPessimistic);
+            PlayOn("house", "Bravelix", "Mom", "Neil", "Jude", "Megan");
+            g.Do(() => { Bravelix.progress = Bravelix.StoryProgress.ThirdDayStarted; MomTemplate.isMomAsleep = false; Bravelix.meganAnswer1 = -1; });
+            Talk("Mom");
+            // Only the podcast, the band's visit and the basement scene after it carry day 3 to
+            // the step that lets him play; Megan's question is asked in the basement scene alone.
+            PlayUntil(Bravelix.StoryProgress.MeganVisited1, 120);
+            Assert.Equal(0, g.Get(() => Bravelix.meganAnswer1));
+        }
+
+        [Fact]
+        public void MomsTalkOnDayFourRidesWithDave()
+        {
+            PlayOn("house", "Bravelix", "Mom", "Dave");
+            g.Do(() => { Bravelix.progress = Bravelix.StoryProgress.CalledDaveDay4; MomTemplate.isMomAsleep = false; PlayGameState.previousMap = null; });
+            Talk("Mom");
+            // The ride ends by leaving the house for Dave's car.
+            EngineTests.CaptureErrors(() => PlayUntil(() => PlayGameState.previousMap == "house"));
+        }
+
+        [Fact]
+        public void JumbomartTaskDaysRunFromTheirEntries()
+        {
+            // Day 5: the store's entry briefs him on Wayne, and Wayne's talk takes it from there.
+            PlayOn("jumbomart", "Bravelix", "Wanda", "Wayne");
+            g.Do(() => Bravelix.progress = Bravelix.StoryProgress.HadDaveMeganTalk);
+            Fire("JumboStart");
+            PlayUntil(Bravelix.StoryProgress.GotWayneTask);
+            Talk("Wayne");
+            PlayUntil(Bravelix.StoryProgress.FinishedWayneTask);
+
+            // Day 7: the flyer starts the questioning, which ends with the answer to Wanda.
+            PlayOn("jumbomart", "Bravelix", "Wanda", "Marcy", "Dean", "Trina");
+            g.Do(() => Bravelix.progress = Bravelix.StoryProgress.GotUnionTask);
+            Fire("ApproachFlyer");
+            PlayUntil(Bravelix.StoryProgress.FinishedUnionTask, 90);
+
+            // Day 10: the office holds HQ's interview.
+            PlayOn("jumbomart", "Bravelix");
+            g.Do(() => Bravelix.progress = Bravelix.StoryProgress.DaveOutFrontDay10);
+            Fire("EnterOffice");
+            PlayUntil(Bravelix.StoryProgress.WandaFired, 90);
         }
 
         [Fact]

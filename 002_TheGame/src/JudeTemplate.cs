@@ -32,10 +32,12 @@ namespace TheGame {
 		}
 
 		/// <summary>
-		/// Uses Neil's two windows plus one of Jude's own that ends at DaveWokeUp.
+		/// Uses Neil's windows (Dave's night out among them) plus one of Jude's own that ends at
+		/// DaveWokeUp.
 		/// </summary>
 		public override bool ShouldSpawn =>
 			Clunky.SpawnTemplate.IsLoadingMap("cemetery") ||
+			(Bravelix.progress >= Bravelix.StoryProgress.DumpedByMegan && Bravelix.progress < Bravelix.StoryProgress.EighthNightOver) ||
 			(Bravelix.progress >= Bravelix.StoryProgress.NeilPlaysRainbowConnection && Bravelix.progress < Bravelix.StoryProgress.NeilPlaysDumpsters) ||
 			(Bravelix.progress >= Bravelix.StoryProgress.NeilPessimistic && Bravelix.progress < Bravelix.StoryProgress.DaveFarted5) ||
 			(Bravelix.progress >= Bravelix.StoryProgress.JudeAppears && Bravelix.progress < Bravelix.StoryProgress.DaveWokeUp);

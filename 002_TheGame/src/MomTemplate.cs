@@ -116,7 +116,7 @@ namespace TheGame
                 // Day 3
                 if (Bravelix.progress == Bravelix.StoryProgress.ThirdDayStarted)
                 {
-                    Script.StartScript(TheHouseLevel.MomIsBrokeScene());
+                    Script.StartScript(TheHouseLevel.MomPodcastScene());
                     return;
                 }
                 if (Bravelix.progress < Bravelix.StoryProgress.FourthDayStarted)
@@ -136,7 +136,7 @@ namespace TheGame
                     // This range is named for day 4 in the day comments, but it only plays the
                     // house-level scene. The talks after work and after the game come in the next
                     // range.
-                    Script.StartScript(TheHouseLevel.DaveIntro());
+                    Script.StartScript(TheHouseLevel.RideWithDave());
                     return;
                 }
                 if (Bravelix.progress < Bravelix.StoryProgress.SixthDayStarted)

@@ -21,11 +21,13 @@ namespace TheGame {
 		public static Clunky.SoundEffectContent neilRiff = null;
 
 		/// <summary>
-		/// Spawns on the cemetery map, or inside either of the two progress windows. Both windows
-		/// are half-open ranges.
+		/// Spawns on the cemetery map, on Dave's night out (the ride, the parking lot, the Danger
+		/// Cart and the playground, whose scenes use him), or inside either of the two progress
+		/// windows. All windows are half-open ranges.
 		/// </summary>
 		public override bool ShouldSpawn => 
 			Clunky.SpawnTemplate.IsLoadingMap("cemetery") ||
+			(Bravelix.progress >= Bravelix.StoryProgress.DumpedByMegan && Bravelix.progress < Bravelix.StoryProgress.EighthNightOver) ||
 			(Bravelix.progress >= Bravelix.StoryProgress.NeilPlaysRainbowConnection && Bravelix.progress < Bravelix.StoryProgress.NeilPlaysDumpsters) ||
 			(Bravelix.progress >= Bravelix.StoryProgress.NeilPessimistic && Bravelix.progress < Bravelix.StoryProgress.DaveFarted5);
 

@@ -134,15 +134,15 @@ namespace TheGame
 		}
 
 		/// <summary>
-		/// Acts only on a flower that is dead or still a seed; growing or bloomed flowers are left
-		/// untouched and no overlay is shown.
+		/// Growing or bloomed flowers are left untouched and no overlay is shown; a flower not yet
+		/// owned, still a seed or dead sprouts.
 		/// </summary>
 		public static void MagicSprout(GardenFlower.Species species, bool fullBloomed = false)
 		{
 			GardenFlower flower = TheGarden.GetFlower(species);
 			if (flower == null)
 				return;
-			if (flower.status != GardenFlower.Status.Dead && flower.status != GardenFlower.Status.Seed)
+			if (flower.status > GardenFlower.Status.Seed && flower.status != GardenFlower.Status.Dead)
 				return;
 
 			if (TheGarden.SproutMagically(flower, fullBloomed))
@@ -161,15 +161,14 @@ namespace TheGame
 		}
 
 		/// <summary>
-		/// Same dead-or-seed rule as MagicSprout, so a flower already growing is never reset to a
-		/// seed.
+		/// Same rule as MagicSprout, so a flower already growing is never reset to a seed.
 		/// </summary>
 		public static void GiveSeed(GardenFlower.Species species)
 		{
 			GardenFlower flower = TheGarden.GetFlower(species);
 			if (flower == null)
 				return;
-			if (flower.status != GardenFlower.Status.Dead && flower.status != GardenFlower.Status.Seed)
+			if (flower.status > GardenFlower.Status.Seed && flower.status != GardenFlower.Status.Dead)
 				return;
 
 			if (TheGarden.GiveFlower(species, GardenFlower.Status.Seed))

@@ -402,7 +402,7 @@ namespace TheGame
 
       Script.CleanupScene();
       // Hand over to the Megan scene while the screen is covered, just as the podcast scene did.
-      Script.StartScript(MeganVisitScene1());
+      Script.StartScript(GetBasementVisitedSequence1());
     }
   }
 }

@@ -752,7 +752,7 @@ namespace TheGame
                     Script.StartScript(OldBravelixIntro());
                     break;
                 case Bravelix.StoryProgress.HadDaveMeganTalk:
-                    Script.StartScript(StartFireWayneTaskScene());
+                    Script.StartScript(WandaMeetScene());
                     break;
                 case Bravelix.StoryProgress.DaveOutFrontDay6:
                     Script.StartScript(StartTrickDianeTaskScene());

@@ -306,7 +306,7 @@ namespace TheGame {
             Script.CleanupScene();
             // The chosen index is passed on as is; the follow-up scene decides what each of the
             // four values means.
-            Script.StartScript(UnionBustingCompleteScene(chosenIndex));
+            Script.StartScript(FindSaltCoroutine(chosenIndex));
         }
     }
 }

@@ -280,11 +280,11 @@ namespace TheGame
 		public static IEnumerable<int> EnterOfficeTriggerScript(
 			TriggerRegion trigger, Object playerObject)
 		{
-			// The ending scene plays only at DaveOutFrontDay10. At any other point the trigger is
+			// The HQ interview plays only at DaveOutFrontDay10. At any other point the trigger is
 			// re-armed so it fires on the next entry.
 			if (Bravelix.progress == Bravelix.StoryProgress.DaveOutFrontDay10)
 			{
-				Script.StartScript(WandaEndingScene());
+				Script.StartScript(InterviewPart1());
 			}
 			else
 			{
@@ -301,7 +301,7 @@ namespace TheGame
 			// while the union task is active.
 			if (Bravelix.progress == Bravelix.StoryProgress.GotUnionTask)
 			{
-				Script.StartScript(UnionBustingScene2());
+				Script.StartScript(UnionBustingScene());
 			}
 			else
 			{
