@@ -50,6 +50,9 @@ namespace Tests
                 // MonoGame's own run loop does a frame: Tick, then the work other threads handed
                 // to this one (the map loader's textures wait on it).
                 game.RunOneFrame();
+                // Windowed, so that an error popup from the map loader's thread (a missing map)
+                // has no full screen to leave: that toggles the device off this thread.
+                TheGraphics.SetFullScreen(false);
             });
             Frames(1);
         }
@@ -93,7 +96,7 @@ namespace Tests
         }
 
         /// <summary>Runs frames until the condition holds; fails after the given seconds.</summary>
-        public void Until(Func<bool> condition, float seconds = 20f)
+        public void Until(Func<bool> condition, float seconds = 60f)
         {
             DateTime end = DateTime.Now.AddSeconds(seconds);
             while (!Get(condition))

@@ -19,7 +19,7 @@ namespace Tests
         /// the player spawns as Winkali, with the named spawn points (ids with a space or a
         /// template's name) and reference points.
         /// </summary>
-        void StartMap(string map, string startEvent, Winkali.StoryProgress progress, params string[] points)
+        internal void StartMap(string map, string startEvent, Winkali.StoryProgress progress, params string[] points)
         {
             g.Do(() =>
             {
@@ -62,7 +62,7 @@ namespace Tests
             g.Frames(2);
         }
 
-        bool Shows(string words)
+        internal bool Shows(string words)
         {
             return g.Get(() => Texts(GUI.root).Any(t => t.text != null && t.text.Contains(words)));
         }
@@ -90,24 +90,24 @@ namespace Tests
             Talk("The Princess");
             g.Until(() => g.HasButton("As you please."));
             g.Press("As you please.");
-            g.Until(() => Shows("Winkali of the Wooly tribe is much more than a huntsman."), 30f);
+            g.Until(() => Shows("Winkali of the Wooly tribe is much more than a huntsman."));
         }
 
         [Fact]
         public void TreeEntryStartFallsFromThePalaceThenLosesIpoAndAgridge()
         {
             StartMap("treeEntry", "TreeEntryStart", Winkali.StoryProgress.FinishedOnijaFight1);
-            g.Until(() => Shows("I am no match against that man."), 30f);
+            g.Until(() => Shows("I am no match against that man."));
 
             StartMap("treeEntry", "TreeEntryStart", Winkali.StoryProgress.FinishedPrincessGuardFight2, "Ipo", "Agridge", "The Princess", "IpoEndPoint", "AgridgeEndPoint", "PrincessEndPoint");
-            g.Until(() => Shows("Winkali..."), 30f);
+            g.Until(() => Shows("Winkali..."));
         }
 
         [Fact]
         public void ForestStartAfterTheGlugFightGivesTheElixirScene()
         {
             StartMap("forest", "ForestStart", Winkali.StoryProgress.FinishedGlugFight1, "Ipo", "Agridge", "Glug 1", "Glug 2", "WaterfallPoint1", "WaterfallPoint2", "WaterfallPoint3");
-            g.Until(() => Shows("A spirit of the Sacred Garden is impressed by your performance."), 30f);
+            g.Until(() => Shows("A spirit of the Sacred Garden is impressed by your performance."));
         }
 
         [Fact]

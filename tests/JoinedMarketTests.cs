@@ -1,4 +1,3 @@
-using System.Reflection;
 using Clunky;
 using TheGame;
 using Xunit;
@@ -17,17 +16,12 @@ namespace Tests
         /// <summary>The stand-in map of JoinedFantasyTests, started with the market's start event.</summary>
         void StartMarket(Winkali.StoryProgress progress, params string[] points)
         {
-            Call("StartMap", "market2", "MarketIntro", progress, points);
+            fantasy.StartMap("market2", "MarketIntro", progress, points);
         }
 
         bool Shows(string words)
         {
-            return (bool)Call("Shows", words);
-        }
-
-        object Call(string name, params object[] args)
-        {
-            return typeof(JoinedFantasyTests).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(fantasy, args);
+            return fantasy.Shows(words);
         }
 
         [Theory]
@@ -43,7 +37,7 @@ namespace Tests
         public void MarketStartPlaysTheSceneOfTheStep(Winkali.StoryProgress progress, string firstLine)
         {
             StartMarket(progress, "Jang-La", "Bow-Jooin", "Agridge", "Ipo", "Wy-Yueen", "Renja", "Tooben-tee", "Shinshow");
-            g.Until(() => Shows(firstLine), 30f);
+            g.Until(() => Shows(firstLine));
             g.Do(() => Script.StopScript());
         }
 
@@ -57,9 +51,9 @@ namespace Tests
                 Winkali.progress = Winkali.StoryProgress.GotFindTheifQuest;
                 AI.Get("Bow-Jooin").myTalky.OnInteract(Player.ThePlayer);
             });
-            g.Until(() => Shows("Show me the use of the Augur Egg"), 30f);
+            g.Until(() => Shows("Show me the use of the Augur Egg"));
             g.Do(() => Dialog.ChooseContinue());
-            g.Until(() => g.Get(() => EggGameState.inst.IsOnStack), 30f);
+            g.Until(() => g.Get(() => EggGameState.inst.IsOnStack));
             g.Do(() => { Script.StopScript(); EggGameState.Hide(); });
         }
 

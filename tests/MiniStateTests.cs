@@ -10,9 +10,15 @@ namespace Tests
     /// Dialogue choices, the pocket bar and the mini-states, each started as the program starts it
     /// and driven through the handler the player's input reaches.
     /// </summary>
-    public class MiniStateTests
+    public class MiniStateTests : IDisposable
     {
         GameHost g = GameHost.Get();
+
+        /// <summary>Scenes autosave; the next test finds the folder without a save, as it began.</summary>
+        public void Dispose()
+        {
+            g.Do(() => TheSave.DeleteSave());
+        }
 
         /// <summary>
         /// Play as the title's "New Game" starts it, at the story step that story sets. With no map
