@@ -146,7 +146,7 @@ namespace Tests
             // The states that show transitions update them once a frame; here the test does.
             Func<bool> step = () => { ScreenTransition.Update(); return true; };
             GameHost g = GameHost.Get();
-            g.Do(() => ScreenTransition.DoStandardScriptTransition());
+            g.Do(() => { ScreenTransition.Init(); ScreenTransition.DoStandardScriptTransition(); });
             Assert.True(g.Get(() => ScreenTransition.IsInTransition && ScreenTransition.IsNotFullyObscured));
             g.Until(() => step() && !ScreenTransition.IsNotFullyObscured);
             // Covered, it holds until the script says go.

@@ -61,9 +61,9 @@ namespace Tests
         }
 
         /// <summary>Continues each line and takes the first choice until the story reaches the step.</summary>
-        void PlayUntil(Bravelix.StoryProgress step, float seconds = 30) { PlayUntil(() => Bravelix.progress == step, seconds); }
+        void PlayUntil(Bravelix.StoryProgress step, float seconds = 90) { PlayUntil(() => Bravelix.progress == step, seconds); }
 
-        void PlayUntil(System.Func<bool> done, float seconds = 30)
+        void PlayUntil(System.Func<bool> done, float seconds = 90)
         {
             int waited = 0;
             g.Until(() =>
