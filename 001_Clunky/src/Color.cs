@@ -71,17 +71,8 @@ namespace Clunky
 
         public static StringUtil.APatternSequence GetTextPattern()
         {
-            StringUtil.APatternSequence pattern = new StringUtil.APatternSequence();
-            pattern.AddSymbol('(');
-            pattern.AddVarNumber(0f);
-            pattern.AddSymbol(',');
-            pattern.AddVarNumber(0f);
-            pattern.AddSymbol(',');
-            pattern.AddVarNumber(0f);
-            pattern.AddSymbol(',');
-            pattern.AddVarNumber(0f);
-            pattern.AddSymbol(')');
-            return pattern;
+            // Four numbers in brackets, the same form as IntRectangle's.
+            return IntRectangle.GetTextPattern();
         }
 
         public override string ToString()
