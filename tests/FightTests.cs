@@ -19,12 +19,7 @@ namespace Tests
         {
             EngineTests.CaptureErrors(() =>
             {
-                g.Do(() =>
-                {
-                    Game.StopAllStates();
-                    Game.StartStateImmediate(BravelixMenus.CreateMainMenu());
-                });
-                g.Until(() => g.HasButton("New Game"));
+                g.ToTitle();
                 g.Press("New Game");
                 g.Until(() => g.Top is PlayGameState);
             });

@@ -106,6 +106,31 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// Stops every state but the one kept, with the starts and stops they queue on the way out
+        /// (a fight's stop queues its comic, which would land on the next state), and the script.
+        /// </summary>
+        public void StopStates(IGameState keep = null)
+        {
+            Do(() =>
+            {
+                foreach (IGameState s in Game.theFuckShitStack.ToArray())
+                    if (s != keep)
+                        Game.StopStateImmedate(s);
+                Game.pendingStarts.Clear();
+                Game.pendingStops.Clear();
+                Script.StopScript();
+            });
+        }
+
+        /// <summary>Back to the title as the program starts it, and waits for its last item.</summary>
+        public void ToTitle()
+        {
+            StopStates();
+            Do(() => Game.StartStateImmediate(TheGame.BravelixMenus.CreateMainMenu()));
+            Until(() => HasButton("Exit"));
+        }
+
         public IGameState Top
         {
             get { return Get(() => Game.theFuckShitStack.Count > 0 ? Game.theFuckShitStack.Peek() : null); }

@@ -21,14 +21,7 @@ namespace Tests
         /// </summary>
         internal void StartMap(string map, string startEvent, Winkali.StoryProgress progress, params string[] points)
         {
-            g.Do(() =>
-            {
-                foreach (IGameState s in Game.theFuckShitStack.ToArray())
-                    Game.StopStateImmedate(s);
-                Script.StopScript();
-                Game.StartStateImmediate(BravelixMenus.CreateMainMenu());
-            });
-            g.Until(() => g.HasButton("New Game"));
+            g.ToTitle();
             EngineTests.CaptureErrors(() =>
             {
                 g.Press("New Game");

@@ -17,11 +17,9 @@ namespace Tests
         {
             EngineTests.CaptureErrors(() =>
             {
+                g.StopStates(PlayGameState.Instance);
                 g.Do(() =>
                 {
-                    foreach (IGameState s in Game.theFuckShitStack.ToArray())
-                        if (s != PlayGameState.Instance)
-                            Game.StopStateImmedate(s);
                     if (PlayGameState.Instance == null)
                         Game.StartStateImmediate(new PlayGameState());
                 });

@@ -29,14 +29,7 @@ namespace Tests
         /// </summary>
         void StartPlay(Action story, string map, string startEvent, params string[] points)
         {
-            g.Do(() =>
-            {
-                foreach (IGameState s in Game.theFuckShitStack.ToArray())
-                    Game.StopStateImmedate(s);
-                Script.StopScript();
-                Game.StartStateImmediate(BravelixMenus.CreateMainMenu());
-            });
-            g.Until(() => g.HasButton("New Game"));
+            g.ToTitle();
             EngineTests.CaptureErrors(() =>
             {
                 g.Press("New Game");

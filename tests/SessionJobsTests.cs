@@ -18,22 +18,12 @@ namespace Tests
     {
         GameHost g = GameHost.Get();
 
-        void ToTitle()
-        {
-            g.Do(() =>
-            {
-                Game.StopAllStates();
-                Game.StartStateImmediate(BravelixMenus.CreateMainMenu());
-            });
-            g.Until(() => g.HasButton("Exit"));
-        }
-
         /// <summary>Presses a title item that starts play and waits for play; returns stderr.</summary>
         string Play(string item = "New Game")
         {
             return EngineTests.CaptureErrors(() =>
             {
-                ToTitle();
+                g.ToTitle();
                 g.Press(item);
                 g.Until(() => g.Top is PlayGameState);
             });
@@ -46,7 +36,7 @@ namespace Tests
             if (Directory.Exists("saves/backups"))
                 Directory.Delete("saves/backups", true);
             File.WriteAllText(TheSave.saveFilePath, "<bravelixSave />");
-            ToTitle();
+            g.ToTitle();
             Assert.True(g.HasButton("Continue"));
 
             g.Do(() => LoadingGameState.timeShowingLoadingScreen = -1f);
@@ -151,7 +141,7 @@ namespace Tests
             Assert.Equal(0.2f, g.Get(() => Sound.MusicVolume), 3);
             Assert.Equal(0.4f, g.Get(() => Sound.SoundEffectsVolume), 3);
             Assert.False(g.Get(() => PlayGameState.bigFontMode));
-            ToTitle();
+            g.ToTitle();
             Assert.True(g.HasButton("New Game"));
             File.Delete("config.ini");
         }

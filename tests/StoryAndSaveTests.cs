@@ -26,10 +26,9 @@ namespace Tests
         {
             return EngineTests.CaptureErrors(() =>
             {
+                g.StopStates();
                 g.Do(() =>
                 {
-                    foreach (IGameState s in Game.theFuckShitStack.ToArray())
-                        Game.StopStateImmedate(s);
                     if (Map.theMap != null)
                     {
                         Map.CleanupForStop();

@@ -13,21 +13,10 @@ namespace Tests
     {
         GameHost g = GameHost.Get();
 
-        void BackToTitle()
-        {
-            g.Do(() =>
-            {
-                foreach (IGameState s in Game.theFuckShitStack.ToArray())
-                    Game.StopStateImmedate(s);
-                Game.StartStateImmediate(BravelixMenus.CreateMainMenu());
-            });
-            g.Until(() => g.HasButton("Exit"));
-        }
-
         [Fact]
         public void TitleShowsItsMenuAfterTheDelay()
         {
-            BackToTitle();
+            g.ToTitle();
             Assert.IsType<MainMenuGameState>(g.Top);
             Assert.False(g.HasButton("Continue"));
             Assert.True(g.HasButton("Options") && g.HasButton("Credits") && g.HasButton("Exit"));
@@ -36,7 +25,7 @@ namespace Tests
         [Fact]
         public void TitleOpensOptionsAndCreditsAndAsksBeforeExit()
         {
-            BackToTitle();
+            g.ToTitle();
             g.Press("Options");
             Assert.Same(OptionsMenuGameState.Instance, g.Top);
             g.Press("OK");
