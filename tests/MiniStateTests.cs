@@ -118,7 +118,7 @@ namespace Tests
             if (!g.Get(() => Game.HasFocus))
             {
                 g.Do(() => { SDL_ShowWindow(Game.gameInstance.XnaGame.Window.Handle); SDL_SetWindowInputFocus(Game.gameInstance.XnaGame.Window.Handle); });
-                g.Until(() => { SDL_PumpEvents(); return Game.HasFocus; }, 5);
+                g.Until(() => { SDL_PumpEvents(); return Game.HasFocus; });
                 g.Frames(1);
             }
             g.Do(() => { if (hover != null) hover(); Mouse.OnLeftMouseDownEvent(); });
