@@ -14,17 +14,6 @@ namespace Tests
     {
         GameHost g = GameHost.Get();
 
-        /// <summary>New Game from the title, as the player starts play.</summary>
-        void StartPlay()
-        {
-            EngineTests.CaptureErrors(() =>
-            {
-                g.ToTitle();
-                g.Press("New Game");
-                g.Until(() => g.Top is PlayGameState);
-            });
-        }
-
         /// <summary>Starts the fight as a script does and waits until its loading state is gone.</summary>
         void StartFight(Fighty.Scenario scenario, Fighty.Party party)
         {
@@ -66,7 +55,7 @@ namespace Tests
         [Fact]
         public void WinningAFightSavesThePendingWinAndContinuingAdvancesTheStory()
         {
-            StartPlay();
+            g.Play();
             g.Do(() => Winkali.progress = Winkali.StoryProgress.MetSintravos);
             StartFight(FightGameState.tavrosFight, FightGameState.winkIpoPreGrabParty);
             // The battle map's content is absent, so the engine's empty map stands in under its
@@ -106,7 +95,7 @@ namespace Tests
         [Fact]
         public void LosingAFightEndsItInDefeatAndRewindAndRetryRestoreItsStart()
         {
-            StartPlay();
+            g.Play();
             g.Do(() => Winkali.pendingWinScenario = FightGameState.ScenarioCode.None);
             StartFight(FightGameState.tavrosFight, FightGameState.winkIpoPreGrabParty);
             string[] start = Fighters();
@@ -142,7 +131,7 @@ namespace Tests
         [Fact]
         public void EveryScenarioStartsAsItsScriptStartsIt()
         {
-            StartPlay();
+            g.Play();
             var fights = new[]
             {
                 Tuple.Create(FightGameState.firstScenario, FightGameState.winkPreMagicParty),

@@ -131,6 +131,17 @@ namespace Tests
             Until(() => HasButton("Exit"));
         }
 
+        /// <summary>Presses a title item that starts play and waits for play; returns stderr.</summary>
+        public string Play(string item = "New Game")
+        {
+            return EngineTests.CaptureErrors(() =>
+            {
+                ToTitle();
+                Press(item);
+                Until(() => Top is TheGame.PlayGameState);
+            });
+        }
+
         public IGameState Top
         {
             get { return Get(() => Game.theFuckShitStack.Count > 0 ? Game.theFuckShitStack.Peek() : null); }

@@ -21,11 +21,9 @@ namespace Tests
         /// </summary>
         internal void StartMap(string map, string startEvent, Winkali.StoryProgress progress, params string[] points)
         {
-            g.ToTitle();
             EngineTests.CaptureErrors(() =>
             {
-                g.Press("New Game");
-                g.Until(() => g.Top is PlayGameState);
+                g.Play();
                 g.Frames(5);
             });
             g.Do(() =>

@@ -29,11 +29,9 @@ namespace Tests
         /// </summary>
         void StartPlay(Action story, string map, string startEvent, params string[] points)
         {
-            g.ToTitle();
             EngineTests.CaptureErrors(() =>
             {
-                g.Press("New Game");
-                g.Until(() => g.Top is PlayGameState);
+                g.Play();
                 g.Frames(5);
                 g.Until(() => g.Top is PlayGameState);
             });

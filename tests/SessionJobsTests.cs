@@ -18,17 +18,6 @@ namespace Tests
     {
         GameHost g = GameHost.Get();
 
-        /// <summary>Presses a title item that starts play and waits for play; returns stderr.</summary>
-        string Play(string item = "New Game")
-        {
-            return EngineTests.CaptureErrors(() =>
-            {
-                g.ToTitle();
-                g.Press(item);
-                g.Until(() => g.Top is PlayGameState);
-            });
-        }
-
         [Fact]
         public void NewGameOverASaveKeepsABackupThenPlaysTheHouseThroughTheLoadingScreen()
         {
@@ -63,7 +52,7 @@ namespace Tests
         [Fact]
         public void ContinueLoadsTheMapOfTheSave()
         {
-            Play();
+            g.Play();
             g.Do(() =>
             {
                 Map.SetEmptyMap();
@@ -71,7 +60,7 @@ namespace Tests
                 TheSave.SaveGame();
                 Map.SetMap(null);
             });
-            string errors = Play("Continue");
+            string errors = g.Play("Continue");
             Assert.Contains("Map/yard.emap", errors);
             Assert.True(File.Exists(TheSave.saveFilePath));
         }
@@ -79,7 +68,7 @@ namespace Tests
         [Fact]
         public void PauseMenuContinuesOpensOptionsAndCreditsAndAsksBeforeExit()
         {
-            Play();
+            g.Play();
             g.Do(() => PauseGameState.Enable());
             g.Frames(2);
             Assert.True(g.Get(() => World.IsPaused));
@@ -109,7 +98,7 @@ namespace Tests
         [Fact]
         public void OptionsAreWrittenOnOkAndAppliedAtTheNextStartEvenFromABadFile()
         {
-            Play();
+            g.Play();
             g.Do(() => PauseGameState.Enable());
             g.Frames(2);
             g.Press("Options");
@@ -150,7 +139,7 @@ namespace Tests
         public void EndOfGameCreditsShowTheCharactersAndIgnoreClicks()
         {
             // The ending sets isEndOfGame and shows the credits over play (TheHouseLevel.2.cs).
-            Play();
+            g.Play();
             g.Do(() =>
             {
                 CreditsGameState.inst.isEndOfGame = true;
@@ -173,7 +162,7 @@ namespace Tests
         [Fact]
         public void FullScreenTogglesAndACrashWritesItsReport()
         {
-            Play();
+            g.Play();
             // Alt+Enter flips full screen through SetFullScreen.
             bool full = g.Get(() => TheGraphics.IsFullScreen);
             g.Do(() => TheGraphics.SetFullScreen(!TheGraphics.IsFullScreen));
@@ -201,7 +190,7 @@ namespace Tests
         [Fact]
         public void ComicPlaysItsPanelsThenCallsItsEnd()
         {
-            Play();
+            g.Play();
             bool ended = false;
             // As after the first fight (FightGameState.HandleLoadedPendingWinGame).
             g.Do(() => ComicGameState.Play(BravelixMenus.treefall, () =>
@@ -222,7 +211,7 @@ namespace Tests
         [Fact]
         public void FightLoadingScreenHidesTheFightUIAndBlocksPause()
         {
-            Play();
+            g.Play();
             g.Do(() => FightGameState.StartFight(FightGameState.magicScenario, FightGameState.winkParty));
             g.Frames(1);
             Assert.IsType<LoadFightGameState>(g.Top);
@@ -242,7 +231,7 @@ namespace Tests
         [Fact]
         public void LegendOfTheSpearTitleBringsInNewGameThenLoadsTheBanquet()
         {
-            Play();
+            g.Play();
             // Gary's computer starts it the first time (GarysDesktop.InteractScript).
             g.Do(() =>
             {
