@@ -104,8 +104,11 @@ def sound():
 
 
 def song(name):
-    # The duration, silent.ogg's one second, is written as an Int32 object (type reader 2).
-    return xnb(['SongReader', 'Int32Reader'], string(os.path.basename(name) + '.ogg') + b'\2' + struct.pack('<i', 1000))
+    # The duration, silent.ogg's ten minutes, is written as an Int32 object (type reader 2). A
+    # one-second song ends and repeats every second on MonoGame's streaming thread, and such a
+    # restart racing the game's unload of the song once left a playing source for the next song
+    # (a NullReferenceException in OggStream.GetLength on the map loader's thread).
+    return xnb(['SongReader', 'Int32Reader'], string(os.path.basename(name) + '.ogg') + b'\2' + struct.pack('<i', 600000))
 
 
 def read(name):
