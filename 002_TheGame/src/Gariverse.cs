@@ -1,3 +1,6 @@
+// Stand-in: the Gariverse board game played at Gary's desk is not in the source. GariverseGameState
+// shows over the house and is left with a click; TheWinkaliLevel.WinkaliTeam and
+// TheBandLevel.IsaacTeam return empty teams; the Engadget tutorials only set their story step.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,6 @@
+// Stand-in: the look-text and dialog-variable system (InteractionDefinition, ThingInteractions,
+// YarnGuy.Condition) and SaveFileHandler are not in the source; they keep what they are given,
+// and nothing reads it.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 

@@ -1,3 +1,5 @@
+// Stand-in in part: Onija.RenderFace records the faces that are switched on, and nothing draws
+// them, because the face art is not in the source.
 using System;
 using System.Collections.Generic;
 using Clunky;

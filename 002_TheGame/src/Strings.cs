@@ -1,3 +1,4 @@
+// Stand-in: the lines of dialogue are not in the source, so Strings.Get returns its key.
 namespace TheGame
 {
 	/// <summary>
