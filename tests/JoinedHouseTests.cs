@@ -12,6 +12,7 @@ namespace Tests
     public class JoinedHouseTests
     {
         GameHost g = GameHost.Get();
+        JoinedFantasyTests fantasy = new JoinedFantasyTests();
 
         void PlayOn(string map, params string[] spawns)
         {
@@ -164,6 +165,21 @@ namespace Tests
             g.Do(() => Bravelix.progress = Bravelix.StoryProgress.DaveOutFrontDay10);
             Fire("EnterOffice");
             PlayUntil(Bravelix.StoryProgress.WandaFired, 90);
+        }
+
+        [Fact]
+        public void GoHomeWaitsUntilTheDaysTaskIsDone()
+        {
+            PlayOn("jumbomart", "Bravelix");
+            g.Do(() => Bravelix.progress = Bravelix.StoryProgress.StartedWayneTask);
+            Fire("JumboExit");
+            g.Until(() => fantasy.Shows("I really shouldn't leave."));
+            g.Do(() => Script.StopScript());
+
+            g.Do(() => Bravelix.progress = Bravelix.StoryProgress.FinishedWayneTask);
+            Fire("JumboExit");
+            g.Until(() => g.HasButton("Not yet."));
+            g.Do(() => Script.StopScript());
         }
 
         [Fact]

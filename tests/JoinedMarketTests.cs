@@ -42,6 +42,15 @@ namespace Tests
         }
 
         [Fact]
+        public void GwaysLeaveTheMarketOnceBowJooinIsDefeated()
+        {
+            fantasy.StartMap("market2", null, Winkali.StoryProgress.DefeatedBowJooin - 1, "Gway");
+            Assert.NotNull(g.Get(() => AI.Get("Gway")));
+            fantasy.StartMap("market2", null, Winkali.StoryProgress.DefeatedBowJooin, "Gway");
+            Assert.Null(g.Get(() => AI.Get("Gway")));
+        }
+
+        [Fact]
         public void BowJooinAsksForTheThiefOnTheEggScreen()
         {
             StartMarket(Winkali.StoryProgress.DefeatedWyYueen, "Bow-Jooin", "Agridge", "Ipo");

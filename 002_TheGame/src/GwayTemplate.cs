@@ -13,10 +13,10 @@ namespace TheGame
     public class GwayTemplate : NonPlayerDudeTemplate
     {
         /// <summary>
-        /// Gway characters exist only while story progress is below 38, so after that point none
+        /// Gway characters exist only before DefeatedBowJooin, so after that point none
         /// spawn on any map.
         /// </summary>
-        public override bool ShouldSpawn => (int)Winkali.progress < 38;
+        public override bool ShouldSpawn => (int)Winkali.progress < (int)Winkali.StoryProgress.DefeatedBowJooin;
 
         public GwayTemplate(string name)
             : base(name, sitAnimSet, null, null)
@@ -61,9 +61,9 @@ namespace TheGame
                     switch (Map.theMap.fileLocation)
                     {
                         case "banquet":
-                            // Banquet talk exists only before progress 4; afterwards talking to a
+                            // Banquet talk exists only before FellOutOfPalace; afterwards talking to a
                             // Gway there does nothing.
-                            if ((int)Winkali.progress < 4)
+                            if ((int)Winkali.progress < (int)Winkali.StoryProgress.FellOutOfPalace)
                             {
                                 switch (myIndex)
                                 {
@@ -84,14 +84,14 @@ namespace TheGame
                                 switch (dude.MapLayer.name)
                                 {
                                     case "Stern":
-                                        // Elders move through three stages: below 16 all share one
-                                        // conversation, 16 to 23 each has its own second one, and
-                                        // 24 or more each has its own third one.
-                                        if ((int)Winkali.progress < 16)
+                                        // Elders move through three stages: before DefeatedJangLa all
+                                        // share one conversation, from it until DefeatedTraitors each
+                                        // has its own second one, and after that its own third one.
+                                        if ((int)Winkali.progress < (int)Winkali.StoryProgress.DefeatedJangLa)
                                         {
                                             Script.StartScript(TheMarketLevel.GwayElderConvo1(player, dude));
                                         }
-                                        else if ((int)Winkali.progress < 24)
+                                        else if ((int)Winkali.progress < (int)Winkali.StoryProgress.DefeatedTraitors)
                                         {
                                             switch (myIndex)
                                             {

@@ -192,38 +192,40 @@ namespace TheGame
 
 		/// <summary>
 		/// Returns false while the story is in the middle of a work task. Each range is half-open:
-		/// progress 15, 16 and 17 block leaving, and 18 allows it again.
+		/// AtJumbomart1 and the steps after it block leaving, and GotJobBack allows it again.
 		/// </summary>
 		public static Boolean CanLeaveWork()
 		{
-			// Blocked values are 15-17, 22-23, 25-28, 30-33 and 50-52. Any other progress value,
-			// including anything above 52, lets the player go home.
-			if ((int)Bravelix.progress >= 15
-			 && (int)Bravelix.progress < 18)
+			// Blocked from AtJumbomart1 until GotJobBack, HadDaveMeganTalk until FinishedWayneTask,
+			// FifthNightOver until FinishedDianeTask, SixthNightOver until FinishedUnionTask and
+			// NinethNightOver until WandaFired. Any other step, including anything from WandaFired
+			// on, lets the player go home.
+			if ((int)Bravelix.progress >= (int)Bravelix.StoryProgress.AtJumbomart1
+			 && (int)Bravelix.progress < (int)Bravelix.StoryProgress.GotJobBack)
 			{
 				return false;
 			}
 
-			if ((int)Bravelix.progress >= 22
-			 && (int)Bravelix.progress < 24)
+			if ((int)Bravelix.progress >= (int)Bravelix.StoryProgress.HadDaveMeganTalk
+			 && (int)Bravelix.progress < (int)Bravelix.StoryProgress.FinishedWayneTask)
 			{
 				return false;
 			}
 
-			if ((int)Bravelix.progress >= 25
-			 && (int)Bravelix.progress < 29)
+			if ((int)Bravelix.progress >= (int)Bravelix.StoryProgress.FifthNightOver
+			 && (int)Bravelix.progress < (int)Bravelix.StoryProgress.FinishedDianeTask)
 			{
 				return false;
 			}
 
-			if ((int)Bravelix.progress >= 30
-			 && (int)Bravelix.progress < 34)
+			if ((int)Bravelix.progress >= (int)Bravelix.StoryProgress.SixthNightOver
+			 && (int)Bravelix.progress < (int)Bravelix.StoryProgress.FinishedUnionTask)
 			{
 				return false;
 			}
 
-			if ((int)Bravelix.progress >= 50
-			 && (int)Bravelix.progress < 53)
+			if ((int)Bravelix.progress >= (int)Bravelix.StoryProgress.NinethNightOver
+			 && (int)Bravelix.progress < (int)Bravelix.StoryProgress.WandaFired)
 			{
 				return false;
 			}
