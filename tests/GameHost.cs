@@ -142,6 +142,42 @@ namespace Tests
             });
         }
 
+        /// <summary>
+        /// Restarts a map built by a test as the map loader leaves a loaded one: each template
+        /// that will spawn there has its assets first (MapSaveLoad does that on load).
+        /// </summary>
+        public static void RestartMap()
+        {
+            foreach (SpawnTemplate t in Map.theMap.AllUsedTemplates)
+                if (t.ShouldSpawn)
+                    t.AcquireAssets();
+            Map.RestartLevel();
+        }
+
+        /// <summary>Continues each line and takes the first choice until done holds.</summary>
+        public void PlayUntil(Func<bool> done, float seconds = 90)
+        {
+            int waited = 0;
+            Until(() =>
+            {
+                if (!Dialog.IsAnimatingBubbles && FirstChoice(GUI.root) is string c) { Press(c); waited = 0; }
+                // A line that offers choices also waits; the choices get a moment to show first.
+                waited = Dialog.IsWaitingForContinue ? waited + 1 : 0;
+                if (waited > 30) Dialog.ChooseContinue();
+                // A pocket item shown mid-scene is put away as the player would.
+                if (TheGame.ShowPocketItemState.inst.IsTopState) Game.StopStateImmedate(TheGame.ShowPocketItemState.inst);
+                return done();
+            }, seconds);
+        }
+
+        static string FirstChoice(GUIElement e)
+        {
+            if (e is GUIButton b && b.IsShown && b.Label != "" && b.Label != "Continue") return b.Label;
+            foreach (GUIElement x in e.Babies)
+                if (FirstChoice(x) is string c) return c;
+            return null;
+        }
+
         public IGameState Top
         {
             get { return Get(() => Game.theFuckShitStack.Count > 0 ? Game.theFuckShitStack.Peek() : null); }

@@ -48,7 +48,7 @@ namespace Tests
                 content.layers.Add(layer);
                 content.onStartEvent = startEvent == null ? null : Map.eventDictionary.GetEvent(startEvent);
                 Map.SetMap(content);
-                Map.RestartLevel();
+                GameHost.RestartMap();
             });
             g.Frames(2);
         }
@@ -69,6 +69,24 @@ namespace Tests
         void Talk(string dudeName)
         {
             g.Do(() => AI.Get(dudeName).myTalky.OnInteract(Player.ThePlayer));
+        }
+
+        /// <summary>
+        /// Scenes that look up the dudes they play with, each from its level's start event on a map
+        /// that holds them, played to the end (each line answered, the first choice taken).
+        /// </summary>
+        [Theory]
+        [InlineData("market2", "MarketIntro", Winkali.StoryProgress.GotSpear)]
+        [InlineData("market2", "MarketIntro", Winkali.StoryProgress.FinishedPostDefeatBowJooinScene)]
+        [InlineData("forest", "ForestStart", Winkali.StoryProgress.FoundPrincessInForest)]
+        [InlineData("forest", "ForestStart", Winkali.StoryProgress.FinishedMagicTutorial)]
+        public void StartScenesFindWhomTheyPlayWith(string map, string startEvent, Winkali.StoryProgress progress)
+        {
+            StartMap(map, startEvent, progress, "Bow-Jooin", "Jang-La", "Omniscience", "BossWink", "Ipo", "Agridge", "The Princess", "Onija",
+                "Eena Mage 1", "Eena Mage 2", "Glug 1", "Glug 2", "OmniscienceAppearsSpot", "CaptureWinkSpot", "JangLaEnterPoint", "ToOffice");
+            // A scene that ends in a fight ends when the fight has loaded.
+            g.PlayUntil(() => Script.activeRoutineIter == null && Game.pendingStarts.Count == 0 && (g.Top is PlayGameState || g.Top == FightGameState.Instance));
+            g.StopStates();
         }
 
         [Fact]

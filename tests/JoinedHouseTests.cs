@@ -34,7 +34,7 @@ namespace Tests
                 MapLayer layer = Map.theMap.layers[0];
                 foreach (string id in spawns)
                     layer.spawnPoints.Add(new SpawnPoint(id, layer, new Vector2(48, 48)));
-                Map.RestartLevel();
+                GameHost.RestartMap();
             });
         }
 
@@ -51,31 +51,8 @@ namespace Tests
 
         void Talk(string dude) { g.Do(() => AI.Get(dude).TryInteract(Player.ThePlayer)); }
 
-        static string FirstChoice(GUIElement e)
-        {
-            if (e is GUIButton b && b.IsShown && b.Label != "" && b.Label != "Continue") return b.Label;
-            foreach (GUIElement x in e.Babies)
-                if (FirstChoice(x) is string c) return c;
-            return null;
-        }
-
         /// <summary>Continues each line and takes the first choice until the story reaches the step.</summary>
-        void PlayUntil(Bravelix.StoryProgress step, float seconds = 90) { PlayUntil(() => Bravelix.progress == step, seconds); }
-
-        void PlayUntil(System.Func<bool> done, float seconds = 90)
-        {
-            int waited = 0;
-            g.Until(() =>
-            {
-                if (!Dialog.IsAnimatingBubbles && FirstChoice(GUI.root) is string c) { g.Press(c); waited = 0; }
-                // A line that offers choices also waits; the choices get a moment to show first.
-                waited = Dialog.IsWaitingForContinue ? waited + 1 : 0;
-                if (waited > 30) Dialog.ChooseContinue();
-                // A pocket item shown mid-scene is put away as the player would.
-                if (ShowPocketItemState.inst.IsTopState) Game.StopStateImmedate(ShowPocketItemState.inst);
-                return done();
-            }, seconds);
-        }
+        void PlayUntil(Bravelix.StoryProgress step, float seconds = 90) { g.PlayUntil(() => Bravelix.progress == step, seconds); }
 
         [Fact]
         public void HouseStartHandsOnToTheDayDispatcher()
@@ -140,7 +117,7 @@ namespace Tests
             g.Do(() => { Bravelix.progress = Bravelix.StoryProgress.CalledDaveDay4; MomTemplate.isMomAsleep = false; PlayGameState.previousMap = null; });
             Talk("Mom");
             // The ride ends by leaving the house for Dave's car.
-            EngineTests.CaptureErrors(() => PlayUntil(() => PlayGameState.previousMap == "house"));
+            EngineTests.CaptureErrors(() => g.PlayUntil(() => PlayGameState.previousMap == "house"));
         }
 
         [Fact]

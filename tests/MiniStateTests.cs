@@ -68,7 +68,7 @@ namespace Tests
                 content.layers.Add(layer);
                 content.onStartEvent = startEvent == null ? null : Map.eventDictionary.GetEvent(startEvent);
                 Map.SetMap(content);
-                Map.RestartLevel();
+                GameHost.RestartMap();
             });
             g.Frames(2);
         }

@@ -62,7 +62,7 @@ namespace Tests
                     r.gon.vertices.AddRange(new[] { new Vector2(46, 46), new Vector2(50, 46), new Vector2(50, 50), new Vector2(46, 50) });
                     layer.triggers.Add(r);
                 }
-                Map.RestartLevel();
+                GameHost.RestartMap();
             });
         }
 

@@ -15,9 +15,9 @@ namespace TheGame
         {
             get 
             {
-                // Like Diane, the cemetery map keeps Bow-Jooin spawning after the DefeatedBowJooin
+                // Like Diane, the cemetery map keeps Bow-Jooin spawning after the BowJooinCaught
                 // stage.
-                return SpawnTemplate.IsLoadingMap("cemetery") || Winkali.progress < Winkali.StoryProgress.DefeatedBowJooin;
+                return SpawnTemplate.IsLoadingMap("cemetery") || Winkali.progress < Winkali.StoryProgress.BowJooinCaught;
             }
         }
 

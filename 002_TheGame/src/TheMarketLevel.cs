@@ -313,7 +313,7 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 
 			// The spawn point must be set before the map loads, because JangLa is placed from it
 			// when the new map spawns its things.
-			((NonPlayerDudeTemplate)Map.spawnFactory.GetTemplate("JangLa")).pendingSpawnPoint = new RefPointName(null, null, "JangLaEnterPoint");
+			((NonPlayerDudeTemplate)Map.spawnFactory.GetTemplate("Jang-La")).pendingSpawnPoint = new RefPointName(null, null, "JangLaEnterPoint");
 			// The redirect depends on story progress: at or past ReachedPalaceWithConfession2 the
 			// "normal" redirect is used, earlier the "needGo" one.
 			LoadMapIndirectly(GetRedirect(Winkali.progress >= Winkali.StoryProgress.ReachedPalaceWithConfession2 ? "normal" : "needGo"));
@@ -1026,8 +1026,8 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			bossWink.forceVisible = true;
 			bossWink.FadeIn(0.1f);
 
-			AI.Get("JangLa").CutToFadeValue(1f);
-			AI.Get("JangLa").TeleportToRefPoint(Map.GetRefPoint(null, "CaptureWinkSpot"));
+			AI.Get("Jang-La").CutToFadeValue(1f);
+			AI.Get("Jang-La").TeleportToRefPoint(Map.GetRefPoint(null, "CaptureWinkSpot"));
 
             ScreenTransition.DoVisionTransition();
 			// Two frames are waited so the vision transition has started before IsInTransition is

@@ -1412,7 +1412,7 @@ namespace TheGame
             Dude ipo = AI.Get("Ipo");
             Dude onija = AI.Get("Onija");
             Dude bravelix = AI.Get("Bravelix");
-            Dude glug = AI.Get("Glug");
+            Dude glug = AI.Get("Glug 1");
             Dude princess = AI.Get("The Princess");
 
             Script.SetupScene();

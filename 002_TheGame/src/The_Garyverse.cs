@@ -77,6 +77,9 @@ namespace TheGame
             Map.spawnFactory.AddTemplate(new PalaceGuardTemplate("Palace Guard 1"));
             Map.spawnFactory.AddTemplate(new PalaceGuardTemplate("Palace Guard 2"));
             Map.spawnFactory.AddTemplate(new PalaceGuardTemplate("Palace Guard 3"));
+            // The Spear's voice, and the Winkali it shows itself as, in the market's Spear scenes.
+            Map.spawnFactory.AddTemplate(new GenericDudeTemplate("Omniscience", new int[] { 0 }));
+            Map.spawnFactory.AddTemplate(new GenericDudeTemplate("BossWink", new int[] { 0 }));
 
             // Init Templates
             GarysDesktopTemplate.Init();
