@@ -108,7 +108,8 @@ namespace Tests
 
         /// <summary>
         /// Stops every state but the one kept, with the starts and stops they queue on the way out
-        /// (a fight's stop queues its comic, which would land on the next state), and the script.
+        /// (a fight's stop queues its comic, which would land on the next state), the script and
+        /// its lines.
         /// </summary>
         public void StopStates(IGameState keep = null)
         {
@@ -121,6 +122,14 @@ namespace Tests
                 Game.pendingStops.Clear();
                 Script.StopScript();
             });
+            // A line the stopped scene left up is put away as a scene's end puts it away, or a
+            // loading screen's start would leave it on screen, under the pointer, for good (the
+            // dialog is made with the first play).
+            if (Get(() => TheGame.PlayGameState.Instance) != null)
+            {
+                Do(Dialog.Clear);
+                Until(() => { Dialog.Update(); return !Dialog.IsAnimatingBubbles; });
+            }
         }
 
         /// <summary>Back to the title as the program starts it, and waits for its last item.</summary>
