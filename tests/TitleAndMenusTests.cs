@@ -16,6 +16,8 @@ namespace Tests
         [Fact]
         public void TitleShowsItsMenuAfterTheDelay()
         {
+            // A first start: no save (a scene of an earlier test may have autosaved).
+            g.Do(() => TheSave.DeleteSave());
             g.ToTitle();
             Assert.IsType<MainMenuGameState>(g.Top);
             Assert.False(g.HasButton("Continue"));
