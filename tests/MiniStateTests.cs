@@ -274,13 +274,6 @@ namespace Tests
             g.Until(() => !GardenGameState.Instance.IsOnStack);
         }
 
-        /// <summary>A card takes a click once it has faded in, half a second of game time.</summary>
-        void WaitForTheCard()
-        {
-            double shown = g.Get(() => Game.CurrentTime);
-            g.Until(() => Game.CurrentTime > shown + 0.6);
-        }
-
         [Fact]
         public void SeedsAndSproutsAreGivenOnceWithTheirCard()
         {
@@ -288,15 +281,15 @@ namespace Tests
             g.Do(() => { TheGarden.RemoveAll(); ShowFlowerState.GiveSeed(GardenFlower.Species.Pansy); });
             g.Until(() => ShowFlowerState.inst.IsOnStack && Shows("You got the Pansy seed."));
             Assert.Equal(GardenFlower.Status.Seed, g.Get(() => TheGarden.GetFlower(GardenFlower.Species.Pansy).status));
-            WaitForTheCard();
-            Click();
+            // The card is put away by the handler a click beside it reaches (its Update leaves a
+            // click over any GUI to the GUI, and an earlier test's GUI may lie under the pointer).
+            g.Do(() => ShowFlowerState.inst.Hide());
             g.Until(() => !ShowFlowerState.inst.IsOnStack);
 
             g.Do(() => ShowFlowerState.MagicSprout(GardenFlower.Species.Rose));
             g.Until(() => ShowFlowerState.inst.IsOnStack && Shows("A thirsty Rose emerges in the Sacred Garden."));
             Assert.True(g.Get(() => TheGarden.GetFlower(GardenFlower.Species.Rose).IsPlanted));
-            WaitForTheCard();
-            Click();
+            g.Do(() => ShowFlowerState.inst.Hide());
             g.Until(() => !ShowFlowerState.inst.IsOnStack);
             // A flower already growing is left as it is, with no card.
             g.Do(() => { ShowFlowerState.MagicSprout(GardenFlower.Species.Rose, true); ShowFlowerState.GiveSeed(GardenFlower.Species.Rose); });
