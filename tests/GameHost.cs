@@ -187,6 +187,20 @@ namespace Tests
             return null;
         }
 
+        /// <summary>True when a shown text anywhere under the GUI root holds the words.</summary>
+        public bool Shows(string words)
+        {
+            return Get(() => Texts(GUI.root).Any(t => t.text != null && t.text.Contains(words)));
+        }
+
+        static System.Collections.Generic.IEnumerable<GUIText> Texts(GUIElement e)
+        {
+            GUIText t = e as GUIText;
+            if (t != null && t.IsShown) yield return t;
+            foreach (GUIElement baby in e.Babies.ToArray())
+                foreach (GUIText found in Texts(baby)) yield return found;
+        }
+
         public IGameState Top
         {
             get { return Get(() => Game.theFuckShitStack.Count > 0 ? Game.theFuckShitStack.Peek() : null); }

@@ -53,19 +53,6 @@ namespace Tests
             g.Frames(2);
         }
 
-        internal bool Shows(string words)
-        {
-            return g.Get(() => Texts(GUI.root).Any(t => t.text != null && t.text.Contains(words)));
-        }
-
-        static System.Collections.Generic.IEnumerable<GUIText> Texts(GUIElement e)
-        {
-            GUIText t = e as GUIText;
-            if (t != null && t.IsShown) yield return t;
-            foreach (GUIElement baby in e.Babies.ToArray())
-                foreach (GUIText found in Texts(baby)) yield return found;
-        }
-
         void Talk(string dudeName)
         {
             g.Do(() => AI.Get(dudeName).myTalky.OnInteract(Player.ThePlayer));
@@ -93,30 +80,30 @@ namespace Tests
         public void BanquetStartPlaysTheIntroAndThePrincessOpensThePalace()
         {
             StartMap("banquet", "BanquetStart", Winkali.StoryProgress.None, "The Princess", "Ipo", "The King", "PrincessSeat", "IpoSeat", "WinkaliSeat");
-            g.Until(() => Shows("Winkali, are you always so serious?"));
+            g.Until(() => g.Shows("Winkali, are you always so serious?"));
             g.Do(() => Script.StopScript());
 
             Talk("The Princess");
             g.Until(() => g.HasButton("As you please."));
             g.Press("As you please.");
-            g.Until(() => Shows("Winkali of the Wooly tribe is much more than a huntsman."));
+            g.Until(() => g.Shows("Winkali of the Wooly tribe is much more than a huntsman."));
         }
 
         [Fact]
         public void TreeEntryStartFallsFromThePalaceThenLosesIpoAndAgridge()
         {
             StartMap("treeEntry", "TreeEntryStart", Winkali.StoryProgress.FinishedOnijaFight1);
-            g.Until(() => Shows("I am no match against that man."));
+            g.Until(() => g.Shows("I am no match against that man."));
 
             StartMap("treeEntry", "TreeEntryStart", Winkali.StoryProgress.FinishedPrincessGuardFight2, "Ipo", "Agridge", "The Princess", "IpoEndPoint", "AgridgeEndPoint", "PrincessEndPoint");
-            g.Until(() => Shows("Winkali..."));
+            g.Until(() => g.Shows("Winkali..."));
         }
 
         [Fact]
         public void ForestStartAfterTheGlugFightGivesTheElixirScene()
         {
             StartMap("forest", "ForestStart", Winkali.StoryProgress.FinishedGlugFight1, "Ipo", "Agridge", "Glug 1", "Glug 2", "WaterfallPoint1", "WaterfallPoint2", "WaterfallPoint3");
-            g.Until(() => Shows("A spirit of the Sacred Garden is impressed by your performance."));
+            g.Until(() => g.Shows("A spirit of the Sacred Garden is impressed by your performance."));
         }
 
         [Fact]
@@ -124,11 +111,11 @@ namespace Tests
         {
             StartMap("forest", null, Winkali.StoryProgress.MetLitzStrong, "Agridge");
             Talk("Agridge");
-            g.Until(() => Shows("You are the Royal Shaman. Agridge?"));
+            g.Until(() => g.Shows("You are the Royal Shaman. Agridge?"));
 
             StartMap("market2", null, Winkali.StoryProgress.PassedSintravosTest, "Jang-La");
             Talk("Jang-La");
-            g.Until(() => Shows("You've come to defeat me, right?"));
+            g.Until(() => g.Shows("You've come to defeat me, right?"));
 
             g.Do(() => Script.StopScript());
         }

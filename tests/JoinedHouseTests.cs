@@ -12,7 +12,6 @@ namespace Tests
     public class JoinedHouseTests
     {
         GameHost g = GameHost.Get();
-        JoinedFantasyTests fantasy = new JoinedFantasyTests();
 
         void PlayOn(string map, params string[] spawns)
         {
@@ -150,7 +149,7 @@ namespace Tests
             PlayOn("jumbomart", "Bravelix");
             g.Do(() => Bravelix.progress = Bravelix.StoryProgress.StartedWayneTask);
             Fire("JumboExit");
-            g.Until(() => fantasy.Shows("I really shouldn't leave."));
+            g.Until(() => g.Shows("I really shouldn't leave."));
             g.Do(() => Script.StopScript());
 
             g.Do(() => Bravelix.progress = Bravelix.StoryProgress.FinishedWayneTask);

@@ -19,11 +19,6 @@ namespace Tests
             fantasy.StartMap("market2", "MarketIntro", progress, points);
         }
 
-        bool Shows(string words)
-        {
-            return fantasy.Shows(words);
-        }
-
         [Theory]
         [InlineData(Winkali.StoryProgress.PassedSintravosTest, "Welcome to the Jade Dragon Traveling Market.")]
         [InlineData(Winkali.StoryProgress.DefeatedJangLa, "You have earned the trust of the Jade Dragon.")]
@@ -37,7 +32,7 @@ namespace Tests
         public void MarketStartPlaysTheSceneOfTheStep(Winkali.StoryProgress progress, string firstLine)
         {
             StartMarket(progress, "Jang-La", "Bow-Jooin", "Agridge", "Ipo", "Wy-Yueen", "Renja", "Tooben-tee", "Shinshow");
-            g.Until(() => Shows(firstLine));
+            g.Until(() => g.Shows(firstLine));
             g.Do(() => Script.StopScript());
         }
 
@@ -60,7 +55,7 @@ namespace Tests
                 Winkali.progress = Winkali.StoryProgress.GotFindTheifQuest;
                 AI.Get("Bow-Jooin").myTalky.OnInteract(Player.ThePlayer);
             });
-            g.Until(() => Shows("Show me the use of the Augur Egg"));
+            g.Until(() => g.Shows("Show me the use of the Augur Egg"));
             g.Do(() => Dialog.ChooseContinue());
             g.Until(() => g.Get(() => EggGameState.inst.IsOnStack));
             g.Do(() => { Script.StopScript(); EggGameState.Hide(); });
@@ -70,7 +65,7 @@ namespace Tests
         public void JudgeComicPlaysTheJudgesLine()
         {
             g.Do(() => ComicGameState.Play(new[] { BravelixMenus.judgePanel }, () => ComicGameState.Stop()));
-            g.Until(() => Shows("Bravelix..."), 40f);
+            g.Until(() => g.Shows("Bravelix..."), 40f);
             g.Do(() => { Script.StopScript(); ComicGameState.Stop(); });
         }
     }

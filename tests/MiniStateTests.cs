@@ -84,20 +84,6 @@ namespace Tests
             return e.Babies.ToArray().Select(baby => Button(label, baby)).FirstOrDefault(found => found != null);
         }
 
-        /// <summary>True when a shown text anywhere under the GUI root holds the words.</summary>
-        bool Shows(string words)
-        {
-            return g.Get(() => Texts(GUI.root).Any(t => t.text != null && t.text.Contains(words)));
-        }
-
-        static System.Collections.Generic.IEnumerable<GUIText> Texts(GUIElement e)
-        {
-            GUIText t = e as GUIText;
-            if (t != null && t.IsShown) yield return t;
-            foreach (GUIElement baby in e.Babies.ToArray())
-                foreach (GUIText found in Texts(baby)) yield return found;
-        }
-
         [System.Runtime.InteropServices.DllImport("libSDL2-2.0.so.0")]
         static extern int SDL_SetWindowInputFocus(IntPtr window);
         [System.Runtime.InteropServices.DllImport("libSDL2-2.0.so.0")]
@@ -125,7 +111,7 @@ namespace Tests
 
         void Continue(string words = null)
         {
-            g.Until(() => (words == null || Shows(words)) && Dialog.IsWaitingForContinue && !Dialog.IsAnimatingBubbles);
+            g.Until(() => (words == null || g.Shows(words)) && Dialog.IsWaitingForContinue && !Dialog.IsAnimatingBubbles);
             Click();
         }
 
@@ -269,7 +255,7 @@ namespace Tests
             Assert.Empty(agridge.specials);
 
             g.Press("Done");
-            Assert.True(Shows("Leave Garden?"));
+            Assert.True(g.Shows("Leave Garden?"));
             g.Press("Yes");
             g.Until(() => !GardenGameState.Instance.IsOnStack);
         }
@@ -279,7 +265,7 @@ namespace Tests
         {
             StartPlay(() => { }, "jumbomart", null);
             g.Do(() => { TheGarden.RemoveAll(); ShowFlowerState.GiveSeed(GardenFlower.Species.Pansy); });
-            g.Until(() => ShowFlowerState.inst.IsOnStack && Shows("You got the Pansy seed."));
+            g.Until(() => ShowFlowerState.inst.IsOnStack && g.Shows("You got the Pansy seed."));
             Assert.Equal(GardenFlower.Status.Seed, g.Get(() => TheGarden.GetFlower(GardenFlower.Species.Pansy).status));
             // The card is put away by the handler a click beside it reaches (its Update leaves a
             // click over any GUI to the GUI, and an earlier test's GUI may lie under the pointer).
@@ -287,7 +273,7 @@ namespace Tests
             g.Until(() => !ShowFlowerState.inst.IsOnStack);
 
             g.Do(() => ShowFlowerState.MagicSprout(GardenFlower.Species.Rose));
-            g.Until(() => ShowFlowerState.inst.IsOnStack && Shows("A thirsty Rose emerges in the Sacred Garden."));
+            g.Until(() => ShowFlowerState.inst.IsOnStack && g.Shows("A thirsty Rose emerges in the Sacred Garden."));
             Assert.True(g.Get(() => TheGarden.GetFlower(GardenFlower.Species.Rose).IsPlanted));
             g.Do(() => ShowFlowerState.inst.Hide());
             g.Until(() => !ShowFlowerState.inst.IsOnStack);
@@ -319,7 +305,7 @@ namespace Tests
             Assert.True(spell("DEVA"));
             Assert.False(g.Get(() => AugurEgg.HasSolution));
             Assert.True(spell("DAVE"));
-            g.Until(() => Shows("Sintravos retraces the steps of his sunken kingdom"));
+            g.Until(() => g.Shows("Sintravos retraces the steps of his sunken kingdom"));
             Assert.False(g.Get(() => EggGameState.inst.CanHide()));
             g.Until(() => EggGameState.inst.CanHide());
             g.Press("Back");
@@ -361,7 +347,7 @@ namespace Tests
                 "Dave", "Neil", "Jude", "DangerCartPoint", "BackSeatRPoint");
             Continue("Hit it, Bravelix!");
             // Holding the button down: the window's mouse-down event every frame.
-            g.Until(() => { g.Do(() => Mouse.OnLeftMouseDownEvent()); return Shows("AAAAH! OKAY! ENOUGH! ENOUGH!!!"); }, 30);
+            g.Until(() => { g.Do(() => Mouse.OnLeftMouseDownEvent()); return g.Shows("AAAAH! OKAY! ENOUGH! ENOUGH!!!"); }, 30);
             Continue("FUUUUUCK!");
             EngineTests.CaptureErrors(() => g.Until(() => Bravelix.progress == Bravelix.StoryProgress.CompletedDangerCart));
         }
