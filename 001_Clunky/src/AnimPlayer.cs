@@ -231,7 +231,7 @@ namespace Clunky
 		{
 			if(currentAnimation != null)
 			{
-				currentAnimation.DrawFrame(batch, CurrentAnimationFrameIndex, screenPosition, drawDepth, new Vector2(drawScale, drawScale), Color.White, 1f, flipX, flipY, false);
+				currentAnimation.DrawFrame(batch, CurrentAnimationFrameIndex, screenPosition, drawDepth, new Vector2(drawScale, drawScale), Color.White, fade, flipX, flipY, false);
 			}
 		}
 
