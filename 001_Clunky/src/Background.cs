@@ -134,7 +134,7 @@ namespace Clunky
 							{
 								worldScale = zoomOutAmount / (zoomOutAmount - modYoffset);
 								zDisplace = 0;
-								for (int i = 1; i > modYoffset; i--)
+								for (int i = 0; i > modYoffset; i--)
 								{
 									zDisplace -= zoomOutAmount / (zoomOutAmount - i);
 								}
