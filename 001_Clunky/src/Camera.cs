@@ -347,9 +347,9 @@ namespace Clunky
 		private static FloatRectangle ComputeFlatTileLocalViewBounds()
 		{
 			Vector2 point1 = Vector2.Zero;
-			Vector2 point2 = point1 + TileXAxisScreen;
-			Vector2 point3 = point2 + TileYAxisScreen;
-			Vector2 point4 = point1 + TileYAxisScreen;
+			Vector2 point2 = point1 + TileXAxisScreenNoZoom.ToVector2();
+			Vector2 point3 = point2 + TileYAxisScreenNoZoom.ToVector2();
+			Vector2 point4 = point1 + TileYAxisScreenNoZoom.ToVector2();
 
 			FloatRectangle localViewBounds = new FloatRectangle(point1, point1);
 			localViewBounds.ExpandToContain(point2);
@@ -362,13 +362,13 @@ namespace Clunky
 		private static FloatRectangle ComputeCubeTileLocalViewBounds()
 		{
 			Vector2 point1 = Vector2.Zero;
-			Vector2 point2 = point1 + TileXAxisScreen;
-			Vector2 point3 = point2 + TileYAxisScreen;
-			Vector2 point4 = point1 + TileYAxisScreen;
-			Vector2 point5 = point1 + TileZAxisScreen;
-			Vector2 point6 = point2 + TileZAxisScreen;
-			Vector2 point7 = point3 + TileZAxisScreen;
-			Vector2 point8 = point4 + TileZAxisScreen;
+			Vector2 point2 = point1 + TileXAxisScreenNoZoom.ToVector2();
+			Vector2 point3 = point2 + TileYAxisScreenNoZoom.ToVector2();
+			Vector2 point4 = point1 + TileYAxisScreenNoZoom.ToVector2();
+			Vector2 point5 = point1 + TileZAxisScreenNoZoom.ToVector2();
+			Vector2 point6 = point2 + TileZAxisScreenNoZoom.ToVector2();
+			Vector2 point7 = point3 + TileZAxisScreenNoZoom.ToVector2();
+			Vector2 point8 = point4 + TileZAxisScreenNoZoom.ToVector2();
 
 			FloatRectangle localViewBounds = new FloatRectangle(point1, point1);
 			localViewBounds.ExpandToContain(point2);
@@ -386,11 +386,11 @@ namespace Clunky
 
 		public static float GetDrawDepthIncrement(Vector3 worldVec)
 		{
-			// This uses the same offset and clamp as WorldToDrawDepth, so a zero vector maps to
-			// 0.5, not 0. Increments are not additive across calls.
+			// This uses the same scale as WorldToDrawDepth but no offset, so a zero vector maps to
+			// 0. Increments are additive across calls.
 			float depth = worldVec.X * worldDepth.X + worldVec.Y * worldDepth.Y + worldVec.Z * worldDepth.Z;
-			depth = (depth - minDepth) / (maxDepth - minDepth);
-			depth = depth.Limit(0f, 1f);
+			depth = depth / (maxDepth - minDepth);
+			depth = depth.Limit(-1f, 1f);
 			return depth;
 		}
 
@@ -403,7 +403,7 @@ namespace Clunky
 
 
 			// The cached bounds depend on the axes, so they must be rebuilt whenever the
-			// projection changes. They use the zoom current at this call.
+			// projection changes. They are unzoomed; zoom is applied when they are used.
 			flatTileLocalViewBounds = ComputeFlatTileLocalViewBounds();
 			cubeTileLocalViewBounds = ComputeCubeTileLocalViewBounds();
 		}
