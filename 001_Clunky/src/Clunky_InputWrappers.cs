@@ -132,8 +132,10 @@ namespace Clunky
 
 		public override bool Equals( object obj )
 		{
-			// This compares the raw XNA state with obj, so passing another Clunky MouseState does
-			// not give the same answer as ==.
+			// Another Clunky MouseState is compared by its raw XNA state, the same as ==; anything
+			// else is compared with the raw XNA state directly.
+			if( obj is MouseState )
+				return ms == ((MouseState)obj).ms;
 			return ms.Equals( obj );
 		}
 		public override int GetHashCode()
