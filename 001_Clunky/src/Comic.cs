@@ -363,7 +363,7 @@ namespace Clunky
 				}
 
 				// A jump rewinds or skips the timeline by shifting the time offset by the gap
-				// between the two keys. Jumping from a key at 4 s back to one at 1 s adds 3 s, and
+				// between the two keys. Jumping from a key at 4 s back to one at 1 s subtracts 3 s, and
 				// later keys are then compared against the shifted time. A jumpIndex at or past
 				// the end just ends the scan.
 				if (key.jumpIndex >= 0) {
@@ -371,7 +371,7 @@ namespace Clunky
 					keyIndex = TheMath.Limit (key.jumpIndex, 0, numKeyFrames);
 					if (keyIndex < numKeyFrames) {
 						ComicAudioKeyframe newKey = keyframes [keyIndex];
-						float timeAdvance = key.timeSeconds - newKey.timeSeconds;
+						float timeAdvance = newKey.timeSeconds - key.timeSeconds;
 						clipState.timeOffset += timeAdvance;
 						timeSeconds += timeAdvance;
 					}
