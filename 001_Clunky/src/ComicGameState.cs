@@ -136,7 +136,7 @@ namespace Clunky
 
         public override void Draw()
         {
-            base.Update();
+            base.Draw();
             ComicPlayer.Draw();
             ScreenTransition.Draw();
         }
