@@ -198,6 +198,7 @@ namespace Clunky
           cs.timeOffset = 0;
 
           float prevTime = 0;
+          int prevIndex = -1;
           ComicClip.Keyframe currentKeyframe;
           int nkeyframes = clip.keyframes != null ? clip.keyframes.Length : 0;
           for(int j = 0; j < nkeyframes; j++) {
@@ -206,10 +207,11 @@ namespace Clunky
             // order cannot end the search early.
             float keyTime = Math.Max(prevTime, currentKeyframe.timeSeconds);
             if(keyTime >= searchTime) {
-              cs.keyframeIndex = j;
+              cs.keyframeIndex = (keyTime > searchTime && prevIndex >= 0) ? prevIndex : j;
               break;
             }
             prevTime = keyTime;
+            prevIndex = j;
             if(currentKeyframe.jumpIndex >= 0) {
               // The minus 1 offsets the loop's j++, so the next pass reads the jump target.
               j = currentKeyframe.jumpIndex - 1;
