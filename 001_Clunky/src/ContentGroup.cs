@@ -25,6 +25,7 @@ namespace Clunky
 			{
 				image.texture = Texture2D.FromXnaTexture2D(contentMgr.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(image.fileLocation));
 				image.refCount = 1;
+				images.Add(image);
 			}
 			catch (Exception)
 			{
