@@ -66,9 +66,9 @@ namespace Clunky
 			//look through the walky's animations for an idle animation, and use that as our idle wiggle.
 			//this code's a member of OnSpawn() because we want FindIdleAnim() to call after AnimDepot has
 			//altered all the animation paths to be absolute.
-            Locomotion.DirectionalAnim[] walkerAnims = myWalky.standAnims != null ? myWalky.standAnims : myWalky.sitAnims;
-			// Use the front-facing stand animation as the idle, or the sit animation when there
-			// are no stand animations.
+            Locomotion.DirectionalAnim[] walkerAnims = ( isSitting && myWalky.sitAnims != null ) || myWalky.standAnims == null ? myWalky.sitAnims : myWalky.standAnims;
+			// Use the front-facing sit animation as the idle when sitting, otherwise the stand
+			// animation, falling back to whichever set exists.
 			if( walkerAnims != null )
 			{
 				Locomotion.DirectionalAnim closestDirAnim = Locomotion.GetClosestDirectionalAnim( walkerAnims, Locomotion.AnimDirection.Front );
