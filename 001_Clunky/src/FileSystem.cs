@@ -147,8 +147,8 @@ namespace Clunky
                     searchOption = SearchOption.AllDirectories;
                     break;
                 case FileFindMode.CurrentFolderAndImmediateChildFolders:
-                    // This mode gets the same search as the default, so only the top folder is
-                    // searched.
+                    // The top folder is searched here; files in the immediate child folders are
+                    // added after the search below.
                     searchOption = SearchOption.TopDirectoryOnly;
                     break;
             }
@@ -157,6 +157,10 @@ namespace Clunky
                 return;
             }
             var paths = Directory.EnumerateFiles(rootPath, "*" + extension, searchOption);
+            if (findMode == FileFindMode.CurrentFolderAndImmediateChildFolders)
+            {
+                paths = paths.Concat(Directory.EnumerateDirectories(rootPath).SelectMany(dir => Directory.EnumerateFiles(dir, "*" + extension, SearchOption.TopDirectoryOnly)));
+            }
             string absoluteRootPath = rootPath;
             if (!absoluteRootPath.EndsWith("" + Path.DirectorySeparatorChar))
             {
