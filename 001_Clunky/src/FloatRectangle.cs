@@ -154,13 +154,13 @@ namespace Clunky
 			} else {
 				// With allowInvert false, a shrink larger than the size collapses that axis to its
 				// midpoint instead of flipping it. Width 10 with margin -6 gives width 0, not -2.
-				if (-margin >= Width)
+				if (-2 * margin >= Width)
 					corner0.X = corner1.X = (corner0.X + corner1.X) * 0.5f;
 				else {
 					corner0.X -= margin;
 					corner1.X += margin;
 				}
-				if (-margin >= Height)
+				if (-2 * margin >= Height)
 					corner0.Y = corner1.Y = (corner0.Y + corner1.Y) * 0.5f;
 				else {
 					corner0.Y -= margin;
