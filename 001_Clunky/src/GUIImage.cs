@@ -315,8 +315,8 @@ namespace Clunky
                     rect.ScaleFromCenter(new Vector2(scaleX, scaleY));
                     // With resizing, scale is applied around the rect's centre instead of to the
                     // tile size, and the whole image is stretched with no tiling or clamping.
-                    if (flipX) rect.FlipX();
-                    if (flipY) rect.FlipY();
+                    if (flipX && !maintainAspectRatio) rect.FlipX();
+                    if (flipY && !maintainAspectRatio) rect.FlipY();
 
                     if (!maintainAspectRatio)
                     {
@@ -378,6 +378,8 @@ namespace Clunky
                                 subRectHow.Offset(0, rect.Top);
                             }
                             
+                            if (flipX) subRectHow.FlipX();
+                            if (flipY) subRectHow.FlipY();
                             GUI.theSpriteBatch.DrawTexture2D(image.texture, subRectHow, subrect, cData, layer);
                         }
                     }
