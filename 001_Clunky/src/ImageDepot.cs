@@ -48,10 +48,10 @@ namespace Clunky
 				if (alphaLimit == 0)
 					return true;
 
-				Color[] pixels = new Color[4]; // array of 4 colours
+				Color[] pixels = new Color[size]; // one colour per pixel in the clipped block
 				texture.XnaTexture2D.GetData<Color>(0, pixelsRect.ToXnaRectangle(), pixels, 0, size);
 
-				for (var i = 0; i < 4; ++i)
+				for (var i = 0; i < size; ++i)
 				{
 					if (pixels[i].A >= alphaLimit)
 						return true;
