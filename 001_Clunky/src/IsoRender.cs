@@ -434,6 +434,7 @@ namespace Clunky
                     vertexStart = numTotalPolyVerts,
                     vertexCount = vertexCount,
                     colorStart = numTotalPolyColors,
+                    colorCount = 1,
                 };
 
                 var vertInsert = numTotalPolyVerts;
@@ -486,7 +487,7 @@ namespace Clunky
                     planeDist = planeDist,
                     xnaTexture = texture.XnaTexture2D,
                     scale = tileScale,
-                    screenOrigin = screenPoly.ComputeBoundingRectangle().corner0,
+                    screenOrigin = screenPoly.ComputeBoundingRectangle().corner0 + tileScreenOffset,
                     vertexStart = numTotalPolyVerts,
                     vertexCount = vertexCount,
                     colorStart = numTotalPolyColors,
@@ -1160,6 +1161,17 @@ namespace Clunky
                     {
                         var shadow = shadows[i];
 
+                        // Each shadow may add two quads; draw what is queued before the shared
+                        // vertex and index arrays would run out.
+                        if (numVerts + 8 > vertices.Length)
+                        {
+                            TheGraphics.XnaDeviceManager.GraphicsDevice.DrawUserIndexedPrimitives(
+                                PrimitiveType.TriangleList, vertices, 0, numVerts, IsoRender.indices, 0, numTriangles);
+
+                            numVerts = 0;
+                            numTriangles = 0;
+                        }
+
                         // The screen row where the ground plane y = maxY meets the vertical plane
                         // z = maxZ. Only the Y of the projected point is used, so the world X of 0
                         // makes no difference.
@@ -1233,8 +1245,7 @@ namespace Clunky
                         }
                     }
 
-                    // One draw per texture group. A group of up to maxSprites shadows, each adding
-                    // up to two quads, relies on the shared vertex and index arrays sized in Init.
+                    // Draws what is left of the texture group.
                     TheGraphics.XnaDeviceManager.GraphicsDevice.DrawUserIndexedPrimitives(
                         PrimitiveType.TriangleList, vertices, 0, numVerts, IsoRender.indices, 0, numTriangles);
                 }
