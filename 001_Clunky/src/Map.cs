@@ -240,13 +240,16 @@ namespace Clunky
 		
 		public static void Load(string mapName)
 		{
-			// Release all the active templates.
-			PrepareSpawnTemplatesForUnload(theMap);
-			
 			// Load the new map.
 			MapContent map = MapSaveLoad.Load(mapName);
 			if (map != null)
 			{
+				// Release all the active templates.
+				PrepareSpawnTemplatesForUnload(theMap);
+				
+				// Despawn the current map's Things before their delayed assets are released.
+				CleanupForStop();
+				
 				if (theMap != null)
 				{
 					// Finally release all the map assets that were delayed earlier.
@@ -258,7 +261,7 @@ namespace Clunky
 				
 				SetMap(map);
 				GC.Collect(); // Unload stray stuff.
-				RestartLevel();
+				SetupForStart();
 			}
 		}
 		
