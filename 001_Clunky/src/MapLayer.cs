@@ -111,6 +111,10 @@ namespace Clunky
 
                 numVisiblePlacements = 0;
             }
+            else if (visiblePlacements == null || visiblePlacements.Length < numVisiblePlacements + freePlacements.Count)
+            {
+                Array.Resize(ref visiblePlacements, numVisiblePlacements + freePlacements.Count);
+            }
 
             Vector3 winPosVec = Vector3.Zero;
 
