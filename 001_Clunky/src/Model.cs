@@ -493,7 +493,7 @@ namespace Clunky
                 tryToBeMappingToModelLocalPosition.X = tryToBeMappingToModelLocalPosition.X * (visibleArea.corner1.X - visibleArea.corner0.X);
                 tryToBeMappingToModelLocalPosition.Y = tryToBeMappingToModelLocalPosition.Y * (visibleArea.corner1.Y - visibleArea.corner0.Y);
 
-                IntVector2 sourcePosition = IntVector2.FromVector2(tryToBeMappingToModelLocalPosition, FloatToIntConversion.Round);
+                IntVector2 sourcePosition = IntVector2.FromVector2(tryToBeMappingToModelLocalPosition, FloatToIntConversion.Round) + visibleArea.TopLeft;
 
                 // This builds a 3x3 pixel window around the sample. It is clipped to the cropped
                 // area and to the texture, so at an edge it can shrink or become empty.
