@@ -92,7 +92,8 @@ namespace Clunky
 
       if(model.myBabies != null) {
         foreach(Model.BabyPlacement baby in model.myBabies) {
-          if(baby.info.mySelf != null) {
+          // Inline babies have no file location and are not held by the depot.
+          if(baby.info.mySelf != null && baby.info.mySelf.fileLocation != null) {
             Release(ref baby.info.mySelf);
           }
         }

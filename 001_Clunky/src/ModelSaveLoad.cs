@@ -6,13 +6,30 @@ namespace Clunky
 {
 	public static class ModelSaveLoad
 	{
+		[ThreadStatic] private static int loadDepth;
+		[ThreadStatic] private static int saveDepth;
+
+		private static Model LoadInline(XmlFiley filey)
+		{
+			loadDepth++;
+			try { return Load(filey); }
+			finally { loadDepth--; }
+		}
+
+		private static void SaveInline(XmlFiley filey, Model model)
+		{
+			saveDepth++;
+			try { Save(filey, model); }
+			finally { saveDepth--; }
+		}
+
 		public static Model Load(XmlFiley filey)
 		{
 			var xml = filey.Loady;
 			var model = new Model();
 
 			// Extension is stripped so fileLocation matches the form used by ModelDepot lookups.
-			model.fileLocation = Path.ChangeExtension(filey.GetOpenFileLocation(), "");
+			model.fileLocation = loadDepth>0 ? null : Path.ChangeExtension(filey.GetOpenFileLocation(), null);
 			model.myPiece = new Model.Part();
 
 			foreach(var child in xml)
@@ -52,7 +69,7 @@ namespace Clunky
 							case "modelFile":	var fileText = "";	if(xml.ReadTagContents<string>(attr, out fileText)!=XmlLoady.Result.ShitsOK)continue;				bm = ModelDepot.AcquireModel(fileText);																continue;
 							// An inline model is read recursively from the same file position,
 							// matching the nested Save for models without a file location.
-							case "model":																																	bm = Load(filey);																			continue;
+							case "model":																																	bm = LoadInline(filey);																			continue;
 							default:			xml.Error("Found unexpected child of <baby>: "+attr.name);continue;
 							}
 						// A baby without a model is dropped; a missing location leaves it at zero.
@@ -65,8 +82,8 @@ namespace Clunky
 				default: xml.Error("Found unexpected child of model file: "+child.name);continue;
 				}
 			}
-			// Ends the load before the error check so LastLoadError covers the whole read.
-			filey.EndLoad();
+			// The outermost load ends the load before the error check so LastLoadError covers the whole read.
+			if(loadDepth==0) filey.EndLoad();
 			xml = null;
 
 			if (filey.LastLoadError != "")
@@ -124,7 +141,7 @@ namespace Clunky
 						// inside a model tag.
 						if(placement.info.mySelf.fileLocation != null){
 						var fil = xml.WriteBeginTag("modelFile");						xml.WriteText(fil, placement.info.mySelf.fileLocation);						xml.WriteEndTag(fil);} else {
-						var mod = xml.WriteBeginTag("model");			Save(filey,    placement.info.mySelf);										xml.WriteEndTag(mod);  }
+						var mod = xml.WriteBeginTag("model");			SaveInline(filey,    placement.info.mySelf);										xml.WriteEndTag(mod);  }
 
 					xml.WriteEndTag(baby);
 				}
@@ -132,7 +149,7 @@ namespace Clunky
 			}
 			#endregion
 
-			filey.EndSave();
+			if(saveDepth==0) filey.EndSave();
 		}
 	}
 }
