@@ -143,7 +143,7 @@ namespace Clunky {
                     } else if ( passThroughList != null ) {
                         var passedBy = new APassingThrough();
                         passedBy.position = gridWorldOrigin.ToVector2() + new Vector2(x, y);
-                        passedBy.normal = new Vector2(-signOfTotalDeltaX, 0);
+                        passedBy.normal = new Vector2(0, -signOfTotalDeltaY);
                         passedBy.moveRatio = firstIterRatio;
                         passThroughList.Add(passedBy);
                     }
