@@ -1179,9 +1179,9 @@ namespace Clunky
 				float wind = expanded.ComputeWindingOrder() >= 0.0f ? 1.0f : -1.0f;
 				for (int iObVert = 0; iObVert < vertCount; iObVert++)
 				{
-					Vector2 obstagonVert = expanded.vertices[iObVert];
-					Vector2 obstagonNextVert = expanded.vertices[(iObVert + 1) % vertCount];
-					Vector2 obstagonPriorVert = expanded.vertices[(iObVert - 1 + vertCount) % vertCount];
+					Vector2 obstagonVert = obstagon.vertices[iObVert];
+					Vector2 obstagonNextVert = obstagon.vertices[(iObVert + 1) % vertCount];
+					Vector2 obstagonPriorVert = obstagon.vertices[(iObVert - 1 + vertCount) % vertCount];
 
 					Vector2 a = Vector2.GetNormalized(TheMath.Vector2Rotate90(obstagonVert - obstagonPriorVert)) * wind * alleyDist;
 					Vector2 b = Vector2.GetNormalized(TheMath.Vector2Rotate90(obstagonNextVert - obstagonVert)) * wind * alleyDist;
@@ -1681,9 +1681,9 @@ namespace Clunky
 				PathFindNode current = openSet.First();
 				openSet.Remove(current);
 
-				// Tracks the node with the lowest estimate, which is used as the end of the path
+				// Tracks the node with the lowest remaining estimate, which is used as the end of the path
 				// when the destination is never reached.
-				if (closest == null || closest.estimatedTotalPathThroughHere > current.estimatedTotalPathThroughHere)
+				if (closest == null || (closest.estimatedTotalPathThroughHere - closest.shortestKnownPathFromStartToHere) > (current.estimatedTotalPathThroughHere - current.shortestKnownPathFromStartToHere))
 					closest = current;
 
 				int iTriCur = current.triIdx;
