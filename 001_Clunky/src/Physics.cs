@@ -44,7 +44,7 @@ namespace Clunky {
             foreach ( var item in detectors ) {
                 var deets = new ABouncening();
                 float fo = item.DetectCollision(bouncy, move, deets, passThroughList);
-                if ( firstObstructionRatio == -1 || fo < firstObstructionRatio ) {
+                if ( fo != -1 && ( firstObstructionRatio == -1 || fo < firstObstructionRatio ) ) {
                     firstObstructionRatio = fo;
                     firstObscteepnDeets = deets;
                 }
