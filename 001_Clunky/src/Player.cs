@@ -687,8 +687,8 @@ namespace Clunky
                         return;
                     }
                     
-                    // The target thing is assumed to have a MapLayer here.
-                    RefPoint rp = destinationInteracty.MapLayer.GetRefPoint(destinationInteracty.templateID + "IPoint");
+                    // A target thing without a MapLayer has no ref point.
+                    RefPoint rp = destinationInteracty.MapLayer != null ? destinationInteracty.MapLayer.GetRefPoint(destinationInteracty.templateID + "IPoint") : null;
 
                     // The destination is cleared before TryInteract, because ClearDestination also
                     // nulls destinationInteracty.
