@@ -223,10 +223,8 @@ namespace Clunky
                         }
                         else
                         {   // We found a loop !!! Can't split with this partition, since a tiny region would result.
-                            // Removing an item from the list being enumerated is allowed here only
-                            // because the loop breaks right after.
-                            partitions.Remove(partition);
-                            break;  // Break foreach partition
+                            // The partition is skipped for this region and the remaining ones are still tried.
+                            continue;  // Next partition
                         }
 
                         // Partition [min, max]
@@ -985,9 +983,9 @@ namespace Clunky
                 }
 
 
-                // Scanning restarts just past the kept run start, because the vertices before it
-                // have already been checked.
-                startIndex = msBegin + 1;
+                // Scanning restarts just past the kept run start, but never before index 2, because
+                // the vertices before it have already been checked.
+                startIndex = Math.Max(msBegin + 1, 2);
             }
 
             Polygon toAdd = new Polygon();
