@@ -51,32 +51,19 @@ namespace Clunky
                 return Vector3.Forward;
             var normal = Vector3.Zero;
             var v0 = GetVertex3(0);
-            var a = Vector3.Zero;
-            // Find the first vertex that differs from vertex 0, so a repeated first point does not
-            // give a zero edge.
-            int i = 1;
-            while (i < VertexCount)
+            // Sum the fan cross products about v0, so the total follows the polygon's winding even
+            // when some corners are reflex. For (0,0,0), (1,0,0), (2,0,0), (1,1,0) only the last
+            // triangle adds to it.
+            for (int j = 1; j + 1 < VertexCount; j++)
             {
-                a = GetVertex3(i) - v0;
-                if (a.LengthSquared() > 0)
-                {
-                    i++;
-                    break;
-                }
-                i++;
+                var p = GetVertex3(j) - v0;
+                var b = GetVertex3(j + 1) - v0;
+                normal = normal - Vector3.Cross(b, p);
             }
-            // Scan on for a vertex not collinear with v0 and a. For (0,0,0), (1,0,0), (2,0,0),
-            // (1,1,0) the cross product is zero until the last vertex.
-            while (i < VertexCount)
+            if (normal.LengthSquared() > 0.0f)
             {
-                var b = GetVertex3(i) - v0;
-                normal = Vector3.Cross(a, b);
-                if (normal.LengthSquared() > 0.0f)
-                {
-                    normal.Normalize();
-                    return normal;
-                }
-                i++;
+                normal.Normalize();
+                return normal;
             }
             // Every vertex lies on one point or one line, so there is no defined normal.
             return Vector3.Forward;
