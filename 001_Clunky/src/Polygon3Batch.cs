@@ -23,15 +23,7 @@ namespace Clunky {
 			vertex.normal = gon.ComputeNormal();
 			vertex.color = TheMath.ColorToVector3(gon.color);
 			List<Polygon3> monotoned = gon.BreakIntoMonotonic();
-			int cycle = 0;
 			foreach (Polygon3 p in monotoned) {
-				// Only one monotone piece is emitted per call, picked by the wall-clock second
-				// modulo the piece count.
-				if (cycle != (Game.Clock.TotalTime.Seconds % monotoned.Count)) {
-					cycle++;
-					continue;
-				}
-				cycle++;
 
 				int n = p.alleygon.vertices.Count;
 				if (n >= 3) {
