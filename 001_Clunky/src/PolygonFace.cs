@@ -10,9 +10,10 @@ namespace Clunky
         public PolygonFace(PolygonFace other)
             : base(other)
         {
-            // The copy carries color and depth but leaves group at its default of zero.
+            // The copy carries color, depth and group.
             color = other.color;
             depth = other.depth;
+            group = other.group;
         }
     }
 }
