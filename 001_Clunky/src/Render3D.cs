@@ -104,7 +104,7 @@ namespace Clunky
                 sampler.AddressU = TextureAddressMode.Mirror;
                 sampler.AddressV = TextureAddressMode.Mirror;
                 TheGraphics.XnaDeviceManager.GraphicsDevice.SamplerStates[0] = sampler;
-                TheGraphics.XnaDeviceManager.GraphicsDevice.RasterizerState = mode.rasterizerState;
+                TheGraphics.XnaDeviceManager.GraphicsDevice.RasterizerState = state;
                 TheGraphics.XnaDeviceManager.GraphicsDevice.DepthStencilState = mode.depthStencilState;
             }
 
