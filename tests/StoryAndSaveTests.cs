@@ -175,7 +175,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ContinueAppliesAPendingFightWinAndAWrongRootTagStartsANewGame()
+        public void ContinueAppliesAPendingFightWinAndAWrongRootTagOrBadDataStartsANewGame()
         {
             // A win saved on its battle map is still pending when the game is closed; continuing
             // applies it and goes to the map after the fight instead of the saved one.
@@ -192,6 +192,12 @@ namespace Tests
             g.Do(() => File.WriteAllText(TheSave.saveFilePath, "<otherSave>\n</otherSave>\n"));
             errors = Play(false);
             Assert.Contains("root tag bravelixSave not found", errors);
+            Assert.Contains("Map/house.emap", errors);
+
+            // So does a save whose data inside the right root tag does not load.
+            g.Do(() => File.WriteAllText(TheSave.saveFilePath, "<bravelixSave>\n<stray/>\n</bravelixSave>\n"));
+            errors = Play(false);
+            Assert.Contains("Found unexpected tag <stray>", errors);
             Assert.Contains("Map/house.emap", errors);
             g.Do(TheSave.DeleteSave);
         }

@@ -168,7 +168,13 @@ namespace Clunky
                     }
 
                     saverLoader.Load( assLoady );
+                    string loadError = null;
+                    assLoady.GetError( out loadError );
                     assLoady.Close();
+                    if( !string.IsNullOrEmpty( loadError ) )
+                    {
+                        return loadError;
+                    }
 
                     // The flag is true only while the load callback runs, so handlers can tell a
                     // save-driven load apart from a normal one.
