@@ -182,9 +182,9 @@ namespace Clunky
         bool customDrawPlaneIsZ = hasCustomDrawPlane ? isCustomDrawPlaneZ : false;
 
         IsoRender.ShadowMode shadowMode = IsoRender.ShadowMode.FullyLit;
-        // The shade test only runs on frames with movement; on still frames the mode stays fully
-        // lit.
-        if (hasPositionChanged && mapLayer != null)
+        // The shade test runs on every frame, moving or still, so a standing thing keeps its
+        // shading.
+        if (mapLayer != null)
         {
           Vector3 pseudoPosition = myPosition;
           // The test uses the layer's Z, while the height check uses the real Z, so only
