@@ -36,7 +36,7 @@ namespace Clunky
 			if (baby == null)
 				return;
 			// The already-adopted check only runs once the list exists. Adopting a node that has
-			// another parent does not remove it from that parent's list.
+			// another parent removes it from that parent's list.
 			if (babies == null)
 				babies = new List<T>();
 			else if (baby.mama == this)
@@ -45,6 +45,8 @@ namespace Clunky
 			if (!this.CanAdopt(baby))
 				return;
 			this.OnAdopting(baby);
+			if (baby.mama != null && baby.mama.babies != null)
+				baby.mama.babies.Remove(baby);
 			babies.Add(baby);
 			baby.mama = this as T;
 			this.OnAdopted(baby);
