@@ -136,6 +136,9 @@ namespace Clunky {
             IntVector2 iVecVisionVecLeft = IntVector2.FromVector2(visionVecLeft, FloatToIntConversion.Round);
             Vector2 vecP90Left = TheMath.Vector2Rotate90(visionVecLeft);
             IntVector2 dirEnd = new IntVector2(Math.Sign(vecP90Left.X), Math.Sign(vecP90Left.Y));
+            // On an axis one component is zero; point it into the quadrant ahead so the walk is diagonal.
+            if ( dirEnd.X == 0 ) dirEnd.X = -Math.Sign(visionVecLeft.X);
+            if ( dirEnd.Y == 0 ) dirEnd.Y = -Math.Sign(visionVecLeft.Y);
             IntVector2 casterStart = IntVector2.Zero;
             // Picks the box corner at the start of the current quadrant from the walk direction.
             // It is then scaled to the range and rotated along with dirEnd after each quadrant.
