@@ -46,7 +46,7 @@ namespace Clunky
 			bool isPaused = IsPaused;
 			// Pause releases the caller's old ticket first, so reusing one ticket variable never
 			// stacks pauses.
-			Unpause(ref ticket);
+			pauseTickets.Remove(ticket);
 			
 			pauseTickets.Add(nextPauseTicket);
 			// Ticket numbers only ever increase, and -1 means the caller holds no ticket.
