@@ -65,7 +65,7 @@ namespace Clunky
 
             public bool MoveNext()
             {
-                if (tagBlock != null)
+                if (tagBlock != null && !tagBlock.readPastEnd)
                 {
                     ownerLoady.ReadToEndOfTagBlock(tagBlock);
                 }
