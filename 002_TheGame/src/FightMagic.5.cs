@@ -397,12 +397,13 @@ namespace TheGame
 
                 // Each ally gets its own spawned copy. Every copy is added to triggeringEffects,
                 // so allies holding ShareMagicWithAllies may share again; the original fighter is
-                // skipped, but two such allies can still feed each other more copies.
+                // skipped, and an ally that already holds this power is not given another copy.
                 foreach (Fighter.TurnState allyState in turnTransition.finalStates)
                 {
                     // Only allies are matched here; the original fighter keeps its own instance,
                     // because this effect has no AllowOtherEffect override.
-                    if (allyState.fighter != state.fighter && allyState.fighter.team == team)
+                    if (allyState.fighter != state.fighter && allyState.fighter.team == team
+                        && !allyState.magicEffects.Any((m) => m.sourceTrigger == effectInst.sourceTrigger && m.effect.GetType() == effectInst.effect.GetType()))
                     {
                         Effect e = effectInst.effect.Spawn(effectInst.sourceTrigger, allyState);
                         EffectInstance eInst = new EffectInstance(e, effectInst.sourceTrigger, allyState.fighter);
