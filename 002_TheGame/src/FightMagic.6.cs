@@ -87,9 +87,9 @@ namespace TheGame
 			{
 				if (atk.hit)
 				{
-					// Only the Holding pose counts here. MeterChangeTargetOnGrab also accepts
-					// Grabbing, so the two effects can fire on different grab phases.
-					if (sourceState.pose == Fighter.Pose.Holding)
+					// Either grab pose counts here, the same as in MeterChangeTargetOnGrab, so the
+					// two effects fire on the same grab phases.
+					if (sourceState.pose == Fighter.Pose.Holding || sourceState.pose == Fighter.Pose.Grabbing)
 					{
 						FightMagic.NarrateEffect(turnTransition, inst, () => sourceState.fighter.name + " gets " + (diff > 0 ? "+" : "-") + Math.Abs(diff) + " " + Fighter.GetMeterName(meter) + " when grabbing " + targetState.fighter.name + " because of " + inst.sourceTrigger.Name + " (caused by " + inst.sourceTrigger.sourceFighter.name + ").");
 						FightMagic.NarrateEffectToOther(targetState.fighter, turnTransition, inst, () => "As " + targetState.fighter.name + " is grabbed, " + sourceState.fighter.name + " gets " + (diff > 0 ? "+" : "-") + Math.Abs(diff) + " " + Fighter.GetMeterName(meter) + " because " + sourceState.fighter.name + " is under the effect of " + inst.sourceTrigger.Name + " (caused by " + inst.sourceTrigger.sourceFighter.name + ").");
