@@ -275,7 +275,7 @@ namespace TheGame
                             // sound plays.
                             if (receiverIndex >= 0 && sourceIndex >= 0)
                             {
-                                Fighter.TurnState receiverInitialState = turn.initialStates[sourceIndex];
+                                Fighter.TurnState receiverInitialState = turn.initialStates[receiverIndex];
                                 Fighter.TurnState receiverFinalState = turn.finalStates[receiverIndex];
 
                                 if (receiverInitialState.position == receiverFinalState.position)
