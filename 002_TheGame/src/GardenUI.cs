@@ -526,7 +526,7 @@ namespace TheGame
                             // when the bounds start on an odd row.
                             bool isOddRow = (j % 2 != 0);
                             // hexPositions are most easily calculated from row anchors assuming positions are computed hex centers, offset by half a hexwidth on odd rows
-                            IntVector3 anchor = scanRowCenter + new IntVector3(isOddRow ? -Hexy.hexWidthTiles / 2 : 0, j * Hexy.hexRowHeightTiles, 0);
+                            IntVector3 anchor = scanRowCenter + new IntVector3(isOddRow ? -Hexy.hexWidthTiles / 2 : 0, i * Hexy.hexRowHeightTiles, 0);
 
                             for (int k = 0; k < layout.GetLength(0); ++k)
                             {
