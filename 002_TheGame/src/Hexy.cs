@@ -158,7 +158,7 @@ namespace TheGame
 		{
 			IntRectangle hexMapWorldBounds = Hexy.GetHexMapWorldBounds();
 			int num = hexMapWorldBounds.corner0.X / Hexy.hexWidthTiles;
-			int num2 = hexMapWorldBounds.corner0.Y / Hexy.hexRowHeightTiles;
+			int num2 = TheMath.FloatToInt((float)hexMapWorldBounds.corner0.Y / (float)Hexy.hexRowHeightTiles, FloatToIntConversion.Floor);
 			int num3 = hexMapWorldBounds.corner1.X / Hexy.hexWidthTiles;
 			int num4 = hexMapWorldBounds.corner1.Y / Hexy.hexRowHeightTiles;
 			// Converts the snapped world corners to column and row counts; Max keeps width and
