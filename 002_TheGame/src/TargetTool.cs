@@ -49,7 +49,7 @@ namespace TheGame {
 						GUI.PlayMousePressDeactiveSound();
 					}
 				} else if( FightyUI.mouseOverTrigger != null ) {
-					if( GetTargetableMagicTriggers().Contains( FightyUI.mouseOverTrigger ) ) {
+					if( CanTargetMagicTriggers() && GetTargetableMagicTriggers().Contains( FightyUI.mouseOverTrigger ) ) {
 						// A trigger is not a fighter, so the fighter target is cleared and the
 						// fighter is turned toward the trigger instead.
 						Fighty.selectedFighter.state.target = null;
