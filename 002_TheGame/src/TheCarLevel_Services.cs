@@ -35,7 +35,8 @@ namespace TheGame
 			Script.FrameScene( bravelix, dave, true );
 
 
-			// No SignalGo is sent here before waiting on the transition.
+			// SignalGo is sent here before waiting on the transition.
+			ScreenTransition.SignalGo();
 			while ( ScreenTransition.IsInTransition )
 				yield return 0;
 
