@@ -209,11 +209,12 @@ You know I won't be around forever.");
             // if they've accomplished the day, just put the final statement here
             BravelixDay day = Bravelix.GetCurrentDay();
             // When the day's limit is already reached, the player gets no choice and this routine
-            // returns without calling either cleanup path.
+            // takes the same cleanup path as going to bed.
             if (day != null && Winkali.progress >= day.winkMax)
             {
                 Dialog.SayAndContinue(player, "I can't keep playing. It's too late.");
                 while (Dialog.IsWaitingForContinue) yield return 0;
+                CleanupReturnFromGameScene();
             }
             else
             {
