@@ -150,7 +150,9 @@ namespace Tests
             g.Do(() => Bravelix.progress = Bravelix.StoryProgress.StartedWayneTask);
             Fire("JumboExit");
             g.Until(() => g.Shows("I really shouldn't leave."));
-            g.Do(() => Script.StopScript());
+            // The refusal hands the exit back, so it can be used once the task is done.
+            g.PlayUntil(() => Script.activeRoutineIter == null);
+            Assert.True(g.Get(() => Map.eventDictionary.GetEvent("JumboExit").isEnabled));
 
             g.Do(() => Bravelix.progress = Bravelix.StoryProgress.FinishedWayneTask);
             Fire("JumboExit");

@@ -248,6 +248,7 @@ namespace TheGame
 					bravelix, "I really shouldn't leave.", null)) { yield return 0; }
 
 				Script.CleanupScene();
+				trigger.triggerEvent.isEnabled = true;
 			}
 			else
 			{
