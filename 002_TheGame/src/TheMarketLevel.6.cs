@@ -138,9 +138,9 @@ namespace TheGame
 
     public static void SetupPostAbsorbSpearScene()
     {
-      // This entry is only valid once the story has reached AbsorbedSpear; anything else is a
+      // This entry is only valid before the story has reached AbsorbedSpear; anything else is a
       // fatal script error.
-      Clunky.Debug.AssertFatal(Winkali.progress == Winkali.StoryProgress.AbsorbedSpear,
+      Clunky.Debug.AssertFatal(Winkali.progress < Winkali.StoryProgress.AbsorbedSpear,
         "Starting PostAbsorbSpearScene incorrectly");
 
       Clunky.Script.StartScript(___PostAbsorbSpearScene());
@@ -201,7 +201,7 @@ namespace TheGame
       while (Clunky.ComicGameState.Instance.IsOnStack) yield return 0;
 
       // Progress becomes AbsorbedSpear only after the comic has finished;
-      // SetupPostAbsorbSpearScene asserts this value, and the return scene skips its reminder
+      // SetupPostAbsorbSpearScene asserts progress is still before this value, and the return scene skips its reminder
       // lines once it is reached.
       Winkali.AdvanceStory(Winkali.StoryProgress.AbsorbedSpear);
 
