@@ -426,10 +426,9 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			}
 			else
 			{
-				// A wrong answer restarts this same scene as a fresh script, so the player is
-				// asked again until the name matches; nothing after the question runs on a wrong
-				// answer.
-				Script.StartScript(SolveEggScene(lookingForName, eggRequest, failSpeaker, failAnswer, failSpeakerColor));
+				// A wrong answer runs this same scene again inline, so the player is
+				// asked again until the name matches; the caller waits until it does.
+				foreach (int x in SolveEggScene(lookingForName, eggRequest, failSpeaker, failAnswer, failSpeakerColor)) yield return 0;
 			}
         }
 
