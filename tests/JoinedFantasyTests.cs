@@ -77,6 +77,16 @@ namespace Tests
         }
 
         [Fact]
+        public void TheGlugsPartAfterTheirSecondFightOnce()
+        {
+            StartMap("netherwater", "NetherStart", Winkali.StoryProgress.FinishedGlugFight2,
+                "Ipo", "Agridge", "Glug 1", "Glug 2", "WinkNearGlugPoint", "AgridgeNearGlugPoint", "IpoNearGlugPoint");
+            g.Until(() => g.Shows("How embarassing..."));
+            g.PlayUntil(() => Script.activeRoutineIter == null);
+            Assert.Equal(Winkali.StoryProgress.FinishedPostGlugFight2Scene, g.Get(() => Winkali.progress));
+        }
+
+        [Fact]
         public void BanquetStartPlaysTheIntroAndThePrincessOpensThePalace()
         {
             StartMap("banquet", "BanquetStart", Winkali.StoryProgress.None, "The Princess", "Ipo", "The King", "PrincessSeat", "IpoSeat", "WinkaliSeat");

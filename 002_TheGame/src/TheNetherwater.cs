@@ -708,6 +708,9 @@ namespace TheGame
 				yield return 0;
 			}
 
+			// FinishedPostGlugFight2Scene stops this scene from running again on later loads.
+			Winkali.AdvanceStory (Winkali.StoryProgress.FinishedPostGlugFight2Scene);
+
 			Script.CleanupScene ();
 		}
 
