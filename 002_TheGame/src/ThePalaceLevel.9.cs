@@ -97,7 +97,7 @@ namespace TheGame
             while (ComicPlayer.CurrentTime < BravelixMenus.judgeRevealMomTime - 1.0f / 12.0f)
                 yield return 0;
 
-            SoundEffectInstance loopingDroneInstance = Sound.PlayAndKeepInstance(glowDroneSound, loop: false);
+            SoundEffectInstance loopingDroneInstance = Sound.PlayAndKeepInstance(glowDroneSound, loop: true);
 
             while (ComicPlayer.CurrentTime < BravelixMenus.judgeRevealMomTime - float.Epsilon)
                 yield return 0;
