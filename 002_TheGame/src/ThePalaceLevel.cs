@@ -1470,7 +1470,7 @@ namespace TheGame
                         break;
                     }
 
-                    minDistToTry += personalSpace / (float)nJurors;
+                    minDistToTry = Math.Max(0f, minDistToTry - personalSpace / (float)nJurors);
                     // Each rejected try waits a frame before trying again, so placement is spread
                     // over frames instead of stalling one frame.
                     yield return 0;
