@@ -138,7 +138,7 @@ namespace Tests
         [Fact]
         public void EndOfGameCreditsShowTheCharactersAndIgnoreClicks()
         {
-            // The ending sets isEndOfGame and shows the credits over play (TheHouseLevel.2.cs).
+            // The ending sets isEndOfGame and shows the credits over play (TheHouseLevel.LateStoryScenes.cs).
             g.Play();
             g.Do(() =>
             {
