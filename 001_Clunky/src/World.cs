@@ -42,7 +42,6 @@ namespace Clunky
 		
 		public static void Pause(ref int ticket)
 		{
-			// Unpause first if already paused.
 			bool isPaused = IsPaused;
 			// Pause releases the caller's old ticket first, so reusing one ticket variable never
 			// stacks pauses.
