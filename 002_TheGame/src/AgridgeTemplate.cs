@@ -214,7 +214,7 @@ namespace TheGame
 			public static IEnumerable<int> BanquetConvo(Player wink, Dude agridge)
 			{
 				Script.SetupScene(wink, agridge);
-				foreach (int num in Script.SayWait(agridge, "I sense your fate is stranger than you know, Winkali.", null))
+				foreach (int s in Script.SayWait(agridge, "I sense your fate is stranger than you know, Winkali.", null))
 				{
 					yield return 0;
 				}
@@ -226,7 +226,7 @@ namespace TheGame
 			public static IEnumerable<int> BeforeLyreConvo(Player wink, Dude agridge)
 			{
 				Script.SetupScene(wink, agridge);
-				foreach (int num in Script.SayWait(agridge, "Ipo is capable and shrewd.\nWe would be wise to join her in her search.", null))
+				foreach (int s in Script.SayWait(agridge, "Ipo is capable and shrewd.\nWe would be wise to join her in her search.", null))
 				{
 					yield return 0;
 				}
@@ -243,12 +243,7 @@ namespace TheGame
 					yield return 0;
 				}
 
-				Dude gaveDude = agridge;
-				string text = "But beware, it is a realm of cold misery between life and death\nwhere pitiful spirits wander.";
-				string[] array = new string[2];
-				array[0] = "What about this Sintravos?";
-				array[1] = "I am ready.";
-				foreach (int num in Script.SayChoose(gaveDude, text, array))
+				foreach (int s in Script.SayChoose(agridge, "But beware, it is a realm of cold misery between life and death\nwhere pitiful spirits wander.", new string[] { "What about this Sintravos?", "I am ready." }))
 				{
 					yield return 0;
 				}
@@ -257,17 +252,17 @@ namespace TheGame
 				// straight to cleanup.
 				if (Script.chooseIndex == 0)
 				{
-					foreach (int num2 in Script.SayWait(agridge, "Lord Sintravos rules over Netherwater.\nSome say he is as old as our King.", null))
+					foreach (int s in Script.SayWait(agridge, "Lord Sintravos rules over Netherwater.\nSome say he is as old as our King.", null))
 					{
 						yield return 0;
 					}
 
-					foreach (int num3 in Script.SayWait(agridge, "But unlike our King, he is twisted and cruel.", null))
+					foreach (int s in Script.SayWait(agridge, "But unlike our King, he is twisted and cruel.", null))
 					{
 						yield return 0;
 					}
 
-					foreach (int num4 in Script.SayWait(agridge, "If Onija and his men passed through Netherwater,\nas the Glugs say, then Sintravos will know why.", null))
+					foreach (int s in Script.SayWait(agridge, "If Onija and his men passed through Netherwater,\nas the Glugs say, then Sintravos will know why.", null))
 					{
 						yield return 0;
 					}
@@ -280,12 +275,12 @@ namespace TheGame
 			public static IEnumerable<int> AfterTavrosConvo(Player wink, Dude agridge)
 			{
 				Script.SetupScene(wink, agridge);
-				foreach (int num in Script.SayWait(agridge, "With the Glugs' elixir, we may enter Netherwater\nthrough this waterfall.", null))
+				foreach (int s in Script.SayWait(agridge, "With the Glugs' elixir, we may enter Netherwater\nthrough this waterfall.", null))
 				{
 					yield return 0;
 				}
 
-				foreach (int num2 in Script.SayWait(agridge, "Sintravos granted us passage through Netherwater to where\nOnija and his men came from.", null))
+				foreach (int s in Script.SayWait(agridge, "Sintravos granted us passage through Netherwater to where\nOnija and his men came from.", null))
 				{
 					yield return 0;
 				}
@@ -297,12 +292,12 @@ namespace TheGame
 			public static IEnumerable<int> PreJangLaConvo(Player wink, Dude agridge)
 			{
 				Script.SetupScene(wink, agridge);
-				foreach (int num in Script.SayWait(agridge, "The captain of this strange ship wants you to vanquish\nan elder of her crew to earn her trust.", null))
+				foreach (int s in Script.SayWait(agridge, "The captain of this strange ship wants you to vanquish\nan elder of her crew to earn her trust.", null))
 				{
 					yield return 0;
 				}
 
-				foreach (int num2 in Script.SayWait(agridge, "What a cold-blooded people.\nBe careful, Winkali.", null))
+				foreach (int s in Script.SayWait(agridge, "What a cold-blooded people.\nBe careful, Winkali.", null))
 				{
 					yield return 0;
 				}
@@ -314,12 +309,12 @@ namespace TheGame
 			public static IEnumerable<int> PreZayConvo(Player wink, Dude agridge)
 			{
 				Script.SetupScene(wink, agridge);
-				foreach (int num in Script.SayWait(agridge, "Captain Bow-Jooin said there is a thief,\nand her Augur Egg knows who.", null))
+				foreach (int s in Script.SayWait(agridge, "Captain Bow-Jooin said there is a thief,\nand her Augur Egg knows who.", null))
 				{
 					yield return 0;
 				}
 
-				foreach (int num2 in Script.SayWait(agridge, "The egg requested the \"true name\" of the thief\nWhat could that mean?", null))
+				foreach (int s in Script.SayWait(agridge, "The egg requested the \"true name\" of the thief\nWhat could that mean?", null))
 				{
 					yield return 0;
 				}
@@ -331,12 +326,12 @@ namespace TheGame
 			public static IEnumerable<int> PreWyYueenConvo(Player wink, Dude agridge)
 			{
 				Script.SetupScene(wink, agridge);
-				foreach (int num in Script.SayWait(agridge, "Bow-Jooin wants you to use the Augur Egg again to reveal\nwhich crew is possessed by an evil spirit.", null))
+				foreach (int s in Script.SayWait(agridge, "Bow-Jooin wants you to use the Augur Egg again to reveal\nwhich crew is possessed by an evil spirit.", null))
 				{
 					yield return 0;
 				}
 
-				foreach (int num2 in Script.SayWait(agridge, "What could be the \"true name\" of someone who\nis the host of another spirit?", null))
+				foreach (int s in Script.SayWait(agridge, "What could be the \"true name\" of someone who\nis the host of another spirit?", null))
 				{
 					yield return 0;
 				}
@@ -348,17 +343,17 @@ namespace TheGame
 			public static IEnumerable<int> PreTraitorConvo(Player wink, Dude agridge)
 			{
 				Script.SetupScene(wink, agridge);
-				foreach (int num in Script.SayWait(agridge, "Bow-Jooin has one last request for us,\nthen we may use the Augur Egg to reveal the King.", null))
+				foreach (int s in Script.SayWait(agridge, "Bow-Jooin has one last request for us,\nthen we may use the Augur Egg to reveal the King.", null))
 				{
 					yield return 0;
 				}
 
-				foreach (int num2 in Script.SayWait(agridge, "She wants us to use her Augur Egg to reveal\nthe leader of a mutiny plot.", null))
+				foreach (int s in Script.SayWait(agridge, "She wants us to use her Augur Egg to reveal\nthe leader of a mutiny plot.", null))
 				{
 					yield return 0;
 				}
 
-				foreach (int num3 in Script.SayWait(agridge, "Somehow, you must learn the \"true name\" of the traitor.", null))
+				foreach (int s in Script.SayWait(agridge, "Somehow, you must learn the \"true name\" of the traitor.", null))
 				{
 					yield return 0;
 				}

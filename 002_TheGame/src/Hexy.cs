@@ -33,24 +33,24 @@ namespace TheGame
 			Vector2 b = boundingQuad[2] - boundingQuad[1];
 			Vector2 c = boundingQuad[3] - boundingQuad[2];
 			Vector2 d = boundingQuad[0] - boundingQuad[3];
-			Vector2 vertex = boundingQuad[0] + a / 2f;
+			Vector2 top = boundingQuad[0] + a / 2f;
 			// The right side is walked top to bottom and the left side bottom to top, so the same
 			// fractions give the 25% and 75% points on both sides in winding order.
-			Vector2 vertex2 = boundingQuad[1] + b * hexOverlapHeight;
-			Vector2 vertex3 = boundingQuad[1] + b * hexRowHeight;
-			Vector2 vertex4 = boundingQuad[2] + c / 2f;
-			Vector2 vertex5 = boundingQuad[3] + d * hexOverlapHeight;
-			Vector2 vertex6 = boundingQuad[3] + d * hexRowHeight;
-			PolygonFace polygonFace = new PolygonFace();
-			polygonFace.vertices.Add(vertex);
-			polygonFace.vertices.Add(vertex2);
-			polygonFace.vertices.Add(vertex3);
-			polygonFace.vertices.Add(vertex4);
-			polygonFace.vertices.Add(vertex5);
-			polygonFace.vertices.Add(vertex6);
-			polygonFace.depth = depth;
-			polygonFace.color = color;
-			return polygonFace;
+			Vector2 upperRight = boundingQuad[1] + b * hexOverlapHeight;
+			Vector2 lowerRight = boundingQuad[1] + b * hexRowHeight;
+			Vector2 bottom = boundingQuad[2] + c / 2f;
+			Vector2 lowerLeft = boundingQuad[3] + d * hexOverlapHeight;
+			Vector2 upperLeft = boundingQuad[3] + d * hexRowHeight;
+			PolygonFace gon = new PolygonFace();
+			gon.vertices.Add(top);
+			gon.vertices.Add(upperRight);
+			gon.vertices.Add(lowerRight);
+			gon.vertices.Add(bottom);
+			gon.vertices.Add(lowerLeft);
+			gon.vertices.Add(upperLeft);
+			gon.depth = depth;
+			gon.color = color;
+			return gon;
 		}
 
 		public static void DrawOutline(Vector2[] boundingQuad, Color color, float outlineWidth, float depth)
@@ -65,21 +65,21 @@ namespace TheGame
 		/// </summary>
 		public static Vector2[] WorldBoundsToScreen(Vector3 tile, ref float depth)
 		{
-			Vector2[] array = new Vector2[4];
-			array[0] = Camera.WorldToPixel(tile);
-			array[1] = Camera.WorldToPixel(tile + new Vector3((float)Hexy.hexWidthTiles, 0f, 0f));
-			array[2] = Camera.WorldToPixel(tile + new Vector3((float)Hexy.hexWidthTiles, (float)Hexy.hexHeightTiles, 0f));
-			array[3] = Camera.WorldToPixel(tile + new Vector3(0f, (float)Hexy.hexHeightTiles, 0f));
-			depth = Camera.WorldToDrawDepth(tile + new Vector3((float)Hexy.hexWidthTiles * 0.5f, (float)Hexy.hexHeightTiles * 0.5f, 0f));
-			return array;
+			Vector2[] corners = new Vector2[4];
+			corners[0] = Camera.WorldToPixel(tile);
+			corners[1] = Camera.WorldToPixel(tile + new Vector3(Hexy.hexWidthTiles, 0f, 0f));
+			corners[2] = Camera.WorldToPixel(tile + new Vector3(Hexy.hexWidthTiles, Hexy.hexHeightTiles, 0f));
+			corners[3] = Camera.WorldToPixel(tile + new Vector3(0f, Hexy.hexHeightTiles, 0f));
+			depth = Camera.WorldToDrawDepth(tile + new Vector3(Hexy.hexWidthTiles * 0.5f, Hexy.hexHeightTiles * 0.5f, 0f));
+			return corners;
 		}
 
 		public static void DrawInWorld(Vector3 tileTopLeft, Color color, float scale = 1f)
 		{
 			// Integer halves of the tile sizes (5, 6) move the top-left corner to the center
 			// before drawing.
-			tileTopLeft.X += (float)(Hexy.hexWidthTiles / 2);
-			tileTopLeft.Y += (float)(Hexy.hexHeightTiles / 2);
+			tileTopLeft.X += Hexy.hexWidthTiles / 2;
+			tileTopLeft.Y += Hexy.hexHeightTiles / 2;
 			Hexy.DrawInWorldFromCenter(tileTopLeft, color, scale);
 		}
 
@@ -87,13 +87,13 @@ namespace TheGame
 		{
 			// Depth is taken at the top-left corner, the same point DrawInWorld starts from, so
 			// sprites and outlines of one cell sort alike.
-			float depth = Camera.WorldToDrawDepth(tileCenter + new Vector3((float)(-Hexy.hexWidthTiles / 2), (float)(-Hexy.hexHeightTiles / 2), 0f));
-			Vector2 vector = Camera.WorldToPixel(tileCenter);
+			float depth = Camera.WorldToDrawDepth(tileCenter + new Vector3(-Hexy.hexWidthTiles / 2, -Hexy.hexHeightTiles / 2, 0f));
+			Vector2 screenCenter = Camera.WorldToPixel(tileCenter);
 			FloatRectangle bounds = FightyDraw.hexOutlineImage.texture.Bounds;
 			// The sprite's half-extent is texture size * scale * 0.375 * zoom, so the outline
 			// image is drawn at 75% of its pixel size at zoom 1.
-			Vector2 vector2 = bounds.corner1 * (scale * 0.75f * 0.5f * Camera.Zoom);
-			World.spriteBatch.DrawTexture2D(FightyDraw.hexOutlineImage.texture, new FloatRectangle(vector - vector2, vector + vector2), bounds, color, depth);
+			Vector2 halfSize = bounds.corner1 * (scale * 0.75f * 0.5f * Camera.Zoom);
+			World.spriteBatch.DrawTexture2D(FightyDraw.hexOutlineImage.texture, new FloatRectangle(screenCenter - halfSize, screenCenter + halfSize), bounds, color, depth);
 		}
 
 		/// <summary>
@@ -102,20 +102,20 @@ namespace TheGame
 		/// </summary>
 		public static void DrawToGUIFromCenter(Vector3 tileCenter, Color color, float scale = 1f)
 		{
-			float depth = Camera.WorldToDrawDepth(tileCenter + new Vector3((float)(-Hexy.hexWidthTiles / 2), (float)(-Hexy.hexHeightTiles / 2), 0f));
-			Vector2 vector = Camera.WorldToPixel(tileCenter);
+			float depth = Camera.WorldToDrawDepth(tileCenter + new Vector3(-Hexy.hexWidthTiles / 2, -Hexy.hexHeightTiles / 2, 0f));
+			Vector2 screenCenter = Camera.WorldToPixel(tileCenter);
 			FloatRectangle bounds = FightyDraw.hexOutlineImage.texture.Bounds;
-			Vector2 vector2 = bounds.corner1 * (scale * 0.75f * 0.5f * Camera.Zoom);
-			GUI.theSpriteBatch.DrawTexture2D(FightyDraw.hexOutlineImage.texture, new FloatRectangle(vector - vector2, vector + vector2), bounds, color, depth);
+			Vector2 halfSize = bounds.corner1 * (scale * 0.75f * 0.5f * Camera.Zoom);
+			GUI.theSpriteBatch.DrawTexture2D(FightyDraw.hexOutlineImage.texture, new FloatRectangle(screenCenter - halfSize, screenCenter + halfSize), bounds, color, depth);
 		}
 
 		public static void DrawToHUDFromCenter(Vector3 tileCenter, Color color, float scale = 1f)
 		{
-			float depth = Camera.WorldToDrawDepth(tileCenter + new Vector3((float)(-Hexy.hexWidthTiles / 2), (float)(-Hexy.hexHeightTiles / 2), 0f));
-			Vector2 vector = Camera.WorldToPixel(tileCenter);
+			float depth = Camera.WorldToDrawDepth(tileCenter + new Vector3(-Hexy.hexWidthTiles / 2, -Hexy.hexHeightTiles / 2, 0f));
+			Vector2 screenCenter = Camera.WorldToPixel(tileCenter);
 			FloatRectangle bounds = FightyDraw.hexOutlineImage.texture.Bounds;
-			Vector2 vector2 = bounds.corner1 * (scale * 0.75f * 0.5f * Camera.Zoom);
-			FightyDraw.hudSpriteBatch.DrawTexture2D(FightyDraw.hexOutlineImage.texture, new FloatRectangle(vector - vector2, vector + vector2), bounds, color, depth);
+			Vector2 halfSize = bounds.corner1 * (scale * 0.75f * 0.5f * Camera.Zoom);
+			FightyDraw.hudSpriteBatch.DrawTexture2D(FightyDraw.hexOutlineImage.texture, new FloatRectangle(screenCenter - halfSize, screenCenter + halfSize), bounds, color, depth);
 		}
 
 		public static void DrawOutlineInWorld(Vector3 tile, Color color, float outlineWidth, float depthOffset)
@@ -128,23 +128,23 @@ namespace TheGame
 		public static void DrawScaledOutlineInWorld(Vector3 tile, Color color, float outlineWidth, float depthOffset, float scale)
 		{
 			float depth = 0f;
-			Vector2[] array = Hexy.WorldBoundsToScreen(tile, ref depth);
-			Vector2 vector = Vector2.Zero;
-			foreach (Vector2 vector2 in array)
+			Vector2[] boundingQuad = Hexy.WorldBoundsToScreen(tile, ref depth);
+			Vector2 center = Vector2.Zero;
+			foreach (Vector2 corner in boundingQuad)
 			{
-				vector += vector2;
+				center += corner;
 			}
 
 			// Averages the four corners to get the quad center, then scales each corner about it
 			// so the outline shrinks or grows in place.
-			vector *= 0.25f;
+			center *= 0.25f;
 			int k;
 			for (k = 0; k < 4; k++)
 			{
-				array[k] = (array[k] - vector) * scale + vector;
+				boundingQuad[k] = (boundingQuad[k] - center) * scale + center;
 			}
 
-			Hexy.DrawOutline(array, color, outlineWidth, depth + depthOffset);
+			Hexy.DrawOutline(boundingQuad, color, outlineWidth, depth + depthOffset);
 		}
 
 		public static IntRectangle GetHexMapWorldBounds()
@@ -157,39 +157,39 @@ namespace TheGame
 		public static IntRectangle GetHexMapBounds()
 		{
 			IntRectangle hexMapWorldBounds = Hexy.GetHexMapWorldBounds();
-			int num = hexMapWorldBounds.corner0.X / Hexy.hexWidthTiles;
-			int num2 = TheMath.FloatToInt((float)hexMapWorldBounds.corner0.Y / (float)Hexy.hexRowHeightTiles, FloatToIntConversion.Floor);
-			int num3 = hexMapWorldBounds.corner1.X / Hexy.hexWidthTiles;
-			int num4 = hexMapWorldBounds.corner1.Y / Hexy.hexRowHeightTiles;
+			int minColumn = hexMapWorldBounds.corner0.X / Hexy.hexWidthTiles;
+			int minRow = TheMath.FloatToInt((float)hexMapWorldBounds.corner0.Y / (float)Hexy.hexRowHeightTiles, FloatToIntConversion.Floor);
+			int maxColumn = hexMapWorldBounds.corner1.X / Hexy.hexWidthTiles;
+			int maxRow = hexMapWorldBounds.corner1.Y / Hexy.hexRowHeightTiles;
 			// Converts the snapped world corners to column and row counts; Max keeps width and
 			// height at zero or more.
-			return new IntRectangle(num, num2, Math.Max(0, num3 - num), Math.Max(0, num4 - num2));
+			return new IntRectangle(minColumn, minRow, Math.Max(0, maxColumn - minColumn), Math.Max(0, maxRow - minRow));
 		}
 
 		public static void DrawGrid()
 		{
 			IntRectangle hexMapBounds = Hexy.GetHexMapBounds();
 			Color color = new Color(0f, 0f, 0f, 0.5f);
-			IntVector3 intVector = new IntVector3(Hexy.hexWidthTiles / 2, Hexy.hexHeightTiles / 2, 0);
-			IntVector3 intVector2 = new IntVector3(hexMapBounds.corner0.X * Hexy.hexWidthTiles, hexMapBounds.corner0.Y * Hexy.hexRowHeightTiles, 0) + intVector;
+			IntVector3 halfHex = new IntVector3(Hexy.hexWidthTiles / 2, Hexy.hexHeightTiles / 2, 0);
+			IntVector3 firstCenter = new IntVector3(hexMapBounds.corner0.X * Hexy.hexWidthTiles, hexMapBounds.corner0.Y * Hexy.hexRowHeightTiles, 0) + halfHex;
 			for (int i = 0; i < hexMapBounds.Height; i++)
 			{
-				int num = hexMapBounds.corner0.Y + i;
+				int row = hexMapBounds.corner0.Y + i;
 				// Odd rows are shifted half a hex left so they interlock with even rows; the same
 				// parity rule is used by SnapToHexCenter and GetIncrementFromSixth.
-				bool flag = !(num % 2 == 0);
-				IntVector3 intVector3 = intVector2 + new IntVector3(flag ? (-Hexy.hexWidthTiles / 2) : 0, num * Hexy.hexRowHeightTiles, 0);
+				bool isOddRow = row % 2 != 0;
+				IntVector3 cellCenter = firstCenter + new IntVector3(isOddRow ? (-Hexy.hexWidthTiles / 2) : 0, row * Hexy.hexRowHeightTiles, 0);
 				int width = hexMapBounds.Width;
 				for (int j = 0; j < width; j++)
 				{
 					// Cells that hold environment are skipped so the grid is drawn only on open
 					// ground.
-					if (!Fighty.theField.DetectEnvironment(intVector3.GetXy()))
+					if (!Fighty.theField.DetectEnvironment(cellCenter.GetXy()))
 					{
-						Hexy.DrawInWorldFromCenter(intVector3.ToVector3(), color, 1f);
+						Hexy.DrawInWorldFromCenter(cellCenter.ToVector3(), color, 1f);
 					}
 
-					intVector3.X += Hexy.hexWidthTiles;
+					cellCenter.X += Hexy.hexWidthTiles;
 				}
 			}
 		}
@@ -200,45 +200,45 @@ namespace TheGame
 		/// </summary>
 		public static IntVector2 SnapToHexCenter(IntVector2 pos)
 		{
-			int num = pos.Y / Hexy.hexRowHeightTiles;
+			int row = pos.Y / Hexy.hexRowHeightTiles;
 			// Integer division rounds toward zero, so negative coordinates are stepped down once
 			// to act as floor.
 			if (pos.Y < 0)
 			{
-				num--;
+				row--;
 			}
 
-			bool flag = !(num % 2 == 0);
-			int num2 = flag ? (Hexy.hexWidthTiles / 2) : 0;
-			int num3 = (pos.X - num2) / Hexy.hexWidthTiles;
+			bool isOddRow = row % 2 != 0;
+			int rowOffsetX = isOddRow ? (Hexy.hexWidthTiles / 2) : 0;
+			int column = (pos.X - rowOffsetX) / Hexy.hexWidthTiles;
 			// Same floor correction for X after the odd-row offset is removed.
-			if (pos.X < num2)
+			if (pos.X < rowOffsetX)
 			{
-				num3--;
+				column--;
 			}
 
-			IntVector2 intVector = new IntVector2(num3 * Hexy.hexWidthTiles + num2 + Hexy.hexWidthTiles / 2, num * Hexy.hexRowHeightTiles + Hexy.hexHeightTiles / 2);
+			IntVector2 center = new IntVector2(column * Hexy.hexWidthTiles + rowOffsetX + Hexy.hexWidthTiles / 2, row * Hexy.hexRowHeightTiles + Hexy.hexHeightTiles / 2);
 			// The two candidates sit one row up and half a hex left and right, covering the
 			// overlapping top triangle of the cell.
-			IntVector2 a = new IntVector2(intVector.X - Hexy.hexWidthTiles / 2, intVector.Y - Hexy.hexRowHeightTiles);
-			IntVector2 b = new IntVector2(intVector.X + Hexy.hexWidthTiles / 2, intVector.Y - Hexy.hexRowHeightTiles);
-			float num4 = IntVector2.LengthSquared(intVector - pos);
-			float num5 = IntVector2.LengthSquared(a - pos);
-			float num6 = IntVector2.LengthSquared(b - pos);
+			IntVector2 a = new IntVector2(center.X - Hexy.hexWidthTiles / 2, center.Y - Hexy.hexRowHeightTiles);
+			IntVector2 b = new IntVector2(center.X + Hexy.hexWidthTiles / 2, center.Y - Hexy.hexRowHeightTiles);
+			float centerDistSq = IntVector2.LengthSquared(center - pos);
+			float aDistSq = IntVector2.LengthSquared(a - pos);
+			float bDistSq = IntVector2.LengthSquared(b - pos);
 			// On ties the later candidate wins: b beats the current cell when equal, and b beats a
 			// when equal.
-			if (num4 < num5)
+			if (centerDistSq < aDistSq)
 			{
-				if (num4 < num6)
+				if (centerDistSq < bDistSq)
 				{
-					return intVector;
+					return center;
 				}
 
 				return b;
 			}
 			else
 			{
-				if (num5 < num6)
+				if (aDistSq < bDistSq)
 				{
 					return a;
 				}
@@ -256,40 +256,39 @@ namespace TheGame
 		{
 			// 0.95492965 is 6 / (2 * pi), so one unit is a sixth of a turn; adding 0.5 and
 			// flooring rounds to the nearest sixth, e.g. pi/3 gives 1.5, floored to 1.
-			float num = rads * 0.95492965f;
-			int num2 = TheMath.FloatToInt(num + 0.5f, FloatToIntConversion.Floor);
+			float sixths = rads * 0.95492965f;
+			int sixth = TheMath.FloatToInt(sixths + 0.5f, FloatToIntConversion.Floor);
 			// Atan2 yields -pi to pi, so negative sixths wrap into 0..5; -pi rounds to -3 and
 			// becomes 3.
-			if (num2 < 0)
+			if (sixth < 0)
 			{
-				num2 += 6;
+				sixth += 6;
 			}
 
-			return num2;
+			return sixth;
 		}
 
 		public static int GetSixthFromVector2(Vector2 vec)
 		{
-			return Hexy.GetSixthFromRadians((float)Math.Atan2((double)vec.Y, (double)vec.X));
+			return Hexy.GetSixthFromRadians((float)Math.Atan2(vec.Y, vec.X));
 		}
 
 		public static int GetSixthFromIntVector2(IntVector2 vec)
 		{
-			return Hexy.GetSixthFromRadians((float)Math.Atan2((double)vec.Y, (double)vec.X));
+			return Hexy.GetSixthFromRadians((float)Math.Atan2(vec.Y, vec.X));
 		}
 
 		public static IntVector2 GetIncrementFromSixth(int sixth)
 		{
 			// Any integer sixth is wrapped into 0..5, so rotations may add any count, negative
 			// included.
-			int num = sixth % 6;
-			if (num < 0)
+			int wrappedSixth = sixth % 6;
+			if (wrappedSixth < 0)
 			{
-				num += 6;
+				wrappedSixth += 6;
 			}
 
-			int num2 = num;
-			switch (num2)
+			switch (wrappedSixth)
 			{
 				case 0:
 					// Sixth 0 points along +X and the rest go round toward +Y, with diagonals
@@ -343,16 +342,16 @@ namespace TheGame
 		/// </summary>
 		public static bool IsWithinSteps(IntVector2 a, IntVector2 b, int maxSteps)
 		{
-			IntVector2 intVector = Hexy.SnapToHexCenter(a);
-			IntVector2 intVector2 = Hexy.SnapToHexCenter(b);
+			IntVector2 target = Hexy.SnapToHexCenter(a);
+			IntVector2 current = Hexy.SnapToHexCenter(b);
 			for (int i = 0; i <= maxSteps; i++)
 			{
-				if (intVector == intVector2)
+				if (target == current)
 				{
 					return true;
 				}
 
-				intVector2 += Hexy.SnapIncrement(intVector - intVector2);
+				current += Hexy.SnapIncrement(target - current);
 			}
 
 			return false;
@@ -360,27 +359,27 @@ namespace TheGame
 
 		public static int GetDistanceInIncrements(IntVector2 a, IntVector2 b)
 		{
-			IntVector2 intVector = Hexy.SnapToHexCenter(a);
-			IntVector2 intVector2 = Hexy.SnapToHexCenter(b);
-			int num = 0;
+			IntVector2 target = Hexy.SnapToHexCenter(a);
+			IntVector2 current = Hexy.SnapToHexCenter(b);
+			int steps = 0;
 			// Counts neighbour steps from b to a, stopping at 100 so a walk that never lands on a
 			// still returns.
-			while (intVector2 != intVector && num < 100)
+			while (current != target && steps < 100)
 			{
-				intVector2 += Hexy.SnapIncrement(intVector - intVector2);
-				num++;
+				current += Hexy.SnapIncrement(target - current);
+				steps++;
 			}
 
-			return num;
+			return steps;
 		}
 
 		public static IntVector2 GetHexMapCoords(IntVector2 pos, IntRectangle hexBounds)
 		{
 			// Floors by hex width and row height, so the column ignores the half-hex offset of odd
 			// rows.
-			IntVector2 intVector = new IntVector2(TheMath.FloatToInt((float)pos.X / (float)Hexy.hexWidthTiles, FloatToIntConversion.Floor), TheMath.FloatToInt((float)pos.Y / (float)Hexy.hexRowHeightTiles, FloatToIntConversion.Floor));
-			intVector -= hexBounds.corner0;
-			return intVector;
+			IntVector2 coords = new IntVector2(TheMath.FloatToInt((float)pos.X / (float)Hexy.hexWidthTiles, FloatToIntConversion.Floor), TheMath.FloatToInt((float)pos.Y / (float)Hexy.hexRowHeightTiles, FloatToIntConversion.Floor));
+			coords -= hexBounds.corner0;
+			return coords;
 		}
 
 		public static IntVector2 HexMapCoordsToHexCenter(IntVector2 arrayCoords)
@@ -401,8 +400,8 @@ namespace TheGame
 		{
 			// Adjacent only when the exact offset is one of the six neighbour increments; a zero
 			// offset snaps to zero and so also passes.
-			IntVector2 intVector = posA - posB;
-			return intVector == Hexy.SnapIncrement(intVector);
+			IntVector2 offset = posA - posB;
+			return offset == Hexy.SnapIncrement(offset);
 		}
 	}
 }

@@ -54,22 +54,21 @@ namespace TheGame
 				this.dude.EndInteract();
 				// Multiple Labalabas share this template, so the dude's index among them decides
 				// which one speaks; the order is that of AI.nonPlayerDudes.
-				Dude[] array = (from d in AI.nonPlayerDudes
+				Dude[] labalabas = (from d in AI.nonPlayerDudes
 				where d.templateID == this.dude.templateID
 				select d).ToArray<Dude>();
-				int num = Array.IndexOf<Dude>(array, this.dude);
+				int index = Array.IndexOf<Dude>(labalabas, this.dude);
 				// Only indices 0 and 1 have dialogue; any further copy stays silent in every story
 				// stage.
 				if (Winkali.progress < Winkali.StoryProgress.MetLitzStrong)
 				{
-					int num2 = num;
-					if (num2 == 0)
+					if (index == 0)
 					{
 						Script.StartScript(ThePalaceLevel.LabalabaBanquetConvo1(player, this.dude));
 						return;
 					}
 
-					if (num2 != 1)
+					if (index != 1)
 					{
 						return;
 					}
@@ -79,14 +78,13 @@ namespace TheGame
 				}
 				else if (Winkali.progress < Winkali.StoryProgress.Labalaba1Joined)
 				{
-					int num3 = num;
-					if (num3 == 0)
+					if (index == 0)
 					{
 						Script.StartScript(ThePalaceLevel.Labalaba1ForestConvo1(player, this.dude));
 						return;
 					}
 
-					if (num3 != 1)
+					if (index != 1)
 					{
 						return;
 					}
@@ -96,14 +94,13 @@ namespace TheGame
 				}
 				else
 				{
-					int num4 = num;
-					if (num4 == 0)
+					if (index == 0)
 					{
 						Script.StartScript(ThePalaceLevel.Labalaba1ForestConvo2(player, this.dude));
 						return;
 					}
 
-					if (num4 != 1)
+					if (index != 1)
 					{
 						return;
 					}

@@ -41,10 +41,10 @@ namespace TheGame
 			public override void OnInteract(Player player)
 			{
 				this.dude.EndInteract();
-				string text = this.dude.name;
+				string name = this.dude.name;
 				// Renja has three talks along the story; from MetOnija onward the branch returns
 				// with no dialogue.
-				if (text == "Renja")
+				if (name == "Renja")
 				{
 					if (Winkali.progress < Winkali.StoryProgress.MetDarkFaery)
 					{
@@ -68,13 +68,13 @@ namespace TheGame
 					return;
 				}
 
-				if (text == "Tooben-tee")
+				if (name == "Tooben-tee")
 				{
 					Script.StartScript(TheMarketLevel.ToobenConvo1(player, this.dude));
 					return;
 				}
 
-				if (text == "Shinshow")
+				if (name == "Shinshow")
 				{
 					Script.StartScript(TheMarketLevel.ShinshowConvo1(player, this.dude));
 				}
