@@ -92,8 +92,8 @@ namespace Clunky
                 // All choices are treated as one group, judged by the first button.
                 pauseState.showChoices = choiceButts[0].Mama != null && choiceButts[0].IsShown;
 
-                GUIElement[] array = new GUIElement[] { topBlurb, bottomBlurb, continueButt, choiceButts[0], choiceButts[1], choiceButts[2], choiceButts[3] };
-                foreach (GUIElement g in array)
+                GUIElement[] dialogElements = new GUIElement[] { topBlurb, bottomBlurb, continueButt, choiceButts[0], choiceButts[1], choiceButts[2], choiceButts[3] };
+                foreach (GUIElement g in dialogElements)
                 {
                     if (g.Mama != null)
                     {

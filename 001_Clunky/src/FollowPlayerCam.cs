@@ -70,17 +70,17 @@ namespace Clunky
             {
                 if (Mouse.HasDeltaScrollWheel)
                 {
-                    float defaultZoom = GetCurrentDesiredZoom(Player.ThePlayer);
+                    float desiredZoom = GetCurrentDesiredZoom(Player.ThePlayer);
                     // The range always includes the desired zoom, so a layer zoom outside 0.8 to
                     // 2.0 stays reachable.
-                    float minZoom = Math.Min(0.8f, defaultZoom);
-                    float maxZoom = Math.Max(2.0f, defaultZoom);
+                    float minZoom = Math.Min(0.8f, desiredZoom);
+                    float maxZoom = Math.Max(2.0f, desiredZoom);
                     // The first scroll starts from the desired zoom rather than from the -1
                     // marker.
                     if (manualZoom > float.Epsilon)
-                        manualZoom = (float)TheMath.Limit(manualZoom + Mouse.NormalizedDeltaScrollWheel * (float)0.1, minZoom, maxZoom);
+                        manualZoom = TheMath.Limit(manualZoom + Mouse.NormalizedDeltaScrollWheel * 0.1f, minZoom, maxZoom);
                     else
-                        manualZoom = (float)TheMath.Limit(defaultZoom + Mouse.NormalizedDeltaScrollWheel * (float)0.1, minZoom, maxZoom);
+                        manualZoom = TheMath.Limit(desiredZoom + Mouse.NormalizedDeltaScrollWheel * 0.1f, minZoom, maxZoom);
                 }
 
                 if (Mouse.RBHeld())

@@ -66,21 +66,21 @@ namespace Clunky
 
             // Starts as a copy of the button's own 0-1 box, then moves one full box toward the
             // first direction so the list sits beside the button.
-            FloatRectangle list = new FloatRectangle(0, 0, 1, 1);
+            FloatRectangle listBounds = new FloatRectangle(0, 0, 1, 1);
 
             switch (firstDir)
             {
                 case ExtendDirection.Right:
-                    list.Offset(new Vector2(1, 0));
+                    listBounds.Offset(new Vector2(1, 0));
                     break;
                 case ExtendDirection.Left:
-                    list.Offset(new Vector2(-1, 0));
+                    listBounds.Offset(new Vector2(-1, 0));
                     break;
                 case ExtendDirection.Down:
-                    list.Offset(new Vector2(0, 1));
+                    listBounds.Offset(new Vector2(0, 1));
                     break;
                 case ExtendDirection.Up:
-                    list.Offset(new Vector2(0, -1));
+                    listBounds.Offset(new Vector2(0, -1));
                     break;
             }
 
@@ -97,7 +97,7 @@ namespace Clunky
                             ratio = 1;
 
                         scrollList.align = GUIList.LayoutAlign.LeftToRight;
-                        list.corner1.X = list.corner0.X + ratio * options.Count;
+                        listBounds.corner1.X = listBounds.corner0.X + ratio * options.Count;
                     }
                     break;
                 case ExtendDirection.Left:
@@ -108,7 +108,7 @@ namespace Clunky
                             ratio = 1;
 
                         scrollList.align = GUIList.LayoutAlign.LeftToRight;
-                        list.corner0.X = list.corner1.X - ratio * options.Count;
+                        listBounds.corner0.X = listBounds.corner1.X - ratio * options.Count;
                     }
                     break;
                 case ExtendDirection.Down:
@@ -118,7 +118,7 @@ namespace Clunky
                         scrollList.align = GUIList.LayoutAlign.TopToBottom;
                         // Vertical lists grow one button height per option with no cap, so an
                         // empty list has zero height.
-                        list.corner1.Y = list.corner0.Y + ratio * options.Count;
+                        listBounds.corner1.Y = listBounds.corner0.Y + ratio * options.Count;
                     }
                     break;
                 case ExtendDirection.Up:
@@ -126,12 +126,12 @@ namespace Clunky
                         float ratio = 1;
 
                         scrollList.align = GUIList.LayoutAlign.TopToBottom;
-                        list.corner0.Y = list.corner1.Y - ratio * options.Count;
+                        listBounds.corner0.Y = listBounds.corner1.Y - ratio * options.Count;
                     }
                     break;
             }
 
-            scrollList.LocalBounds = list;
+            scrollList.LocalBounds = listBounds;
         }
 
         public List<Option> Options

@@ -320,9 +320,9 @@ namespace TheGame
 				}
 			}
 
-			public void Spin (int num)
+			public void Spin (int newVelocity)
 			{
-				velocity = TheMath.Limit (num, -allGlyphs.Length, allGlyphs.Length);
+				velocity = TheMath.Limit (newVelocity, -allGlyphs.Length, allGlyphs.Length);
 			}
 
 			/// <summary>

@@ -348,15 +348,15 @@ namespace TheGame
 			string musicby = "Music by";
 			string sickUrl = "caldarex.example";
 			SpriteFont primaryLarge = GUI.primaryFont;
-			SpriteFont title2 = GUI.bigFont;
+			SpriteFont titleFont = GUI.bigFont;
 			Vector2 createdBySize = primaryLarge.MeasureString(createdBy);
 			Vector2 musicbySize = primaryLarge.MeasureString(musicby);
 			Vector2 signatureSize = primaryLarge.MeasureString(signature);
 			Vector2 sickUrlSize = primaryLarge.MeasureString(sickUrl);
 			Color textColor = new Color(1f, 1f, 1f, opacity);
 			{
-				Vector2 titleSize = title2.MeasureString(title);
-				GUI.DrawText(title, titlePosition + new Vector2(-titleSize.X * 0.5f, -titleSize.Y * 0.5f), textColor, title2, baseDepth + 0.01f);
+				Vector2 titleSize = titleFont.MeasureString(title);
+				GUI.DrawText(title, titlePosition + new Vector2(-titleSize.X * 0.5f, -titleSize.Y * 0.5f), textColor, titleFont, baseDepth + 0.01f);
 			}
 			{
 				// The credit text is placed relative to the two images, so if either image is
@@ -375,18 +375,10 @@ namespace TheGame
 					float y3 = Math.Max(destination1.Bottom, destination2.Bottom);
 					GUI.theSpriteBatch.DrawTexture2D(this.myCreditImg.texture, destination1, myRect, textColor, baseDepth + 0.01f);
 					GUI.theSpriteBatch.DrawTexture2D(this.sickCreditImg.texture, destination2, sickRect, textColor, baseDepth + 0.01f);
-					string createdBy2 = createdBy;
-					Vector2 center1 = destination1.Center;
-					GUI.DrawText(createdBy2, new Vector2(center1.X - createdBySize.X * 0.5f, y2 - createdBySize.Y), textColor, primaryLarge, baseDepth + 0.01f);
-					string musicby2 = musicby;
-					Vector2 center2 = destination2.Center;
-					GUI.DrawText(musicby2, new Vector2(center2.X - musicbySize.X * 0.5f, y2 - musicbySize.Y), textColor, primaryLarge, baseDepth + 0.01f);
-					string signature2 = signature;
-					Vector2 center3 = destination1.Center;
-					GUI.DrawText(signature2, new Vector2(center3.X - signatureSize.X * 0.5f, y3), textColor, primaryLarge, baseDepth + 0.01f);
-					string sickUrl2 = sickUrl;
-					Vector2 center4 = destination2.Center;
-					GUI.DrawText(sickUrl2, new Vector2(center4.X - sickUrlSize.X * 0.5f, y3), textColor, primaryLarge, baseDepth + 0.01f);
+					GUI.DrawText(createdBy, new Vector2(destination1.Center.X - createdBySize.X * 0.5f, y2 - createdBySize.Y), textColor, primaryLarge, baseDepth + 0.01f);
+					GUI.DrawText(musicby, new Vector2(destination2.Center.X - musicbySize.X * 0.5f, y2 - musicbySize.Y), textColor, primaryLarge, baseDepth + 0.01f);
+					GUI.DrawText(signature, new Vector2(destination1.Center.X - signatureSize.X * 0.5f, y3), textColor, primaryLarge, baseDepth + 0.01f);
+					GUI.DrawText(sickUrl, new Vector2(destination2.Center.X - sickUrlSize.X * 0.5f, y3), textColor, primaryLarge, baseDepth + 0.01f);
 				}
 			}
 			string specialThanks = "Special Thanks";
@@ -435,19 +427,19 @@ namespace TheGame
 				listPos.Y += stSize.Y;
 			}
 			listPos = specialThanksPos + new Vector2(area.Width * 0.06f, stSize.Y * 1.1f);
-			foreach (string personThanked2 in checkPeople2)
+			foreach (string personThanked in checkPeople2)
 			{
-				Vector2 size2 = primaryLarge.MeasureString(personThanked2);
-				GUI.DrawText(personThanked2, listPos + new Vector2(-size2.X * 0.5f, 0f), textColor, primaryLarge, baseDepth + 0.01f);
+				Vector2 size = primaryLarge.MeasureString(personThanked);
+				GUI.DrawText(personThanked, listPos + new Vector2(-size.X * 0.5f, 0f), textColor, primaryLarge, baseDepth + 0.01f);
 				listPos.Y += stSize.Y;
 			}
 			{
 				string miscCredits = "See game-site.example/sounds.html for the credits of many sound effects from freesound.org.";
 				{
-					Vector2 size3 = primaryLarge.MeasureString(miscCredits);
+					Vector2 size = primaryLarge.MeasureString(miscCredits);
 					// Placed at 90% of the viewport height, measured from 0 rather than from the
 					// area's top corner.
-					GUI.DrawText(miscCredits, new Vector2(area.Center.X - size3.X * 0.5f, area.Height * 0.9f), textColor, primaryLarge, baseDepth + 0.01f);
+					GUI.DrawText(miscCredits, new Vector2(area.Center.X - size.X * 0.5f, area.Height * 0.9f), textColor, primaryLarge, baseDepth + 0.01f);
 				}
 			}
 		}

@@ -177,11 +177,11 @@ namespace TheGame {
 						// grows by scaling, not by moving.
 						v1 += offset;
 						
-						// compute t in range [0,1] which we can use to lerp between v1, v2, etc.
+						// compute t in range [0,1], which picks the anim frame and the trailing
+						// phase below; the ray is always drawn at v1, its start, not lerped.
 						float tLocal = TheMath.Limit((t - startupTime) /
 							(1f - startupTime), 0, 1);
-						var vInterp = v1;
-						Vector2 pixelCenter = Camera.WorldToPixel(vInterp);
+						Vector2 pixelCenter = Camera.WorldToPixel(v1);
 						var unitDir = Camera.WorldOffsetToViewNoZoom(
 							Vector3.FromXyAndZ(velocity.ToVector2(), 0));
 						// Since anim was drawn to pass W as +x and E as -x, we can do an arctan here

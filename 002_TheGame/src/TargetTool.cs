@@ -113,11 +113,11 @@ namespace TheGame {
 				if( CanTargetMagicTriggers() ) {
 					var chariot = GetTargetableMagicTriggers().FirstOrDefault( tr => tr is FightMagic.Chariot );
 					if( chariot != null ) {
-						string str = "Click Chariot to choose as target";
+						string hint = "Click Chariot to choose as target";
 						FloatRectangle focusArea = FightyUI.GetFocusArea();
 						Vector2 point = Camera.WorldToPixel( Vector3.FromXyAndZ(
 							Fighty.selectedFighter.state.position.ToVector2() + new Vector2( 0, Hexy.hexHeightTiles*0.5f ), 0 ) );
-						GUI.DrawText( str, point - ( 0.5f * FightyUI.labelFont.MeasureString( str ) ), Color.White, FightyUI.labelFont, 1f );
+						GUI.DrawText( hint, point - ( 0.5f * FightyUI.labelFont.MeasureString( hint ) ), Color.White, FightyUI.labelFont, 1f );
 						// The chariot hint replaces the no-targets message, even when there are no
 						// fighter targets.
 						return;

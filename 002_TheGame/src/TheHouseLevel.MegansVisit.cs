@@ -26,11 +26,11 @@ namespace TheGame
                 while (Clunky.ScreenTransition.IsInTransition) yield return 0;
             }
 
-            // outcome tracks her opinion of the player and is stored as meganOpinionOfBravelix at the
-            // end; it starts at 0 and moves one step per graded answer. outcome2 tracks his
+            // meganOpinion tracks her opinion of the player and is stored as meganOpinionOfBravelix at the
+            // end; it starts at 0 and moves one step per graded answer. meganSupport tracks his
             // support for her decision and is stored as supportedMegansChoice.
-            int outcome = 0;
-            int outcome2 = 0;
+            int meganOpinion = 0;
+            int meganSupport = 0;
             GarysPhone.ClearMessages();
             GarysPhone.currentScreen = GarysPhone.Screen.TextMessage;
             GarysPhone.texterName = "Megan";
@@ -56,15 +56,15 @@ namespace TheGame
             while (Clunky.Script.Wait(1.5f)) yield return 0;
 
             // Index 2 is the reluctant reply and costs a point; index 0 earns one, and index 1
-            // leaves outcome unchanged.
+            // leaves meganOpinion unchanged.
             if (indexOfSelectedReply == 2)
             {
-                --outcome;
+                --meganOpinion;
                 GarysPhone.AddMessage("Don't get too excited.", false);
             }
             else
             {
-                if (indexOfSelectedReply == 0) ++outcome;
+                if (indexOfSelectedReply == 0) ++meganOpinion;
                 GarysPhone.AddMessage("Okay, see you in a bit.", false);
             }
             while (Clunky.Script.Wait(1.5f)) yield return 0;
@@ -137,11 +137,11 @@ namespace TheGame
                         break;
                     case 2:
                         Clunky.Dialog.SayAndContinue(girlInScene, "Yeah. Me too.");
-                        ++outcome;
+                        ++meganOpinion;
                         break;
                     case 3:
                         Clunky.Dialog.SayAndContinue(girlInScene, "I can't roll my eyes hard enough.");
-                        --outcome;
+                        --meganOpinion;
                         break;
                 }
                 while (Dialog.IsWaitingForContinue) yield return 0;
@@ -153,7 +153,7 @@ namespace TheGame
             Clunky.Dialog.SayAndContinue(girlInScene, "I'm... not sure. I've been thinking about what I said before.\nAbout joining the Marines and whether we should break up...");
             while (Dialog.IsWaitingForContinue) yield return 0;
 
-            // Push the outcome counter in the desired direction depending on the player's earlier answer...
+            // Push the meganOpinion counter in the desired direction depending on the player's earlier answer...
             switch (Bravelix.meganAnswer1)
             {
                 // Each case repeats the question she was answered with earlier and grades the
@@ -170,11 +170,11 @@ namespace TheGame
                     while (Dialog.IsWaitingForContinue) yield return 0;
                     if (indexOfSelectedReply == 0)
                     {
-                        ++outcome;
+                        ++meganOpinion;
                     }
                     else if (indexOfSelectedReply == 2)
                     {
-                        --outcome;
+                        --meganOpinion;
                     }
                     break;
                 case 1:
@@ -188,11 +188,11 @@ namespace TheGame
                     while (Dialog.IsWaitingForContinue) yield return 0;
                     if (indexOfSelectedReply == 0)
                     {
-                        ++outcome;
+                        ++meganOpinion;
                     }
                     else if (indexOfSelectedReply == 2)
                     {
-                        --outcome;
+                        --meganOpinion;
                     }
                     break;
                 case 2:
@@ -208,21 +208,21 @@ namespace TheGame
                     // point, and saying it should not earns one.
                     if (indexOfSelectedReply == 0)
                     {
-                        --outcome;
+                        --meganOpinion;
                     }
                     else if (indexOfSelectedReply == 2)
                     {
-                        ++outcome;
+                        ++meganOpinion;
                     }
-                    // Only in this branch does outcome2 change before the end of the scene: +1 for
+                    // Only in this branch does meganSupport change before the end of the scene: +1 for
                     // "No", -1 for both other answers, so indecision counts against support.
                     if (indexOfSelectedReply != 2)
                     {
-                        --outcome2;
+                        --meganSupport;
                     }
                     else
                     {
-                        ++outcome2;
+                        ++meganSupport;
                     }
                     break;
             }
@@ -255,7 +255,7 @@ namespace TheGame
                     {
                         Clunky.Dialog.SayAndContinue(girlInScene, "You planted all that? It does look lovely.\nI'm impressed!");
                         while (Dialog.IsWaitingForContinue) yield return 0;
-                        ++outcome;
+                        ++meganOpinion;
                     }
                     else
                     {
@@ -265,7 +265,7 @@ namespace TheGame
                         while (Dialog.IsWaitingForContinue) yield return 0;
                         Clunky.Dialog.SayAndContinue(girlInScene, "I'm sorry... I was wrong. You're a good son for doing that.");
                         while (Dialog.IsWaitingForContinue) yield return 0;
-                        ++outcome;
+                        ++meganOpinion;
                     }
                     break;
                 case 1:
@@ -277,7 +277,7 @@ namespace TheGame
                         while (Dialog.IsWaitingForContinue) yield return 0;
                         Clunky.Dialog.SayAndContinue(girlInScene, "Wow, really? I didn't think you were good with kids.\nI guess I underestimated you.");
                         while (Dialog.IsWaitingForContinue) yield return 0;
-                        ++outcome;
+                        ++meganOpinion;
                     }
                     else
                     {
@@ -305,12 +305,12 @@ namespace TheGame
             {
                 Clunky.Dialog.SayAndContinue(girlInScene, "That's... very sweet of you to say.");
                 while (Dialog.IsWaitingForContinue) yield return 0;
-                ++outcome;
-                ++outcome2;
+                ++meganOpinion;
+                ++meganSupport;
             }
             else if (indexOfSelectedReply == 2)
             {
-                --outcome;
+                --meganOpinion;
             }
 
             Clunky.Dialog.Say(girlInScene, "What do you want for us?\nIf I join the Marines and move away, do you want a long distance relationship?");
@@ -327,19 +327,19 @@ namespace TheGame
             Clunky.Dialog.SayAndContinue(girlInScene, "This is hard for me... We've been together for a while now.");
             while (Dialog.IsWaitingForContinue) yield return 0;
 
-            // The motivation check adds +1 or -1 just before outcome is compared with the
+            // The motivation check adds +1 or -1 just before meganOpinion is compared with the
             // thresholds. This means earlier story progress can tip the verdict.
             if (Bravelix.motivation > 10)
             {
                 Clunky.Dialog.SayAndContinue(girlInScene, "I can see you've changed lately.\nYou seem more... motivated.");
                 while (Dialog.IsWaitingForContinue) yield return 0;
-                ++outcome;
+                ++meganOpinion;
             }
             else
             {
                 Clunky.Dialog.SayAndContinue(girlInScene, "It's been hard to believe in you.\nYou just don't seem very... motivated.");
                 while (Dialog.IsWaitingForContinue) yield return 0;
-                --outcome;
+                --meganOpinion;
             }
 
             // Thresholds split the tally into three bands: -2 or lower is disappointing, 3 or
@@ -347,14 +347,14 @@ namespace TheGame
             // a +1 phone reply, +1 "Yes", +1 garden, +1 "shine" and +1 motivation give 5, which is
             // respect. The AddMotivation calls appear to open a dialog, which is why a continue
             // wait follows each one.
-            if (outcome <= -2)
+            if (meganOpinion <= -2)
             {
                 Clunky.Dialog.SayAndContinue(girlInScene, "I have to admit, you seem to be as selfish as ever.");
                 while (Dialog.IsWaitingForContinue) yield return 0;
                 Bravelix.AddMotivation(-1, "from disappointing Megan.");
                 while (Dialog.IsWaitingForContinue) yield return 0;
             }
-            else if (outcome >= 3)
+            else if (meganOpinion >= 3)
             {
                 Clunky.Dialog.SayAndContinue(girlInScene, "I have to admit, I was wrong to call you selfish.\nYou're a good guy, Bravelix.");
                 while (Dialog.IsWaitingForContinue) yield return 0;
@@ -380,7 +380,7 @@ namespace TheGame
                     Clunky.Dialog.SayAndContinue(girlInScene, "Ugh, I know this is hard... but one of us needs to make a decision!\nWhy did I think it would be you...");
                     while (Dialog.IsWaitingForContinue) yield return 0;
                     Clunky.Dialog.Say(girlInScene, "It's over. I'm sorry, Bravelix. This is how it has to be.");
-                    --outcome;
+                    --meganOpinion;
                     break;
                 case 2:
                     Clunky.Dialog.Say(girlInScene, "You're right... it's best for both of us if we end it.");
@@ -389,7 +389,7 @@ namespace TheGame
                     Clunky.Dialog.SayAndContinue(girlInScene, "I know you care about me, but you don't understand me.\nI have to do this.");
                     while (Dialog.IsWaitingForContinue) yield return 0;
                     Clunky.Dialog.Say(girlInScene, "It's over. I'm sorry, Bravelix. This is how it has to be.");
-                    --outcome2;
+                    --meganSupport;
                     break;
             }
 
@@ -407,14 +407,14 @@ namespace TheGame
             {
                 case 0:
                     Clunky.Dialog.Say(girlInScene, "Aw, Bravelix. You're making me cry...\nThank you. We'll always be friends.");
-                    ++outcome;
+                    ++meganOpinion;
                     break;
                 case 1:
                     Clunky.Dialog.Say(girlInScene, "Yes... I'm sorry. I tried not to cry.");
                     break;
                 case 2:
                     Clunky.Dialog.Say(girlInScene, "I... I'm sorry! This isn't easy!\nYou're going to make me cry!");
-                    --outcome;
+                    --meganOpinion;
                     break;
             }
 
@@ -430,7 +430,7 @@ namespace TheGame
             // before she says goodbye.
             if (indexOfSelectedReply == 0)
             {
-                ++outcome;
+                ++meganOpinion;
                 guyInScene.PlayAnimation(BravelixTemplate.hugMeganAnim.anim, Clunky.LoopMode.Loop);
                 girlInScene.CutToFadeValue(0.0f);
                 while (Clunky.Script.Wait(2.0f)) yield return 0;
@@ -438,7 +438,7 @@ namespace TheGame
             else
             {
                 while (Clunky.Script.Wait(3.0f)) yield return 0;
-                --outcome;
+                --meganOpinion;
                 Clunky.Dialog.SayAndContinue(girlInScene, "Goodbye, Bravelix.");
                 while (Dialog.IsWaitingForContinue) yield return 0;
             }
@@ -457,8 +457,8 @@ namespace TheGame
             
             // The counters are stored only here, after every adjustment including the final
             // farewell choices, and before AdvanceStory moves the story to DumpedByMegan.
-            Bravelix.meganOpinionOfBravelix = outcome;
-            Bravelix.supportedMegansChoice = outcome2;
+            Bravelix.meganOpinionOfBravelix = meganOpinion;
+            Bravelix.supportedMegansChoice = meganSupport;
             Bravelix.AdvanceStory(Bravelix.StoryProgress.DumpedByMegan);
 
             Clunky.Script.FrameScene(guyInScene, true);

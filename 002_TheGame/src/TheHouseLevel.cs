@@ -600,12 +600,9 @@ namespace TheGame {
                     HomeTeam winkaliTeam = new HomeTeam(new MelBrickwork(3, false), new BrickMasonDude(3), new BrickThrower(2));
                     // The party starts with full party points.
                     winkaliTeam.partyPoints = winkaliTeam.maxPartyPoints;
-                    DialogPortrait portrait = Portraits.GetPortrait("Bravelix", Portraits.normal);
-                    Dialog.Phrase phrase = new Dialog.Phrase(Portraits.GetPortrait("Winkali", Obscured.normal), "*scream*", Color.Red, null);
-                    Dialog.Phrase phrase2 = new Dialog.Phrase(portrait, "I challenge thee!", Color.Red, null);
                     Dialog.SayPhrasesAndContinue(new List<Dialog.Phrase> {
-                        phrase,
-                        phrase2
+                        new Dialog.Phrase(Portraits.GetPortrait("Winkali", Obscured.normal), "*scream*", Color.Red, null),
+                        new Dialog.Phrase(Portraits.GetPortrait("Bravelix", Portraits.normal), "I challenge thee!", Color.Red, null)
                     }, null);
                     while (Dialog.IsWaitingForContinue) {
                         yield return 0;
@@ -665,8 +662,8 @@ namespace TheGame {
                 while (ScreenTransition.IsInTransition) {
                     yield return 0;
                 }
-                BravelixDay currentDay2 = Bravelix.GetCurrentDay();
-                if (currentDay2 != null && Winkali.progress >= currentDay2.winkMax) {
+                BravelixDay currentDay = Bravelix.GetCurrentDay();
+                if (currentDay != null && Winkali.progress >= currentDay.winkMax) {
                     Dialog.SayAndContinue(bravelix, "I can't keep playing. The garden work really exhausted me.");
                     while (Dialog.IsWaitingForContinue) {
                         yield return 0;

@@ -12,16 +12,16 @@ namespace TheGame {
         /// is always 0.
         /// </summary>
         public static IEnumerable<int> UnionBustingScene() {
-            Dude dude = Player.ThePlayer;
+            Dude bravelix = Player.ThePlayer;
             Dude marcy = AI.Get("Marcy");
             Dude dean = AI.Get("Dean");
             Dude trina = AI.Get("Trina");
 
             Script.SetupScene();
-            Dialog.SayAndContinue(dude, "A union flyer... One of those three probably left it here.");
+            Dialog.SayAndContinue(bravelix, "A union flyer... One of those three probably left it here.");
 
             while (Dialog.IsWaitingForContinue) { yield return 0; }
-            Dialog.Say(dude, "I should talk to each of them...\nWho first?");
+            Dialog.Say(bravelix, "I should talk to each of them...\nWho first?");
 
             string[] choices = new string[] {
                 "Marcy at the pharmacy.",
@@ -53,12 +53,12 @@ namespace TheGame {
                         // waits until that is done.
                         ScreenTransition.DoStandardScriptTransition();
                         while (ScreenTransition.IsNotFullyObscured) { yield return 0; }
-                        dude.TeleportToRefPoint(Map.GetRefPoint("main", "MarcyIPoint"));
-                        Script.FrameScene(dude, marcy, true);
+                        bravelix.TeleportToRefPoint(Map.GetRefPoint("main", "MarcyIPoint"));
+                        Script.FrameScene(bravelix, marcy, true);
                         ScreenTransition.SignalGo();
                         while (ScreenTransition.IsInTransition) { yield return 0; }
 
-                        Dialog.Say(dude, "Hey, Marcy...");
+                        Dialog.Say(bravelix, "Hey, Marcy...");
                         chosenIndex = -1;
                         string[] subchoices1 = new string[] {
                             "I wish we had better compensation.",
@@ -96,19 +96,19 @@ namespace TheGame {
                             Dialog.SayAndContinue(marcy, "Sorry, I don't have any ideas.");
                             while (Dialog.IsWaitingForContinue) { yield return 0; }
                         }
-                        Dialog.SayAndContinue(dude, "Ah well, forget it.");
+                        Dialog.SayAndContinue(bravelix, "Ah well, forget it.");
                         while (Dialog.IsWaitingForContinue) { yield return 0; }
                         break;
                     }
                     case 1: {   // Talk to Dean.
                         ScreenTransition.DoStandardScriptTransition();
                         while (ScreenTransition.IsNotFullyObscured) { yield return 0; }
-                        dude.TeleportToRefPoint(Map.GetRefPoint("main", "DeanIPoint"));
-                        Script.FrameScene(dude, dean, true);
+                        bravelix.TeleportToRefPoint(Map.GetRefPoint("main", "DeanIPoint"));
+                        Script.FrameScene(bravelix, dean, true);
                         ScreenTransition.SignalGo();
                         while (ScreenTransition.IsInTransition) { yield return 0; }
 
-                        Dialog.Say(dude, "Hey, Dean...");
+                        Dialog.Say(bravelix, "Hey, Dean...");
                         chosenIndex = -1;
                         string[] subchoices1 = new string[] {
                             "I wish we had better compensation.",
@@ -137,13 +137,13 @@ namespace TheGame {
                                 break;
                             }
                         }
-                        Dialog.SayAndContinue(dude, "Oh yeah? What abou-");
+                        Dialog.SayAndContinue(bravelix, "Oh yeah? What abou-");
                         while (Dialog.IsWaitingForContinue) { yield return 0; }
 
                         Dialog.SayAndContinue(dean, "You know who's fault it is? Foreigners!");
                         while (Dialog.IsWaitingForContinue) { yield return 0; }
 
-                        Dialog.SayAndContinue(dude, "Oh boy.");
+                        Dialog.SayAndContinue(bravelix, "Oh boy.");
                         while (Dialog.IsWaitingForContinue) { yield return 0; }
 
                         Dialog.SayAndContinue(dean, "The illegal immigrants came here and took all our good jobs!\nThe rest got outsourced to Asia!");
@@ -182,7 +182,7 @@ namespace TheGame {
                             while (Dialog.IsWaitingForContinue) { yield return 0; }
                         }
 
-                        Dialog.SayAndContinue(dude, "...Nevermind.");
+                        Dialog.SayAndContinue(bravelix, "...Nevermind.");
                         while (Dialog.IsWaitingForContinue) { yield return 0; }
                         
                         break;
@@ -190,12 +190,12 @@ namespace TheGame {
                     case 2: {   // Talk to Trina.
                         ScreenTransition.DoStandardScriptTransition();
                         while (ScreenTransition.IsNotFullyObscured) { yield return 0; }
-                        dude.TeleportToRefPoint(Map.GetRefPoint("main", "TrinaIPoint"));
-                        Script.FrameScene(dude, trina, true);
+                        bravelix.TeleportToRefPoint(Map.GetRefPoint("main", "TrinaIPoint"));
+                        Script.FrameScene(bravelix, trina, true);
                         ScreenTransition.SignalGo();
                         while (ScreenTransition.IsInTransition) { yield return 0; }
 
-                        Dialog.Say(dude, "Hey, Trina...");
+                        Dialog.Say(bravelix, "Hey, Trina...");
                         chosenIndex = -1;
                         string[] subchoices1 = new string[] {
                             "I wish we had better compensation.",
@@ -225,7 +225,7 @@ namespace TheGame {
                             }
                         }
 
-                        Dialog.SayAndContinue(dude, "Ever think about starting a union?");
+                        Dialog.SayAndContinue(bravelix, "Ever think about starting a union?");
                         while (Dialog.IsWaitingForContinue) { yield return 0; }
 
                         Dialog.SayAndContinue(trina, "Oh, management really doesn't like that here.\nBut I have thought about it...");
@@ -237,7 +237,7 @@ namespace TheGame {
                         Dialog.SayAndContinue(trina, "If you're really interested in a union, talk to Marcy.");
                         while (Dialog.IsWaitingForContinue) { yield return 0; }
 
-                        Dialog.SayAndContinue(dude, "Thanks, Trina.");
+                        Dialog.SayAndContinue(bravelix, "Thanks, Trina.");
                         while (Dialog.IsWaitingForContinue) { yield return 0; }
 
                         break;
@@ -255,9 +255,9 @@ namespace TheGame {
                 // condition is false by then, so the loop ends without repeating a talk.
                 if (chattedCount > 0) {
                     if (chattedCount > 1) {
-                        Dialog.Say(dude, "Who do I talk to next?");
+                        Dialog.Say(bravelix, "Who do I talk to next?");
                     } else if (chattedCount == 1) {
-                        Dialog.Say(dude, "Only one person left...");
+                        Dialog.Say(bravelix, "Only one person left...");
                     }
 
                     // Built in the same order as choices so the lookup below finds the original
@@ -285,7 +285,7 @@ namespace TheGame {
                 }
             } while (chatted.Contains(false));
 
-            Dialog.Say(dude, "None of them confessed. Who do I blame for the union flyers?");
+            Dialog.Say(bravelix, "None of them confessed. Who do I blame for the union flyers?");
             chosenIndex = -1;
             // The order here sets the value handed to the follow-up scene: 0 Marcy, 1 Dean, 2
             // Trina, 3 admits not knowing. Reordering these changes who gets blamed.

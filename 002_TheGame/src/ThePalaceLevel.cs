@@ -1259,7 +1259,7 @@ namespace TheGame
                 wink.toWigglyOrigin = new Vector3(-0.75f, -1, 0);
                 // Hides the right door model on the current map so the doors read as broken during
                 // the flash.
-                Map.SetPlacementVisible((string)null, "treeDooRightModel", false);
+                Map.SetPlacementVisible(null, "treeDooRightModel", false);
                 Sound.Play(WinkaliTemplate.doorSmashSound);
                 Sound.Play(WinkaliTemplate.poundingSound);
                 ScreenTransition.DoFlashTransition();
@@ -1457,9 +1457,9 @@ namespace TheGame
                     j = 0;
                     while (j < allJurors.Count)
                     {
-                        Dude dude2 = allJurors[j];
+                        Dude placedJuror = allJurors[j];
                         // Squared distances are compared, so the square root is never taken.
-                        if (Vector2.DistanceSquared(destination, dude2.destination) < (minDistToTry * minDistToTry))
+                        if (Vector2.DistanceSquared(destination, placedJuror.destination) < (minDistToTry * minDistToTry))
                         {
                             break;
                         }
@@ -1490,8 +1490,8 @@ namespace TheGame
                     yield return 0;
                 }
 
-                foreach (Dude dude in allJurors) {
-                    dude.Update();
+                foreach (Dude juror in allJurors) {
+                    juror.Update();
                 }
                 // Playback is resumed only when the track is paused, so the loop does
                 // not restart it for each new juror.
@@ -1523,17 +1523,17 @@ namespace TheGame
                 live = true;
                 for (i = 0; i < allJurors.Count; i++)
                 {
-                    Dude dude3 = allJurors[i];
-                    dude3.Update();
+                    Dude juror = allJurors[i];
+                    juror.Update();
                     if (dside == null)
                     {
                         dside = bravelix;
                     }
                     else
                     {
-                        if (dude3.destination.X > dside.destination.X + 0.5f)
+                        if (juror.destination.X > dside.destination.X + 0.5f)
                         {
-                            dside = dude3;
+                            dside = juror;
                         } else if (i == nJurors - 1 && dside != bravelix)
                         {
                             live = false;
@@ -1549,9 +1549,9 @@ namespace TheGame
                 // Shuffling and giving each juror a new random move delay of 0 to 0.5 seconds
                 // keeps the crowd from moving in lockstep.
                 wink.random.Shuffle(allJurors);
-                foreach (Dude dude4 in allJurors)
+                foreach (Dude juror in allJurors)
                 {
-                    dude4.moveToDestinationTime = wink.random.NextFloat(0f, 0.5f);
+                    juror.moveToDestinationTime = wink.random.NextFloat(0f, 0.5f);
                 }
                 yield return 0;
             }
@@ -1560,10 +1560,10 @@ namespace TheGame
             // Jurors get longer delays of 1 to 2 seconds and are updated in batches of nockedDown
             // per frame. With 40 jurors and a batch of 7 that takes six frames whatever the frame
             // rate.
-            foreach (Dude dude2 in allJurors)
+            foreach (Dude juror in allJurors)
             {
-                dude2.moveToDestinationTime = wink.random.NextFloat(1f, 2f);
-                dude2.Update();
+                juror.moveToDestinationTime = wink.random.NextFloat(1f, 2f);
+                juror.Update();
                 which++;
                 if (which % nockedDown == 0)
                 {
@@ -1584,9 +1584,9 @@ namespace TheGame
                     if (scenic.MapLayer != null && scenic.MapLayer.parentMap.fileLocation == "palaceHalls")
                     {
                         wink.random.Shuffle(allJurors);
-                        foreach (Dude dude5 in allJurors)
+                        foreach (Dude juror in allJurors)
                         {
-                            dude5.moveToDestinationTime = wink.random.NextFloat(0f, 0.5f);
+                            juror.moveToDestinationTime = wink.random.NextFloat(0f, 0.5f);
                         }
                         float startPosY = scenic.Position.Y;
                         // The drop distance is the lowest drawn pixel scaled by 2/16. For example,
@@ -1626,9 +1626,9 @@ namespace TheGame
             }
             ShakeScreen(3f, 0f);
             wink.random.Shuffle(allJurors);
-            foreach (Dude dude6 in allJurors)
+            foreach (Dude juror in allJurors)
             {
-                dude6.moveToDestinationTime = wink.random.NextFloat(0f, 0.5f);
+                juror.moveToDestinationTime = wink.random.NextFloat(0f, 0.5f);
             }
             Dialog.SayAndContinue(agridge, "That tremor occurred from a pile of crushed, pureblooded man.");
             while (Dialog.IsWaitingForContinue)
@@ -1637,9 +1637,9 @@ namespace TheGame
             }
             ShakeScreen(2f, 0f);
             wink.random.Shuffle(allJurors);
-            foreach (Dude dude7 in allJurors)
+            foreach (Dude juror in allJurors)
             {
-                dude7.moveToDestinationTime = wink.random.NextFloat(0f, 0.5f);
+                juror.moveToDestinationTime = wink.random.NextFloat(0f, 0.5f);
             }
             Dialog.SayAndContinue(ipo, "In order to work for the people, we should defer to the chosen Judge for our decision.");
             while (Dialog.IsWaitingForContinue)
@@ -1691,10 +1691,10 @@ namespace TheGame
                 // Momentum shrinks by 0.97 each frame, so each step is bigger than the one
                 // before.
                 momentum *= 0.97f;
-                foreach (Dude dude8 in allJurors)
+                foreach (Dude juror in allJurors)
                 {
-                    dude8.hasJudgeRuling = true;
-                    dude8.moveToDestinationTime = wink.random.NextFloat(0f, 0.5f);
+                    juror.hasJudgeRuling = true;
+                    juror.moveToDestinationTime = wink.random.NextFloat(0f, 0.5f);
                 }
                 yield return 0;
             }
