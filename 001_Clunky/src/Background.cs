@@ -150,7 +150,7 @@ namespace Clunky
 							int endX2 = TheMath.FloatToInt(rowEnd / (pieceWidth * worldScale), FloatToIntConversion.Floor);
 							// Pale blue fades to white by worldScale squared: scale 0.5 is a
 							// quarter of the way to white.
-							Color bgColor = TheMath.ColorLerp(new Color((float)0.5f, (float)0.5f, 1.0f), Color.White, worldScale * worldScale);
+							Color bgColor = TheMath.ColorLerp(new Color(0.5f, 0.5f, 1.0f), Color.White, worldScale * worldScale);
 							for (int i = rowBegin; i < placeI; i++)
 							{
 								var place = sortedPlacements[i];
@@ -178,7 +178,7 @@ namespace Clunky
 									finalLocalBounds.Offset(Camera.WorldToPixel(offsetPos));
 									float drawZ = 0;
 									Vector3 finalLayer;
-									if ((int)place.info.mySelf.myPiece.depthPlane == 0)
+									if (place.info.mySelf.myPiece.depthPlane == Model.DepthPlane.Front)
 									{
 										finalLayer = Vector3.UnitY;
 										drawZ = modYoffset;

@@ -62,7 +62,7 @@ namespace TheGame
 		private GUIList noteList = new GUIList();
 
 		private int mouseControlTicket = -1;
-		private SoundEffectInstance[] stringSfxInstances = new SoundEffectInstance[6];
+		private SoundEffectInstance[] stringSfxInstances = new SoundEffectInstance[numNotes];
 		public int lastFrameMousePressIndex = -1;
 
 		private double stateStartTime;

@@ -1000,7 +1000,7 @@ namespace TheGame
 			// conversion. That rounding has to agree with the cells that Hexy.GetHexMapCoords
 			// produces for the grid.
 			IntVector2 hexMapCoords =
-				new IntVector2(TheMath.FloatToInt((float)hexPos.X / (float)Hexy.hexWidthTiles, default(FloatToIntConversion)), TheMath.FloatToInt((float)hexPos.Y / (float)Hexy.hexRowHeightTiles, default(FloatToIntConversion)));
+				new IntVector2(TheMath.FloatToInt((float)hexPos.X / (float)Hexy.hexWidthTiles, FloatToIntConversion.Floor), TheMath.FloatToInt((float)hexPos.Y / (float)Hexy.hexRowHeightTiles, FloatToIntConversion.Floor));
 
             // Shift over
             IntRectangle mapBounds = GetHexMapBounds();
@@ -1400,7 +1400,7 @@ namespace TheGame
 				{
 					// The top-left is snapped to whole pixels while the far corner is not, so
 					// neighbouring tiles overlap by the fraction and no seams show.
-					FloatRectangle thisDraw = new FloatRectangle(IntVector2.FromVector2(curV, default(FloatToIntConversion)).ToVector2(), curV + texDimsPixelZoomed);
+					FloatRectangle thisDraw = new FloatRectangle(IntVector2.FromVector2(curV, FloatToIntConversion.Floor).ToVector2(), curV + texDimsPixelZoomed);
 					FloatRectangle thisTex = texBounds;
 
 					bool skip = false;

@@ -375,7 +375,7 @@ namespace TheGame
 					i => chosenIndex = i);
 				// Applies to the repeat offer only, not the first one, so the first refusal is
 				// always possible.
-				Bravelix.SetChoiceMotivationRequirement(1, 5);
+				Bravelix.SetChoiceMotivationRequirement(1, Motivation.Strong);
 				
 				while (chosenIndex == -1) yield return 0;
 				

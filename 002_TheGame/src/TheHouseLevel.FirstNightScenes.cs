@@ -161,7 +161,7 @@ You know I won't be around forever.");
                 "ENOUGH! EVERYBODY OUT!",
             };
             Dialog.OfferUnspokenChoices(bravelixResponses, (int i) => chosenIndex = i);
-            Bravelix.SetChoiceMotivationRequirement(2, 5);
+            Bravelix.SetChoiceMotivationRequirement(2, Motivation.Strong);
             while (chosenIndex == -1) yield return 0;
             // The final choice is unspoken, so Megan's line is cleared by hand before the family
             // fades out instead of waiting for a continue.

@@ -71,7 +71,7 @@ namespace TheGame
                 Dialog.OfferChoices(new String[] { "That sounds great!", "No thank you.", "I need to think about it." },
                     delegate(int i) { chosenIndex = i; });
                 // Ties the first choice ("That sounds great!") to a motivation requirement of 5.
-                Bravelix.SetChoiceMotivationRequirement(0, 5);
+                Bravelix.SetChoiceMotivationRequirement(0, Motivation.Strong);
                 while (chosenIndex == -1)
                     yield return 1;
                 // After a choice is made, wait for any dialog still pending before Steven answers.
@@ -84,7 +84,7 @@ namespace TheGame
                     chosenIndex = -1;
                     Dialog.OfferChoices(new String[] { "I accept.", "No thank you." },
                         delegate(int i) { chosenIndex = i; });
-                    Bravelix.SetChoiceMotivationRequirement(0, 5);
+                    Bravelix.SetChoiceMotivationRequirement(0, Motivation.Strong);
                     while (chosenIndex == -1)
                         yield return 1;
                     while (Dialog.IsWaitingForContinue)

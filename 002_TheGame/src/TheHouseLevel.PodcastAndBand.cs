@@ -335,7 +335,7 @@ namespace TheGame
                             delegate(int i) { chosenIndex = i; });
       // The third reply needs motivation 5, the same amount MomPodcastScene grants "from fear of
       // poverty" before this scene starts.
-      Bravelix.SetChoiceMotivationRequirement(2, 5);
+      Bravelix.SetChoiceMotivationRequirement(2, Motivation.Strong);
       while (chosenIndex == -1)
       {
         yield return 0;

@@ -167,7 +167,7 @@ public static partial class TheJumbomart {
         }, delegate(int i) { chosenIndex = i; });
         // Gates choice 1 (the insult) behind a motivation requirement of 5; it must be set after
         // OfferChoices creates the choices and before the player can pick.
-        Bravelix.SetChoiceMotivationRequirement(1, 5);
+        Bravelix.SetChoiceMotivationRequirement(1, Motivation.Strong);
         while(chosenIndex == -1)
             yield return 0;
         while(Dialog.IsWaitingForContinue)
