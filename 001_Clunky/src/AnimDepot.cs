@@ -24,7 +24,7 @@ namespace Clunky {
         /// </summary>
         public static void ReleaseAnim(ref Animation anim) {
             // The ref is set to null so the caller can't use an animation it has released.
-            Content c = anim as Content;
+            Content c = anim;
             theDepot.Release(ref c);
             anim = null;
         }

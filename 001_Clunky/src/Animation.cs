@@ -193,13 +193,13 @@ namespace Clunky
             {
                 if (frame.flipX != extraFlipX)
                 {
-                    drawOffset.X = (float)(-drawOffset.X);
+                    drawOffset.X = -drawOffset.X;
                     drawDimension.X = -drawDimension.X;
                 }
 
                 if (frame.flipY != extraFlipY)
                 {
-                    drawOffset.Y = (float)(-drawOffset.Y);
+                    drawOffset.Y = -drawOffset.Y;
                     drawDimension.Y = -drawDimension.Y;
                 }
             }

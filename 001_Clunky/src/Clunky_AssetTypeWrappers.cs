@@ -22,8 +22,7 @@ namespace Clunky
         {
             // Reads a raw file from the title folder and skips the content pipeline; the caller
             // owns the stream and must dispose it.
-            Stream s = (Stream)TitleContainer.OpenStream( filename );
-            return s;
+            return TitleContainer.OpenStream( filename );
         }
 
 

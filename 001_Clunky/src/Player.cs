@@ -816,7 +816,7 @@ namespace Clunky
                 textColor = TheMath.ColorLerp(((Dude)thing).color, textColor, 0.75f);
             }
             // alpha is expected in 0..1; values outside it would wrap when cast to byte.
-            textColor.A = (byte)((float)(255) * alpha);
+            textColor.A = (byte)(255f * alpha);
             string text = thing.name;
             Vector2 textMeasure = Dialog.bigSpeakerFont.MeasureString(text);
             textPos.X -= textMeasure.X * 0.5f;

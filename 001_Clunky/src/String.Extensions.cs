@@ -235,7 +235,7 @@ namespace Clunky
                     {
                         // The variables are overwritten on each match, so read them inside the
                         // callback, not afterwards.
-                        onMatch((StringUtil.APatternSequence)this, result.Index);
+                        onMatch(this, result.Index);
                     }
                 }
             }

@@ -184,11 +184,11 @@ namespace TheGame
         {
             if (motivation < req)
             {
-                Dialog.SetChoiceDisable(choiceIndex, (string)("Insufficient Motivation (" + motivation + "/" + req + ")"));
+                Dialog.SetChoiceDisable(choiceIndex, "Insufficient Motivation (" + motivation + "/" + req + ")");
             }
             else
             {
-                Dialog.SetChoiceAltText(choiceIndex, (string)("Sufficient Motivation (" + motivation + "/" + req + ")"));
+                Dialog.SetChoiceAltText(choiceIndex, "Sufficient Motivation (" + motivation + "/" + req + ")");
             }
         }
 

@@ -886,7 +886,7 @@ namespace TheGame
             FloatRectangle godRayBase = new FloatRectangle(288, screenRect.Top + -240, 1920 * 0.66f, 80 * 4);
             // flashColor alpha is 25 out of 255, roughly 10%. Each god ray tweens between full and
             // this alpha every 1 s, and the two rays run in opposite phase.
-            Color myColor = new Color(0.5f, 0.5f, 0.9f); Color flashColor = myColor; flashColor.A = (byte)25;
+            Color myColor = new Color(0.5f, 0.5f, 0.9f); Color flashColor = myColor; flashColor.A = 25;
             // The second ray is a mirrored copy of the first, so the pair does not look identical.
             FloatRectangle identityRect = godRayBase; identityRect.FlipY();
 

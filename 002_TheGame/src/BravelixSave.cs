@@ -61,7 +61,7 @@ namespace TheGame
 					return;
 				}
 			}
-			string currentMapName = (((SaverLoader)TheSave.saverLoader) as BravelixSave).currentMap.data;
+			string currentMapName = (TheSave.saverLoader as BravelixSave).currentMap.data;
 			// Reloading the map already open only restarts it, so it is not fully reloaded.
 			if (Map.theMap != null && currentMapName == Map.theMap.fileLocation)
 			{

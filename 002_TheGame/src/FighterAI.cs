@@ -1565,9 +1565,9 @@ namespace TheGame
                     {
                         // Odd rows are shifted left by half a hex width so the outlines match the
                         // offset hex layout.
-                        int iMoved = (((int)j) % 2 == 1) ? -Hexy.hexWidthTiles / 2 : 0;
+                        int iMoved = (j % 2 == 1) ? -Hexy.hexWidthTiles / 2 : 0;
                         Hexy.DrawScaledOutlineInWorld(new Vector3(i * Hexy.hexWidthTiles + iMoved,
-                            ((int)j) * Hexy.hexRowHeightTiles, 0),
+                            j * Hexy.hexRowHeightTiles, 0),
                             color, 2, 0.2f, scale);
                     }
                 }
@@ -1581,9 +1581,9 @@ namespace TheGame
                     var tileVal = hexMap[i, j];
                     if (hexMap[i, j] > 0)
                     {
-                        int iMoved = (((int)j) % 2 == 1) ? -Hexy.hexWidthTiles / 2 : 0;
+                        int iMoved = (j % 2 == 1) ? -Hexy.hexWidthTiles / 2 : 0;
                         Hexy.DrawScaledOutlineInWorld(new Vector3(i * Hexy.hexWidthTiles + iMoved,
-                            ((int)j) * Hexy.hexRowHeightTiles, 0),
+                            j * Hexy.hexRowHeightTiles, 0),
                             valueColors[tileVal - 1], 2, 0.2f, scale);
                     }
                 }

@@ -336,10 +336,10 @@ namespace TheGame
 						{
 							// Time within the current 6 second cycle; for 13.3 seconds since hint
 							// start this gives 1.3.
-							float moreThanHintStart = timeSinceHintStart - (float) secondsBetweenHints * (timeSinceHintStart/(float) secondsBetweenHints).FloatToInt(FloatToIntConversion.Floor);
+							float moreThanHintStart = timeSinceHintStart - secondsBetweenHints * (timeSinceHintStart/secondsBetweenHints).FloatToInt(FloatToIntConversion.Floor);
 							// 1.3 / 0.2 floors to 6, which is past the last finger, so no finger
 							// is hinted for the rest of the cycle.
-							hintedFingerIndex = (moreThanHintStart/(float) secondsPerFingerHint).FloatToInt(FloatToIntConversion.Floor);
+							hintedFingerIndex = (moreThanHintStart/secondsPerFingerHint).FloatToInt(FloatToIntConversion.Floor);
 							
 							if (hintedFingerIndex >= 5)
 							{

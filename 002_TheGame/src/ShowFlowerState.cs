@@ -245,7 +245,7 @@ namespace TheGame
 			bloomImage.opacity = 0.0f;
 			sproutImage.opacity = 0.0f;
 			moveIconImage.opacity = 0.0f;
-			descriptionText.color.A = (byte)0;
+			descriptionText.color.A = 0;
 			Mouse.AcquireControl(ref mouseControlTicket);
 			hasTickedOnce = false;
 			isClosing = false;
@@ -288,11 +288,11 @@ namespace TheGame
 			
 			// Fade-in factor from 0 to 1 over revealTime; while closing it is multiplied by a
 			// falling factor, so closing before the fade-in ends starts from the partial opacity.
-			float fade = TheMath.Limit((float)(currentTime - showItemTime) / (float)revealTime, 0f, 1f);
+			float fade = TheMath.Limit((float)(currentTime - showItemTime) / revealTime, 0f, 1f);
 
 			if (isClosing)
 			{
-				fade = fade * (1.0f - TheMath.Limit((float)(currentTime - hideItemTime) / (float)revealTime, 0f, 1f));
+				fade = fade * (1.0f - TheMath.Limit((float)(currentTime - hideItemTime) / revealTime, 0f, 1f));
 			}
 
 			bloomImage.opacity = fade;
@@ -319,11 +319,11 @@ namespace TheGame
 			base.Draw();
 			double currentTime = Game.CurrentTime;
 			// Same fade curve as Update, so the dimmed backdrop tracks the overlay elements.
-			float fade = TheMath.Limit((float)(currentTime - showItemTime) / (float)revealTime, 0f, 1f);
+			float fade = TheMath.Limit((float)(currentTime - showItemTime) / revealTime, 0f, 1f);
 
 			if (isClosing)
 			{
-				fade = fade * (1.0f - TheMath.Limit((float)(currentTime - hideItemTime) / (float)revealTime, 0f, 1f));
+				fade = fade * (1.0f - TheMath.Limit((float)(currentTime - hideItemTime) / revealTime, 0f, 1f));
 			}
 
 			GUI.DrawRect(GUI.theSpriteBatch, TheGraphics.ViewportBounds.ToFloatRectangle(), new Color(0.1f, 0.1f, 0.1f, 0.95f * fade), 0.001f);

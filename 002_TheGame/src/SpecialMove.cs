@@ -52,8 +52,7 @@ namespace TheGame
             {
                 get
                 {
-                    string name = special.Name;
-                    return name;
+                    return special.Name;
                 }
             }
 

@@ -563,7 +563,7 @@ namespace TheGame
 
 				if ( neilSpawnPoint != null && neil != null )
 				{
-					Vector3 neilWPos = Vector3.FromXyAndZ( neilSpawnPoint.position, (Single)neilSpawnPoint.mapLayer.z );
+					Vector3 neilWPos = Vector3.FromXyAndZ( neilSpawnPoint.position, neilSpawnPoint.mapLayer.z );
 
 					Vector2 neilVPos = Camera.WorldOffsetToViewNoZoom( neilWPos - pt0 );
 
@@ -589,7 +589,7 @@ namespace TheGame
 
 				if ( judeSpawnPoint != null && jude != null )
 				{
-					Vector3 judeWPos = Vector3.FromXyAndZ( judeSpawnPoint.position, (Single)judeSpawnPoint.mapLayer.z );
+					Vector3 judeWPos = Vector3.FromXyAndZ( judeSpawnPoint.position, judeSpawnPoint.mapLayer.z );
 
 					Vector2 judeVPos = Camera.WorldOffsetToViewNoZoom( judeWPos - pt0 );
 

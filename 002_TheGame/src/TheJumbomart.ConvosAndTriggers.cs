@@ -92,13 +92,13 @@ namespace TheGame
 
                 foreach (var _ in Script.SayWait(wayne, "Did I say you could clock back in today?")) { yield return _; }
 
-                ((Player)bravelix).MoveToRefPoint(Map.GetRefPoint("main", "TalkySpot2"));
+                bravelix.MoveToRefPoint(Map.GetRefPoint("main", "TalkySpot2"));
 
                 // Gives the move toward TalkySpot2 one second before Bravelix's next line; the wait
                 // does not check whether he has arrived.
                 while (Script.Wait(1f)) { yield return 0; }
 
-                foreach (var _ in Script.SayWait((Dude)bravelix, "Hmm...\n(I guess this means I have to keep fighting Wayne and fixing this shit while they are gone.)")) { yield return _; }
+                foreach (var _ in Script.SayWait(bravelix, "Hmm...\n(I guess this means I have to keep fighting Wayne and fixing this shit while they are gone.)")) { yield return _; }
             }
             else
             {
@@ -132,7 +132,7 @@ namespace TheGame
             {
                 foreach (var _ in Script.SayWait(marcy, "Hey, you're back. I thought you quit this place.")) { yield return _; }
 
-                foreach (var _ in Script.SayWait((Dude)bravelix, "Eh... it's complicated. How's it been?")) { yield return _; }
+                foreach (var _ in Script.SayWait(bravelix, "Eh... it's complicated. How's it been?")) { yield return _; }
 
                 foreach (var _ in Script.SayWait(marcy, "Ugh. Wanda.\nDon't get me started.")) { yield return _; }
 
@@ -144,7 +144,7 @@ namespace TheGame
             {
                 foreach (var _ in Script.SayWait(marcy, "Hey, man.")) { yield return _; }
 
-                foreach (var _ in Script.SayWait((Dude)bravelix, "Hey.")) { yield return _; }
+                foreach (var _ in Script.SayWait(bravelix, "Hey.")) { yield return _; }
             }
 
             // The scene is cleaned up here, and MarcyGiveGourdConvo then sets up a new scene of
@@ -164,11 +164,11 @@ namespace TheGame
 
             foreach(var _ in Script.SayWait(marcy, "Hey, you wanna fight Wayne again?")) { yield return _; }
 
-            foreach(var _ in Script.SayWait((Dude)bravelix, "Sure. How do we do it?")) { yield return _; }
+            foreach(var _ in Script.SayWait(bravelix, "Sure. How do we do it?")) { yield return _; }
 
             foreach(var _ in Script.SayWait(marcy, "You have to hack his spoon.\nSee, fighting him isn't your problem.\nYou need to figure out how to turn his mind against himself.")) { yield return _; }
 
-            foreach (var _ in Script.SayWait((Dude)bravelix, "...ok")) { yield return _; }
+            foreach (var _ in Script.SayWait(bravelix, "...ok")) { yield return _; }
 
             foreach (var _ in Script.SayWait(marcy, "Take this.")) { yield return _; }
 
@@ -183,11 +183,11 @@ namespace TheGame
                 Bravelix.progress = Bravelix.StoryProgress.GotGourdFight;
             }
 
-            foreach (var _ in Script.SayWait((Dude)bravelix, "...what am I supposed to do with this?")) { yield return _; }
+            foreach (var _ in Script.SayWait(bravelix, "...what am I supposed to do with this?")) { yield return _; }
 
             foreach (var _ in Script.SayWait(marcy, "Just...\nfigure out.")) { yield return _; }
 
-            foreach (var _ in Script.SayWait((Dude)bravelix, "Uh... ok...")) { yield return _; }
+            foreach (var _ in Script.SayWait(bravelix, "Uh... ok...")) { yield return _; }
         }
 
         public static IEnumerable<int> MarcyConvo2(Player bravelix, Dude marcy)
@@ -200,7 +200,7 @@ namespace TheGame
 
             foreach (var _ in Script.SayWait(marcy, "Hey, do you wanna fight Wayne again?")) { yield return _; }
 
-            foreach (var _ in Script.SayWait((Dude)bravelix, "Sure. How do we do it?")) { yield return _; }
+            foreach (var _ in Script.SayWait(bravelix, "Sure. How do we do it?")) { yield return _; }
 
             foreach (var _ in Script.SayWait(marcy, "You have to hate him hard enough.")) { yield return _; }
 
@@ -210,7 +210,7 @@ namespace TheGame
 
             foreach (var _ in Script.SayWait(marcy, "That's where I found the key to his spoon.\nIf that doesn't work, I don't know what to say.")) { yield return _; }
 
-            foreach (var _ in Script.SayWait((Dude)bravelix, "G'ah.. ok..")) { yield return _; }
+            foreach (var _ in Script.SayWait(bravelix, "G'ah.. ok..")) { yield return _; }
 
             // Same forward-only rule: GotGourdFight or earlier becomes GotBookReadingTask.
             if ((int)Bravelix.progress <= (int)Bravelix.StoryProgress.GotGourdFight)
@@ -234,7 +234,7 @@ namespace TheGame
             foreach (var _ in Script.SayWait(marcy, "You did it!\nHow did you hack his spoon?", onChoice, null, true, choices)) { yield return _; }
             if (chosenIndex == 0)
             {
-                foreach (var _ in Script.SayWait((Dude)bravelix, "I swapped his oat bran cereal with Fruit Loops.")) { yield return _; }
+                foreach (var _ in Script.SayWait(bravelix, "I swapped his oat bran cereal with Fruit Loops.")) { yield return _; }
 
                 foreach (var _ in Script.SayWait(marcy, "LOL. Dicks.")) { yield return _; }
             }
@@ -242,13 +242,13 @@ namespace TheGame
             // after the next offer.
             foreach (var _ in Script.SayWait(marcy, "Anyway, once you swapped the bowl back, everything was fixed.", onChoice, null, true, choices)) { yield return _; }
 
-            foreach (var _ in Script.SayWait((Dude)bravelix, "Thanks.")) { yield return _; }
+            foreach (var _ in Script.SayWait(bravelix, "Thanks.")) { yield return _; }
 
             foreach (var _ in Script.SayWait(marcy, "Wanda's here to check the schedule and make sure everything is ready for the upcoming sales.")) { yield return _; }
 
             foreach (var _ in Script.SayWait(marcy, "It'll be a good chance to put her on the spot and get things changed here.")) { yield return _; }
 
-            foreach (var _ in Script.SayWait((Dude)bravelix, "How am I supposed to do that?\nShes gonna fire me again.")) { yield return _; }
+            foreach (var _ in Script.SayWait(bravelix, "How am I supposed to do that?\nShes gonna fire me again.")) { yield return _; }
 
             foreach (var _ in Script.SayWait(marcy, "You'll see.")) { yield return _; }
             // The check below sees the answer to this offer, because chosenIndex is overwritten at
@@ -256,12 +256,12 @@ namespace TheGame
             foreach (var _ in Script.SayWait(marcy, "Just tell her she looks cute in her new uniform.", onChoice, null, true, choices)) { yield return _; }
             if (chosenIndex == 1)
             {
-                foreach (var _ in Script.SayWait((Dude)bravelix, "Don't make fun of me!")) { yield return _; }
+                foreach (var _ in Script.SayWait(bravelix, "Don't make fun of me!")) { yield return _; }
                 foreach (var _ in Script.SayWait(marcy, "I'm not, man.")) { yield return _; }
             }
             foreach (var _ in Script.SayWait(marcy, "BUT\nDon't make it too obvious.\nMake her think it's your idea.")) { yield return _; }
 
-            foreach (var _ in Script.SayWait((Dude)bravelix, "Upp, ok.")) { yield return _; }
+            foreach (var _ in Script.SayWait(bravelix, "Upp, ok.")) { yield return _; }
 
             foreach (var _ in Script.SayWait(marcy, "Go find her in the store.")) { yield return _; }
 
@@ -284,7 +284,7 @@ namespace TheGame
 
             foreach (var _ in Script.SayWait(marcy, "And you got fired, too.")) { yield return _; }
 
-            foreach (var _ in Script.SayWait((Dude)bravelix, "Makes you wonder...")) { yield return _; }
+            foreach (var _ in Script.SayWait(bravelix, "Makes you wonder...")) { yield return _; }
 
             foreach (var _ in Script.SayWait(marcy, "Yeah, I just hope this doesn't mean we can't win the next union election.")) { yield return _; }
 
@@ -306,7 +306,7 @@ namespace TheGame
 
             foreach (var _ in Script.SayWait(dean, "Garett, what's happening?")) { yield return _; }
 
-            foreach (var _ in Script.SayWait((Dude)bravelix, "I'm coming back to work.")) { yield return _; }
+            foreach (var _ in Script.SayWait(bravelix, "I'm coming back to work.")) { yield return _; }
 
             foreach (var _ in Script.SayWait(dean, "No shit. It's rough out there.\nBut it's rough in here, too.")) { yield return _; }
 
@@ -344,9 +344,9 @@ namespace TheGame
             {
                 Sound.Play(BravelixTemplate.foundItemSound);
 
-                foreach (var _ in Script.SayWait((Dude)bravelix, "It's annoying...")) { yield return _; }
+                foreach (var _ in Script.SayWait(bravelix, "It's annoying...")) { yield return _; }
 
-                foreach (var _ in Script.SayWait((Dude)bravelix, "Like nobody in charge is even watching this place?")) { yield return _; }
+                foreach (var _ in Script.SayWait(bravelix, "Like nobody in charge is even watching this place?")) { yield return _; }
 
                 foreach (var _ in Script.SayWait(dean, "Bro, I'm on break 30% of my shift and I'm still getting my work done.")) { yield return _; }
 
@@ -356,7 +356,7 @@ namespace TheGame
             }
             else
             {
-                foreach (var _ in Script.SayWait((Dude)bravelix, "It's annoying...\nwith nobody in charge.")) { yield return _; }
+                foreach (var _ in Script.SayWait(bravelix, "It's annoying...\nwith nobody in charge.")) { yield return _; }
 
                 foreach (var _ in Script.SayWait(dean, "Yeah, I know what you mean.")) { yield return _; }
 
@@ -391,7 +391,7 @@ namespace TheGame
 
             if (chosenIndex == 0)
             {
-                foreach (var _ in Script.SayWait((Dude)bravelix, "Sure.")) { yield return _; }
+                foreach (var _ in Script.SayWait(bravelix, "Sure.")) { yield return _; }
 
                 foreach (var _ in Script.SayWait(trina, "Ask Wendel.")) { yield return _; }
 
@@ -399,7 +399,7 @@ namespace TheGame
             }
             else
             {
-                foreach (var _ in Script.SayWait((Dude)bravelix, "I don't know...")) { yield return _; }
+                foreach (var _ in Script.SayWait(bravelix, "I don't know...")) { yield return _; }
 
                 foreach (var _ in Script.SayWait(trina, "Think about it.")) { yield return _; }
 
@@ -432,7 +432,7 @@ namespace TheGame
             foreach (var _ in Script.SayWait(trina, "You should come by my register\nwhile no customers are around.", onChoice, null, true, choices))  { yield return _; }
             if (chosenIndex == 0)
             {
-                foreach (var _ in Script.SayWait((Dude)bravelix, "...")) { yield return _; }
+                foreach (var _ in Script.SayWait(bravelix, "...")) { yield return _; }
             }
 
             foreach (var _ in Script.SayWait(trina, "You didn't seem interested in trying some free samples before,\nso I didn't get to tell you.")) { yield return _; }
@@ -440,34 +440,34 @@ namespace TheGame
             foreach (var _ in Script.SayWait(trina, "Let's hear you say hello.", onChoice, null, true, choices)) { yield return _; }
             if (chosenIndex == 0)
             {
-                foreach (var _ in Script.SayWait((Dude)bravelix, "Hello.")) { yield return _; }
+                foreach (var _ in Script.SayWait(bravelix, "Hello.")) { yield return _; }
                 foreach (var _ in Script.SayWait(trina, "Oh, Ha ha.")) { yield return _; }
                 // The nested branches each test the answer to the offer just above them.
                 foreach (var _ in Script.SayWait(trina, "Come on.", onChoice, null, true, choices)) { yield return _; }
                 if (chosenIndex == 0)
                 {
-                    foreach (var _ in Script.SayWait((Dude)bravelix, "Eh...")) { yield return _; }
+                    foreach (var _ in Script.SayWait(bravelix, "Eh...")) { yield return _; }
                     foreach (var _ in Script.SayWait(trina, "Side note:\nYour voice sounds weird.", onChoice, null, true, choices)) { yield return _; }
                     if (chosenIndex == 0)
                     {
-                        foreach (var _ in Script.SayWait((Dude)bravelix, "Ok.")) { yield return _; }
+                        foreach (var _ in Script.SayWait(bravelix, "Ok.")) { yield return _; }
                     }
 
                     foreach (var _ in Script.SayWait(trina, "Anyway.")) { yield return _; }
                     foreach (var _ in Script.SayWait(trina, "You should be careful around Wanda.")) { yield return _; }
                     foreach (var _ in Script.SayWait(trina, "If you talk like that around here,\nshe might not let you keep this job, either.")) { yield return _; }
-                    foreach (var _ in Script.SayWait((Dude)bravelix, "Ugh...")) { yield return _; }
-                    foreach (var _ in Script.SayWait((Dude)bravelix, "Come on?\nWhat the hell?")) { yield return _; }
+                    foreach (var _ in Script.SayWait(bravelix, "Ugh...")) { yield return _; }
+                    foreach (var _ in Script.SayWait(bravelix, "Come on?\nWhat the hell?")) { yield return _; }
                 }
                 else
                 {
-                    foreach (var _ in Script.SayWait((Dude)bravelix, "Sorry.\nMy friends and I use it ironically for the hell of it.")) { yield return _; }
+                    foreach (var _ in Script.SayWait(bravelix, "Sorry.\nMy friends and I use it ironically for the hell of it.")) { yield return _; }
                     foreach (var _ in Script.SayWait(trina, "Uh... yeah, don't do that at work, ok?\nBad vibes.")) { yield return _; }
                 }
             }
             else
             {
-                foreach (var _ in Script.SayWait((Dude)bravelix, "Eh...\nI dunno.")) { yield return _; }
+                foreach (var _ in Script.SayWait(bravelix, "Eh...\nI dunno.")) { yield return _; }
             }
             foreach (var _ in Script.SayWait(trina, "Whatever.")) { yield return _;}
             foreach (var _ in Script.SayWait(trina, "But hey, look at me when you're talking to me.")) { yield return _; }
@@ -488,12 +488,12 @@ namespace TheGame
             foreach (var _ in Script.SayWait(trina, "You wanna try some free samples?", onChoice, null, true, choices)) { yield return _; }
             if (chosenIndex == 0)
             {
-                foreach (var _ in Script.SayWait((Dude)bravelix, "Hell yeah.")) { yield return _; }
+                foreach (var _ in Script.SayWait(bravelix, "Hell yeah.")) { yield return _; }
                 foreach (var _ in Script.SayWait(trina, "Alright.")) { yield return _; }
             }
             else
             {
-                foreach (var _ in Script.SayWait((Dude)bravelix, "I'm cool.")) { yield return _; }
+                foreach (var _ in Script.SayWait(bravelix, "I'm cool.")) { yield return _; }
                 foreach (var _ in Script.SayWait(trina, "I thought so.")) { yield return _; }
                 foreach (var _ in Script.SayWait(trina, "We don't want to be wasting your day after work.")) { yield return _; }
             }
@@ -531,7 +531,7 @@ namespace TheGame
             }
             else 
             {
-                foreach (var _ in Script.SayWait((Dude)bravelix, "\"Sorry Bravelix, this area is for bakery and deli associates ONLY.\"")) { yield return _; }
+                foreach (var _ in Script.SayWait(bravelix, "\"Sorry Bravelix, this area is for bakery and deli associates ONLY.\"")) { yield return _; }
             }
 
             bravelix.MoveToRefPoint(Map.GetRefPoint("main", "AwayFromCounterPoint"));

@@ -241,12 +241,12 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			Script.SetupScene();
 
 			// Define Bow-Jooin time
-			InteractionDefinition lookInteration = ((Thing)bowJooin).interactions[InteractionType.Look];
+			InteractionDefinition lookInteration = bowJooin.interactions[InteractionType.Look];
 			lookInteration.dialog = "It is Bow-Jooin, the ship captain,\non a jade throne.";
 			// The plain look text shows only while hadDialog is "0"; the conditional below
 			// replaces it once hadDialog is "1".
 			lookInteration.conditions.Add(YarnGuy.Condition.SetValue("hadDialog", "0"));
-			InteractionDefinition conditional = ((Thing)bowJooin).interactions[InteractionType.Look].AddConditional(YarnGuy.Condition.SetValue("hadDialog", "1"));
+			InteractionDefinition conditional = bowJooin.interactions[InteractionType.Look].AddConditional(YarnGuy.Condition.SetValue("hadDialog", "1"));
 			conditional.dialog = "I must speak to Bow-Jooin,\nthe ship captain.";
 
 			yield return 500;
@@ -294,7 +294,7 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			Vector3 jangLaTeleportTarget = Vector3.FromXyAndZ(bowjooin.destination, bowjooin.Position.Z);
 			bowjooin.Position = jangLaTeleportTarget;
 			bowjooin.ClearDestination();
-			((Thing)bowjooin).CutToFadeValue(1f);
+			bowjooin.CutToFadeValue(1f);
 
 			yield return 200;
 
@@ -335,7 +335,7 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 
 			// The request is shown with three leading blank lines so it sits below the name prompt
 			// in the message box.
-			Dialog.Say((Dude)null, "\n\n\n(" + failSpeaker + ") " + eggRequest);
+			Dialog.Say(null, "\n\n\n(" + failSpeaker + ") " + eggRequest);
 	        Dialog.AskForString(lookingForName);
 	        while (!Dialog.IsAnswered)
 	        {
@@ -352,7 +352,7 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 
 	        // Echoes the typed answer back with the speaker's reply; this runs for right and wrong
 	        // answers alike.
-	        Dialog.SayAndContinue((Dude)null, "You entered: \"" + Dialog.Answer + "\"\n(" + failSpeaker + ") " + failAnswer);
+	        Dialog.SayAndContinue(null, "You entered: \"" + Dialog.Answer + "\"\n(" + failSpeaker + ") " + failAnswer);
 
 	        while (Dialog.IsWaitingForContinue)
 	        {
@@ -384,13 +384,13 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 	        {
 		        yield return 400;
 
-		        Dialog.SayAndContinue((Dude)null, "THE EGG SAYS:\n\n   KING CHANG NEVER ATTENDED\n   THE JADE DRAGON SOCIETY.\n\n   HE NEITHER ATTENDED NOR\n   FOUNDED THE JADE DRAGON.");
+		        Dialog.SayAndContinue(null, "THE EGG SAYS:\n\n   KING CHANG NEVER ATTENDED\n   THE JADE DRAGON SOCIETY.\n\n   HE NEITHER ATTENDED NOR\n   FOUNDED THE JADE DRAGON.");
 		        while (Dialog.IsWaitingForContinue) yield return 0;
 
 		        foreach (int x in Script.SayWait(bowjooin, "You have cracked the egg. So be it.")) yield return 0;
 		        foreach (int x in Script.SayWait(bowjooin, "The Augur Egg is yours.")) yield return 0;
 
-		        Dialog.SayAndContinue((Dude)null, "YOU HAVE OBTAINED\nTHE AUGUR EGG.");
+		        Dialog.SayAndContinue(null, "YOU HAVE OBTAINED\nTHE AUGUR EGG.");
 		        // Waits for the dialog stack to empty, not just for the continue prompt, so the
 		        // pocket icon appears only after the banner is fully gone.
 		        while (Dialog.IsShowingAnything)
@@ -916,7 +916,7 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 
 			GarysPockets.augurEggIcon.LoadToPocket();
             GarysPockets.ForceShow(3f);
-			Dialog.SayAndContinue((Dude)null, "You have obtained the Augur Egg.");
+			Dialog.SayAndContinue(null, "You have obtained the Augur Egg.");
 			Sound.PlaySequence(TheGaryverse.gainedSomethingSequence);
 			while (Dialog.IsWaitingForContinue) yield return 0;
 
@@ -1213,7 +1213,7 @@ public static IEnumerable<System.Int32> StartScript(Clunky.TriggerRegion trigger
 			foreach (int x in Script.SayWait(aven, "My name is Aven. What is yours?")) yield return 0;
             while (Dialog.questionIsUp) yield return 0;
 
-			Dialog.Say((Dude)null, "You tell Aven your name is " + Player.ThePlayer.name + ".");
+			Dialog.Say(null, "You tell Aven your name is " + Player.ThePlayer.name + ".");
 			aven.FacePosition(wink.Position);
 			Dialog.SayAndContinue(aven, "Yes, I know that, but it does not feel\nlike your spirit animal is correct.");
 			while (Dialog.IsWaitingForContinue)yield return 0;

@@ -149,7 +149,7 @@ public static partial class ThePalaceLevel {
 		
 		Clunky.Sound.FadeOutAndStopMusic(2f);
 		// A null speaker gives a narration line with the doorbell sound attached.
-		Dialog.SayAndContinue((Dude)null, "(Doorbell ringing)", BravelixTemplate.doorbellSound);
+		Dialog.SayAndContinue(null, "(Doorbell ringing)", BravelixTemplate.doorbellSound);
 		while(Dialog.IsWaitingForContinue)
 			yield return 0;
 		

@@ -102,7 +102,7 @@ namespace TheGame
 			Dude Ipo = AI.Get("Ipo");
 			Dude theKing = AI.Get("The King");
 			Script.SetupScene();
-			player.TeleportToRefPoint((RefPoint) Map.GetSpawnPoint(null, "Winkali"));
+			player.TeleportToRefPoint(Map.GetSpawnPoint(null, "Winkali"));
 			List<Thing> scene = new List<Thing>();
 			scene.Add(player);
 			scene.Add(princess);
