@@ -178,7 +178,7 @@ namespace TheGame
 				// Odd rows are shifted half a hex left so they interlock with even rows; the same
 				// parity rule is used by SnapToHexCenter and GetIncrementFromSixth.
 				bool isOddRow = row % 2 != 0;
-				IntVector3 cellCenter = firstCenter + new IntVector3(isOddRow ? (-Hexy.hexWidthTiles / 2) : 0, row * Hexy.hexRowHeightTiles, 0);
+				IntVector3 cellCenter = firstCenter + new IntVector3(isOddRow ? (-Hexy.hexWidthTiles / 2) : 0, i * Hexy.hexRowHeightTiles, 0);
 				int width = hexMapBounds.Width;
 				for (int j = 0; j < width; j++)
 				{
