@@ -128,6 +128,68 @@ namespace Tests
             EngineTests.CaptureErrors(() => { g.Do(FightGameState.EndFight); g.Until(() => g.Top is PlayGameState); });
         }
 
+        /// <summary>Puts the catalogue's named aura, cast by source, on target as a landing magic does.</summary>
+        static FightMagic.EffectInstance Cast(string name, Fighter.TurnState source, Fighter.TurnState target, Fighty.TurnTransition t)
+        {
+            FightMagic.Trigger trig = FightMagic.allSpecials.First(s => s.masterTrigger.Name == name).masterTrigger.Clone();
+            trig.sourceFighter = source.fighter;
+            var triggered = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<Fighter.TurnState, FightMagic.EffectInstance>>();
+            FightMagic.ApplyTriggerEffectToFighter(trig, target, t, triggered);
+            return triggered.Single().Value;
+        }
+
+        [Fact]
+        public void RedirectsTakeOnlyTheirOwnMeterTransfersStopAtTheFloorAndOneAttackerIsParried()
+        {
+            g.Play();
+            StartFight(FightGameState.bowJooinFight, FightGameState.superWinkAgridgeIpoParty);
+            g.Do(() =>
+            {
+                Fighty.TurnTransition t = Fighty.GetTurnTransition();
+                Fighter.TurnState wink = t.finalStates[0], enemy = t.finalStates.First(s => s.fighter.team != 0);
+
+                // Mettle moves HP changes to SP and leaves SP changes as they come.
+                Cast("Mettle", wink, wink, t);
+                wink.hp = 5; wink.stamina = 5;
+                Fighter.ChangeMeter(wink, Fighter.StateMeter.Hp, -2, t);
+                Assert.Equal("5 3", wink.hp + " " + wink.stamina);
+                Fighter.ChangeMeter(wink, Fighter.StateMeter.Stamina, -1, t);
+                Assert.Equal(2, wink.stamina);
+
+                // Adversity moves SP changes to HP and leaves HP changes as they come.
+                Cast("Adversity", wink, enemy, t);
+                enemy.hp = 5; enemy.stamina = 5;
+                Fighter.ChangeMeter(enemy, Fighter.StateMeter.Hp, -1, t);
+                Assert.Equal("4 5", enemy.hp + " " + enemy.stamina);
+
+                // Siphon takes up to its amount: a target already at the HP floor of 1 gives none.
+                enemy.hp = 1;
+                int winkHp = wink.hp;
+                FightMagic.EffectInstance siphon = Cast("Siphon", wink, enemy, t);
+                siphon.effect.ApplyPreFastMove(siphon, enemy, null, t);
+                Assert.Equal(1, enemy.hp);
+                Assert.Equal(winkHp, wink.hp);
+            });
+            g.Do(() =>
+            {
+                // One opponent next to Bow-Jooin that can punch him: he parries.
+                Fighter bowJooin = Fighty.theField.fighters.First(f => f.brain is FighterAI.BowJooinBrain);
+                Fighter wink = Fighty.theField.fighters[0];
+                wink.state.position = Enumerable.Range(0, 6).Select(i => bowJooin.state.position + Hexy.GetIncrementFromSixth(i))
+                    .First(p => Fighty.theField.GetFighterAt(p) == null);
+                Assert.Equal(1, FighterAI.HowManyCanPunchMe(bowJooin));
+                Assert.Same(ParryMove.inst, bowJooin.brain.ChooseMove(bowJooin));
+            });
+            EngineTests.CaptureErrors(() =>
+            {
+                g.Do(FightGameState.EndFight);
+                g.Until(() => !FightGameState.Instance.IsOnStack && !(g.Top is LoadingGameState));
+                if (g.Top is ComicGameState)
+                    g.Do(ComicGameState.Stop);
+                g.Until(() => g.Top is PlayGameState);
+            });
+        }
+
         [Fact]
         public void EveryScenarioStartsAsItsScriptStartsIt()
         {

@@ -238,13 +238,13 @@ namespace TheGame
                             int cappedDiff = diff;
                             if (diff < 0)
                             {
-                                // Worked numbers: with the source at 10 and diff = -5,
-                                // newOtherMeterValue = max(10 + 5, 1) = 15. That gives cappedDiff
-                                // = min(10 - 15, 0) = -5.
-                                int newOtherMeterValue = Math.Max(targetMeterValue - diff, minMeterValue);
+                                // Caps the affected fighter's loss at its floor. Example: HP 3,
+                                // diff -5 gives newCasterMeterValue max(3 - 5, 1) = 1, so
+                                // cappedDiff = -2.
+                                int newCasterMeterValue = Math.Max(casterMeterValue + diff, minMeterValue);
                                 // Math.Min with 0 keeps cappedDiff at zero or below in this
                                 // branch.
-                                cappedDiff = Math.Min(targetMeterValue - newOtherMeterValue, 0);
+                                cappedDiff = Math.Min(newCasterMeterValue - casterMeterValue, 0);
                             }
                             else if (diff > 0)
                             {
@@ -675,8 +675,7 @@ namespace TheGame
         }
 
         /// <summary>
-        /// Redirects HP changes to stamina. It returns 0 for every meter, not only HP, so any
-        /// change passing through this hook is reduced to zero.
+        /// Redirects HP changes to stamina; stamina changes pass through unchanged.
         /// </summary>
         public class StaminaInsteadOfLife : Effect
         {
@@ -703,9 +702,10 @@ namespace TheGame
                     // The same signed amount goes to stamina, so healing restores stamina and
                     // damage drains it.
                     Fighter.ChangeMeter(state, Fighter.StateMeter.Stamina, diff, turnTransition);
+                    // Returning 0 means the HP change itself is cancelled.
+                    return 0;
                 }
-                // Returning 0 means the HP change itself is cancelled.
-                return 0;
+                return diff;
             }
 
             public override bool IsGood
@@ -720,7 +720,7 @@ namespace TheGame
         }
 
         /// <summary>
-        /// Redirects stamina changes to HP. Like StaminaInsteadOfLife, it returns 0 on every path.
+        /// Redirects stamina changes to HP; HP changes pass through unchanged.
         /// </summary>
         public class LifeInsteadOfStamina : Effect
         {
@@ -745,8 +745,9 @@ namespace TheGame
                                   inst.sourceTrigger.Name + " (caused by " + inst.sourceTrigger.sourceFighter.name +
                                   ").");
                     Fighter.ChangeMeter(state, Fighter.StateMeter.Hp, diff, turnTransition);
+                    return 0;
                 }
-                return 0;
+                return diff;
             }
 
             public override bool IsGood

@@ -694,9 +694,9 @@ namespace TheGame
                         if (dm.GetStaminaChange() + f.state.stamina >= 0)
                             return dm;
                     }
-                    else if (howManyCanPunchMe == 1 && FighterAI.CanTargetTryToPunchMe(f) && f.state.stamina >= 1) {
-                        return ParryMove.inst;
-                    }
+                }
+                else if (howManyCanPunchMe == 1 && FighterAI.CanTargetTryToPunchMe(f) && f.state.stamina >= 1) {
+                    return ParryMove.inst;
                 }
 
 
