@@ -127,6 +127,11 @@ namespace Tests
             Talk("Jang-La");
             g.Until(() => g.Shows("You've come to defeat me, right?"));
 
+            // After "No." to the riddle, talking again gives the short line and the riddle.
+            StartMap("market2", null, Winkali.StoryProgress.GotJangLaRiddle, "Jang-La");
+            Talk("Jang-La");
+            g.Until(() => g.Shows("I will not fight you until you can prove to me your wisdom."));
+
             g.Do(() => Script.StopScript());
         }
     }

@@ -33,8 +33,8 @@ namespace TheGame
 
             int choiceIndex = -1;
 
-            // Only before GotDefeatJangLaQuest does the full introduction play; between GotDefeatJangLaQuest and
-            // GotJangLaRiddle a short line plays; at GotJangLaRiddle or later finished stays false
+            // Only before GotDefeatJangLaQuest does the full introduction play; from GotDefeatJangLaQuest
+            // through GotJangLaRiddle a short line plays; after GotJangLaRiddle finished stays false
             // and the scene only cleans up.
             if (Winkali.progress < Winkali.StoryProgress.GotDefeatJangLaQuest)
             {
@@ -117,7 +117,7 @@ namespace TheGame
                     yield return 0;
                 finished = true;
             }
-            else if (Winkali.progress < Winkali.StoryProgress.GotJangLaRiddle)
+            else if (Winkali.progress <= Winkali.StoryProgress.GotJangLaRiddle)
             {
                 Dialog.SayAndContinue(jangla, "I will not fight you until you can prove to me your wisdom.", null);
                 while (Dialog.IsWaitingForContinue)
