@@ -655,6 +655,7 @@ namespace TheGame {
                     while (Dialog.IsWaitingForContinue) {
                         yield return 0;
                     }
+                    Script.CleanupScene();
                 }
             }
             else {

@@ -88,13 +88,13 @@ namespace TheGame
             Script.SetupScene();
             agridge.TeleportToRefPoint(Map.GetSpawnPoint("Center", "Agridge"));
             ipo.TeleportToRefPoint(Map.GetRefPoint("Center", "Ipo"));
-            ipo.FacePosition(wink.Position);
-            agridge.FacePosition(wink.Position);
             if (teleportWink)
             {
                 wink.TeleportToRefPoint(Map.GetSpawnPoint("Center", "Winkali"));
                 wink.FaceDirection = new Vector2(0, 1);
             }
+            ipo.FacePosition(wink.Position);
+            agridge.FacePosition(wink.Position);
 
             if (teleportWink)
             {

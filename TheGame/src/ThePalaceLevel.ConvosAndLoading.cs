@@ -290,6 +290,12 @@ namespace TheGame {
       Onija.inst.RenderFace(Onija.FaceReaction.Thinking6, onOff: false);
       Onija.inst.RenderFace(Onija.FaceReaction.Thinking0, onOff: false);
       Onija.inst.RenderFace(Onija.FaceReaction.CrushedFear0, onOff: false);
+      Onija.inst.RenderFace(Onija.FaceReaction.Thinking1, onOff: false);
+      Onija.inst.RenderFace(Onija.FaceReaction.Thinking2, onOff: false);
+      Onija.inst.RenderFace(Onija.FaceReaction.Thinking3, onOff: false);
+      Onija.inst.RenderFace(Onija.FaceReaction.Thinking4, onOff: false);
+      Onija.inst.RenderFace(Onija.FaceReaction.Thinking5, onOff: false);
+      Onija.inst.RenderFace(Onija.FaceReaction.Alarmed, onOff: false);
 
       Script.CleanupScene();
     }
