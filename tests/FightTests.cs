@@ -24,6 +24,19 @@ namespace Tests
             });
         }
 
+        /// <summary>Ends the fight as its stop does and waits until play is back on top.</summary>
+        void EndFight()
+        {
+            EngineTests.CaptureErrors(() =>
+            {
+                g.Do(FightGameState.EndFight);
+                g.Until(() => !FightGameState.Instance.IsOnStack && !(g.Top is LoadingGameState));
+                if (g.Top is ComicGameState)
+                    g.Do(ComicGameState.Stop);
+                g.Until(() => g.Top is PlayGameState);
+            });
+        }
+
         /// <summary>Orders every fighter that needs one, then ends the turn as the button does.</summary>
         void PlayTurn(Func<Fighter, FightMove> choose)
         {
@@ -180,14 +193,7 @@ namespace Tests
                 Assert.Equal(1, FighterAI.HowManyCanPunchMe(bowJooin));
                 Assert.Same(ParryMove.inst, bowJooin.brain.ChooseMove(bowJooin));
             });
-            EngineTests.CaptureErrors(() =>
-            {
-                g.Do(FightGameState.EndFight);
-                g.Until(() => !FightGameState.Instance.IsOnStack && !(g.Top is LoadingGameState));
-                if (g.Top is ComicGameState)
-                    g.Do(ComicGameState.Stop);
-                g.Until(() => g.Top is PlayGameState);
-            });
+            EndFight();
         }
 
         [Fact]
@@ -224,14 +230,7 @@ namespace Tests
                     Assert.All(fighters, f => Assert.True(f.state.hp > 0 && f.state.hp == f.stats.maxHp && f.state.position == f.initialPosition));
                     Assert.Equal(fighters.Count, fighters.Select(f => f.state.position).Distinct().Count());
                 });
-                EngineTests.CaptureErrors(() =>
-                {
-                    g.Do(FightGameState.EndFight);
-                    g.Until(() => !FightGameState.Instance.IsOnStack && !(g.Top is LoadingGameState));
-                    if (g.Top is ComicGameState)
-                        g.Do(ComicGameState.Stop);
-                    g.Until(() => g.Top is PlayGameState);
-                });
+                EndFight();
             }
         }
     }

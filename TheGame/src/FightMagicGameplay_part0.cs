@@ -211,24 +211,21 @@ namespace TheGame
                     if (otherState != null)
                     {
                         {
-                            // In this method targetMeterValue holds the source fighter's meter,
-                            // and casterMeterValue holds the affected fighter's meter. The maximum
+                            // casterMeterValue holds the affected fighter's meter. The maximum
                             // is always taken from the affected fighter's stats.
-                            int targetMeterValue = 0, casterMeterValue = 0, maxMeterValue = 0, minMeterValue = 0;
+                            int casterMeterValue = 0, maxMeterValue = 0, minMeterValue = 0;
 
                             switch (meter)
                             {
                                 case Fighter.StateMeter.Hp:
-                                    targetMeterValue = otherState.hp;
                                     casterMeterValue = state.hp;
                                     maxMeterValue = state.fighter.stats.maxHp;
                                     // HP has a floor of 1 and stamina a floor of 0, and the
                                     // negative branch clamps against this floor. For any other
-                                    // meter value, all four numbers stay 0.
+                                    // meter value, all three numbers stay 0.
                                     minMeterValue = 1;
                                     break;
                                 case Fighter.StateMeter.Stamina:
-                                    targetMeterValue = otherState.stamina;
                                     casterMeterValue = state.stamina;
                                     maxMeterValue = state.fighter.stats.maxStamina;
                                     minMeterValue = 0;
